@@ -1,0 +1,53 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+using Calleno.MMICommon.Tools.Disk;
+using Calleno.MMICommon.Install_Backup;
+using Calleno.OpenCNC;
+namespace Calleno.MMICommon.Dialog
+{
+    public class Frm_BackupFileDialog : Frm_DirectoryDialog
+    {
+        public Frm_BackupFileDialog()
+        {
+            DeviceListBox.DiskAVisible = true;
+        }
+
+        protected override void MyLayout(string SaveDefualtName)
+        {
+            // Sizes follow the client area, e.g. the list is 103 px narrower and 85 px shorter
+            // than it.
+            FileListBox.Size = new Size(this.ClientSize.Width - 103, this.ClientSize.Height - 85);
+
+            Btn_Ok.Location = new Point(495, this.ClientSize.Height - 58);
+            Btn_Cancel.Location = new Point(570, this.ClientSize.Height - 58);
+            
+
+            if (SaveDefualtName.Length != 0)
+            {
+                // A non-empty name must contain "_"; the part before the last one is kept, e.g.
+                // "abc_01" gives "abc".
+                TxtFileName.Text = SaveDefualtName.Substring(0, SaveDefualtName.LastIndexOf("_"));
+            }
+
+            // The name box is hidden, so only a device and folder are chosen.
+            TxtFileName.Visible = false;
+            TxtFileName.TabStop = false;
+            TxtFilter.Enabled = false;
+            LabFileNameTitle.Visible = false;
+
+
+            // The internal disk item is added only for the internal SB type.
+            if (SB.Type == SbType.SB_Internal)
+            {
+                DeviceListBox.AddInternalDiskItem();
+            }
+
+            DeviceListBox.StartIndex = Machine.Param.ExtDisk_ID;
+            DeviceListBox.SetFocus();
+
+            m_nCurrentControl = 1;
+        }
+
+    }
+}

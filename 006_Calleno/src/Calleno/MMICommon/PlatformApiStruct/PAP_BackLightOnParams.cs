@@ -1,0 +1,10 @@
+namespace Calleno.MMICommon.PlatformApiStruct
+{
+    /// <summary>
+    /// The platform call reports its result in hr.
+    /// </summary>
+    public struct PAP_BackLightOnParams
+    {
+        public PlatformApiEnum.PAPI_STATUS hr;
+    };
+}

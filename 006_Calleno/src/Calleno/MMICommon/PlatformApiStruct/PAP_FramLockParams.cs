@@ -1,0 +1,14 @@
+using Calleno.MMICommon;
+using Calleno.MMICommon.PlatformApiEnum;
+
+
+namespace Calleno.MMICommon.PlatformApiStruct
+{
+    /// <summary>
+    /// The platform call reports its result in hr.
+    /// </summary>
+    public struct PAP_FramLockParams
+    {
+        public PAPI_STATUS hr;
+    };
+}
