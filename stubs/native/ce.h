@@ -1,0 +1,18 @@
+/* Stand-in: the Windows CE types that the native stand-ins share. */
+#ifndef CE_STANDIN_H
+#define CE_STANDIN_H
+#include <stdint.h>
+#include <wchar.h>
+
+typedef int32_t BOOL;
+typedef uint32_t DWORD;
+typedef void *HANDLE;
+typedef uint16_t WCHAR; /* Mono marshals CE's wide strings as UTF-16 */
+
+#define CE_API __attribute__((visibility("default")))
+#define TRUE 1
+#define FALSE 0
+
+/* the run directory that stands for the device's root (CALLENO_RUN, else the working directory's run/) */
+const char *ce_run_dir(void);
+#endif

@@ -1,0 +1,2 @@
+/* Stand-in for cemmiapi.dll. */
+#include "ce.h"

@@ -1,0 +1,2 @@
+/* Stand-in for fatutil.dll. */
+#include "ce.h"

@@ -1,0 +1,2 @@
+/* Stand-in for ocapi.dll. */
+#include "ce.h"

@@ -1,0 +1,11 @@
+using NUnit.Framework;
+
+namespace Calleno.Tests
+{
+    [TestFixture]
+    public class BuildTest
+    {
+        [Test]
+        public void Placeholder() { Assert.Pass(); }
+    }
+}
