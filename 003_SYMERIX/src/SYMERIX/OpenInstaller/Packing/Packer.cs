@@ -7,6 +7,11 @@ namespace SYMERIX.OpenInstaller.Packing{
 	{
 		private Zipper _zipper;
 
+		/// <summary>
+		/// Where a single file of a package, e.g. its configuration, is unpacked to be read.
+		/// </summary>
+		public static readonly string TempFolder = System.IO.Path.GetTempPath().TrimEnd( System.IO.Path.DirectorySeparatorChar );
+
 		public delegate void FileEventHandler(object sender, FileEventArgs e);
 
 		public event FileEventHandler UnpactFileStart;
