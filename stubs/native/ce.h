@@ -15,4 +15,10 @@ typedef uint16_t WCHAR; /* Mono marshals CE's wide strings as UTF-16 */
 
 /* the run directory that stands for the device's root (CALLENO_RUN, else the working directory's run/) */
 const char *ce_run_dir(void);
+
+/* WaitForSingleObject and CloseHandle (coredll_process.c) take process handles themselves and hand
+ * any other handle on to these; they are weak there (WAIT_FAILED, FALSE): define them in the
+ * coredll_*.c file whose handles they are. */
+DWORD ce_wait_handle(HANDLE h, DWORD ms);
+BOOL ce_close_handle(HANDLE h);
 #endif
