@@ -22,9 +22,9 @@ namespace OpenNETCF.Win32
         [DllImport("coredll.dll", SetLastError = true)]
         private static extern int RegCreateKeyEx(uint hKey, string lpSubKey, int lpReserved, string lpClass, int dwOptions, int samDesired, IntPtr lpSecurityAttributes, ref uint phkResult, ref uint lpdwDisposition);
 
-        [DllImport("coredll.dll", SetLastError = true)]
+        [DllImport("coredll.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         private static extern int RegEnumKeyEx(uint hKey, int iIndex, char[] sKeyName, ref int iKeyNameLen, int iReservedZero, byte[] sClassName, int iClassNameLenZero, int iFiletimeZero);
-        [DllImport("coredll.dll", SetLastError = true)]
+        [DllImport("coredll.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         private static extern int RegEnumValue(uint hKey, int iIndex, char[] sValueName, ref int iValueNameLen, int iReservedZero, int iTypeZero, byte[] byData, int iDataLenZero);
         [DllImport("coredll.dll", SetLastError = true)]
         private static extern int RegQueryInfoKey(uint hKey, char[] lpClass, ref int lpcbClass, int reservedZero, out int cSubkey, out int iMaxSubkeyLen, out int lpcbMaxSubkeyClassLen, out int cValueNames, out int iMaxValueNameLen, out int iMaxValueLen, int securityDescriptorZero, int lastWriteTimeZero);
