@@ -1,0 +1,8 @@
+namespace OCAPIServer
+{
+    public interface IService
+    {
+        void Run();
+        void Shutdown();
+    }
+}
