@@ -43,5 +43,17 @@ namespace OCAPIServer
                     m_bStoped == true ? "" : "unexpected ", ex.Message));
             }
         }
+
+        protected override unsafe uint DispatchPacketByFunctionID(uint nFuncID, out byte[] output)
+        {
+            CTCPFunctionCmdSend_Header header = ByteArrayToStructure<CTCPFunctionCmdSend_Header>(m_WorkBuffer);
+            int nHeaderSize = Marshal.SizeOf(header);
+            output = new byte[header.nOutputSize];
+            fixed (byte* pIn = &m_WorkBuffer[nHeaderSize], pOut = output)
+            {
+                KrnlAPI((int)nFuncID, pIn, Math.Min(header.nInputSize, m_WorkBuffer.Length - nHeaderSize), pOut, output.Length);
+            }
+            return (uint)output.Length;
+        }
     }
 }
