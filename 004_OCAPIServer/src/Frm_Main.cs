@@ -10,6 +10,8 @@ namespace OCAPIServer
         public Frm_Main()
         {
             InitializeComponent();
+            // as on CE, the windows exist from here on, so that Log marshals the other threads' messages
+            IntPtr hWnd = Handle, hLogWnd = m_LogTextBox.Handle;
             ServerLog.UILogEvent += new ServerLog.UILogCallBack(Log);
         }
 
@@ -52,6 +54,7 @@ namespace OCAPIServer
         {
             if (disposing)
             {
+                ServerLog.UILogEvent -= new ServerLog.UILogCallBack(Log);
                 if (components != null) 
                 {
                     components.Dispose();
