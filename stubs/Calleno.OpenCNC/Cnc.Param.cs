@@ -1,20 +1,71 @@
 // Stand-in: the kernel's parameters (Cnc.Param[no]), kept in memory; a parameter never written reads 0.
+// The schema lists the parameters that have been written, in number order.
 using System.Collections.Generic;
 
 namespace Calleno.OpenCNC
 {
+    public struct TParamSpec
+    {
+        public int No;
+    }
+
     public static partial class Cnc
     {
+        public enum EHSHPParamMode
+        {
+            EMPM_PrecisionHighSpeed = 0,
+            EMPM_CheckDegreeAndLocalSmooth = 1
+        }
+
         public static readonly ParamTable Param = new ParamTable();
 
         public sealed class ParamTable
         {
-            private readonly Dictionary<int, int> m_Values = new Dictionary<int, int>();
+            private readonly SortedDictionary<int, int> m_Values = new SortedDictionary<int, int>();
+            private int m_nSmoothLevel;
+            private int m_nSpeedLevel;
 
             public int this[int no]
             {
                 get { lock (m_Values) { int value; m_Values.TryGetValue(no, out value); return value; } }
                 set { lock (m_Values) { m_Values[no] = value; } }
+            }
+
+            public int Polling(int no)
+            {
+                return this[no];
+            }
+
+            public TParamSpec[] GetSchema()
+            {
+                lock (m_Values)
+                {
+                    List<TParamSpec> specs = new List<TParamSpec>();
+                    foreach (int no in m_Values.Keys)
+                    {
+                        TParamSpec spec = new TParamSpec();
+                        spec.No = no;
+                        specs.Add(spec);
+                    }
+                    return specs.ToArray();
+                }
+            }
+
+            public int SmoothLevel
+            {
+                get { return m_nSmoothLevel; }
+                set { m_nSmoothLevel = value; }
+            }
+
+            public int SpeedLevel
+            {
+                get { return m_nSpeedLevel; }
+                set { m_nSpeedLevel = value; }
+            }
+
+            public EHSHPParamMode GetHSHPParamDisplayMode(int nGroup)
+            {
+                return EHSHPParamMode.EMPM_PrecisionHighSpeed;
             }
         }
     }

@@ -1,0 +1,100 @@
+// Stand-in: the kernel's program control. It holds no interpreter: a program is assigned and its
+// start line kept, blocks sent for execution are kept in order (ExecutedBlocks), a cycle start ends at once.
+using System.Collections.Generic;
+
+namespace Calleno.OpenCNC
+{
+    public static partial class Cnc
+    {
+        private static string m_szEditProgramName = "";
+        private static readonly List<string> m_ExecutedBlocks = new List<string>();
+        private static readonly Dictionary<int, int> m_BreakLineNo = new Dictionary<int, int>();
+        private static readonly Dictionary<int, int> m_MachinePosition = new Dictionary<int, int>();
+
+        /// <summary>The program open in the editor.</summary>
+        public static string EditProgramName
+        {
+            get { return m_szEditProgramName; }
+            set { m_szEditProgramName = value == null ? "" : value; }
+        }
+
+        /// <summary>The blocks given to ExecuteBlocks and DNC.PutBlocks, oldest first.</summary>
+        public static string[] ExecutedBlocks
+        {
+            get { lock (m_ExecutedBlocks) { return m_ExecutedBlocks.ToArray(); } }
+        }
+
+        public static void AssignMainProgram(int nGroup, string szProgram, int nMode, int nStartLine)
+        {
+            State.SetProgram(nGroup, szProgram == null ? "" : szProgram, nStartLine);
+        }
+
+        public static void ExecuteBlocks(string szBlocks)
+        {
+            lock (m_ExecutedBlocks) { m_ExecutedBlocks.Add(szBlocks); }
+        }
+
+        public static void PutBreakLineNo(int nGroup, int nNcode, int nLineNo)
+        {
+            lock (m_BreakLineNo) { m_BreakLineNo[nGroup] = nLineNo; }
+            State.SetBlockLineNo(nGroup, nLineNo);
+        }
+
+        public static void CycleStart()
+        {
+        }
+
+        public static void ResetCNC()
+        {
+            State.CncStatus = ECncStatus.Ready;
+            if (Alarm.Clear()) Simulate.AlarmChanged();
+            Simulate.ResetHappen();
+        }
+
+        public static void Restart(int nMode, int nTimeout, bool bResetParam, bool bWait)
+        {
+            ResetCNC();
+        }
+
+        public static void ClearHint()
+        {
+        }
+
+        public static void NcStartControlSystem()
+        {
+            State.CncStatus = ECncStatus.Ready;
+        }
+
+        public static void NcSetMachinePosition(int nAxisID, int nPosition)
+        {
+            lock (m_MachinePosition) { m_MachinePosition[nAxisID] = nPosition; }
+        }
+
+        /// <summary>The load of an axis; the stand-in drives no motor, so it is 0.</summary>
+        public static int GetAxisLoad(int nAxisID)
+        {
+            return 0;
+        }
+
+        public static class DNC
+        {
+            private static readonly List<string> m_Buffer = new List<string>();
+
+            public static int GetBufferSize()
+            {
+                lock (m_Buffer) { return m_Buffer.Count; }
+            }
+
+            public static void PutBlocks(string szBlocks)
+            {
+                lock (m_Buffer) { m_Buffer.Add(szBlocks); }
+                ExecuteBlocks(szBlocks);
+            }
+
+            public static void Reset()
+            {
+                lock (m_Buffer) { m_Buffer.Clear(); }
+            }
+        }
+    }
+}

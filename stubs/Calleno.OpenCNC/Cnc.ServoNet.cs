@@ -1,0 +1,70 @@
+// Stand-in: the kernel's servo network. No drive is connected: the objects written to a node are kept
+// in memory and read back; an object never written is not answered (0 values read).
+using System.Collections.Generic;
+using System.IO;
+
+namespace Calleno.OpenCNC
+{
+    public static partial class Cnc
+    {
+        public static class ServoNet
+        {
+            private static readonly Dictionary<string, int> m_Objects = new Dictionary<string, int>();
+            private static readonly Dictionary<int, int> m_WatchMode = new Dictionary<int, int>();
+
+            public static int ReadData(int nNodeID, int nIndex, int nSubIndex, ref int nValue)
+            {
+                lock (m_Objects)
+                {
+                    int value;
+                    if (!m_Objects.TryGetValue(Key(nNodeID, nIndex, nSubIndex), out value)) return 0;
+                    nValue = value;
+                    return 1;
+                }
+            }
+
+            public static int WriteData(int nNodeID, int nIndex, int nSubIndex, int nValue)
+            {
+                lock (m_Objects) { m_Objects[Key(nNodeID, nIndex, nSubIndex)] = nValue; }
+                return 1;
+            }
+
+            /// <summary>The drive's information; no drive answers, so it is empty.</summary>
+            public static string GetDeviceInfo(int nAxisID, int nFunctionCode)
+            {
+                return "";
+            }
+
+            public static bool AxisTuningSetWatchMode(int nAxisID, int isWatchMode)
+            {
+                lock (m_WatchMode) { m_WatchMode[nAxisID] = isWatchMode; }
+                return true;
+            }
+
+            private static string Key(int nNodeID, int nIndex, int nSubIndex)
+            {
+                return nNodeID + ":" + nIndex + ":" + nSubIndex;
+            }
+        }
+
+        public static class SerialServoInfo
+        {
+            private static int m_nConnected;
+
+            /// <summary>Counts the drives again; none is connected.</summary>
+            public static void Refresh()
+            {
+                m_nConnected = 0;
+            }
+
+            /// <summary>Writes the drives' configuration, one line a drive, to SerialServoInfo.txt in szDir.</summary>
+            public static void CreateConfigTxtFile(string szDir)
+            {
+                using (StreamWriter writer = new StreamWriter(Path.Combine(szDir, "SerialServoInfo.txt")))
+                {
+                    writer.WriteLine("NumOfConnectServo=" + m_nConnected);
+                }
+            }
+        }
+    }
+}
