@@ -7,6 +7,9 @@ namespace Calleno.OpenCNC
     public struct TParamSpec
     {
         public int No;
+        public int LBound;
+        public int UBound;
+        public string Title;
     }
 
     public static partial class Cnc
@@ -45,6 +48,9 @@ namespace Calleno.OpenCNC
                     {
                         TParamSpec spec = new TParamSpec();
                         spec.No = no;
+                        spec.LBound = int.MinValue;
+                        spec.UBound = int.MaxValue;
+                        spec.Title = "";
                         specs.Add(spec);
                     }
                     return specs.ToArray();

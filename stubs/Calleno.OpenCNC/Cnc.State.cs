@@ -46,6 +46,9 @@ namespace Calleno.OpenCNC
             /// <summary>The relative position of each axis.</summary>
             public readonly int[] RelativePosition = new int[32];
 
+            /// <summary>The decimal digits shown for each spindle's speed.</summary>
+            public readonly int[] SpindleDispUnit = new int[32];
+
             public int this[int no]
             {
                 get { lock (m_Values) { int value; m_Values.TryGetValue(no, out value); return value; } }
