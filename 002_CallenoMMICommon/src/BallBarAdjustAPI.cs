@@ -2,7 +2,7 @@ namespace Calleno.MMICommon
 {
     using Calleno.MMICommon;
     using Calleno.OpenCNC;
-    using Calleno.OpenCNC.Cnc;
+    using static Calleno.OpenCNC.Cnc;
     using System;
     using System.Collections.Generic;
     using System.Drawing;

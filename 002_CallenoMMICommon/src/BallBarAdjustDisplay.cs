@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.Text.RegularExpressions;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
+using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
 using Calleno.OpenCNC.Forms;
 namespace Calleno.MMICommon
 {

@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using Calleno.MMICommon.Log;
+using static Calleno.MMICommon.Log;
 using System.IO;
-using Calleno.MMICommon.File;
 using System.Threading;
-using Calleno.OpenCNC.API;
-using System.Xml.Serialization;
-using Calleno.MMICommon.Tools.Notify;
 using SYMERIX.OpenInstaller.Utility;
+using System.Xml.Serialization;
 namespace Calleno.MMICommon
 {
     #region Enum class

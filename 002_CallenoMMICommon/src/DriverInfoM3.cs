@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
-using Calleno.Drive;
-using Calleno.MMICommon.Auth;
 //
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;

@@ -5,7 +5,7 @@ using System.Net.NetworkInformation;
 using Calleno.OpenCNC;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using Calleno.MMICommon.OBControl;
 using Calleno.OpenCNC.Forms;
 

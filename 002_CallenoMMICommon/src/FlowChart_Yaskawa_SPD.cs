@@ -1,7 +1,7 @@
 using System;
 using Calleno.MMICommon.TunningClass;
 using Calleno.OpenCNC;
-using Machine;
+using static Calleno.MMICommon.Machine;
 using Calleno.MMICommon.Tools;
 namespace Calleno.MMICommon
 {

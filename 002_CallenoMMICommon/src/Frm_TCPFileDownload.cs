@@ -1,6 +1,6 @@
 using Calleno.OpenCNC;
 using System.Threading;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 
 namespace Calleno.MMICommon
 {

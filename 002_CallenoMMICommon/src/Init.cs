@@ -4,7 +4,7 @@ using System.IO;
 using Calleno.OpenCNC;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using Calleno.MMICommon.PlatformEnum;
 using OpenNETCF.Win32;
 using File = Calleno.MMICommon.Tools.Disk.File;

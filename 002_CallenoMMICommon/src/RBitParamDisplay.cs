@@ -2,7 +2,7 @@ using System;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
-using Machine;
+using static Calleno.MMICommon.Machine;
 using System.Windows.Forms;
 namespace Calleno.MMICommon
 {

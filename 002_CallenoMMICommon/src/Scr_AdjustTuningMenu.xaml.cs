@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using Calleno.OpenCNC;
+using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
 

@@ -14,8 +14,8 @@ using System.Xml.Schema;
 
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.OpenCNC.Cnc;
+using static Calleno.MMICommon.Tools.Disk;
 
 namespace Calleno.MMICommon
 {

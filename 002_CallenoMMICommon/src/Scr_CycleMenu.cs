@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using System.IO;
 
 namespace Calleno.MMICommon

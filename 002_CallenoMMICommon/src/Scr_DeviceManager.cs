@@ -2,7 +2,7 @@ using SYMERIX.OpenInstaller.Utility;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC.Forms;
 using System;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using Microsoft.Win32;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.WinOS;
+using static Calleno.MMICommon.Tools.WinOS;
 using Calleno.OCStd;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;

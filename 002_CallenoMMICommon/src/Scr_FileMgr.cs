@@ -10,7 +10,7 @@ using Calleno.OpenCNC.Forms;
 
 using Calleno.MMICommon;
 using Calleno.MMICommon.OBControl;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using Calleno.MMICommon.Tools;
 #endregion
 

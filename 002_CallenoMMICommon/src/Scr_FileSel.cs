@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.MMICommon.Machine;
+using static Calleno.MMICommon.Machine;
 using Calleno.MMICommon.OBControl;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.SystemMeasure;

@@ -8,7 +8,7 @@ using Calleno.MMICommon.Tools;
 using System.Drawing;
 using Microsoft.WindowsCE.Forms;
 using Calleno.OpenCNC.Control;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using MI.Framework.Installation.Utility;
 using System.Text.RegularExpressions;
 using Calleno.OpenCNC.IOCenter;

@@ -1,5 +1,5 @@
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC.Forms;
 using System;

@@ -4,7 +4,7 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.CE;
+using static Calleno.MMICommon.Tools.CE;
 
 
 namespace Calleno.MMICommon

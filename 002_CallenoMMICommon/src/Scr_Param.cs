@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Machine;
+using static Calleno.MMICommon.Machine;
 using System.Xml;
 using System.Text;
 using System.IO;

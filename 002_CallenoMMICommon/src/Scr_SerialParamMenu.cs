@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
 using Calleno.OpenCNC;
+using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
 

@@ -6,7 +6,7 @@ using System.Drawing;
 using System.Windows.Forms;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC.Forms;
 
 #endregion

@@ -4,7 +4,7 @@ using System.Xml;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.MMICommon.OBControl;
 using Calleno.MMICommon.Tools;
 using System.IO;

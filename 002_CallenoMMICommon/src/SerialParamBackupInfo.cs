@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
 
 namespace Calleno.MMICommon
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Calleno.MMICommon.SerialServoM3;
 using Calleno.MMICommon;
 using Calleno.OpenCNC;
+using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
 
 namespace Calleno.MMICommon
 {

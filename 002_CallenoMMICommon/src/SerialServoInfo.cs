@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using Calleno.OpenCNC;
+using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
 using System.IO;
-using Microsoft.WindowsCE.Forms;
 
 namespace Calleno.MMICommon
 {

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.MMICommon.CustomGUI;
 using Calleno.MMICommon.Tools;
 using CNC = Calleno.OpenCNC.Cnc;
 

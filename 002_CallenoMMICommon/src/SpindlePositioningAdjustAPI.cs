@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using Calleno.MMICommon.OBControl;
 using Calleno.OpenCNC.ADAPI.Adjust;
-using Calleno.MMICommon.AdjParamManage;
 using Calleno.MMICommon.AdjustEnum;
-using Calleno.MMICommon.Control;
-using Calleno.MMICommon.BaseControl.FeedbackAnalysis;
 
 namespace Calleno.MMICommon
 {

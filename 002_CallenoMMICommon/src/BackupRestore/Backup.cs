@@ -3,9 +3,6 @@ using System.IO;
 using System.Collections.Generic;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.CompAppPath;
-using Calleno.MMICommon.Tools.Setting;
-using Calleno.MMICommon.Tools.Zip;
 
 
 namespace Calleno.MMICommon.BackupRestore

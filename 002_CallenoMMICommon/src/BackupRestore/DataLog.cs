@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using Calleno.OpenCNC;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 
 namespace Calleno.MMICommon.BackupRestore
 {

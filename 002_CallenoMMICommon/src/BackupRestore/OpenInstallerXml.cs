@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Xml;
-using Calleno.MMICommon.Tools.CE;
+using static Calleno.MMICommon.Tools.CE;
 
 
 

@@ -3,13 +3,6 @@ using Calleno.OpenCNC.CallenoRemoteInterfaceStruct;
 
 namespace Calleno.MMICommon.CallenoRemoteInterface
 {
-    enum EStationSetting
-    {
-        Disabled = 0,
-        Normal,
-        Warning
-    };
-
     /// <summary>
     /// One remote I/O station on a given port, holding the configured setting and the detected
     /// install status, each with 16 module entries.

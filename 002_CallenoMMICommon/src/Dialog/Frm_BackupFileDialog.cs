@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Forms;
 using System.Drawing;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using Calleno.MMICommon.Install_Backup;
 using Calleno.OpenCNC;
 namespace Calleno.MMICommon.Dialog

@@ -4,7 +4,7 @@ using System.MessagingCE;
 using System.Xml;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 
 
 namespace Calleno.MMICommon.Install_Backup

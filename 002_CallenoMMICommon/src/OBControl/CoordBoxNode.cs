@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;

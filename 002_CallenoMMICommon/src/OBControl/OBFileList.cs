@@ -7,7 +7,6 @@ using System.IO;
 using Calleno.OpenCNC;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.Install_Backup;
-using Microsoft.WindowsCE.Forms;
 
 namespace Calleno.MMICommon.OBControl
 {

@@ -2,7 +2,8 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
-using Machine;
+using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
+using static Calleno.MMICommon.Machine;
 namespace Calleno.MMICommon.SerialParam
 {
     /// <summary>

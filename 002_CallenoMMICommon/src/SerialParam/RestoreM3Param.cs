@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using Calleno.OpenCNC;
+using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
 using System.Windows.Forms;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;

@@ -1,9 +1,8 @@
 using System.Windows.Forms;
 using OpenNETCF.Win32;
 using ICSharpCode.SharpZipLib.Zip;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Tools.Language;
 using Calleno.MMICommon;
 
 namespace Calleno.MMICommon.Tools

@@ -3,8 +3,8 @@ using Calleno.MMICommon;
 using Calleno.MMICommon.UI;
 using Calleno.MMICommon.Install_Backup;
 using Calleno.MMICommon.PlatformEnum;
-using Calleno.OpenCNC.Cnc;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.OpenCNC.Cnc;
+using static Calleno.MMICommon.Tools.Disk;
 
 namespace Calleno.MMICommon.Tools
 {

@@ -1,5 +1,5 @@
 using System;
-using Calleno.OpenCNC.Cnc;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using System.IO;

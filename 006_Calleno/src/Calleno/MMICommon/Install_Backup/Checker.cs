@@ -1,7 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using File = Calleno.MMICommon.Tools.Disk.File;
 
 namespace Calleno.MMICommon.Install_Backup

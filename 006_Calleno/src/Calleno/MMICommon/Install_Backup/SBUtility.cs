@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Runtime.InteropServices;
 using Calleno.MMICommon.Tools;
-using SystemAgent.Properties;
 using SYMERIX.OpenInstaller.Utility;
 namespace Calleno.MMICommon.Install_Backup
 {

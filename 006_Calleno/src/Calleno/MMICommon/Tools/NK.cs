@@ -3,7 +3,6 @@ using Microsoft.Win32;
 using Calleno.MMICommon.WinApiStruct;
 using Calleno.MMICommon.Tools.DiskEnum;
 using System.Runtime.InteropServices;
-using Calleno.MMICommon.Registry;
 using Calleno.MMICommon.PlatformEnum;
 using Calleno.MMICommon.Install_Backup;
 

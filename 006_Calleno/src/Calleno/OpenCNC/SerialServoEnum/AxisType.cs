@@ -9,6 +9,8 @@ namespace Calleno.OpenCNC.SerialServoEnum
         Spindle = 1,
         SPLCA = 2,
         ROT = 3,
-        LASER = 4
+        LASER = 4,
+        NORMAL_AXIS = NormalAxis,
+        SPINDLE = Spindle
     }
 }

@@ -7,5 +7,7 @@ namespace Calleno.OpenCNC.SerialServoEnum
     {
         DEC,
         HEX,
+        Decimal = DEC,
+        Hexdecimal = HEX,
     }
 }

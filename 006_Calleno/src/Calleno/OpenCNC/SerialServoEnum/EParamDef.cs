@@ -8,6 +8,7 @@ namespace Calleno.OpenCNC.SerialServoEnum
         NORMAL,
         COMMON,
         M3_SPECIAL,
-        NOT_DISPLAY
+        NOT_DISPLAY,
+        MOTION_CTRL
     }
 }

@@ -8,6 +8,7 @@ namespace Calleno.OpenCNC.SerialServoEnum
         FAIL = 0,
         SUCCESS = 1,
         BUSY = 2,
-        EXCEPTION = 3
+        EXCEPTION = 3,
+        Retrived = SUCCESS
     }
 }

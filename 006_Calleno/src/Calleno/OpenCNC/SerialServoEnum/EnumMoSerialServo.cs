@@ -51,5 +51,28 @@ namespace Calleno.OpenCNC.SerialServoEnum
         CALLENO_M3_3rd_PARTY,
 
         NOT_DEFINED = 99,
+
+        // The other names the code uses for the M3 drives, and the CiA402 drives (41 on).
+        CALLENO = CALLENO_M3,
+        Yaskawa_Sigma5 = YASKAWA_M3_SIGMA5,
+        Yaskawa_Sigma7S = YASKAWA_M3_SIGMA7S,
+        Yaskawa_SigmaM = YASKAWA_M3_SIGMAM,
+        EVendorID_Sigma5 = YASKAWA_M3_SIGMA5,
+        EVendorID_Sigma7 = YASKAWA_M3_SIGMA7S,
+        EVendorID_SigmaM = YASKAWA_M3_SIGMAM,
+        EVendorID_Internal = CALLENO_M3,
+        EVendorID_None = NOT_DEFINED,
+        Unknown = NOT_DEFINED,
+        Unavailable = 0,
+        WrongPort = 98,
+        YEA10 = 41,
+        YEA11,
+        YEA12,
+        yea,
+        hgr,
+        era,
+        hdr,
+        slm,
+        syx,
     }
 }
