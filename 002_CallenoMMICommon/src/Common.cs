@@ -47,12 +47,17 @@ namespace Calleno.MMICommon
             /// negative, like S_NOSUPPORT.
             /// </summary>
             S_FAIL = unchecked((int)0x80004005),
+            ERR_READ_BOOTCFG = 0x10000101,
+            ERR_WRITE_BOOTCFG = 0x10000102,
+            ERR_BOOTCFG_SIGN_VER = 0x10000103,
         }
         public enum PAPI_LcdResResult
         {
             Success,
             NotSupport,
             ReadWriteFail,
+            Ok = Success,
+            NoError = Success,
         }
         public enum PAPI_Device
         {
@@ -886,6 +891,7 @@ namespace System.MessagingCE
         BufferFail,
         OutOfMemory,
         InvalidHandle,
+        Success = OK,
     }
 }
 #endregion

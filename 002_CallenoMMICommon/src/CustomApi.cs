@@ -15,6 +15,22 @@ namespace Calleno.MMICommon
     public class CustomApi
     {
         /// <summary>
+        /// Virtual-key codes sent with keybd_event.
+        /// </summary>
+        public enum VK : byte
+        {
+            VK_F4 = 0x73,
+        }
+
+        /// <summary>
+        /// Menu kinds for ChangeFenuDependOnType: FENU is the lathe case (0), which picks the menu by file type.
+        /// </summary>
+        public enum ECmdFenuType
+        {
+            FENU = 0,
+        }
+
+        /// <summary>
         /// 二次开发的命名规则的前缀
         /// </summary>
         public static readonly string CallenoVacant = "Calleno.OpenCNC.Vacant";

@@ -1579,6 +1579,15 @@ namespace Calleno.MMICommon
 		#region "Class AxesGroup"
 		public class AxesGroup
 		{
+			/// <summary>
+			/// Axes group numbers (1-based, as Feedrate and the kernel take them).
+			/// </summary>
+			public enum No
+			{
+				Group1 = 1,
+				Group2 = 2,
+			}
+
 			#region "Property"
 			/// <summary>
 			/// Groups 1..4 read R5901..R5904, and any other ID falls back to group 1. E.g. raw 1500

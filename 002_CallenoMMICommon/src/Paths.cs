@@ -15,6 +15,17 @@ namespace Calleno.MMICommon
 		{
 		}
 
+		/// <summary>
+		/// Results of Tools.NcFile.CheckNCFileValid as the screens name them.
+		/// </summary>
+		public class LibApi
+		{
+			public class NcFileResult
+			{
+				public const Tools.NcFile.EFileStatus OK = Tools.NcFile.EFileStatus.Normal;
+			}
+		}
+
 		// 要給別人用的靜態變數一定要new過，不然就是null Pointer Exception
 		// 只能確定c#的Static是建構物件時 執行第一個！ 但若再Init方法，
 		// 就必須確定 執行順序， new Paths最後的執行

@@ -425,7 +425,7 @@ namespace Calleno.MMICommon
                 RestoreAction cRestoreAction = new RestoreAction();
                 cRestoreAction.SetRestorePath(m_szFullFilePath, m_szFileName);
                 cRestoreAction.DoRestoreFile();
-                Calleno.MMICommon.Tools.Disk.Dir.CheckAndRemove(Calleno.MMICommon.Tools.Paths.Dir.UserTmp);
+                Calleno.MMICommon.Tools.Disk.Dir.CheckAndRemove(Calleno.MMICommon.Paths.Dir.UserTmp);
                           
 
             }
@@ -446,7 +446,7 @@ namespace Calleno.MMICommon
                 cRestoreAction.SetBackupItemMgr(m_BackupItemMgr, bRestoreList);
                 cRestoreAction.SetRestorePath(m_szFullFilePath, Path.GetFileName(m_szFullFilePath));
                 cRestoreAction.DoMBRestoreFile();
-                Calleno.MMICommon.Tools.Disk.Dir.CheckAndRemove(Calleno.MMICommon.Tools.Paths.Dir.UserTmp);                    
+                Calleno.MMICommon.Tools.Disk.Dir.CheckAndRemove(Calleno.MMICommon.Paths.Dir.UserTmp);                    
             }
 
             // Do Auto Backup
@@ -625,7 +625,7 @@ namespace Calleno.MMICommon
 
             // Integer division truncates the minutes. For a 40 MiB restore that gives Flash 2, CF
             // III 3 and CF II 40; any size below a rate's divisor shows "< 1" instead of 0.
-            Size = m_BackupItemMgr.GetRestoreNeedSize(m_CheckedList, Calleno.MMICommon.Tools.Paths.Dir.UserTmp);
+            Size = m_BackupItemMgr.GetRestoreNeedSize(m_CheckedList, Calleno.MMICommon.Paths.Dir.UserTmp);
 
             //not show 0 minute
             if ((Size / (1024 * 1024 * 16)) < 1)

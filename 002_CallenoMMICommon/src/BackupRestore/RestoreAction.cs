@@ -34,6 +34,9 @@ namespace Calleno.MMICommon.BackupRestore
         /// <summary>
         /// Constructor of RestoreAction.
         /// </summary>
+        Frm_ProgressBox m_SA_CopyProgressbar;
+        int m_nByteAcc;
+
         public RestoreAction()
         {
         }
@@ -111,6 +114,64 @@ namespace Calleno.MMICommon.BackupRestore
 
             // Here the backup package is installed as it is, without unpacking or repacking.
             PrepareInstallProcess(m_szPackagePath, m_szPackageName);
+        }
+
+        /// <summary>
+        /// SystemAgent's restore: install the package as it is, the error message coming back in strMsg.
+        /// </summary>
+        public void DoRestoreFile(ref string strMsg)
+        {
+            PrepareInstallProcess(m_szPackagePath, m_szPackageName, ref strMsg);
+        }
+        public bool SWPackageDuplicate(string szSrcPath, string szDesPath)
+        {
+            m_SA_CopyProgressbar = new Frm_ProgressBox();
+            m_nByteAcc = 0;
+            bool res = Disk.CopyFile(szSrcPath, szDesPath,
+                Tools.DiskEnum.CopyFileOptions.None, new CopyFileCallback(Callback), false, true);
+            return res;
+        }
+        /// <param name="strMsg">Error message</param>
+        private void PrepareInstallProcess(string szPackagePath, string szPackageName, ref string strMsg)
+        {
+            //Delete file from DiskC
+            Disk.File.DeletePattern(@"\DiskC\", "package_*.zip");
+
+            //Check CRC
+            if (!Disk.File.CheckCRC(szPackagePath))
+            {
+                strMsg = "Check CRC Fail.";
+                return;
+            }
+            //Check Size
+            if (!Disk.CheckSpace(@"\DiskC\", szPackagePath))
+            {
+                strMsg = "Warning: The space of DiskC is not enough";
+                return;
+            }
+
+            //Copy package from USB to DiskC for updating                   
+            m_SA_CopyProgressbar = new Frm_ProgressBox();
+            m_nByteAcc = 0;
+            Disk.CopyFile(szPackagePath, @"\DiskC\" + szPackageName,
+                    Tools.DiskEnum.CopyFileOptions.None, new CopyFileCallback(Callback), false, true);
+
+            //Modify CE_HW_Init according to Package name
+            ModifyCEInit(@"\DiskC\" + szPackageName);
+        }
+        //進度條
+        private CopyFileCallbackAction Callback(System.IO.FileInfo src, System.IO.FileInfo dst,
+                                            long nFileSize, long nBytesTransferred)
+        {
+            Int32 FileSize = (Int32)nFileSize;
+            if (FileSize == 0)
+                return CopyFileCallbackAction.Quiet;
+
+            //Determine how many bytes have been sent.
+            this.m_nByteAcc = this.m_nByteAcc + (int)nBytesTransferred;
+            //Calulate percent and send feedback to user.
+            m_SA_CopyProgressbar.Update("Copy File..., Please wait...", (int)((long)m_nByteAcc * 100 / FileSize));
+            return CopyFileCallbackAction.Continue;
         }
 
         /// <summary>

@@ -125,6 +125,8 @@ namespace Calleno.MMICommon.Tools
             NotFound,
             NameLengthExceed,
             IsBinary,
+            Valid = Normal,
+            NC_File = Normal,
         }
 
         /// <summary>

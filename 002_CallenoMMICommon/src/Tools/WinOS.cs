@@ -16,6 +16,14 @@ namespace Calleno.MMICommon.Tools
         }
 
         /// <summary>
+        /// Values of Ver: the CE images report 5, 6 or 7; a desktop PC (Windows 10 on) reports 10.
+        /// </summary>
+        public class WinOSVer
+        {
+            public const int Win32 = 10;
+        }
+
+        /// <summary>
         /// Set CNC's system date.
         /// </summary>
         /// <param name="nYear">Input year.</param>

@@ -173,7 +173,9 @@ namespace Calleno.MMICommon.Tools
 
         public enum EStatus
         {
-            Success = 0, NoName = 1, EOF = 2, WriteFail = 3
+            Success = 0, NoName = 1, EOF = 2, WriteFail = 3,
+            None = Success, SUCCESS = Success, FAIL_WRITE_FILE = WriteFail,
+            OPEN_FAIL = 4, PARSE_FAIL = 5, FAIL_UNZIP = 6, FAIL_FILE_UNZIP = 7, FAIL_OPEN_FILE = 8
         };
 
         private const int MAXCOMMENT = 200;

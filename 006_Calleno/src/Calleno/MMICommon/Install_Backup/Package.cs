@@ -131,6 +131,30 @@ namespace Calleno.MMICommon.Install_Backup
             return Err.Success;
         }
 
+        public Err ReadAndCheckInfo()
+        {
+            if (m_pkgInfo.szName != null && m_pkgInfo.szName.ToUpper().IndexOf("CALLENO CNC") >= 0)
+            {
+                if (!CheckCPU())
+                {
+                    return Err.IncorrectCPU;
+                }
+                if (!CheckCEVersion())
+                {
+                    return Err.IncorrectWindowsVER;
+                }
+                if (!CheckMachineType())
+                {
+                    return Err.IncorrectProduct;
+                }
+                if (!CheckMachineModel())
+                {
+                    return Err.IncorrectMachineModel;
+                }
+            }
+            return Err.Success;
+        }
+
         public Err ReadAndCheckCPU(){
             if(m_pkgInfo.szName != null && m_pkgInfo.szName.IndexOf("CALLENO CNC", StringComparison.CurrentCultureIgnoreCase) >= 0)
             {
@@ -256,6 +280,30 @@ namespace Calleno.MMICommon.Install_Backup
                     string szMachineModel = Registry.LocalMachine.GetCNCKeyValue("MachineModule");
                     return isMatchModel(szMachineModel, this.m_pkgInfo.szModel);
                 }
+            }
+            return true;
+        }
+
+        bool CheckMachineType()
+        {
+            if (m_pkgInfo.szVersion != null)
+            {
+                string szCurrMachine = Calleno.OpenCNC.Cnc.OptionProtect.Machine.ToUpper();
+                string szPkgMachine = m_pkgInfo.szVersion.ToUpper();
+                if (szPkgMachine.IndexOf(szCurrMachine) < 0)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+        bool CheckMachineModel()
+        {
+            if (m_pkgInfo.szModel != null)
+            {
+                string szCurrModel = Machine.CncModel;
+                string szPkgModel = m_pkgInfo.szModel;
+                return isMatchModel(szCurrModel, szPkgModel);
             }
             return true;
         }

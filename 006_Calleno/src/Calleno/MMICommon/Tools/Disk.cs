@@ -399,6 +399,24 @@ namespace Calleno.MMICommon.Tools
             }
 
             /// <summary>
+            /// Passes only when the upper-cased full path contains the file's own checksum text,
+            /// e.g. "\X\APP_00001A2B.CAB". szCRC gets the computed value either way.
+            /// </summary>
+            public static bool CheckCRC(String szFullname, ref String szCRC)
+            {
+                if (!GetCRC(szFullname, ref szCRC))
+                {
+                    return false;
+                }
+                if (szFullname.ToUpper().IndexOf(szCRC) < 0)
+                {
+                    return false;
+                }
+
+                return true;
+            }
+
+            /// <summary>
             /// Check if the file exists then execute the file. Return value is different if failed.
             /// </summary>
             static public System.Diagnostics.Process CheckAndExecute(string szFullname, string szArgument)
@@ -406,6 +424,10 @@ namespace Calleno.MMICommon.Tools
                 if (!System.IO.File.Exists(szFullname))
                     return null;
                 return System.Diagnostics.Process.Start(szFullname, szArgument);
+            }
+            static public System.Diagnostics.Process CheckAndExecute(string szFullname)
+            {
+                return CheckAndExecute(szFullname, "");
             }
 
             /// <summary>
@@ -585,6 +607,10 @@ namespace Calleno.MMICommon.Tools
             /// </summary>
             static public bool Exist(string szFile)
             {
+                if (OpenCNC.OcApiTCP.IsTCPMode())
+                {
+                    return OpenCNC.OcApiTCP.TCPFileExists(szFile);
+                }
                 return System.IO.File.Exists(szFile);
             }
             /// <summary>
@@ -598,8 +624,44 @@ namespace Calleno.MMICommon.Tools
                 else
                     return (DateTime)fi.LastWriteTime;
             }
+            [DllImport("Coredll.dll", SetLastError = true)]
+            static extern int FileTimeToLocalFileTime(ref OpenCNC.FILETIME FileTime, ref OpenCNC.FILETIME LocalFileTime);
+
+            [DllImport("Coredll.dll", SetLastError = true)]
+            static extern int FileTimeToSystemTime(ref OpenCNC.FILETIME FileTime, ref SYSTEMTIME SystemTime);
+
+            public static Calleno.MMICommon.OBControl.ICallenoFileInfo FileInfoTransfer(OpenCNC.TMyFileInfo fi)
+            {
+                Calleno.MMICommon.OBControl.ICallenoFileInfo ifi = new Calleno.MMICommon.OBControl.ICallenoFileInfo
+                {
+                    Name = fi.cFileName,
+                    FileSize = ((int)fi.nFileSizeHigh * 34) + (int)fi.nFileSizeLow,
+                    LastModifyDate = TimeTrnasfer(fi.ftLastWriteTime),
+                    Comment = fi.FileDescription
+                };
+                return ifi;
+            }
+
+
+            public static DateTime TimeTrnasfer(OpenCNC.FILETIME filetime)
+            {
+                DateTime time = DateTime.Now;
+                SYSTEMTIME sys;
+                sys = new SYSTEMTIME();
+                FileTimeToSystemTime(ref filetime, ref sys);
+
+                time.AddYears(sys.wYear);
+                time.AddMonths(sys.wMonth);
+                time.AddDays(sys.wDay);
+                time.AddHours(sys.wHour);
+                time.AddMinutes(sys.wMinute);
+                time.AddSeconds(sys.wSecond);
+
+                return time;
+            }
+
             #region private Functions
-            private static bool SafeCopy(string szSrcFile, string szDesFile)
+            public static bool SafeCopy(string szSrcFile, string szDesFile)
             {
                 bool bReturn = true;
 
@@ -642,6 +704,32 @@ namespace Calleno.MMICommon.Tools
         /// </summary>
         public class Dir
         {
+            /// <summary>
+            /// In TCP mode the check goes through OcApiTCP. A local check that throws reports
+            /// false.
+            /// </summary>
+            public static bool Exist(string szDir)
+            {
+                bool bRes = false;
+
+                if (OpenCNC.OcApiTCP.IsTCPMode())
+                {
+                    bRes = OpenCNC.OcApiTCP.TCPDirExists(szDir);
+                }
+                else
+                {
+                    try
+                    {
+                        bRes = System.IO.Directory.Exists(szDir);
+                    }
+                    catch
+                    {
+
+                    }
+                }
+                return bRes;
+            }
+
             /// <summary>
             /// Check if the dir exists, if not, create the directory
             /// </summary>
