@@ -2,14 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Runtime.InteropServices;
-using Calleno.MMICommon.Log;
+using static Calleno.MMICommon.Log;
 using System.IO;
-using Calleno.MMICommon.File;
 using System.Threading;
-using Calleno.OpenCNC.API;
-using System.Xml.Serialization;
-using Calleno.MMICommon.Tools.Notify;
 using SYMERIX.OpenInstaller.Utility;
+using System.Xml.Serialization;
 namespace Calleno.MMICommon
 {
     #region Enum class
@@ -50,12 +47,17 @@ namespace Calleno.MMICommon
             /// negative, like S_NOSUPPORT.
             /// </summary>
             S_FAIL = unchecked((int)0x80004005),
+            ERR_READ_BOOTCFG = 0x10000101,
+            ERR_WRITE_BOOTCFG = 0x10000102,
+            ERR_BOOTCFG_SIGN_VER = 0x10000103,
         }
         public enum PAPI_LcdResResult
         {
             Success,
             NotSupport,
             ReadWriteFail,
+            Ok = Success,
+            NoError = Success,
         }
         public enum PAPI_Device
         {
@@ -889,6 +891,7 @@ namespace System.MessagingCE
         BufferFail,
         OutOfMemory,
         InvalidHandle,
+        Success = OK,
     }
 }
 #endregion
