@@ -1,0 +1,211 @@
+// Stand-in: the kernel's cycle (record table) editor: a page like OCBrowser's (its events, args and
+// ComponentProperty) over a list of cycle lines, each the XML of one cycle (<Cycle Name="..." Field="..."/>).
+// Cycle file (LoadCycleFile/SaveCycleFile), plain XML: <CycleFile><Header>text</Header><Line>cycle xml</Line>...</CycleFile>.
+// Keys: PageUp/PageDown move the current line (LineNo); the page's own keys work as in OCBrowser.
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using System.Xml;
+
+namespace Calleno.OpenCNC.Forms
+{
+    public class OCCycleEdit : OCBrowser
+    {
+        public enum EOpMode
+        {
+            EDIT = 0,
+            MONITOR = 1,
+            BROWSER = 2,
+            OPMODE_DBADMIN_EDIT = 3,
+        }
+
+        /// <summary>LineXml[i]: the XML of line i.</summary>
+        public class LineCollection
+        {
+            private readonly OCCycleEdit m_Owner;
+
+            internal LineCollection(OCCycleEdit owner)
+            {
+                m_Owner = owner;
+            }
+
+            public string this[int nIndex]
+            {
+                get { return m_Owner.m_Lines[nIndex]; }
+                set
+                {
+                    m_Owner.KeepUndo();
+                    m_Owner.m_Lines[nIndex] = value;
+                    m_Owner.Invalidate();
+                }
+            }
+        }
+
+        private List<string> m_Lines = new List<string>();
+        private List<string> m_UndoLines;
+        private readonly LineCollection m_LineXml;
+        private int m_nLineNo;
+        private int m_nTopLine;
+        private bool m_bModify;
+        public string Header = "";
+        public string CycleSchema = "";
+        public EOpMode OpMode = EOpMode.EDIT;
+        public bool UseExtendInputs;
+
+        public OCCycleEdit()
+        {
+            m_LineXml = new LineCollection(this);
+        }
+
+        public LineCollection LineXml
+        {
+            get { return m_LineXml; }
+        }
+
+        public int Length
+        {
+            get { return m_Lines.Count; }
+        }
+
+        public int LineNo
+        {
+            get { return m_nLineNo; }
+        }
+
+        public int TopLine
+        {
+            get { return m_nTopLine; }
+            set { m_nTopLine = Math.Max(0, Math.Min(value, Math.Max(m_Lines.Count - 1, 0))); Invalidate(); }
+        }
+
+        /// <summary>True once the lines have changed since the file was loaded or saved.</summary>
+        public bool Modify
+        {
+            get { return m_bModify; }
+        }
+
+        private void KeepUndo()
+        {
+            m_UndoLines = new List<string>(m_Lines);
+            m_bModify = true;
+        }
+
+        public void InsertCycle(int nIndex, string szCycleName)
+        {
+            KeepUndo();
+            XmlDocument doc = new XmlDocument();
+            XmlElement e = doc.CreateElement("Cycle");
+            e.SetAttribute("Name", szCycleName);
+            m_Lines.Insert(Math.Max(0, Math.Min(nIndex, m_Lines.Count)), e.OuterXml);
+            Invalidate();
+        }
+
+        public void DeleteCycle(int nIndex)
+        {
+            if (nIndex < 0 || nIndex >= m_Lines.Count)
+                return;
+            KeepUndo();
+            m_Lines.RemoveAt(nIndex);
+            m_nLineNo = Math.Max(0, Math.Min(m_nLineNo, m_Lines.Count - 1));
+            Invalidate();
+        }
+
+        public void Undo()
+        {
+            if (m_UndoLines == null)
+                return;
+            m_Lines = m_UndoLines;
+            m_UndoLines = null;
+            Invalidate();
+        }
+
+        public void NewCycleFile(string szFileName)
+        {
+            m_Lines.Clear();
+            m_UndoLines = null;
+            Header = "";
+            m_nLineNo = 0;
+            m_nTopLine = 0;
+            SaveCycleFile(szFileName);
+        }
+
+        /// <summary>A missing or unreadable file leaves no lines.</summary>
+        public void LoadCycleFile(string szFileName)
+        {
+            m_Lines.Clear();
+            m_UndoLines = null;
+            Header = "";
+            m_nLineNo = 0;
+            m_nTopLine = 0;
+            m_bModify = false;
+            XmlDocument doc = new XmlDocument();
+            try
+            {
+                doc.Load(szFileName);
+            }
+            catch (Exception)
+            {
+                Invalidate();
+                return;
+            }
+            foreach (XmlNode n in doc.DocumentElement.ChildNodes)
+            {
+                if (n.Name == "Header")
+                    Header = n.InnerText;
+                else if (n.Name == "Line")
+                    m_Lines.Add(n.InnerText);
+            }
+            Invalidate();
+        }
+
+        public void SaveCycleFile(string szFileName)
+        {
+            XmlDocument doc = new XmlDocument();
+            XmlElement root = doc.CreateElement("CycleFile");
+            doc.AppendChild(root);
+            XmlElement h = doc.CreateElement("Header");
+            h.InnerText = Header;
+            root.AppendChild(h);
+            foreach (string s in m_Lines)
+            {
+                XmlElement l = doc.CreateElement("Line");
+                l.InnerText = s;
+                root.AppendChild(l);
+            }
+            doc.Save(szFileName);
+            m_bModify = false;
+        }
+
+        protected override void OnKeyDown(KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.PageUp || e.KeyCode == Keys.PageDown)
+            {
+                int n = m_nLineNo + (e.KeyCode == Keys.PageDown ? 1 : -1);
+                if (n >= 0 && n < m_Lines.Count)
+                {
+                    m_nLineNo = n;
+                    if (m_nLineNo < m_nTopLine)
+                        m_nTopLine = m_nLineNo;
+                    Invalidate();
+                }
+                e.Handled = true;
+                return;
+            }
+            base.OnKeyDown(e);
+        }
+
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            base.OnPaint(e);
+            int y = PageHeight + 4;
+            for (int i = m_nTopLine; i < m_Lines.Count && y < Height; i++, y += Font.Height + 2)
+            {
+                bool bCur = i == m_nLineNo;
+                TextRenderer.DrawText(e.Graphics, i.ToString() + " " + m_Lines[i], Font, new Point(4, y),
+                    bCur ? SystemColors.HighlightText : ForeColor, bCur ? SystemColors.Highlight : BackColor);
+            }
+        }
+    }
+}
