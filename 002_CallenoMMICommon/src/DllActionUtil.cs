@@ -11,6 +11,7 @@ namespace Calleno.MMICommon
     /// </summary>
     public class DllActionUtil
     {
+        enum ArrayIndex { DLLActionID, FileName, Namespace, ClassName, ProcName, Max }
         public string DllActionID
         {
             get

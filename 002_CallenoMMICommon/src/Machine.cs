@@ -20,6 +20,10 @@ namespace Calleno.MMICommon
 	#region "Machine"
 	public class Machine
 	{
+		/// <summary>
+		/// Values of parameter 3217 (Param.KeyboardType) that the code tests by name.
+		/// </summary>
+		public enum KeyboardTypeName { ALM_KEYBOARD = 14 }
 		#region "Define"
 		/// <summary>
 		/// 伺服/主軸馬達溫度警告值

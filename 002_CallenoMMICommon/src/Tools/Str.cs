@@ -1,11 +1,11 @@
 namespace Calleno.MMICommon.Tools
 {
-    public class Str
+    public static class Str
     {
         /// <summary>
         /// Ignores case. Two nulls compare equal; null never equals a non-null string.
         /// </summary>
-        static public bool Equ(string szA, string szB)
+        static public bool Equ(this string szA, string szB)
         {
             return (string.Compare(szA, szB, true) == 0);
         }

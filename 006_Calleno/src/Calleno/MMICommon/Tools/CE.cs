@@ -217,6 +217,32 @@ namespace Calleno.MMICommon.Tools
             }//StatusAutoHide
         }//class RegKey
 
+        /// <summary>
+        /// The device's FTP server: its start folder is the DefaultDir value of HKLM\COMM\FTPD.
+        /// </summary>
+        public class FTP
+        {
+            public static string DefaultPath
+            {
+                get
+                {
+                    RegistryKey RK = Registry.LocalMachine.OpenSubKey(@"COMM\FTPD", false);
+                    if (RK == null)
+                        return "";
+                    object ob = RK.GetValue("DefaultDir");
+                    RK.Close();
+                    return (ob == null) ? "" : ob.ToString();
+                }
+            }
+
+            public static void ConfigServer(string szPath)
+            {
+                RegistryKey RK = Registry.LocalMachine.CreateSubKey(@"COMM\FTPD");
+                RK.SetValue("DefaultDir", szPath.EndsWith("\\") ? szPath : szPath + "\\");
+                RK.Close();
+            }
+        }
+
         public static void AntiVirusCheck()
         {
         }//public static void AntiVirusCheck()
