@@ -31,7 +31,8 @@ namespace Calleno.MMICommon
             if (!File.Exists(szFile))
                 return;
             XmlDocument doc = new XmlDocument();
-            doc.Load(szFile);
+            using (StreamReader reader = new StreamReader(szFile))
+                doc.Load(reader);
             foreach (XmlElement id in doc.DocumentElement.SelectNodes("ID"))
             {
                 IDInfo info = new IDInfo();
