@@ -73,7 +73,7 @@ namespace Calleno.MMICommon.BackupRestore
 
         private void Download_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
         {
-            if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.BoxEndStatus.Completed)
+            if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 return;
             }
