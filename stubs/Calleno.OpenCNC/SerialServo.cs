@@ -1,0 +1,117 @@
+// Stand-in: the kernel's serial servo parameters (CiA402 axes). No drive is connected: no channel reports
+// a drive type, the axes' parameters are ready at once, and a parameter written to an axis is kept in
+// memory and read back (status 1); one never written is not answered (status 0, value untouched).
+// Status values are those of SerialServoEnum.EParamStatus, which the library declares: int here.
+using System.Collections.Generic;
+
+namespace Calleno.OpenCNC
+{
+    public static class SerialServoStruct
+    {
+        public struct TSerialParamSchema
+        {
+            public int nSize;
+            public int nCount;
+            public int nCommon;
+            public int nHex;
+            public int nSigned;
+            public int nPermission;
+            public int nMin;
+            public int nMax;
+        }
+
+        public struct TSerialParamSpec
+        {
+            public int nNo;
+            public TSerialParamSchema ParamSchema;
+        }
+    }
+
+    public static class SerialServo
+    {
+        private const int STATUS_FAIL = 0;
+        private const int STATUS_READ = 1;
+        /// <summary>AxisParamGetCapacity: the drive's parameters were never loaded.</summary>
+        private const int CAPACITY_NOT_LOADED = 255;
+
+        private static readonly Dictionary<int, SortedDictionary<int, int>> m_Params = new Dictionary<int, SortedDictionary<int, int>>();
+
+        /// <summary>Whether the kernel has read the axes' parameters; with no drive there is nothing to read.</summary>
+        public static bool isAxesParamReady
+        {
+            get { return true; }
+        }
+
+        /// <summary>The drive type of each channel; no drive is connected, so none.</summary>
+        public static int[] AxisParamGetTypeOfChArray()
+        {
+            return new int[0];
+        }
+
+        public static int AxisParamGetCapacity(int nAxisID)
+        {
+            return CAPACITY_NOT_LOADED;
+        }
+
+        /// <summary>Adds the spec of each parameter held for the axis, in number order (decimal, 4-byte, writable).</summary>
+        public static void AxisParamDump(int nAxisID, int nCapacity, ref List<SerialServoStruct.TSerialParamSpec> specs, ref int nHexFormat)
+        {
+            nHexFormat = 0;
+            lock (m_Params)
+            {
+                SortedDictionary<int, int> values;
+                if (!m_Params.TryGetValue(nAxisID, out values)) return;
+                foreach (int no in values.Keys)
+                {
+                    SerialServoStruct.TSerialParamSpec spec = new SerialServoStruct.TSerialParamSpec();
+                    spec.nNo = no;
+                    spec.ParamSchema.nSize = 4;
+                    spec.ParamSchema.nCount = 1;
+                    spec.ParamSchema.nSigned = 1;
+                    spec.ParamSchema.nPermission = 1;
+                    spec.ParamSchema.nMin = int.MinValue;
+                    spec.ParamSchema.nMax = int.MaxValue;
+                    specs.Add(spec);
+                }
+            }
+        }
+
+        /// <summary>SerialServoEnum.EParamStatus as int: 1 with the value held, 0 for one never written.</summary>
+        public static int AxisParamGetValue(int nAxisID, int nParamNo, ref int nValue)
+        {
+            lock (m_Params)
+            {
+                SortedDictionary<int, int> values;
+                int value;
+                if (!m_Params.TryGetValue(nAxisID, out values) || !values.TryGetValue(nParamNo, out value)) return STATUS_FAIL;
+                nValue = value;
+                return STATUS_READ;
+            }
+        }
+
+        public static void AxisParamPutValue(int nAxisID, int nParamNo, int nValue)
+        {
+            lock (m_Params)
+            {
+                SortedDictionary<int, int> values;
+                if (!m_Params.TryGetValue(nAxisID, out values))
+                {
+                    values = new SortedDictionary<int, int>();
+                    m_Params[nAxisID] = values;
+                }
+                values[nParamNo] = nValue;
+            }
+        }
+
+        public static int AxisParamGetStatus(int nAxisID, int nParamNo)
+        {
+            int nValue = 0;
+            return AxisParamGetValue(nAxisID, nParamNo, ref nValue);
+        }
+
+        /// <summary>Reads the parameter again from the drive; with none connected the held value stays.</summary>
+        public static void AxisParamReloadValue(int nAxisID, int nParamNo)
+        {
+        }
+    }
+}
