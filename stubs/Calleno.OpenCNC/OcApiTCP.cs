@@ -1,13 +1,17 @@
 // Stand-in: the kernel API over TCP. TCP mode is what \DiskC\Shared\DOTNET\DipoleSettings.xml says
 // (DipoleInfo/TransferMode not 0 and a ServerIP set). The TCP file calls act on this kernel's own disk
-// (CE paths \DiskC\x read as /DiskC/x). Install supports no method here; no remote server is reached.
+// (CE paths \DiskC\x read as /DiskC/x). Install supports no method here; no remote server is reached:
+// the kernel server answers on loopback only (ServerIP 127.x, ::1 or localhost), and a search of the
+// LAN finds no controller.
 using System;
 using System.IO;
+using System.Net;
+using System.Text;
 using System.Xml;
 
 namespace Calleno.OpenCNC
 {
-    public static class OcApiTCP
+    public static partial class OcApiTCP
     {
         public enum TErrorCode
         {
@@ -27,13 +31,16 @@ namespace Calleno.OpenCNC
             OcApi_SearchTimeout,
             OcApi_SerialNoIsDuplicated,
             OcApi_SerialNoNotFound,
-            OcApi_UserCancelAutoConnet
+            OcApi_UserCancelAutoConnet,
+            OcApi_ConnectFail
         }
 
+        /// <summary>Bit flags: the backup kinds are ORed into one request (GetBackupList).</summary>
         public enum TModifyMethods
         {
-            CE, CE6, Ethernet, TRB_SWUP, InstallSelf, BackupSysData, MODPV_MOD_DIR_OCRES, DriverParam, Ladder,
-            Macro, OPLog, Param, ParamExt, Registry
+            CE = 0x1, CE6 = 0x2, Ethernet = 0x4, TRB_SWUP = 0x8, InstallSelf = 0x10, BackupSysData = 0x20,
+            MODPV_MOD_DIR_OCRES = 0x40, DriverParam = 0x80, Ladder = 0x100, Macro = 0x200, OPLog = 0x400,
+            Param = 0x800, ParamExt = 0x1000, Registry = 0x2000
         }
 
         public enum TModifyError
@@ -85,6 +92,33 @@ namespace Calleno.OpenCNC
             return true;
         }
 
+        /// <summary>Connects to the kernel server that DipoleSettings.xml names: by ServerIP (loopback only),
+        /// or (TransferMode 2) by searching the LAN for SerialNo, which finds none.</summary>
+        public static TInitialErrorCode InitOcFormLibrary()
+        {
+            if (Setting("TransferMode") == "2") return TInitialErrorCode.OcApi_SearchTimeout;
+            return IsLoopback(Setting("ServerIP")) ? TInitialErrorCode.OcApi_szOk : TInitialErrorCode.OcApi_ConnectFail;
+        }
+
+        /// <summary>Searches the LAN for a docked controller and gives its serial number; none answers, so it stays empty.</summary>
+        public static void QueryRemoteCNCatLan(StringBuilder szSerialNo, int nSize)
+        {
+            szSerialNo.Length = 0;
+        }
+
+        /// <summary>Asks the kernel server at szIP for its version: 0 when it answers (loopback only), else the error.</summary>
+        public static int GetRemoteKernelServerVersion(string szIP, uint nTimeOut, ref uint nVersion, ref TErrorCode eError)
+        {
+            if (!IsLoopback(szIP))
+            {
+                eError = TErrorCode.E_Sys_Ethernet_HostUnreachable;
+                return (int)eError;
+            }
+            nVersion = (uint)Cnc.Version[0].nFileMajorPart;
+            eError = TErrorCode.TEC_NoError;
+            return 0;
+        }
+
         public static TModifyError Install(TModifyMethods eMethod)
         {
             return TModifyError.ERR_NOTSUPPORTMETHOD;
@@ -128,6 +162,14 @@ namespace Calleno.OpenCNC
         {
             try { File.Create(Cnc.LocalPath(szFile)).Close(); return true; }
             catch (Exception) { return false; }
+        }
+
+        private static bool IsLoopback(string szAddress)
+        {
+            IPAddress address;
+            szAddress = szAddress == null ? "" : szAddress.Trim();
+            if (string.Equals(szAddress, "localhost", StringComparison.OrdinalIgnoreCase)) return true;
+            return IPAddress.TryParse(szAddress, out address) && IPAddress.IsLoopback(address);
         }
 
         private static string Setting(string szName)
