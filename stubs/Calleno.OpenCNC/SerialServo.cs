@@ -8,6 +8,15 @@ namespace Calleno.OpenCNC
 {
     public static class SerialServoStruct
     {
+        /// <summary>A bit field of a parameter that holds several (nCount above 1).</summary>
+        public struct TSerialSubParam
+        {
+            public int nStart;
+            public int nEnd;
+            public int nMin;
+            public int nMax;
+        }
+
         public struct TSerialParamSchema
         {
             public int nSize;
@@ -18,6 +27,7 @@ namespace Calleno.OpenCNC
             public int nPermission;
             public int nMin;
             public int nMax;
+            public TSerialSubParam[] SubParam;
         }
 
         public struct TSerialParamSpec
