@@ -640,7 +640,7 @@ namespace Calleno.MMICommon
         #region Install Events Handler
         private void Install_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
         {
-            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.StopFinishStatus.Success)
+            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 m_szReturnErrMsg = ResMap.Lookup("MMI::Setup::CopyFail");
                 return;
@@ -701,7 +701,7 @@ namespace Calleno.MMICommon
 
         private void SoftForceInstall_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
         {
-            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.StopFinishStatus.Success)
+            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 m_szReturnErrMsg = ResMap.Lookup("MMI::Setup::CopyFail");
                 return;
@@ -1115,7 +1115,7 @@ namespace Calleno.MMICommon
 
         private void Download_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
         {
-            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.StopFinishStatus.Success)
+            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 Disk.Dir.CheckAndRemove(@"\DiskC\ServerTmp\Tmp");
                 // Clearing the message makes RemoteSysDataBackup skip the success path. The

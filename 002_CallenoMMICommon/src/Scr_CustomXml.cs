@@ -2075,7 +2075,7 @@ namespace Calleno.MMICommon
 		private void Download_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
 		{
 			// A stop by the user shows no message.
-			if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.FinishStatus.ByUser)
+			if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.TFinish.UserStopped)
 			{
 				return;
 			}

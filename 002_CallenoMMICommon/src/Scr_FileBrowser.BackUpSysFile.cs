@@ -482,7 +482,7 @@ namespace Calleno.MMICommon
         {
             // Messages are the texts prepared in On_Init. Any status other than Success shows the
             // fail text.
-            if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.TFinishStatus.Success)
+            if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 ShowMessageBox.Show(m_stoppedParam.SuccessMessage, OpenCNC.ResMap.Lookup("MMI::SysFile::Export::MsgTitle"));
             }

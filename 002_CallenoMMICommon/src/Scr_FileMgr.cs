@@ -430,7 +430,7 @@ namespace Calleno.MMICommon
         {
             // Only a cancelled transfer stays silent. Every other finish status shows the
             // copy-failed message.
-            if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.EStopEvent.Cancel)
+            if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.TFinish.UserStopped)
             {
                 return;
             }

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Xml;
-using STD = Calleno.OpenCNC.Internal.STD;
 using CONST = Calleno.OpenCNC.Internal.CONST;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
@@ -238,7 +237,7 @@ namespace Calleno.MMICommon
         /// </summary>
         private void Install_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
         {
-            if (e.FinishStatus == STD.EResult.SUCCESS)
+            if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.TFinish.Completed)
                 return;
             ShowMessageBox.Show(ResMap.Lookup("MMI::Setup::CopyFail"),
                 ResMap.Lookup("MMI::Backup::MsgTitle"));

@@ -281,7 +281,7 @@ namespace Calleno.MMICommon
 
         private void Install_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
         {
-            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.StoppedArgs.Status.Success)
+            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 m_szReturnErrMsg = ResMap.Lookup("MMI::Setup::CopyFail");
                 return;

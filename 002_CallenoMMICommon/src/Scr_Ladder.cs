@@ -299,7 +299,7 @@ namespace Calleno.MMICommon
                 this.Invoke(handler, sender, e);
                 return;
             }
-            if (e.FinishStatus == EStopReason.Success)
+            if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 m_bLadderReloaded = true;
                 RaiseSwitchScreen();

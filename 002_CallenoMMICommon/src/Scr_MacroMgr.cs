@@ -604,7 +604,7 @@ namespace Calleno.MMICommon
 
         private void Upload_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
         {
-            if (e.FinishStatus != TUiDriver.TProgressStatus.SUCCESS)
+            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 ShowMessageBox.Show(m_uploadStoppedParam.FailMessage);
                 return;
@@ -698,7 +698,7 @@ namespace Calleno.MMICommon
         }
         private void Download_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
         {
-            if (e.FinishStatus == TUiDriver.TProgressStatus.SUCCESS)
+            if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 Disk.WaitFileWriteBackDisk();
                 ShowMessageBox.Show(m_downloadStoppedParam.SuccessMessage,

@@ -546,7 +546,7 @@ namespace Calleno.MMICommon
         /// </summary>
         private void Upload_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
         {
-            if (e.FinishStatus != OcApiTCP.TModifyError.Success)
+            if (e.FinishStatus != Frm_Progress<TFileTransferParameter>.TFinish.Completed)
                 ShowMessageBox.Show(m_stoppedParam.FailMessage);
 
             OcApiTCP.TModifyError error = OcApiTCP.Install(OcApiTCP.TModifyMethods.Ethernet);
