@@ -380,7 +380,7 @@ namespace Calleno.MMICommon
             // auto backup checking
             if (BackupRestore.AB.IsRunning)
             {
-                Calleno.OpenCNC.Forms.ShowMessageBox.Show(Calleno.OpenCNC.ResMap.Lookup("MMI::AutoBackUp::AutoBackUpIsRunning"));
+                ShowMessageBox.Show(Calleno.OpenCNC.ResMap.Lookup("MMI::AutoBackUp::AutoBackUpIsRunning"));
                 return;
             }
 
@@ -560,13 +560,13 @@ namespace Calleno.MMICommon
         {
             if (isCheckDiskC && !BackupRestore.AB.DiskC_CheckBackupSpace())
             {
-                Calleno.OpenCNC.Forms.ShowMessageBox.Show(Calleno.OpenCNC.ResMap.Lookup("MMI::AutoBackUp::StorageNotEnoughDiskC"));
+                ShowMessageBox.Show(Calleno.OpenCNC.ResMap.Lookup("MMI::AutoBackUp::StorageNotEnoughDiskC"));
                 return false;
             }
 
             if (isCheckDiskA && !BackupRestore.AB.DiskA_CheckBackupSpace())
             {
-                Calleno.OpenCNC.Forms.ShowMessageBox.Show(Calleno.OpenCNC.ResMap.Lookup("MMI::AutoBackUp::StorageNotEnoughDiskA"));
+                ShowMessageBox.Show(Calleno.OpenCNC.ResMap.Lookup("MMI::AutoBackUp::StorageNotEnoughDiskA"));
                 return false;
             }
 

@@ -569,7 +569,7 @@ namespace Calleno.MMICommon
                 // Confirm Abort Auto Tuning?
                 ResMap.Lookup("MMI::AutoTuning::MSG::ConfirmAbortTuning"),
                 ResMap.Lookup("MMI::AutoTuning::Title::ConfirmAbortTuning"),
-                Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.OKCancel);
+                Frm_MMIMessageBox.InputButton.OKCancel);
             if (drAbort != DialogResult.OK)
                 return false;
             m_tFlowManager.AbortAutoTuning();
@@ -582,7 +582,7 @@ namespace Calleno.MMICommon
             DialogResult rs = ShowMessageBox.Show(
                 ResMap.Lookup("MMI::AutoTuning::MSG::ShowPermaStorage"),
                 ResMap.Lookup("MMI::AutoTuning::Title::ShowPermaStorage"),
-                Calleno.OpenCNC.Forms.Frm_MMIMessageBox.InputButton.YesNo);
+                Frm_MMIMessageBox.InputButton.YesNo);
             if (rs != DialogResult.Yes)
                 return false;
             m_tFlowManager.PermaStorage();

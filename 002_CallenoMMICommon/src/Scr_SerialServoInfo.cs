@@ -11,7 +11,7 @@ using Calleno.MMICommon.Auth;
 namespace Calleno.MMICommon
 {
     /// <summary>Serial Servo</summary>
-    public class Scr_SerialServoInfo : Calleno.OpenCNC.Forms.ScreenBase
+    public class Scr_SerialServoInfo : ScreenBase
     {
         #region MSC_Definition
 
