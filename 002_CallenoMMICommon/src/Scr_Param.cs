@@ -996,6 +996,18 @@ namespace Calleno.MMICommon
             return bMatch;
         }
 
+        /// <summary>
+        /// Splits an RTL line into its blank- or tab-separated words. The array has at least three
+        /// entries, so the header checks can read Temp[0..2]; a missing word is null.
+        /// </summary>
+        private string[] SeparateString(string szLine)
+        {
+            string[] szWords = szLine.Split(new char[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
+            string[] szResult = new string[Math.Max(szWords.Length, 3)];
+            szWords.CopyTo(szResult, 0);
+            return szResult;
+        }
+
         private bool FindAndCheckEditAuthority()
         {
             string szGroup = "";
