@@ -325,6 +325,15 @@ namespace Calleno.MMICommon
         #endregion
 
         #region  "GlobalVar"
+        /// <summary>
+        /// CycleInfo.CodeType: MENU for the INSERT:: entries, whose fenu is opened as a menu; XML
+        /// for the SHOW:: entries, whose input page CycleFileName is shown.
+        /// </summary>
+        public enum Type
+        {
+            MENU = 1,
+            XML = 2
+        }
         public List<CycleInfo> CycleList = new List<CycleInfo>();
         /// <summary>
         /// Value type: entries read from CycleList are copies, and changes must be stored back by

@@ -172,6 +172,20 @@ namespace Calleno.MMICommon
             NoneVisible,
         }
     }
+    namespace SerialParamEnum
+    {
+        /// <summary>
+        /// Command words of the Calleno drive (index, sub-index 4), beside save 0x27EE, authority
+        /// 0x27EF and reset 0x27F1: writing 1 to S_POSITIONING_CHANGE makes the drive take the
+        /// spindle home offset (0x226C) just written; writing 1 to PARAM_SAVE stores the parameters
+        /// in the drive.
+        /// </summary>
+        public enum CALLENO_DRV_PARAM
+        {
+            PARAM_SAVE = 0x27EE,
+            S_POSITIONING_CHANGE = 0x27F0,
+        }
+    }
 
     #endregion
 

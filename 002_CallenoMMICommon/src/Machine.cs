@@ -3463,4 +3463,18 @@ namespace Calleno.MMICommon
 
 	}
 	#endregion "Machine"
+
+	namespace MachineEnum
+	{
+		/// <summary>
+		/// Control type, parameter 3201 (Machine.Param.ControlType); Lathe_Nd is lathe type C.
+		/// </summary>
+		public enum EControlType
+		{
+			Mill = 0,
+			Lathe_TypeB = 1,
+			Lathe_TypeA = 2,
+			Lathe_Nd = 3
+		}
+	}
 }

@@ -9,6 +9,16 @@ using Calleno.OpenCNC;
 namespace Calleno.MMICommon
 {
     /// <summary>
+    /// How the editor puts a chosen cycle into the program: as a new line below the current one,
+    /// or in place of the current line.
+    /// </summary>
+    public enum CycleInputType
+    {
+        Insert,
+        Modify
+    }
+
+    /// <summary>
     /// Screen for entering a canned cycle's arguments. It is filled from the current block and
     /// builds the finished block text.
     /// </summary>

@@ -8,6 +8,19 @@ using System.Text.RegularExpressions;
 
 namespace Calleno.MMICommon
 {
+	/// <summary>
+	/// Tool status word (R2106 + 10 per tool); the editor takes 0 to 5, anything else is stored as Disable.
+	/// </summary>
+	public enum ToolMgrStatus
+	{
+		Disable = 0,
+		Enable = 1,
+		AlmostOver = 2,
+		Over = 3,
+		Damage = 4,
+		NoMNG = 5
+	}
+
 	public class Scr_ToolManagement : ScreenBase
 	{
 		OCBrowser m_ocbToolManagement;
