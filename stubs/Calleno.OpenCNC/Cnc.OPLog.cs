@@ -56,7 +56,7 @@ namespace Calleno.OpenCNC
                 get { lock (m_OPLog) { return m_OPLog.Count; } }
             }
 
-            /// <summary>The next nCount entries, older than those read before.</summary>
+            /// <summary>The next nCount entries, older than those read before; null once all are read.</summary>
             public TOPLog[] ReadNext(int nCount)
             {
                 lock (m_OPLog)
@@ -64,7 +64,7 @@ namespace Calleno.OpenCNC
                     List<TOPLog> logs = new List<TOPLog>();
                     for (int i = m_OPLog.Count - 1 - m_nReadCount; i >= 0 && logs.Count < nCount; i--) logs.Add(m_OPLog[i]);
                     m_nReadCount += logs.Count;
-                    return logs.ToArray();
+                    return logs.Count == 0 ? null : logs.ToArray();
                 }
             }
 
