@@ -1,5 +1,5 @@
 // Stand-in: the kernel's serial PLC axes. No drive is connected, so there is no axis and every monitor
-// reads still (all 0); the axes' parameters (SerialPLCAxis.Param[axis, no]) are kept in memory, a
+// reads still (all 0); the axes' parameters (SerialPLCAxis.Param[axis, no], GetSchema) are kept in memory, a
 // parameter never written reads 0.
 using System.Collections.Generic;
 
@@ -44,6 +44,24 @@ namespace Calleno.OpenCNC
             {
                 get { lock (m_Values) { int value; m_Values.TryGetValue(Key(nAxis, no), out value); return value; } }
                 set { lock (m_Values) { m_Values[Key(nAxis, no)] = value; } }
+            }
+
+            /// <summary>The parameters set on any axis, by number, unbounded (as Cnc.Param's schema).</summary>
+            public TParamSpec[] GetSchema()
+            {
+                SortedDictionary<int, bool> nos = new SortedDictionary<int, bool>();
+                lock (m_Values) { foreach (long key in m_Values.Keys) nos[(int)(uint)key] = true; }
+                List<TParamSpec> specs = new List<TParamSpec>();
+                foreach (int no in nos.Keys)
+                {
+                    TParamSpec spec = new TParamSpec();
+                    spec.No = no;
+                    spec.LBound = int.MinValue;
+                    spec.UBound = int.MaxValue;
+                    spec.Title = "";
+                    specs.Add(spec);
+                }
+                return specs.ToArray();
             }
 
             private static long Key(int nAxis, int no)
