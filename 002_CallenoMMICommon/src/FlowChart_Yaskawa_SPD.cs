@@ -2,6 +2,7 @@ using System;
 using Calleno.MMICommon.TunningClass;
 using Calleno.OpenCNC;
 using static Calleno.MMICommon.Machine;
+using SerialServo = Calleno.MMICommon.Machine.SerialServo;
 using Calleno.MMICommon.Tools;
 namespace Calleno.MMICommon
 {
