@@ -1,7 +1,6 @@
 using System;
 using Calleno.OpenCNC;
 using System.Windows.Forms;
-using BitFlagClass = Calleno.OpenCNC.BitFlag;
 
 namespace Calleno.MMICommon
 {

@@ -659,7 +659,7 @@ namespace Calleno.MMICommon
                 // With type 0, the CYC file type selects the "_Mill" menu and every other type
                 // selects "_Lathe". Machine types other than 0 and 1 leave the menu unchanged.
                 case 0:  //车床的时候起作用
-                    if(MMIConfig.OpenFileType == MMIConfig.OpenFileTypeE.CYC)
+                    if(MMIConfig.OpenFileType == MMIConfig.EOpenFileType.MillType)
                         Fbr_FunctionKey.LinkTo(fenuname + "_Mill");
                     else
                         Fbr_FunctionKey.LinkTo(fenuname + "_Lathe");

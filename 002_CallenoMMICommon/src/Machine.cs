@@ -2418,7 +2418,7 @@ namespace Calleno.MMICommon
 			}
 			public static bool ParamGetValue(int nAxisID, int nParamNo, ref int nValue)
 			{
-				EParamStatus nRetVal = Calleno.OpenCNC.SerialServo.AxisParamGetValue(nAxisID, nParamNo, ref nValue);
+				EParamStatus nRetVal = (EParamStatus)Calleno.OpenCNC.SerialServo.AxisParamGetValue(nAxisID, nParamNo, ref nValue);
 				if (nRetVal == EParamStatus.Retrived)
 				{
 					return true;

@@ -14,8 +14,10 @@ using System.Xml.Schema;
 
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
+using Forms = Calleno.OpenCNC.Forms;
 using static Calleno.OpenCNC.Cnc;
 using static Calleno.MMICommon.Tools.Disk;
+using File = System.IO.File;
 
 namespace Calleno.MMICommon
 {
@@ -2075,7 +2077,7 @@ namespace Calleno.MMICommon
 		private void Download_Stopped(object sender, Frm_Progress<TFileTransferParameter>.StoppedArgs e)
 		{
 			// A stop by the user shows no message.
-			if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.FinishStatus.ByUser)
+			if (e.FinishStatus == Frm_Progress<TFileTransferParameter>.TFinish.UserStopped)
 			{
 				return;
 			}

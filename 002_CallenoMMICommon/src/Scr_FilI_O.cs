@@ -589,7 +589,7 @@ namespace Calleno.MMICommon
             // Any finish other than Success shows the failure message and leaves the staged files
             // unmoved.
             if (e.FinishStatus !=
-                Frm_Progress<TFileTransferParameter>.FinishStatusEnum.Success)
+                Frm_Progress<TFileTransferParameter>.TFinish.Completed)
             {
                 // 有任何檔案更新失敗，則顯示更新失敗訊息
                 ShowMessageBox.Show(m_uploadStoppedParam.FailMessage);
@@ -702,7 +702,7 @@ namespace Calleno.MMICommon
         {
             // Only the finish status is reported here; no received file is checked.
             bool isDownloadSuccess = e.FinishStatus ==
-                Frm_Progress<TFileTransferParameter>.FinishStatusEnum.Success;
+                Frm_Progress<TFileTransferParameter>.TFinish.Completed;
 
             if (isDownloadSuccess)
             {

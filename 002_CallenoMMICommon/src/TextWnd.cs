@@ -4,9 +4,7 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Status;
 using System.Drawing;
-using Calleno.OpenCNC.ChannelControl;
 using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon

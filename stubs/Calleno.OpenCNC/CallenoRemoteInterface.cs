@@ -81,7 +81,7 @@ namespace Calleno.OpenCNC
         }
     }
 
-    public static class CallenoRemoteInterfaceAPI
+    public static partial class CallenoRemoteInterfaceAPI
     {
         private const int COM_PORTS = 3;
         private const int STATIONS = 16;

@@ -1,5 +1,5 @@
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.CallenoRemoteInterfaceStruct;
+using static Calleno.OpenCNC.CallenoRemoteInterfaceStruct;
 
 namespace Calleno.MMICommon.CallenoRemoteInterface
 {

@@ -4,7 +4,6 @@ using Calleno.OpenCNC;
 using System.IO;
 
 using resMap = Calleno.OpenCNC.ResMap;
-using Softkey = Calleno.OpenCNC.Forms.Softkey;
 using ActionEventArgs = Calleno.OpenCNC.Forms.ActionEventArgs;
 using ocCnc = Calleno.OpenCNC.Cnc;
 using ocSriEnum = Calleno.OpenCNC.CallenoRemoteInterfaceEnum;

@@ -38,7 +38,7 @@ namespace Calleno.MMICommon.Dialog
 
 
             // The internal disk item is added only for the internal SB type.
-            if (SB.Type == SbType.SB_Internal)
+            if (SB.Type == SB.SBType.SB_Backup)
             {
                 DeviceListBox.AddInternalDiskItem();
             }

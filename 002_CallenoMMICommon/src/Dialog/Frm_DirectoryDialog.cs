@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using OpenNETCF.Runtime;
 using Calleno.MMICommon.OBControl;
 
 namespace Calleno.MMICommon.Dialog

@@ -4,7 +4,6 @@ using System.Drawing;
 
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.Drawing;
 using Calleno.MMICommon.OBControl;
 
 
@@ -117,8 +116,8 @@ namespace Calleno.MMICommon.Dialog
                 return;
             }
 
-            this.FileDialogBox.SelectedFileName = SelectedFileName;
-            this.FileDialogBox.SelectedDirPath = SelectedDirPath;
+            FileDialogBox.SelectedFileName = SelectedFileName;
+            FileDialogBox.SelectedDirPath = SelectedDirPath;
             // A missing file leaves SelectedFileName empty when Deinit closes the dialog.
             if (!System.IO.File.Exists(SelectedDirPath + "\\" + SelectedFileName))
             {

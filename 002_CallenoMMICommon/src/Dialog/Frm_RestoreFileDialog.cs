@@ -188,7 +188,7 @@ namespace Calleno.MMICommon.Dialog
                 Package.Err err;
 
                 err = package.ReadAndCheckInfo();
-                if (err != Package.Err.NoError)
+                if (err != Package.Err.Success)
                 {
                     string strMsg = "";
                     string sTitle = ResMap.Lookup("MMI::Restore::MsgTitle");

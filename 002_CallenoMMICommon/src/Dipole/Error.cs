@@ -1,5 +1,5 @@
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.OcApiTCP;
+using static Calleno.OpenCNC.OcApiTCP;
 
 namespace Calleno.MMICommon.Dipole
 {

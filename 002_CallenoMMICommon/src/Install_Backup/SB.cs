@@ -199,8 +199,8 @@ namespace Calleno.MMICommon.Install_Backup
             if (szSysInfoName.Length > 0)
                 Disk_Files.Add(szSysInfoName);
             //備份伺服器資訊
-            Calleno.OpenCNC.Cnc.SerialServoInfo.Refresh();
-            szSysInfoName = Calleno.OpenCNC.Cnc.SerialServoInfo.CreateConfigTxtFile("SystemInfoTxt");
+            SerialServoInfo.Refresh();
+            szSysInfoName = SerialServoInfo.CreateConfigTxtFile("SystemInfoTxt");
             if (szSysInfoName.Length > 0)
                 Disk_Files.Add(szSysInfoName);
 

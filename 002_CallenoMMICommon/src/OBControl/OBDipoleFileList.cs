@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Function;
 using Calleno.MMICommon.Tools;
 
 using CustomizeTool;

@@ -39,7 +39,7 @@ namespace Calleno.MMICommon.SerialParam
             if (Command == null)
                 return;
             int nValue = 0;
-            SerialServo.ReadData(nPortID, Command.nIndex, Command.nSubIndex, ref nValue);
+            Machine.SerialServo.ReadData(nPortID, Command.nIndex, Command.nSubIndex, ref nValue);
 
             BinWriter.Write((Byte)(Command.szPermission == "Read Only" ? 0 : 1));
             BinWriter.Write(nVendorID);

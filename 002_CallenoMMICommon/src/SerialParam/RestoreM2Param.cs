@@ -4,6 +4,7 @@ using System.Windows.Forms;
 using Calleno.OpenCNC;
 using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
 using static Calleno.MMICommon.Machine;
+using SerialServo = Calleno.MMICommon.Machine.SerialServo;
 namespace Calleno.MMICommon.SerialParam
 {
     /// <summary>

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Drawing.Imaging;
 using System.Runtime.InteropServices;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Log;
 using System.Xml.Serialization;
 using SYMERIX.OpenInstaller.Utility;
 using OpenNETCF.Win32;

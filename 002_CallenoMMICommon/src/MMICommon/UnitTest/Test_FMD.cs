@@ -2,6 +2,7 @@ using System;
 using NUnit.Framework;
 using Calleno.MMICommon.Api.FMD;
 using Calleno.MMICommon.Api;
+using FMD_Enum = Calleno.MMICommon.Api.FMD_Enum;
 
 namespace MMICommon.UnitTest
 {

@@ -41,6 +41,11 @@ namespace Calleno.MMICommon.Tools
 
             }//public static XmlElement DumpCNC(XmlDocument TargetXML)
 
+            public static XmlElement DumpPrdMMIRes(XmlDocument TargetXML)
+            {
+                return Registry.DumpPrdMMIResRegistry(TargetXML, "Software\\Calleno\\OpenCnc\\CNC\\PrdMMIRes");
+            }
+
             //=========================================
             public static XmlElement DumpAppendLocalMachine(XmlDocument TargetXML, XmlElement WindowsRegistry_Node)
             {

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using SYMERIX.OpenInstaller;
 using System.Collections.Generic;
 using System.Diagnostics;
+using SYSTEMTIME = Calleno.MMICommon.OBControl.OBDipoleFileListData.SYSTEMTIME;
 
 
 namespace Calleno.MMICommon.Tools
