@@ -149,7 +149,10 @@ namespace SystemAgent
             return false;
         }
 
-        protected void firePageChange(EPageId PageId, object[] data)
+        // Callers pass the page data as separate arguments; with the page id alone the page gets null data.
+        protected void firePageChange(EPageId PageId) { firePageChange(PageId, null); }
+
+        protected void firePageChange(EPageId PageId, params object[] data)
         {
             // With no subscriber the call does nothing, and m_ActivePageId is not updated either.
             // isFirstPage and isLastPage then keep answering for the previous page.

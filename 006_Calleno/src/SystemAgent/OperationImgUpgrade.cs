@@ -3,17 +3,10 @@ using System.Windows.Forms;
 
 
 using SystemAgent.Page;
-using SystemAgent.File;
-using SystemAgent.Log;
 
-using Calleno.MMI;
-using Calleno.MMICommon.File;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Log;
-using Calleno.MMICommon.Debug;
 using Calleno.MMICommon;
 
-using ScopeData;
 
 namespace SystemAgent
 {

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using MMIInstaller;
 
 using Calleno.MMICommon;
-using Calleno.MMICommon.CommonFunc ;
 using Calleno.MMICommon.Install_Backup;
 using Calleno.MMICommon.Tools;
+using Tools = Calleno.MMICommon.Tools;   // SA writes Tools.Disk, Tools.WinOS ...
 using Calleno.MMICommon.BackupRestore;
 using SystemAgent.Format;
 

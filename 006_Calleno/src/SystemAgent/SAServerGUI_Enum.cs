@@ -46,6 +46,7 @@ namespace SystemAgent
         FORMAT_CONFIRM,
         DOUBLE_CONFIRM, 
         FINISH,
+        INSTALL_FINISH = FINISH, LIVE_UPDATE_FINISH = FINISH,   // the names OperationReInstall uses for the finish page
         /// <summary>
         /// MAX_PAGEID counts the pages from MAIN (15); new pages go before it.
         /// </summary>
@@ -76,6 +77,9 @@ namespace SystemAgent
         /// automatically.
         /// </summary>
         MAX_RESTORESELECT,
+        // The names PageSR (DiskC, DiskA, external file) and PageABRestore (DiskC OCRes, reinstall) give the same choices.
+        RESTORE_DISK_C = RESTORE_DISKC, RESTORE_DISK_A = RESTORE_DISKA, RESTORE_EXTERNAL = RESTORE_FILE,
+        RESTORE_DISKC_OCRES = RESTORE_FILE, RESOTRE_BACKUPSOFTWARE = RESTORE_REINSTALLSOFTWARE,
     };
 
     /// <summary>
@@ -90,6 +94,7 @@ namespace SystemAgent
         /// Must stay last so it equals the number of resolutions, 3.
         /// </summary>
         MAX_LCDCOUNT, //resolution count
+        E1024x768 = LCD_1024x768, E800x600 = LCD_800x600, E800x480 = LCD_800x480,   // PageSetLcd's names
     };
 
     /// <summary>

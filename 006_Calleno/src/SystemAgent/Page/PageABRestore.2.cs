@@ -10,7 +10,6 @@ namespace SystemAgent.Page
     /// Each value is used as an index into m_RestoreItemList, so the order must match
     /// m_szRestoreItem and m_szRestoreItemExplain. MAX_RESTORESELECT means nothing is selected.
     /// </summary>
-    public enum ESelectRestore { RESTORE_DISKC = 0, RESTORE_DISKA, RESTORE_DISKC_OCRES, RESOTRE_BACKUPSOFTWARE, MAX_RESTORESELECT }
     public class PageABRestore : PageBase
     {
         List<RadioButton> m_RestoreItemList = new List<RadioButton>();

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Calleno.MMICommon.Install_Backup;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.SoftList;
 
 namespace SystemAgent.Page
 {

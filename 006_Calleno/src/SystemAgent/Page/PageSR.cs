@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using Calleno.MMICommon.Install_Backup;
-using Calleno.MMICommon.SoftList;
 
 namespace SystemAgent.Page
 {

@@ -2,14 +2,8 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Collections.Generic;
-using SystemAgent.File;
 using SystemAgent;
-using Calleno.MMI;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.IPC;
-using Calleno.MMICommon.Log;
-using Calleno.MMICommon.Debug;
-using Calleno.MMICommon.File;
 using Calleno.MMICommon;
 
 namespace SystemAgent.Page

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.IO;
-using SystemAgent.Model;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Install_Backup;
 

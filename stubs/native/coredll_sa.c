@@ -1,0 +1,399 @@
+/* Stand-in: the coredll functions that SystemAgent (SA.exe) and the library code it runs call:
+ * named mutexes (CreateMutex, ReleaseMutex), ShowCursor, the file calls of Tools.Disk (DeleteFile,
+ * SetFileAttributes, CopyFileEx, GetDiskFreeSpaceEx), the storage manager calls that format DiskA
+ * (OpenStore, FindFirstPartition, DismountStore, FormatStore, CreatePartition) and the platform
+ * driver "PAP1:" (CreateFile, DeviceIoControl).
+ * - A named mutex exists while any process holds a handle to it: each handle keeps a shared flock
+ *   on <run>/.mutex/<name>, so the name is seen across processes; the lock goes with the process.
+ * - The device's DiskA store ("DSK2:") is the run directory's DiskA folder: formatting it empties
+ *   the folder; the store has one partition, "Part00", whose sectors are the folder's file system.
+ * - PAP1: keeps the LCD resolution in <run>/pap1 ("width height", 800x600 until set) and answers
+ *   the platform version (7.00); a reboot request is written to <run>/reboot; other codes are
+ *   not supported (FALSE).
+ * CE paths (\DiskC\x) are found under the Linux root component by component, without regard to
+ * case; the last error is left in errno, where Mono reads it for SetLastError. */
+#define _GNU_SOURCE
+#include <dirent.h>
+#include <errno.h>
+#include <fcntl.h>
+#include <ftw.h>
+#include <stdio.h>
+#include <stdlib.h>
+#include <string.h>
+#include <strings.h>
+#include <sys/file.h>
+#include <sys/stat.h>
+#include <sys/statvfs.h>
+#include <time.h>
+#include <unistd.h>
+#include "ce.h"
+
+#define ERROR_FILE_NOT_FOUND 2
+#define ERROR_ACCESS_DENIED 5
+#define ERROR_INVALID_HANDLE 6
+#define ERROR_NOT_READY 21
+#define ERROR_FILE_EXISTS 80
+#define ERROR_INVALID_PARAMETER 87
+#define ERROR_DISK_FULL 112
+#define ERROR_ALREADY_EXISTS 183
+#define ERROR_REQUEST_ABORTED 1235
+#define INVALID_HANDLE ((HANDLE)(intptr_t)-1)
+
+#define MUTEX_TAG 0x71000000u
+#define STORE_TAG 0x72000000u
+#define PAP_HANDLE 0x73000001
+#define MAX_HANDLES 32
+
+static int mutex_fd[MAX_HANDLES];   /* fd + 1 of each open mutex handle, 0 when free */
+static struct { int open, partitions, mounted; } stores[MAX_HANDLES];
+static int cursor_count;             /* ShowCursor's display counter, 0 = shown */
+
+/* resolves a CE path component by component, each matched without regard to case */
+static void ce_path(const char *ce, char *out, size_t size)
+{
+    char work[4096], *part, *save;
+    size_t n;
+
+    snprintf(work, sizeof work, "%s", ce);
+    for (part = work; *part; part++)
+        if (*part == '\\') *part = '/';
+    snprintf(out, size, "%s", work[0] == '/' ? "" : ".");
+    for (part = strtok_r(work, "/", &save); part; part = strtok_r(NULL, "/", &save)) {
+        DIR *d = opendir(out[0] ? out : "/");
+        struct dirent *e;
+        const char *name = part;
+        if (d) {
+            while ((e = readdir(d)) != NULL)
+                if (strcasecmp(e->d_name, part) == 0) { name = e->d_name; break; }
+        }
+        n = strlen(out);
+        snprintf(out + n, size - n, "/%s", name);
+        if (d) closedir(d);
+    }
+    if (!out[0]) snprintf(out, size, "/");
+}
+
+static int win_error(int e)
+{
+    switch (e) {
+    case ENOENT: case ENOTDIR: return ERROR_FILE_NOT_FOUND;
+    case EACCES: case EPERM: case EROFS: return ERROR_ACCESS_DENIED;
+    case EEXIST: return ERROR_FILE_EXISTS;
+    case ENOSPC: return ERROR_DISK_FULL;
+    default: return ERROR_INVALID_PARAMETER;
+    }
+}
+
+/* ---- named mutexes ---- */
+
+CE_API HANDLE CreateMutex(void *attributes, BOOL initialOwner, const char *name)
+{
+    char path[4096];
+    int fd, slot, existed = 0;
+
+    for (slot = 0; slot < MAX_HANDLES && mutex_fd[slot]; slot++) ;
+    if (slot == MAX_HANDLES) { errno = ERROR_INVALID_PARAMETER; return NULL; }
+    if (name && *name) {
+        snprintf(path, sizeof path, "%s/.mutex", ce_run_dir());
+        mkdir(path, 0777);
+        snprintf(path, sizeof path, "%s/.mutex/%s", ce_run_dir(), name);
+        fd = open(path, O_RDWR | O_CREAT | O_CLOEXEC, 0666);
+        if (fd < 0) { errno = win_error(errno); return NULL; }
+        /* a process that can lock it alone is the first holder: the mutex is new */
+        if (flock(fd, LOCK_EX | LOCK_NB) != 0)
+            existed = 1;
+        flock(fd, LOCK_SH);
+    } else {
+        fd = open("/dev/null", O_RDONLY | O_CLOEXEC);
+    }
+    mutex_fd[slot] = fd + 1;
+    errno = existed ? ERROR_ALREADY_EXISTS : 0;
+    return (HANDLE)(uintptr_t)(MUTEX_TAG | slot);
+}
+
+static int mutex_slot(HANDLE h)
+{
+    uintptr_t v = (uintptr_t)h;
+    if ((v & 0xFF000000u) != MUTEX_TAG || (v & 0xFFFFFFu) >= MAX_HANDLES || !mutex_fd[v & 0xFFFFFFu])
+        return -1;
+    return (int)(v & 0xFFFFFFu);
+}
+
+CE_API int ReleaseMutex(HANDLE h)
+{
+    if (mutex_slot(h) < 0) { errno = ERROR_INVALID_HANDLE; return FALSE; }
+    return TRUE;
+}
+
+CE_API int ShowCursor(BOOL show)
+{
+    cursor_count += show ? 1 : -1;
+    return cursor_count;
+}
+
+/* ---- files ---- */
+
+CE_API BOOL DeleteFile(const char *name)
+{
+    char path[4096];
+    ce_path(name, path, sizeof path);
+    if (unlink(path) != 0) { errno = win_error(errno); return FALSE; }
+    return TRUE;
+}
+
+CE_API BOOL SetFileAttributes(const char *name, int attributes)
+{
+    char path[4096];
+    struct stat st;
+    ce_path(name, path, sizeof path);
+    if (stat(path, &st) != 0) { errno = win_error(errno); return FALSE; }
+    /* FILE_ATTRIBUTE_READONLY (1) takes the write bits away; without it the owner may write */
+    if (chmod(path, (attributes & 1) ? (st.st_mode & ~0222) : (st.st_mode | 0200)) != 0) {
+        errno = win_error(errno);
+        return FALSE;
+    }
+    return TRUE;
+}
+
+typedef int (*progress_routine)(int64_t total, int64_t transferred, int64_t streamSize,
+                                int64_t streamTransferred, int stream, int reason, void *src,
+                                void *dst, void *data);
+
+/* copies in 64 KB chunks, reporting each one to the routine (reason 0, CALLBACK_CHUNK_FINISHED,
+ * after reason 1, CALLBACK_STREAM_SWITCH); the routine or *cancel can stop it */
+CE_API BOOL CopyFileEx(const char *from, const char *to, progress_routine routine, void *data,
+                       BOOL *cancel, int flags)
+{
+    char src[4096], dst[4096], buf[65536];
+    struct stat st;
+    struct timespec times[2];
+    int in, out, rc, err = 0;
+    int64_t done = 0;
+    ssize_t n;
+
+    ce_path(from, src, sizeof src);
+    ce_path(to, dst, sizeof dst);
+    in = open(src, O_RDONLY | O_CLOEXEC);
+    if (in < 0 || fstat(in, &st) != 0) { err = win_error(errno); if (in >= 0) close(in); errno = err; return FALSE; }
+    out = open(dst, O_WRONLY | O_CREAT | O_TRUNC | O_CLOEXEC | ((flags & 1) ? O_EXCL : 0), st.st_mode & 0777);
+    if (out < 0) { err = win_error(errno); close(in); errno = err; return FALSE; }
+    rc = routine ? routine(st.st_size, 0, st.st_size, 0, 1, 1, NULL, NULL, data) : 0;
+    while (!err && rc != 1 && rc != 2) {
+        if (cancel && *cancel) { err = ERROR_REQUEST_ABORTED; break; }
+        n = read(in, buf, sizeof buf);
+        if (n == 0) break;
+        if (n < 0 || write(out, buf, n) != n) { err = win_error(errno); break; }
+        done += n;
+        if (routine && rc != 3)
+            rc = routine(st.st_size, done, st.st_size, done, 1, 0, NULL, NULL, data);
+    }
+    if (!err && (rc == 1 || rc == 2)) err = ERROR_REQUEST_ABORTED;
+    close(in);
+    if (close(out) != 0 && !err) err = win_error(errno);
+    if (err) { unlink(dst); errno = err; return FALSE; }
+    times[0] = st.st_atim;
+    times[1] = st.st_mtim;
+    utimensat(AT_FDCWD, dst, times, 0);
+    return TRUE;
+}
+
+CE_API BOOL GetDiskFreeSpaceEx(const char *dir, uint64_t *available, uint64_t *total, uint64_t *totalFree)
+{
+    char path[4096];
+    struct statvfs vfs;
+    ce_path(dir && *dir ? dir : "\\", path, sizeof path);
+    if (statvfs(path, &vfs) != 0) { errno = win_error(errno); return FALSE; }
+    if (available) *available = (uint64_t)vfs.f_bavail * vfs.f_frsize;
+    if (total) *total = (uint64_t)vfs.f_blocks * vfs.f_frsize;
+    if (totalFree) *totalFree = (uint64_t)vfs.f_bfree * vfs.f_frsize;
+    return TRUE;
+}
+
+/* ---- the storage manager: DSK2: is DiskA ---- */
+
+static int store_slot(HANDLE h)
+{
+    uintptr_t v = (uintptr_t)h;
+    if ((v & 0xFF000000u) != STORE_TAG || (v & 0xFFFFFFu) >= MAX_HANDLES || !stores[v & 0xFFFFFFu].open)
+        return -1;
+    return (int)(v & 0xFFFFFFu);
+}
+
+static void store_dir(char *out, size_t size)
+{
+    snprintf(out, size, "%s/DiskA", ce_run_dir());
+}
+
+CE_API HANDLE OpenStore(const char *device)
+{
+    char dir[4096];
+    struct stat st;
+    int slot;
+
+    store_dir(dir, sizeof dir);
+    if (!device || strcasecmp(device, "DSK2:") != 0 || stat(dir, &st) != 0) {
+        errno = ERROR_FILE_NOT_FOUND;
+        return INVALID_HANDLE;
+    }
+    for (slot = 0; slot < MAX_HANDLES && stores[slot].open; slot++) ;
+    if (slot == MAX_HANDLES) { errno = ERROR_INVALID_PARAMETER; return INVALID_HANDLE; }
+    stores[slot].open = 1;
+    stores[slot].partitions = 1;
+    stores[slot].mounted = 1;
+    return (HANDLE)(uintptr_t)(STORE_TAG | slot);
+}
+
+/* CE's PARTINFO as the caller lays it out: cbSize, three names of 32, 32 and 64 characters
+ * (1 or 2 bytes each, told by cbSize), then the sector count on an 8-byte boundary */
+CE_API HANDLE FindFirstPartition(HANDLE hStore, unsigned char *info)
+{
+    char dir[4096];
+    struct statvfs vfs;
+    int slot = store_slot(hStore), cs, off;
+    int32_t cbSize;
+    int64_t sectors;
+    const char *names[3] = { "Part00", "FAT", "DiskA" };
+    int lens[3] = { 32, 32, 64 }, i, j;
+
+    if (slot < 0) { errno = ERROR_INVALID_HANDLE; return INVALID_HANDLE; }
+    if (!stores[slot].partitions) { errno = ERROR_FILE_NOT_FOUND; return INVALID_HANDLE; }
+    memcpy(&cbSize, info, 4);
+    cs = cbSize >= 296 ? 2 : 1;
+    store_dir(dir, sizeof dir);
+    sectors = statvfs(dir, &vfs) == 0 ? (int64_t)vfs.f_blocks * vfs.f_frsize / 512 : 0;
+    off = 4;
+    for (i = 0; i < 3; i++) {
+        memset(info + off, 0, lens[i] * cs);
+        for (j = 0; names[i][j]; j++) info[off + j * cs] = (unsigned char)names[i][j];
+        off += lens[i] * cs;
+    }
+    off = (off + 7) & ~7;
+    memcpy(info + off, &sectors, 8);
+    return (HANDLE)(uintptr_t)(STORE_TAG | 0x800000u | slot);
+}
+
+CE_API BOOL DismountStore(HANDLE hStore)
+{
+    int slot = store_slot(hStore);
+    if (slot < 0) { errno = ERROR_INVALID_HANDLE; return FALSE; }
+    stores[slot].mounted = 0;
+    return TRUE;
+}
+
+static int remove_entry(const char *path, const struct stat *st, int flag, struct FTW *ftw)
+{
+    return ftw->level == 0 ? 0 : remove(path);
+}
+
+/* formatting deletes the partitions: the folder is emptied (the folder itself stays) */
+CE_API BOOL FormatStore(HANDLE hStore)
+{
+    char dir[4096];
+    int slot = store_slot(hStore);
+    if (slot < 0) { errno = ERROR_INVALID_HANDLE; return FALSE; }
+    if (stores[slot].partitions && stores[slot].mounted) { errno = ERROR_NOT_READY; return FALSE; }
+    store_dir(dir, sizeof dir);
+    if (nftw(dir, remove_entry, 16, FTW_DEPTH | FTW_PHYS) != 0) { errno = win_error(errno); return FALSE; }
+    stores[slot].partitions = 0;
+    stores[slot].mounted = 0;
+    return TRUE;
+}
+
+CE_API BOOL CreatePartition(HANDLE hStore, const char *name, int64_t sectors)
+{
+    int slot = store_slot(hStore);
+    if (slot < 0) { errno = ERROR_INVALID_HANDLE; return FALSE; }
+    if (!name || !*name || stores[slot].partitions) { errno = ERROR_ALREADY_EXISTS; return FALSE; }
+    stores[slot].partitions = 1;
+    stores[slot].mounted = 1; /* a new partition is mounted at once, as CE's automount does */
+    return TRUE;
+}
+
+/* CloseHandle (coredll_process.c) hands mutex and store handles on to here */
+BOOL ce_close_handle(HANDLE h)
+{
+    int slot = mutex_slot(h);
+    if (slot >= 0) {
+        close(mutex_fd[slot] - 1);
+        mutex_fd[slot] = 0;
+        return TRUE;
+    }
+    slot = store_slot(h);
+    if (slot >= 0) {
+        stores[slot].open = 0;
+        return TRUE;
+    }
+    return (uintptr_t)h == (uintptr_t)PAP_HANDLE;
+}
+
+/* ---- the platform driver PAP1: ---- */
+
+CE_API int CreateFile(const char *name, DWORD access, DWORD share, DWORD security, DWORD disposition,
+                      DWORD flags, DWORD templ)
+{
+    if (name && strcasecmp(name, "PAP1:") == 0)
+        return PAP_HANDLE;
+    errno = ERROR_FILE_NOT_FOUND;
+    return -1;
+}
+
+#define PAP_CODE(f) (((f) << 2) | (50 << 16))
+#define PAPI_S_OK 0
+
+static void lcd_file(char *out, size_t size)
+{
+    snprintf(out, size, "%s/pap1", ce_run_dir());
+}
+
+CE_API BOOL DeviceIoControl(int hDevice, int code, int32_t *in, int inSize, int32_t *out, int outSize,
+                            int bytesReturned, int overlapped)
+{
+    char path[4096];
+    FILE *f;
+    unsigned w = 800, h = 600;
+
+    if (hDevice != PAP_HANDLE) { errno = ERROR_INVALID_HANDLE; return FALSE; }
+    if (code == PAP_CODE(2576) && out && outSize >= 16) {         /* PlatformVersion: hr, uint* */
+        uint32_t *version;
+        memcpy(&version, (char *)out + 8, sizeof version);
+        if (version) *version = 700;
+        out[0] = PAPI_S_OK;
+        return TRUE;
+    }
+    if (code == PAP_CODE(2584) && out && outSize >= 12) {         /* GetLcdResolution: hr, w, h */
+        lcd_file(path, sizeof path);
+        if ((f = fopen(path, "r")) != NULL) {
+            if (fscanf(f, "%u %u", &w, &h) != 2) { w = 800; h = 600; }
+            fclose(f);
+        }
+        out[0] = PAPI_S_OK;
+        out[1] = (int32_t)w;
+        out[2] = (int32_t)h;
+        return TRUE;
+    }
+    if (code == PAP_CODE(2585) && in && inSize >= 8 && out && outSize >= 4) { /* SetLcdResolution */
+        w = (unsigned)in[0];
+        h = (unsigned)in[1];
+        if (!((w == 1024 && h == 768) || (w == 800 && h == 600) || (w == 800 && h == 480))) {
+            out[0] = -1; /* S_NOSUPPORT */
+            return TRUE;
+        }
+        lcd_file(path, sizeof path);
+        if ((f = fopen(path, "w")) == NULL) { errno = win_error(errno); return FALSE; }
+        fprintf(f, "%u %u\n", w, h);
+        fclose(f);
+        out[0] = PAPI_S_OK;
+        return TRUE;
+    }
+    if (code == PAP_CODE(2642) && out && outSize >= 4) {          /* Reboot */
+        snprintf(path, sizeof path, "%s/reboot", ce_run_dir());
+        if ((f = fopen(path, "a")) != NULL) {
+            fprintf(f, "%ld\n", (long)time(NULL));
+            fclose(f);
+        }
+        out[0] = PAPI_S_OK;
+        return TRUE;
+    }
+    errno = ERROR_INVALID_PARAMETER;
+    return FALSE;
+}
