@@ -331,8 +331,10 @@ BOOL ce_close_handle(HANDLE h)
 CE_API int CreateFile(const char *name, DWORD access, DWORD share, DWORD security, DWORD disposition,
                       DWORD flags, DWORD templ)
 {
-    if (name && strcasecmp(name, "PAP1:") == 0)
+    if (name && strcasecmp(name, "PAP1:") == 0) {
+        errno = 0; /* PlatformAPI judges the open by the last error alone */
         return PAP_HANDLE;
+    }
     errno = ERROR_FILE_NOT_FOUND;
     return -1;
 }
