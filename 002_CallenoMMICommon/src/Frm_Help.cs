@@ -84,8 +84,8 @@ namespace Calleno.MMICommon
                 // The click position is scaled by the layout stretch, e.g. HStretch 1.25 puts x at
                 // 937.
                 WinApi.SetCursorPos((int)(750 * m_HStretch), (int)(70 * m_VStretch));
-                WinApi.mouse_event(MouseEvent.LEFTDOWN, 0, 0, 0, IntPtr.Zero);
-                WinApi.mouse_event(MouseEvent.LEFTUP, 0, 0, 0, IntPtr.Zero);
+                WinApi.mouse_event(WinApi.MEF_LEFTDOWN, 0, 0, 0, IntPtr.Zero);
+                WinApi.mouse_event(WinApi.MEF_LEFTUP, 0, 0, 0, IntPtr.Zero);
                 // As in OnClosed, the cursor stays visible when parameter 3251 is 9.
                 if (m_nPr3251 != 9) Cursor.Hide();
             }

@@ -1,10 +1,9 @@
 using Microsoft.Win32;
 using Calleno.MMICommon.Tools;
 using static Calleno.MMICommon.Tools.WinOS;
-using Calleno.OCStd;
+using static Calleno.OpenCNC.Cnc;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Forms.Ini;
 using System;
 using System.Collections.Generic;
 using System.Drawing;

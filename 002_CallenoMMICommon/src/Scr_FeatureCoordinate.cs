@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.CncLogSystem;
-using Calleno.MMICommon.OBControl;using Calleno.MMICommon.Forms;using Calleno.MMICommon.Tools;using System.Drawing;using Calleno.MMICommon.Logic;
+using Calleno.MMICommon.OBControl;using Calleno.MMICommon.Tools;using System.Drawing;
 
 namespace Calleno.MMICommon
 {

@@ -7,6 +7,7 @@ namespace Calleno.MMICommon
     using Microsoft.WindowsCE.Forms;
     using Calleno.MMICommon.OBControl;
     using Calleno.MMICommon.Tools;
+    using Calleno.OpenCNC;
     using Calleno.OpenCNC.Forms;
 
     /// <summary>

@@ -5,12 +5,12 @@ using System.IO;
 using System.Windows.Forms;
 using System.Collections.Generic;
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.Ini;
 using Calleno.OpenCNC.Forms;
 
 using Calleno.MMICommon;
 using Calleno.MMICommon.OBControl;
 using static Calleno.MMICommon.Tools.Disk;
+using File = System.IO.File;
 using Calleno.MMICommon.Tools;
 #endregion
 

@@ -5,9 +5,9 @@ using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using static Calleno.MMICommon.Machine;
+using Keys = System.Windows.Forms.Keys;
 using Calleno.MMICommon.OBControl;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.SystemMeasure;
 
 namespace Calleno.MMICommon
 {

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Status;
 using Calleno.MMICommon.Tools;
 
 

@@ -202,7 +202,7 @@ namespace Calleno.MMICommon
       {
         // While the machine is busy nothing is restored. Only a message is shown and focus is
         // returned.
-        if (Calleno.OpenCNC.Machine.Status.isBusy)
+        if (Machine.Status.isBusy)
         {
           ShowMessageBox.Show(ResMap.Lookup("MMI::Run::CannotInput"), ResMap.Lookup("OCBrowser::HSHPParamInpTitle"));
           m_ocbHSHPQuickParam.Focus();

@@ -5,7 +5,6 @@ using System.Text;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Xml;
-using CONST = Calleno.OpenCNC.Internal.CONST;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 

@@ -7,11 +7,9 @@ using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
 using System.Drawing;
 using Microsoft.WindowsCE.Forms;
-using Calleno.OpenCNC.Control;
 using static Calleno.MMICommon.Tools.Disk;
-using MI.Framework.Installation.Utility;
 using System.Text.RegularExpressions;
-using Calleno.OpenCNC.IOCenter;
+using PLC = Calleno.OpenCNC.Cnc.PLC;
 using Calleno.MMICommon.Dialog;
 
 namespace Calleno.MMICommon

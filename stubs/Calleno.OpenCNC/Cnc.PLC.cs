@@ -46,22 +46,22 @@ namespace Calleno.OpenCNC
                 get { return m_nLength; }
             }
 
-            public int this[int no]
+            public byte this[int no]
             {
                 get
                 {
                     lock (m_Values)
                     {
                         int value;
-                        if (m_Held.TryGetValue(no, out value)) return value;
+                        if (m_Held.TryGetValue(no, out value)) return (byte)value;
                         m_Values.TryGetValue(no, out value);
-                        return value;
+                        return (byte)value;
                     }
                 }
                 set { lock (m_Values) { m_Values[no] = value; } }
             }
 
-            public int Polling(int no)
+            public byte Polling(int no)
             {
                 return this[no];
             }

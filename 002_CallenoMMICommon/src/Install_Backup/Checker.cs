@@ -12,7 +12,8 @@ namespace Calleno.MMICommon.Install_Backup
 		{
 			Success = 0,
 			UnzipFail,
-			Unknow
+			Unknow,
+			Fail
 		}
 
 		const string m_szChecker = @"DiskC\Shared\Dotnet\Checker.exe";
