@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
-using CustomApi = Calleno.OpenCNC.CustomDialog;
 
 namespace Calleno.MMICommon
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Windows.Forms;
-using Mmi.InstallerUtility;
 
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;

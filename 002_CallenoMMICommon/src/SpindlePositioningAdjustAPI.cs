@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Calleno.MMICommon.OBControl;
-using Calleno.OpenCNC.ADAPI.Adjust;
+using Calleno.OpenCNC;
 using Calleno.MMICommon.AdjustEnum;
 
 namespace Calleno.MMICommon
@@ -137,7 +137,7 @@ namespace Calleno.MMICommon
 
                 Calleno.OpenCNC.Cnc.CEvt DumpEvent = new Calleno.OpenCNC.Cnc.CEvt();
                 DumpEvent.nEvtID = 4;
-                DumpEvent.nEvtArg = (uint)0;
+                DumpEvent.nEvtArg = (ushort)0;
                 DumpEvent.nStartID = 12;
                 DumpEvent.nStartArg = 64;
                 DumpEvent.nEndID = 14;
@@ -170,7 +170,7 @@ namespace Calleno.MMICommon
 
                 Calleno.OpenCNC.Cnc.CEvt DumpEvent = new Calleno.OpenCNC.Cnc.CEvt();
                 DumpEvent.nEvtID = 4;
-                DumpEvent.nEvtArg = (uint)0;
+                DumpEvent.nEvtArg = (ushort)0;
                 DumpEvent.nStartID = 18;
                 DumpEvent.nStartArg = 583;
                 DumpEvent.nEndID = 18;

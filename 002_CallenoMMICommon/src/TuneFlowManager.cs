@@ -1,6 +1,5 @@
 using Calleno.OpenCNC;
 using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
-using Calleno.OpenCNC.Status;
 using Calleno.MMICommon;
 namespace Calleno.MMICommon
 {

@@ -1,0 +1,13 @@
+// Stand-in: kernel members that the display, adjust and tuning classes call (helper C's part of issue 6).
+namespace Calleno.OpenCNC
+{
+    /// <summary>
+    /// Codes of the panel's program keys that KeyBoard.CheckKeyEditProg keeps out of editing; they follow
+    /// the MMI hot keys (Machine.Keys, 233..243).
+    /// </summary>
+    public enum Key
+    {
+        Avance = 244,
+        Reculer = 245,
+    }
+}
