@@ -144,7 +144,7 @@ namespace Calleno.OpenCNC.Forms
             }
         }
 
-        /// <summary>The whole text; setting it replaces the text.</summary>
+        /// <summary>The whole text; setting it replaces the text (a break at its end ends the last line, as in a file).</summary>
         public override string Text
         {
             get { return m_Lines == null ? "" : string.Join("\r\n", m_Lines.ToArray()); }
@@ -153,6 +153,8 @@ namespace Calleno.OpenCNC.Forms
                 if (m_Lines == null)
                     return;
                 m_Lines = new List<string>((value == null ? "" : value).Split(LINE_BREAKS, StringSplitOptions.None));
+                if (m_Lines.Count > 1 && m_Lines[m_Lines.Count - 1].Length == 0)
+                    m_Lines.RemoveAt(m_Lines.Count - 1);
                 Modified = true;
                 Select(0, 0);
             }
