@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Text;
+using Calleno.OpenCNC.Forms;
 
 namespace Calleno.MMICommon
 {
@@ -27,6 +28,16 @@ namespace Calleno.MMICommon
         public static int GetCodePage()
         {
             return Encoding.Default.CodePage;
+        }
+
+        /// <summary>
+        /// What the simulation view draws: its view mode, the program and the axes group that runs it.
+        /// </summary>
+        public static void SetSimulationInfo(OCSimuView simuView, OCSimuView.EOpMode eOpMode, string szProgramName, int nGroupID)
+        {
+            simuView.OpMode = eOpMode;
+            simuView.MainProgram = szProgramName;
+            simuView.GroupID = nGroupID;
         }
     }
 }

@@ -18,6 +18,7 @@ namespace Calleno.MMICommon
         {
             public string SuccessMessage;
             public string FailMessage;
+            public Calleno.OpenCNC.OcApiTCP.TModifyMethods Method;
         }
 
         public enum TFinish { Completed, Failed, UserStopped }

@@ -2,10 +2,8 @@ using System;
 using System.IO;
 using System.Windows.Forms;
 using System.Drawing;
-using MMICommon;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Navigation;
 
 namespace Calleno.MMICommon {
   /// <summary>

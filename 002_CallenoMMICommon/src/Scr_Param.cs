@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using static Calleno.MMICommon.Machine;
 using System.Xml;
 using System.Text;
 using System.IO;

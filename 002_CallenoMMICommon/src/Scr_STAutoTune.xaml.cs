@@ -618,7 +618,7 @@ namespace Calleno.MMICommon
             string szPath = "";
 
             // Calleno TAS axes get their own hint set. All other axes use the common one.
-            if (m_AxisVender == SerialServoEnum.Vendor.VENDOR_CALLENO && AxisInfo.nAxisType == (Int32)Machine.SerialServo.AxisType.AXIS_TAS)
+            if (m_AxisVender == SerialServoEnum.Vendor.VENDOR_CALLENO && AxisInfo.nAxisType == (Int32)SerialServoEnum.AxisType.AXIS_TAS)
             {
                 szPath = "Browser::AutoTuning::Action::Calleno::Hint" + nStep.ToString();
             }

@@ -4,6 +4,7 @@ namespace Calleno.MMICommon
     using System.Collections.Generic;
     using System.Windows.Forms;
     using Microsoft.WindowsCE.Forms;
+    using Calleno.OpenCNC;
     using Calleno.OpenCNC.Forms;
     using Calleno.MMICommon.OBControl;
     using Calleno.MMICommon.Tools;

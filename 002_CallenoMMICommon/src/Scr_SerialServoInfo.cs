@@ -7,7 +7,6 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Auth;
 namespace Calleno.MMICommon
 {
     /// <summary>Serial Servo</summary>
@@ -48,8 +47,8 @@ namespace Calleno.MMICommon
             if (isLoaded) { return; }
             m_ocbSerialServoInfo = new OCBrowser();
 
-            m_ocbSerialServoInfo.HStretch = (MMIConfig.ScreenStretchType == MMIConfigData.enum_StretchType.HV) ? MMIConfig.ScreenHStretch : MMIConfig.LayoutHStretch;
-            m_ocbSerialServoInfo.VStretch = (MMIConfig.ScreenStretchType == MMIConfigData.enum_StretchType.HV) ? MMIConfig.ScreenVStretch : MMIConfig.LayoutVStretch;
+            m_ocbSerialServoInfo.HStretch = (MMIConfig.ScreenStretchType == MMIConfig.EScreenStretchType.AutoFit) ? MMIConfig.ScreenHStretch : MMIConfig.LayoutHStretch;
+            m_ocbSerialServoInfo.VStretch = (MMIConfig.ScreenStretchType == MMIConfig.EScreenStretchType.AutoFit) ? MMIConfig.ScreenVStretch : MMIConfig.LayoutVStretch;
             m_ocbSerialServoInfo.Location = new Point(0, 0);
             m_ocbSerialServoInfo.Size = new Size(this.Width, this.Height);
 

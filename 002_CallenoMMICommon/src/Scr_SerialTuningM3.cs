@@ -8,10 +8,10 @@ using System.Drawing;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
-using Calleno.MMICommon.Serial;
 using Calleno.MMICommon.ParamEnum;
 using Calleno.MMICommon.SerialServoM3;
 using EVendorID = Calleno.OpenCNC.SerialServoEnum.EVendorID;
+using eSerialParamStatus = Calleno.OpenCNC.SerialServoEnum.EParamStatus;
 
 namespace Calleno.MMICommon
 {

@@ -6,7 +6,6 @@ using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
 using System.Xml;
-using Calleno.OpenCNC.OpenInstaller.Utility;
 
 namespace Calleno.MMICommon
 {

@@ -7,6 +7,7 @@ using System.Windows.Forms;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
 using static Calleno.OpenCNC.Cnc;
+using OCNC = Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 
 #endregion

@@ -4,11 +4,10 @@ using System.Windows.Forms;
 using System.Drawing;
 
 using Calleno.OpenCNC;
-using Calleno.OpenCNC.OCSystem;
+using OptionProtect = Calleno.OpenCNC.Cnc.OptionProtect;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.Tools;
 using Calleno.MMICommon.OBControl;
-using MMIForms;
 
 namespace Calleno.MMICommon
 {

@@ -5,7 +5,7 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using Calleno.MMICommon.OBControl;
 using Calleno.MMICommon.Tools;
-using Paths = Calleno.OpenCNC.Environment.Paths;
+using Paths = Calleno.MMICommon.Paths;
 
 namespace Calleno.MMICommon
 {

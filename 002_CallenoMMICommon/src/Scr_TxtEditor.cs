@@ -7,8 +7,6 @@ using System.Drawing;
 
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Macro;
-using Calleno.OpenCNC.SwMacro;
 using Calleno.MMICommon.OBControl;
 using Calleno.MMICommon.Tools;
 

@@ -4,7 +4,6 @@ using System.Windows.Forms;
 using System.Drawing;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.OpenCNC.Macro;
 using Calleno.MMICommon.Tools;
 
 namespace Calleno.MMICommon

@@ -11,7 +11,7 @@ namespace Calleno.OpenCNC
         CanDevice, DEV_REGISTRY, DEV_STATE, AUTO_TOOL, Macro, STACKPRM, SYSTEM_VAR
     }
 
-    public class CncDeviceObject
+    public partial class CncDeviceObject
     {
         public EDevice_Type Type;
         public int Address;

@@ -42,7 +42,7 @@ namespace Calleno.OpenCNC
             return true;
         }
 
-        public class OPLogReader
+        public partial class OPLogReader
         {
             private int m_nReadCount;
 

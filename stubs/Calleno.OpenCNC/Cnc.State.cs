@@ -33,7 +33,7 @@ namespace Calleno.OpenCNC
 
         public static readonly StateTable State = new StateTable();
 
-        public sealed class StateTable
+        public sealed partial class StateTable
         {
             private readonly Dictionary<int, int> m_Values = new Dictionary<int, int>();
             private readonly Dictionary<int, string> m_CurrentExeProgram = new Dictionary<int, string>();

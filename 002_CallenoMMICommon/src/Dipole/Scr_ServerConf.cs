@@ -8,7 +8,6 @@ using Calleno.MMICommon;
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC.Forms;
 using Calleno.OpenCNC;
-using Calleno.MMICommon.Auth;
 using Calleno.MMICommon.Dipole;
 
 namespace Calleno.MMICommon.Dipole

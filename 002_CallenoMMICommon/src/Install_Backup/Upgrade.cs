@@ -358,6 +358,7 @@ namespace Calleno.MMICommon.Install_Backup
         public enum ErrorCode
         {
             SUCCESS = 0,
+            PASS = SUCCESS,
             ERR_CREATE_PROC = 1,
             ERR_EXCEPTION_IMG_UPDATE = 2,
             ERR_INVALID_HANDLE = unchecked(0x1000001),

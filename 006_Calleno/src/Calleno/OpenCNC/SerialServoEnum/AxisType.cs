@@ -11,6 +11,7 @@ namespace Calleno.OpenCNC.SerialServoEnum
         ROT = 3,
         LASER = 4,
         NORMAL_AXIS = NormalAxis,
-        SPINDLE = Spindle
+        SPINDLE = Spindle,
+        AXIS_TAS = NormalAxis
     }
 }

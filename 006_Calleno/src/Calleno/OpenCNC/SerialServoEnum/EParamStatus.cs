@@ -9,6 +9,8 @@ namespace Calleno.OpenCNC.SerialServoEnum
         SUCCESS = 1,
         BUSY = 2,
         EXCEPTION = 3,
-        Retrived = SUCCESS
+        Retrived = SUCCESS,
+        Busy = BUSY,
+        Error = FAIL
     }
 }
