@@ -46,16 +46,16 @@ namespace Calleno.OpenCNC
                 get { return m_nLength; }
             }
 
-            public int this[int no]
+            public byte this[int no]
             {
                 get
                 {
                     lock (m_Values)
                     {
                         int value;
-                        if (m_Held.TryGetValue(no, out value)) return value;
+                        if (m_Held.TryGetValue(no, out value)) return (byte)value;
                         m_Values.TryGetValue(no, out value);
-                        return value;
+                        return (byte)value;
                     }
                 }
                 set { lock (m_Values) { m_Values[no] = value; } }
@@ -63,7 +63,7 @@ namespace Calleno.OpenCNC
 
             public byte Polling(int no)
             {
-                return (byte)this[no];
+                return this[no];
             }
 
             public byte[] Dump(int nStart, int nCount)
