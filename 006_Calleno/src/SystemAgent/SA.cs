@@ -935,9 +935,7 @@ namespace SystemAgent
             // Check DiskC Space
             ullFreeSpace = Tools.Disk.GetFreeSpace("\\DiskC");
             Tools.Disk.Dir.CheckAndCreate("\\DiskA\\AB\\");
-            // This path has no leading backslash, unlike the folder created above, so it resolves
-            // against the current directory.
-            szSearchFiles = System.IO.Directory.GetFiles("DiskA\\AB\\", "*_AB_*.zip");
+            szSearchFiles = System.IO.Directory.GetFiles("\\DiskA\\AB\\", "*_AB_*.zip");
             foreach (string file in szSearchFiles)
             {
                 ullFileSpace += Tools.Disk.File.GetSize(file);
@@ -951,7 +949,7 @@ namespace SystemAgent
             // Check DiskA Space
             ullFreeSpace = Tools.Disk.GetFreeSpace("\\DiskA");
             Tools.Disk.Dir.CheckAndCreate("\\DiskC\\AB\\");
-            szSearchFiles = System.IO.Directory.GetFiles("DiskC\\AB\\", "*_AB_*.zip");
+            szSearchFiles = System.IO.Directory.GetFiles("\\DiskC\\AB\\", "*_AB_*.zip");
             ullFileSpace = 0;
             foreach (string file in szSearchFiles)
             {
@@ -975,14 +973,14 @@ namespace SystemAgent
                 case ESelectRestore.RESTORE_DISKC:
                     // DiskC restores exclude the OCRes archives, which are offered only through
                     // RESTORE_FILE.
-                    szResult = System.IO.Directory.GetFiles("DiskA\\AB\\", "*_AB_*.zip");
+                    szResult = System.IO.Directory.GetFiles("\\DiskA\\AB\\", "*_AB_*.zip");
                     szResult = RemoveOCResFilePath(szResult);
                     break;
                 case ESelectRestore.RESTORE_DISKA:
-                   szResult = System.IO.Directory.GetFiles("DiskC\\AB\\", "*_AB_*.zip");
+                   szResult = System.IO.Directory.GetFiles("\\DiskC\\AB\\", "*_AB_*.zip");
                    break;
                 case ESelectRestore.RESTORE_FILE:
-                   szResult = System.IO.Directory.GetFiles("DiskA\\AB\\", "*_AB_OCRes_*.zip");
+                   szResult = System.IO.Directory.GetFiles("\\DiskA\\AB\\", "*_AB_OCRes_*.zip");
                    break;
                 default:
                    return;

@@ -181,7 +181,7 @@ namespace Calleno.MMICommon.Install_Backup
                     return false;
                 }
             }
-            Calleno.MMICommon.Tools.Disk.File.SafeRename(m_szOInew, m_szOIexe);
+            Calleno.MMICommon.Tools.Disk.File.SafeRename("\\" + m_szOInew, "\\" + m_szOIexe);
 
             return true;
         }
