@@ -14,8 +14,10 @@ using System.Xml.Schema;
 
 using Calleno.MMICommon.Tools;
 using Calleno.OpenCNC;
+using Forms = Calleno.OpenCNC.Forms;
 using static Calleno.OpenCNC.Cnc;
 using static Calleno.MMICommon.Tools.Disk;
+using File = System.IO.File;
 
 namespace Calleno.MMICommon
 {
