@@ -10,12 +10,15 @@ namespace Calleno.MMICommon
       RDUse = 0,                    // 提供研發人員協助排除問題的錯誤碼
       ImageWatchDog = 9901,         // 9901 - CNC登錄檔(Windows registry)遺失
       UnKnown = 9990,               // 未知的錯誤
+      MMI_Interface_Start_Failed = ImageWatchDog, // the watchdog key that the start checks is missing
+      MMI_WithError_Now_Step = RDUse,             // the start step reached is shown as the code
     }
 
     public enum Status
     {
       UnKnown = 0,          // 未知的錯誤
       InitializingCNC,      // 初始化CNC時所發生的錯誤
+      WARNING,              // 警告: the program goes on
     }
 
     public static void Show(Status ErrStatus, Code ErrCode, string DebugCode) 
@@ -41,6 +44,7 @@ namespace Calleno.MMICommon
       {
         case Status.UnKnown: return "未知的錯誤(Unknown error)";
         case Status.InitializingCNC: return "CNC初始化錯誤(An error occurred while initializing CNC)";
+        case Status.WARNING: return "警告(Warning)";
         default: return ""; 
       }
     }

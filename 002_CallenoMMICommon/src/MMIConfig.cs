@@ -1597,7 +1597,8 @@ namespace Calleno.MMICommon
         public enum EPopupScreenPosType
         {
             Default,
-            RefBackBone
+            RefBackBone,
+            POPUP_RELATIVE = RefBackBone
         }
 
         public enum EOpenFileType

@@ -61,9 +61,9 @@ namespace Calleno.OpenCNC
                 set { lock (m_Values) { m_Values[no] = value; } }
             }
 
-            public int Polling(int no)
+            public byte Polling(int no)
             {
-                return this[no];
+                return (byte)this[no];
             }
 
             public byte[] Dump(int nStart, int nCount)

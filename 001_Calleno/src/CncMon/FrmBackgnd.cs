@@ -19,6 +19,9 @@ using Calleno.MMICommon.Dipole;
 using Calleno.MMICommon.Install_Backup;
 
 using Keys = System.Windows.Forms.Keys;
+using SerialServoEnum = Calleno.OpenCNC.SerialServoEnum;
+using BackupRestore = Calleno.MMICommon.BackupRestore;
+using OBControl = Calleno.MMICommon.OBControl;
 
 namespace CncMon
 {
@@ -2593,6 +2596,8 @@ namespace CncMon
             m_FenuDoAction.Add("DoScreenSaver", DoScreenSaver);
 
             m_FenuDoAction.Add("DoTouchAdjust", DoTouchAdjust);
+
+            m_FenuDoAction.Add("ShowHelpWindow", new DoActionHandler(new EventHandler(ShowHelpWindow)));
         }
         private void InitCustomFenuDoActionDic()
         {
@@ -2600,11 +2605,11 @@ namespace CncMon
 
             m_FenuDoAction.Add("CUSTOMFENU", CUSTOMFENU);
 
-            m_FenuDoAction.Add("PutMainTitle", PutMainTitle);
+            m_FenuDoAction.Add("PUTMAINTITLE", PutMainTitle);
 
-            m_FenuDoAction.Add("DoSelectFile", DoSelectFile);
+            m_FenuDoAction.Add("DOSELECTFILE", DoSelectFile);
 
-            m_FenuDoAction.Add("ShowHelpWindow", ShowHelpWindow);
+            m_FenuDoAction.Add("SHOWHELPWINDOW", ShowHelpWindow);
 
             m_FenuDoAction.Add("CUSTOMPASS", CUSTOMPASS);
 

@@ -16,7 +16,8 @@
 // Every child element of a component is one of its properties: ComponentProperty["Inp_Length.Value"].
 // A component that the page does not hold is made (as a Label) when the code first names it; one with no
 // Left/Top is placed below the others. Label/Display/Panel show Caption, others show Value (or Caption).
-// INPUT components and Buttons take the focus, in page order.
+// INPUT components and Buttons take the focus, in page order. Component["Marq_Alarm"].AddItem(i, "Caption", text)
+// gives a component items (a marquee's lines), shown one after another; ClearItems drops them.
 //
 // Keys: Up/Left/Shift+Tab and Down/Right/Tab move the focus (OnFocusChanged, OnHintChanged). Enter on a
 // Button raises DoAction with its Action. Enter on an INPUT raises OnRequestEdit; unless the handler sets
@@ -136,14 +137,14 @@ namespace Calleno.OpenCNC.Forms
         public delegate void PageSecurityErr_SerialNoEventHandler(object sender, EventArgs e);
 
         /// <summary>One component of the page: its type and its properties by name (case ignored).</summary>
-        public class Component
+        public class PageComponent
         {
             public readonly string Name;
             public string Type;
             public readonly Hashtable Property = new Hashtable(StringComparer.OrdinalIgnoreCase);
             public object Value;
 
-            public Component(string szName, string szType)
+            public PageComponent(string szName, string szType)
             {
                 Name = szName;
                 Type = szType;
@@ -189,6 +190,46 @@ namespace Calleno.OpenCNC.Forms
             {
                 return string.Compare(Type, szType, StringComparison.OrdinalIgnoreCase) == 0;
             }
+
+            /// <summary>The component's items (a marquee's or a list's lines): their properties by index.</summary>
+            public readonly List<Hashtable> Items = new List<Hashtable>();
+            internal OCBrowser Owner;
+
+            public void ClearItems()
+            {
+                Items.Clear();
+                if (Owner != null) Owner.Invalidate();
+            }
+
+            /// <summary>Sets a property of the item at nIndex, adding items up to it.</summary>
+            public void AddItem(int nIndex, string szProp, string szValue)
+            {
+                while (Items.Count <= nIndex)
+                    Items.Add(new Hashtable(StringComparer.OrdinalIgnoreCase));
+                Items[nIndex][szProp] = szValue == null ? "" : szValue;
+                if (Owner != null) Owner.Invalidate();
+            }
+        }
+
+        /// <summary>Component["Name"]: a component of the page, made when the code first names it.</summary>
+        public class ComponentBag
+        {
+            private readonly OCBrowser m_Owner;
+
+            internal ComponentBag(OCBrowser owner)
+            {
+                m_Owner = owner;
+            }
+
+            public PageComponent this[string szName]
+            {
+                get
+                {
+                    PageComponent c = m_Owner.GetComponent(szName);
+                    c.Owner = m_Owner;
+                    return c;
+                }
+            }
         }
 
         /// <summary>ComponentProperty["Name.Prop"]: a property's text; "" when not set.</summary>
@@ -208,7 +249,7 @@ namespace Calleno.OpenCNC.Forms
                     int nDot = szKey.LastIndexOf('.');
                     if (nDot < 0)
                         return "";
-                    Component c = m_Owner.GetComponent(szKey.Substring(0, nDot));
+                    PageComponent c = m_Owner.GetComponent(szKey.Substring(0, nDot));
                     string szProp = szKey.Substring(nDot + 1);
                     if (string.Compare(szProp, "Name", StringComparison.OrdinalIgnoreCase) == 0)
                         return c.Name;
@@ -219,7 +260,7 @@ namespace Calleno.OpenCNC.Forms
                     int nDot = szKey.LastIndexOf('.');
                     if (nDot < 0)
                         return;
-                    Component c = m_Owner.GetComponent(szKey.Substring(0, nDot));
+                    PageComponent c = m_Owner.GetComponent(szKey.Substring(0, nDot));
                     string szProp = szKey.Substring(nDot + 1);
                     c.Property[szProp] = value == null ? "" : value;
                     if (string.Compare(szProp, "Value", StringComparison.OrdinalIgnoreCase) == 0)
@@ -243,7 +284,7 @@ namespace Calleno.OpenCNC.Forms
             {
                 get
                 {
-                    Component c = m_Owner.GetComponent(szName);
+                    PageComponent c = m_Owner.GetComponent(szName);
                     if (c.Value != null)
                         return c.Value;
                     string s = c.Get("Value");
@@ -257,7 +298,7 @@ namespace Calleno.OpenCNC.Forms
                 }
                 set
                 {
-                    Component c = m_Owner.GetComponent(szName);
+                    PageComponent c = m_Owner.GetComponent(szName);
                     c.Value = value;
                     c.Property["Value"] = value == null ? "" : Convert.ToString(value, CultureInfo.InvariantCulture);
                     m_Owner.Invalidate();
@@ -272,8 +313,8 @@ namespace Calleno.OpenCNC.Forms
         protected const uint OCBRNM_DOACTION = 0xFFFFF7C2;
         #endregion
 
-        private readonly List<Component> m_Components = new List<Component>();
-        private readonly Dictionary<string, Component> m_ByName = new Dictionary<string, Component>(StringComparer.OrdinalIgnoreCase);
+        private readonly List<PageComponent> m_Components = new List<PageComponent>();
+        private readonly Dictionary<string, PageComponent> m_ByName = new Dictionary<string, PageComponent>(StringComparer.OrdinalIgnoreCase);
         private readonly ComponentPropertyBag m_PropertyBag;
         private readonly ComponentValueBag m_ValueBag;
         private string m_szPageName = "";
@@ -316,6 +357,11 @@ namespace Calleno.OpenCNC.Forms
             get { return m_PropertyBag; }
         }
 
+        public ComponentBag Component
+        {
+            get { return new ComponentBag(this); }
+        }
+
         public ComponentValueBag ComponentValue
         {
             get { return m_ValueBag; }
@@ -339,7 +385,7 @@ namespace Calleno.OpenCNC.Forms
             {
                 if (m_szFocusName.Length == 0)
                     return "";
-                Component c = GetComponent(m_szFocusName);
+                PageComponent c = GetComponent(m_szFocusName);
                 string s = c.Get("Hint");
                 return s.Length != 0 ? s : c.Get("HintLabel");
             }
@@ -387,7 +433,7 @@ namespace Calleno.OpenCNC.Forms
             get
             {
                 int n = 0;
-                foreach (Component c in m_Components)
+                foreach (PageComponent c in m_Components)
                     n = Math.Max(n, c.Number("Left") + c.Number("Width"));
                 return (int)(n * m_dHStretch);
             }
@@ -398,13 +444,13 @@ namespace Calleno.OpenCNC.Forms
             get
             {
                 int n = 0;
-                foreach (Component c in m_Components)
+                foreach (PageComponent c in m_Components)
                     n = Math.Max(n, c.Number("Top") + c.Number("Height"));
                 return (int)(n * m_dVStretch);
             }
         }
 
-        protected IList<Component> Components
+        protected IList<PageComponent> Components
         {
             get { return m_Components; }
         }
@@ -461,7 +507,7 @@ namespace Calleno.OpenCNC.Forms
                     if (n.NodeType != XmlNodeType.Element)
                         continue;
                     XmlNode nameNode = FindChild(n, "Name");
-                    Component c = new Component(nameNode != null ? nameNode.InnerText.Trim() : "", n.Name);
+                    PageComponent c = new PageComponent(nameNode != null ? nameNode.InnerText.Trim() : "", n.Name);
                     foreach (XmlNode p in n.ChildNodes)
                         if (p.NodeType == XmlNodeType.Element)
                             c.Property[p.Name] = p.InnerText;
@@ -482,12 +528,12 @@ namespace Calleno.OpenCNC.Forms
             return null;
         }
 
-        private void AddComponent(Component c)
+        private void AddComponent(PageComponent c)
         {
             if (c.Get("Top").Length == 0)
             {
                 int nBottom = 0;
-                foreach (Component o in m_Components)
+                foreach (PageComponent o in m_Components)
                     nBottom = Math.Max(nBottom, o.Number("Top") + Math.Max(o.Number("Height"), 0));
                 c.Property["Left"] = c.Get("Left").Length == 0 ? "4" : c.Get("Left");
                 c.Property["Top"] = (nBottom + 4).ToString();
@@ -502,12 +548,12 @@ namespace Calleno.OpenCNC.Forms
         }
 
         /// <summary>The named component; made (as a Label) when the page does not hold it.</summary>
-        protected Component GetComponent(string szName)
+        protected PageComponent GetComponent(string szName)
         {
-            Component c;
+            PageComponent c;
             if (!m_ByName.TryGetValue(szName, out c))
             {
-                c = new Component(szName, "Label");
+                c = new PageComponent(szName, "Label");
                 c.Property["Name"] = szName;
                 AddComponent(c);
             }
@@ -526,14 +572,14 @@ namespace Calleno.OpenCNC.Forms
         #endregion
 
         #region Focus
-        private bool CanFocus(Component c)
+        private bool CanFocus(PageComponent c)
         {
             return c.Name.Length != 0 && (c.IsInput || c.IsButton) && c.Flag("Visible", true) && c.Flag("Enabled", true);
         }
 
         public void SetFocusFirst()
         {
-            foreach (Component c in m_Components)
+            foreach (PageComponent c in m_Components)
                 if (CanFocus(c))
                 {
                     SetFocusTo(c.Name);
@@ -562,8 +608,8 @@ namespace Calleno.OpenCNC.Forms
 
         private void MoveFocus(int nStep)
         {
-            List<Component> list = new List<Component>();
-            foreach (Component c in m_Components)
+            List<PageComponent> list = new List<PageComponent>();
+            foreach (PageComponent c in m_Components)
                 if (CanFocus(c))
                     list.Add(c);
             if (list.Count == 0)
@@ -610,7 +656,7 @@ namespace Calleno.OpenCNC.Forms
             string szName = m_szFocusName;
             if (bStore)
             {
-                Component c = GetComponent(szName);
+                PageComponent c = GetComponent(szName);
                 if (!InRange(szText, c.Get("InputRange")))
                 {
                     ErrorMessageEventArgs err = new ErrorMessageEventArgs(szName, "OCBrowser::ErrInvalidRange");
@@ -741,7 +787,7 @@ namespace Calleno.OpenCNC.Forms
             }
             if (m_szFocusName.Length == 0)
                 return;
-            Component c = GetComponent(m_szFocusName);
+            PageComponent c = GetComponent(m_szFocusName);
             if (c.IsButton)
             {
                 IntPtr p = Marshal.StringToHGlobalUni(c.Get("Action"));
@@ -787,7 +833,7 @@ namespace Calleno.OpenCNC.Forms
             if (!m_bRefreshEnabled)
                 return;
             Graphics g = e.Graphics;
-            foreach (Component c in m_Components)
+            foreach (PageComponent c in m_Components)
             {
                 if (!c.Flag("Visible", true))
                     continue;
@@ -818,6 +864,13 @@ namespace Calleno.OpenCNC.Forms
                 string szText;
                 if (bFocus && m_szEditText != null)
                     szText = m_szEditText + "_";
+                else if (c.Items.Count > 0)
+                {
+                    string[] lines = new string[c.Items.Count];
+                    for (int i = 0; i < lines.Length; i++)
+                        lines[i] = c.Items[i]["Caption"] as string;
+                    szText = string.Join("   ", lines);
+                }
                 else if (c.ShowsCaption || c.Get("Value").Length == 0)
                     szText = c.Get("Caption");
                 else

@@ -4,7 +4,7 @@ using System.IO;
 using System.Threading;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Machine.KeyBoard;
+using FastKey = Calleno.MMICommon.Machine.KeyBoard.FastKey;
 namespace Calleno.MMICommon
 {
     #region MMIState

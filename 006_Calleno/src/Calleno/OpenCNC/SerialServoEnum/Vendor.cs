@@ -64,5 +64,6 @@ namespace Calleno.OpenCNC.SerialServoEnum
         Get,
         Set,
         CNCGet,
+        ToCNCMMI = Set, // a drive's value into the CNC's scale
     }
 }
