@@ -1,6 +1,9 @@
 // Stand-in: the kernel's module versions (Cnc.Version[i]); entry 0 is the kernel, here this stand-in's own assembly.
 using System.Reflection;
 
+// The stand-in is the kernel release that this MMI is built for (the client's CNCVersion 1011602420: 10.116.24, branch 20).
+[assembly: AssemblyVersion("10.116.24.20")]
+
 namespace Calleno.OpenCNC
 {
     public struct TVersionInfo
