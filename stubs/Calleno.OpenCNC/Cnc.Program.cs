@@ -76,24 +76,27 @@ namespace Calleno.OpenCNC
             return 0;
         }
 
+        /// <summary>
+        /// The kernel's DNC buffer, which the MMI fills while it has room: blocks put in are run at once
+        /// (ExecutedBlocks) as a cycle is here, so the buffer's whole room stays free.
+        /// </summary>
         public static class DNC
         {
-            private static readonly List<string> m_Buffer = new List<string>();
+            private const int BufferRoom = 64 * 1024;
 
+            /// <summary>The free room of the buffer, in characters.</summary>
             public static int GetBufferSize()
             {
-                lock (m_Buffer) { return m_Buffer.Count; }
+                return BufferRoom;
             }
 
             public static void PutBlocks(string szBlocks)
             {
-                lock (m_Buffer) { m_Buffer.Add(szBlocks); }
                 ExecuteBlocks(szBlocks);
             }
 
             public static void Reset()
             {
-                lock (m_Buffer) { m_Buffer.Clear(); }
             }
         }
     }
