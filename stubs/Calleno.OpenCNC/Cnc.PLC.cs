@@ -63,7 +63,7 @@ namespace Calleno.OpenCNC
 
             public byte Polling(int no)
             {
-                return this[no];
+                return (byte)this[no];
             }
 
             public byte[] Dump(int nStart, int nCount)
