@@ -1,10 +1,10 @@
 // Stand-in: the kernel's parameters (Cnc.Param[no]), kept in memory; a parameter never written reads 0.
-// The schema lists the parameters that have been written, in number order.
+// The schema lists the parameters that have been written or defined (Jobs11.cs), in number order.
 using System.Collections.Generic;
 
 namespace Calleno.OpenCNC
 {
-    public struct TParamSpec
+    public partial struct TParamSpec
     {
         public int No;
         public int LBound;
@@ -22,7 +22,7 @@ namespace Calleno.OpenCNC
 
         public static readonly ParamTable Param = new ParamTable();
 
-        public sealed class ParamTable
+        public sealed partial class ParamTable
         {
             private readonly SortedDictionary<int, int> m_Values = new SortedDictionary<int, int>();
             private int m_nSmoothLevel;
@@ -44,15 +44,8 @@ namespace Calleno.OpenCNC
                 lock (m_Values)
                 {
                     List<TParamSpec> specs = new List<TParamSpec>();
-                    foreach (int no in m_Values.Keys)
-                    {
-                        TParamSpec spec = new TParamSpec();
-                        spec.No = no;
-                        spec.LBound = int.MinValue;
-                        spec.UBound = int.MaxValue;
-                        spec.Title = "";
-                        specs.Add(spec);
-                    }
+                    foreach (int no in SchemaNumbers())
+                        specs.Add(Spec(no));
                     return specs.ToArray();
                 }
             }

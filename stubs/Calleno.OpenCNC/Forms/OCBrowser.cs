@@ -37,7 +37,7 @@ using System.Xml;
 
 namespace Calleno.OpenCNC.Forms
 {
-    public class OCBrowser : Control
+    public partial class OCBrowser : Control
     {
         #region Types
         public enum Parm_RequestEditMode
@@ -504,7 +504,7 @@ namespace Calleno.OpenCNC.Forms
                         m_szPageName = a.Value;
                 foreach (XmlNode n in doc.DocumentElement.ChildNodes)
                 {
-                    if (n.NodeType != XmlNodeType.Element)
+                    if (n.NodeType != XmlNodeType.Element || ExpandGrid(n))
                         continue;
                     XmlNode nameNode = FindChild(n, "Name");
                     PageComponent c = new PageComponent(nameNode != null ? nameNode.InnerText.Trim() : "", n.Name);
@@ -560,10 +560,11 @@ namespace Calleno.OpenCNC.Forms
             return c;
         }
 
-        // The kernel refreshes the page's bound values (DisplaySource) while it is registered; this
-        // stand-in binds none, so there is nothing to register.
+        // The kernel refreshes the page's bound values while it is registered; this stand-in reads the
+        // inputs bound to a kernel store (InputStorage, Jobs11.cs) when the page registers.
         public void RegisterPageUpdateInfo()
         {
+            LoadStorage();
         }
 
         public void UnRegisterPageUpdateInfo()
@@ -667,6 +668,7 @@ namespace Calleno.OpenCNC.Forms
                 {
                     c.Property["Value"] = szText;
                     c.Value = null;
+                    Store(c);
                     IntPtr p = Marshal.StringToHGlobalUni(szName);
                     try
                     {

@@ -1,0 +1,157 @@
+// Stand-in: the parts of the kernel's page control (OCBrowser) and kernel that the parameter, drive and
+// tuning screens use.
+//
+// Grid: a page element <Grid Repeat="N"> with a Name, Left, Top and RowHeight (default 24) holds the
+// components of one row; row i (from 1) gets each of them as "Grid.Name[i]", moved down by
+// (i-1)*RowHeight. A component of the row with its own Repeat="M" gives M columns "Grid.Name[i][j]",
+// each moved right by its Width.
+//   <Grid Repeat="16"><Name>ParamGrid</Name><Top>40</Top>
+//     <Label><Name>Lab_ParamNo</Name><Left>4</Left><Width>60</Width></Label>
+//     <INPUT><Name>Inp_Param</Name><Left>300</Left><Width>120</Width></INPUT>
+//   </Grid>
+// InputStorage: an input bound to a kernel store shows the store's value while the page is registered
+// (RegisterPageUpdateInfo) and writes a value stored in it back: "P<no>" is Cnc.Param[no].
+// Parameter schema: the kernel's definition of a parameter (range and title), as it loads its parameter
+// definitions, is given by Define; the specs compare by number, as the screens search them.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Xml;
+
+namespace Calleno.OpenCNC
+{
+    public partial struct TParamSpec : IComparable
+    {
+        public int CompareTo(object obj)
+        {
+            return No.CompareTo(((TParamSpec)obj).No);
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public sealed partial class ParamTable
+        {
+            private readonly SortedDictionary<int, TParamSpec> m_Specs = new SortedDictionary<int, TParamSpec>();
+
+            /// <summary>Defines parameter no: its range and title in the schema.</summary>
+            public void Define(int no, int nLBound, int nUBound, string szTitle)
+            {
+                TParamSpec spec = new TParamSpec();
+                spec.No = no;
+                spec.LBound = nLBound;
+                spec.UBound = nUBound;
+                spec.Title = szTitle;
+                lock (m_Values) { m_Specs[no] = spec; }
+            }
+
+            /// <summary>The numbers defined or written, in order; the caller holds the lock.</summary>
+            private IEnumerable<int> SchemaNumbers()
+            {
+                SortedDictionary<int, bool> nos = new SortedDictionary<int, bool>();
+                foreach (int no in m_Values.Keys) nos[no] = true;
+                foreach (int no in m_Specs.Keys) nos[no] = true;
+                return nos.Keys;
+            }
+
+            /// <summary>The spec of no; one never defined is unbounded and has no title.</summary>
+            private TParamSpec Spec(int no)
+            {
+                TParamSpec spec;
+                if (m_Specs.TryGetValue(no, out spec))
+                    return spec;
+                spec.No = no;
+                spec.LBound = int.MinValue;
+                spec.UBound = int.MaxValue;
+                spec.Title = "";
+                return spec;
+            }
+        }
+    }
+}
+
+namespace Calleno.OpenCNC.Forms
+{
+    public partial class OCBrowser
+    {
+        private bool ExpandGrid(XmlNode grid)
+        {
+            if (string.Compare(grid.Name, "Grid", StringComparison.OrdinalIgnoreCase) != 0)
+                return false;
+            XmlNode nameNode = FindChild(grid, "Name");
+            string szGrid = nameNode != null ? nameNode.InnerText.Trim() : "";
+            int nRows = Attribute(grid, "Repeat", 1);
+            int nLeft = Number(grid, "Left", 0);
+            int nTop = Number(grid, "Top", 0);
+            int nRowHeight = Number(grid, "RowHeight", 24);
+            for (int i = 1; i <= nRows; i++)
+                foreach (XmlNode n in grid.ChildNodes)
+                {
+                    XmlNode childName = n.NodeType == XmlNodeType.Element ? FindChild(n, "Name") : null;
+                    if (childName == null)
+                        continue;
+                    int nCols = Attribute(n, "Repeat", 0);
+                    for (int j = nCols == 0 ? 0 : 1; j <= nCols; j++)
+                    {
+                        string szName = szGrid + "." + childName.InnerText.Trim() + "[" + i + "]" + (nCols == 0 ? "" : "[" + j + "]");
+                        PageComponent c = new PageComponent(szName, n.Name);
+                        foreach (XmlNode p in n.ChildNodes)
+                            if (p.NodeType == XmlNodeType.Element)
+                                c.Property[p.Name] = p.InnerText;
+                        c.Property["Name"] = szName;
+                        int nWidth = Number(n, "Width", 200);
+                        c.Property["Left"] = (nLeft + Number(n, "Left", 0) + (nCols == 0 ? 0 : (j - 1) * nWidth)).ToString();
+                        c.Property["Top"] = (nTop + Number(n, "Top", 0) + (i - 1) * nRowHeight).ToString();
+                        AddComponent(c);
+                    }
+                }
+            return true;
+        }
+
+        private static int Attribute(XmlNode n, string szName, int nDefault)
+        {
+            XmlAttribute a = n.Attributes != null ? n.Attributes[szName] : null;
+            int nValue;
+            return a != null && int.TryParse(a.Value, out nValue) ? nValue : nDefault;
+        }
+
+        private static int Number(XmlNode n, string szName, int nDefault)
+        {
+            XmlNode p = FindChild(n, szName);
+            int nValue;
+            return p != null && int.TryParse(p.InnerText.Trim(), out nValue) ? nValue : nDefault;
+        }
+
+        /// <summary>The parameter number of a component bound to Cnc.Param ("P120"), else -1.</summary>
+        private static int ParamStorage(PageComponent c)
+        {
+            string s = c.Get("InputStorage");
+            int no;
+            if (s.Length > 1 && (s[0] == 'P' || s[0] == 'p') && int.TryParse(s.Substring(1), NumberStyles.Integer, CultureInfo.InvariantCulture, out no))
+                return no;
+            return -1;
+        }
+
+        private void LoadStorage()
+        {
+            foreach (PageComponent c in m_Components)
+            {
+                int no = ParamStorage(c);
+                if (no >= 0)
+                {
+                    c.Property["Value"] = Cnc.Param[no].ToString(CultureInfo.InvariantCulture);
+                    c.Value = null;
+                }
+            }
+            Invalidate();
+        }
+
+        private static void Store(PageComponent c)
+        {
+            int no = ParamStorage(c);
+            int nValue;
+            if (no >= 0 && int.TryParse(c.Get("Value"), NumberStyles.Integer, CultureInfo.InvariantCulture, out nValue))
+                Cnc.Param[no] = nValue;
+        }
+    }
+}

@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
+using NUnit.Framework;
+
+/// <summary>
+/// The device as CncMon finds it at start, laid once before any test touches the library (its statics
+/// read the disks and the kernel once): CncMon's data files on \DiskC, and the kernel of a machine with
+/// serial servos (SoftMotion) whose drives answer on ports 1..3: X and Y on drives of vendor 2000, Z on
+/// vendor 1000.
+/// </summary>
+[SetUpFixture]
+public class CncMonDevice
+{
+    [OneTimeSetUp]
+    public void LayTheDevice()
+    {
+        string root = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", ".."));
+        Copy(Path.Combine(root, "001_Calleno", "res", "DiskC"), "/DiskC");
+        Cnc.Param[9] = 102;
+        int[] names = { 100, 200, 300 };
+        int[] vendors = { 2000, 2000, 1000 };
+        for (int i = 0; i < 3; i++)
+        {
+            Cnc.Param[21 + i] = i + 1;
+            Cnc.Param[321 + i] = names[i];
+            Cnc.ServoNet.WriteData(i + 1, 4120, 1, vendors[i]);
+        }
+    }
+
+    private static void Copy(string from, string to)
+    {
+        Directory.CreateDirectory(to);
+        foreach (string f in Directory.GetFiles(from))
+            File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
+        foreach (string d in Directory.GetDirectories(from))
+            Copy(d, Path.Combine(to, Path.GetFileName(d)));
+    }
+}
+
+namespace Calleno.Tests.Parameters
+{
+    /// <summary>
+    /// CncMon's main window as FrmBackgnd.CreateScreen builds it: the Backgnd page (input line, hint),
+    /// the back-bone panel the screens fill, the function-key bar with CncFenu.xml, and a ScreenManager
+    /// wired as FrmBackgnd wires it. Actions are dispatched as Fbr_FunctionKey_DoAction does; keys go
+    /// to the active screen first (KeyPreview), then to its focused page. Message and input boxes are
+    /// answered as they open: their texts are kept in Dialogs.
+    /// </summary>
+    public sealed class CncMonShell : IDisposable
+    {
+        public readonly Form Form = new Form();
+        public readonly OCBrowser Backgnd = new OCBrowser();
+        public readonly Panel BackBone = new Panel();
+        public readonly OCFenuBar Fenu = new OCFenuBar();
+        public readonly ScreenManager Manager;
+        public ScreenBase Active;
+        public readonly List<string> Dialogs = new List<string>();
+        public readonly Queue<string> Answers = new Queue<string>();
+        private readonly Timer m_Answerer = new Timer();
+
+        public CncMonShell()
+        {
+            Form.Size = new System.Drawing.Size(800, 600);
+            Form.KeyPreview = true;
+            Backgnd.Size = new System.Drawing.Size(800, 550);
+            Backgnd.Parent = Form;
+            Backgnd.LoadPage(Paths.Res.RePath(@"\Common\AppData\Backgnd.xml"), true);
+            CustomApi.OCB_Backgnd = Backgnd;
+            BackBone.SetBounds(1, 21, 798, 478);
+            BackBone.Parent = Form;
+            Fenu.SetBounds(0, 550, 800, 50);
+            Fenu.Parent = Form;
+            Fenu.FenuXML = Paths.Res.RePath(@"\Common\CncFenu.xml");
+            Fenu.DoAction += delegate (object s, ActionEventArgs e) { Do(e.Action); };
+            CustomApi.Fbr_FunctionKey = Fenu;
+
+            Manager = new ScreenManager(BackBone);
+            Manager.DoPutHint += delegate (object s, ScreenBase.HintEventArgs e) { Backgnd.ComponentProperty["Lab_Hint.Caption"] = e.Hint; };
+            Manager.DoReadInput += delegate (object s, ScreenManager e) { e.SetInputLine(ReadInputLine()); };
+            Manager.DoChangeFenu += delegate (object s, ScreenBase.HintEventArgs e) { Fenu.LinkTo(e.Hint); };
+            Manager.DoBrowserAction += delegate (object s, ActionEventArgs e) { Do(e.Action); };
+            Manager.ActiveScreenChanged += delegate (ScreenBase screen) { if (screen != null) Active = screen; };
+            Manager.SendKeyBoardValueToInputLine += delegate (string v) { Backgnd.ComponentProperty["Inl_Inputbox.Value"] = v; };
+
+            m_Answerer.Interval = 50;
+            m_Answerer.Tick += AnswerDialogs;
+            m_Answerer.Enabled = true;
+            Form.Show();
+        }
+
+        public T Add<T>(T screen) where T : ScreenBase
+        {
+            Manager.AddScreen(screen, Form);
+            return screen;
+        }
+
+        /// <summary>Runs an action list as Fbr_FunctionKey_DoAction does.</summary>
+        public void Do(string szActions)
+        {
+            if (szActions.Length == 0)
+                return;
+            foreach (string s in szActions.Split(';'))
+                if (!AuthoManager.CheckActionValid(s))
+                    return;
+            foreach (string s in szActions.Split(';'))
+            {
+                ActionEventArgs each = new ActionEventArgs(s);
+                int i = s.IndexOf("_");
+                string key = i != -1 ? s.ToUpper().Substring(0, i) : s;
+                if (!Manager.ProcessAction(this, each, key) && Active != null)
+                    Active.ProcessAction(this, each);
+            }
+        }
+
+        /// <summary>Presses the function key of a button of a fenu (CncFenu.xml).</summary>
+        public void Press(string szFenu, string szButton)
+        {
+            Fenu.LinkTo(szFenu);
+            OCFenuBar.FenuButton b = Fenu.Button[szFenu + "." + szButton];
+            Assert.IsTrue(b.Position > 0, szFenu + "." + szButton);
+            Fenu.SendKeyDown(Keys.F1 + b.Position - 1);
+            Fenu.SendKeyUp(Keys.F1 + b.Position - 1);
+        }
+
+        /// <summary>Types text into the input line.</summary>
+        public void Input(string szText)
+        {
+            Backgnd.ComponentProperty["Inl_Inputbox.Value"] = szText;
+        }
+
+        public string Hint
+        {
+            get { return Backgnd.ComponentProperty["Lab_Hint.Caption"]; }
+        }
+
+        /// <summary>The page of the active screen that has the focus.</summary>
+        public OCBrowser Page
+        {
+            get
+            {
+                if (Active.ActiveBrowserOrCycleEdit.Type == ScreenBase.BrowserType.OCBrowser)
+                    return Active.ActiveBrowserOrCycleEdit.Browser;
+                return Find<OCBrowser>(Active);
+            }
+        }
+
+        /// <summary>A key: the active screen sees it first (KeyPreview), then the focused page.</summary>
+        public void Key(Keys key)
+        {
+            KeyEventArgs e = new KeyEventArgs(key);
+            Active.On_KeyDown(Form, e);
+            if (!e.Handled)
+                Call(Page, "OnKeyDown", e);
+        }
+
+        /// <summary>Types characters into the focused page's editor.</summary>
+        public void Type(string szText)
+        {
+            foreach (char ch in szText)
+                Call(Page, "OnKeyPress", new KeyPressEventArgs(ch));
+        }
+
+        /// <summary>Moves the focus of the page down (or up) to a component.</summary>
+        public void FocusTo(string szName)
+        {
+            for (int i = 0; i < 400 && Page.FocusName != szName; i++)
+                Key(Keys.Down);
+            Assert.AreEqual(szName, Page.FocusName);
+        }
+
+        public static T Find<T>(Control parent) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is T && c.Visible)
+                    return (T)c;
+                T inner = Find<T>(c);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
+
+        private string ReadInputLine()
+        {
+            string s = Backgnd.ComponentProperty["Inl_Inputbox.Value"].Trim();
+            Backgnd.ComponentProperty["Inl_Inputbox.Value"] = "";
+            return s;
+        }
+
+        private static void Call(Control c, string szMethod, EventArgs e)
+        {
+            typeof(Control).GetMethod(szMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(c, new object[] { e });
+        }
+
+        /// <summary>
+        /// Answers the modal boxes that are open: an input box gets the next answer typed in and OK; a
+        /// message box gets OK, or Cancel when the next answer is "Cancel".
+        /// </summary>
+        private void AnswerDialogs(object sender, EventArgs e)
+        {
+            foreach (Form f in new List<Form>(OpenForms()))
+            {
+                if (f == Form || !f.Visible || !f.Modal)
+                    continue;
+                string szText = f.Text.Trim();
+                foreach (Control c in f.Controls)
+                    if (c is Label)
+                        szText += "|" + c.Text;
+                Dialogs.Add(szText);
+                string szAnswer = Answers.Count > 0 ? Answers.Dequeue() : "";
+                if (f is Frm_MMIInput)
+                    ((Frm_MMIInput)f).InputValue = szAnswer;
+                f.DialogResult = szAnswer == "Cancel" ? DialogResult.Cancel : DialogResult.OK;
+            }
+        }
+
+        private static IEnumerable<Form> OpenForms()
+        {
+            foreach (Form f in Application.OpenForms)
+                yield return f;
+        }
+
+        public void Dispose()
+        {
+            m_Answerer.Enabled = false;
+            m_Answerer.Dispose();
+            Form.Dispose();
+        }
+    }
+}
