@@ -11,6 +11,8 @@
 //   </Grid>
 // InputStorage: an input bound to a kernel store shows the store's value while the page is registered
 // (RegisterPageUpdateInfo) and writes a value stored in it back: "P<no>" is Cnc.Param[no].
+// A page just loaded has the focus on its first input or button, without a focus event: the screens
+// move the focus where they want it (SetFocusTo, SetFocusFirst) once they have filled the page.
 // Parameter schema: the kernel's definition of a parameter (range and title), as it loads its parameter
 // definitions, is given by Define; the specs compare by number, as the screens search them.
 using System;
@@ -106,6 +108,16 @@ namespace Calleno.OpenCNC.Forms
                     }
                 }
             return true;
+        }
+
+        private void FocusFirstQuietly()
+        {
+            foreach (PageComponent c in m_Components)
+                if (CanFocus(c))
+                {
+                    m_szFocusName = c.Name;
+                    return;
+                }
         }
 
         private static int Attribute(XmlNode n, string szName, int nDefault)

@@ -514,7 +514,7 @@ namespace Calleno.OpenCNC.Forms
                     AddComponent(c);
                 }
             }
-            SetFocusFirst();
+            FocusFirstQuietly();
             if (OnPageLoad != null)
                 OnPageLoad(this, new PageLoadEventArgs(m_szPageName));
             Invalidate();

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 using Calleno.MMICommon;
 using Calleno.OpenCNC;
@@ -10,7 +11,7 @@ namespace Calleno.Tests.Parameters
     /// The parameter screen (Scr_Param) by group: the list shown, the value edited within its range and
     /// the user's rights, the jump to a number, and the R-bit page.
     /// </summary>
-    [TestFixture]
+    [TestFixture, Apartment(ApartmentState.STA)]
     public class SystemParamTest
     {
         private CncMonShell m_Shell;
@@ -60,6 +61,90 @@ namespace Calleno.Tests.Parameters
             m_Shell.Key(Keys.Enter);
             Assert.AreEqual(42, Cnc.Param[3233]);
             StringAssert.Contains("ErrInvalidRange", m_Shell.Dialogs[0]);
+            Cnc.Param[3233] = 0;
+        }
+        [Test]
+        public void MakerGroup_RefusesTheEdit_ToAUserWithoutTheRight()
+        {
+            string szAutho = Paths.Dir.Param + "\\Autho.xml";
+            Directory.CreateDirectory(Paths.Dir.Param);
+            File.WriteAllText(szAutho, "<Autho><User Group=\"Default\" Name=\"DEFAULT\" Password=\"\">"
+                + "<Right Action=\"EditMakerParam\" Value=\"false\"/></User></Autho>");
+            AuthoManager.Init();
+            Cnc.Param.Define(3270, 0, 1000, "Maker's");
+            Cnc.Param[3270] = 3;
+            try
+            {
+                m_Shell.Add(new Scr_Param());
+                m_Shell.Press("main", "Parameter");
+                m_Shell.Do("DoShowMaker");
+
+                m_Shell.FocusTo("ParamGrid.Inp_Param[" + RowOf(3270) + "]");
+                m_Shell.Key(Keys.Enter);
+                m_Shell.Type("9");
+                m_Shell.Key(Keys.Enter);
+                Assert.AreEqual(3, Cnc.Param[3270]);
+            }
+            finally
+            {
+                File.Delete(szAutho);
+                AuthoManager.Init();
+                Cnc.Param[3270] = 0;
+            }
+        }
+
+        [Test]
+        public void GoToNumber_ShowsThePageOfItsGroup_AndAnUnknownNumberIsReported()
+        {
+            for (int no = 3261; no <= 3300; no++)
+                Cnc.Param.Define(no, 0, 10, "");
+            m_Shell.Add(new Scr_Param());
+            m_Shell.Press("main", "Parameter");
+
+            m_Shell.Answers.Enqueue("3290");
+            m_Shell.Do("DoGotoParameter");
+
+            string szFocus = m_Shell.Page.FocusName;
+            StringAssert.StartsWith("ParamGrid.Inp_Param[", szFocus);
+            Assert.AreEqual("3290", m_Shell.Page.ComponentProperty[szFocus.Replace("Inp_Param", "Lab_ParamNo") + ".Caption"]);
+            Assert.AreEqual("2", m_Shell.Page.ComponentProperty["Inp_ParamPageNo.Value"]);
+
+            m_Shell.Answers.Enqueue("77777");
+            m_Shell.Do("DoGotoParameter");
+            StringAssert.Contains("No.NotExist", m_Shell.Dialogs[m_Shell.Dialogs.Count - 1]);
+        }
+
+        [Test]
+        public void RBits_SetABitFromTheInputLine_AndRefuseAValueOtherThan0Or1()
+        {
+            Cnc.Param.Define(3401, 0, 65535, "");
+            Cnc.Param[3401] = 0x0005;
+            try
+            {
+                m_Shell.Add(new Scr_Param());
+                m_Shell.Press("Parameter", "RBit");
+                int row = RowOf(3401);
+                Assert.AreEqual("0x0005", m_Shell.Page.ComponentProperty["ParamGrid.Lab_ParamVal[" + row + "].Caption"]);
+                Assert.AreEqual("1", m_Shell.Page.ComponentProperty["ParamGrid.Inp_Param[" + row + "][14].Value"]);
+
+                m_Shell.FocusTo("ParamGrid.Inp_Param[" + row + "][1]");
+                m_Shell.Input("1");
+                m_Shell.Key(Keys.Enter);
+                m_Shell.Key(Keys.Enter);
+                Assert.AreEqual(0x8005, Cnc.Param[3401]);
+                Assert.AreEqual("0x8005", m_Shell.Page.ComponentProperty["ParamGrid.Lab_ParamVal[" + row + "].Caption"]);
+
+                m_Shell.FocusTo("ParamGrid.Inp_Param[" + row + "][2]");
+                m_Shell.Input("2");
+                m_Shell.Key(Keys.Enter);
+                m_Shell.Key(Keys.Enter);
+                Assert.AreEqual(0x8005, Cnc.Param[3401]);
+                StringAssert.Contains("ErrInvalidRange", m_Shell.Dialogs[0]);
+            }
+            finally
+            {
+                Cnc.Param[3401] = 0;
+            }
         }
     }
 }
