@@ -12,7 +12,7 @@ using NUnit.Framework;
 /// The device as CncMon finds it at start, laid once before any test touches the library (its statics
 /// read the disks and the kernel once): CncMon's data files on \DiskC, and the kernel of a machine with
 /// serial servos (SoftMotion) whose drives answer on ports 1..3: X and Y on drives of vendor 2000, Z on
-/// vendor 1000.
+/// vendor 1000; the MMI settings read as the start reads them.
 /// </summary>
 [SetUpFixture]
 public class CncMonDevice
@@ -31,6 +31,7 @@ public class CncMonDevice
             Cnc.Param[321 + i] = names[i];
             Cnc.ServoNet.WriteData(i + 1, 4120, 1, vendors[i]);
         }
+        MMIConfig.Init();
     }
 
     private static void Copy(string from, string to)
