@@ -72,6 +72,31 @@ namespace Calleno.OpenCNC
     }
 }
 
+namespace Calleno.OpenCNC
+{
+    public static partial class Rot
+    {
+        private static int m_nRotAxes;
+
+        internal static void Connect(int nAxes)
+        {
+            m_nRotAxes = nAxes;
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            /// <summary>Connects nAxes rotary turret axes (0 disconnects them), as the kernel finds them on its network.</summary>
+            public static void ConnectRotAxes(int nAxes)
+            {
+                Rot.Connect(nAxes);
+            }
+        }
+    }
+}
+
 namespace Calleno.OpenCNC.Forms
 {
     public partial class OCBrowser

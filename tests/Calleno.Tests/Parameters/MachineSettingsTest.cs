@@ -9,7 +9,8 @@ namespace Calleno.Tests.Parameters
 {
     /// <summary>
     /// The high-speed high-precision sets (Scr_HSHPParam, Scr_HSHPQuickParam), the M-code groups
-    /// (Scr_MCodeGroupTable) and the MMI settings (Scr_MMIConfig).
+    /// (Scr_MCodeGroupTable), the rotary turret's parameters (Scr_RotParam) and the MMI settings
+    /// (Scr_MMIConfig).
     /// </summary>
     [TestFixture, Apartment(ApartmentState.STA)]
     public class MachineSettingsTest
@@ -125,6 +126,34 @@ namespace Calleno.Tests.Parameters
             finally
             {
                 zone.SetMCodeGroupTable(new Cnc.TMCodeGroupTable());
+            }
+        }
+
+        [Test]
+        public void RotaryTurret_ShowsItsParameters_AndStoresTheInputLineValue()
+        {
+            Cnc.Simulate.ConnectRotAxes(1);
+            for (int no = 1; no <= 17; no += 4)
+                Rot.Param.Define(no, 0, 1000, "");
+            Rot.Param[5] = 12;
+            try
+            {
+                m_Shell.Add(new Scr_RotParam());
+                m_Shell.Press("ParameterNext", "RotParameter");
+                Assert.AreEqual("12", m_Shell.Page.ComponentProperty["ParamGrid.Inp_AxisParam_1[2].Value"]);
+                Assert.AreEqual("Browser::RotParam::AxisTitle::1", m_Shell.Page.ComponentProperty["Lab_AxisHead_1.Caption"]);
+
+                m_Shell.FocusTo("ParamGrid.Inp_AxisParam_1[2]");
+                m_Shell.Key(Keys.Enter);
+                Assert.AreEqual(12, Rot.Param[5]);
+                m_Shell.Input("77");
+                m_Shell.Key(Keys.Enter);
+                Assert.AreEqual(77, Rot.Param[5]);
+            }
+            finally
+            {
+                Rot.Param[5] = 0;
+                Cnc.Simulate.ConnectRotAxes(0);
             }
         }
 
