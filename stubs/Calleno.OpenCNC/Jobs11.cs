@@ -1,11 +1,11 @@
 // Stand-in: the parts of the kernel's page control (OCBrowser) and kernel that the parameter, drive and
 // tuning screens use.
 //
-// Grid: a page element <Grid Repeat="N"> with a Name, Left, Top and RowHeight (default 24) holds the
-// components of one row; row i (from 1) gets each of them as "Grid.Name[i]", moved down by
-// (i-1)*RowHeight. A component of the row with its own Repeat="M" gives M columns "Grid.Name[i][j]",
+// Grid: a page element <Grid Name="G" Repeat="N"> with a Left, Top and RowHeight (default 24) holds the
+// components of one row; row i (from 1) gets each of them as "G.Name[i]", moved down by
+// (i-1)*RowHeight. A component of the row with its own Repeat="M" gives M columns "G.Name[i][j]",
 // each moved right by its Width.
-//   <Grid Repeat="16"><Name>ParamGrid</Name><Top>40</Top>
+//   <Grid Name="ParamGrid" Repeat="16"><Top>40</Top>
 //     <Label><Name>Lab_ParamNo</Name><Left>4</Left><Width>60</Width></Label>
 //     <INPUT><Name>Inp_Param</Name><Left>300</Left><Width>120</Width></INPUT>
 //   </Grid>
@@ -105,8 +105,8 @@ namespace Calleno.OpenCNC.Forms
         {
             if (string.Compare(grid.Name, "Grid", StringComparison.OrdinalIgnoreCase) != 0)
                 return false;
-            XmlNode nameNode = FindChild(grid, "Name");
-            string szGrid = nameNode != null ? nameNode.InnerText.Trim() : "";
+            XmlAttribute nameAttr = grid.Attributes["Name"];
+            string szGrid = nameAttr != null ? nameAttr.Value : "";
             int nRows = Attribute(grid, "Repeat", 1);
             int nLeft = Number(grid, "Left", 0);
             int nTop = Number(grid, "Top", 0);
