@@ -7,7 +7,7 @@ namespace Calleno.OpenCNC
 {
     public static partial class Cnc
     {
-        public static class ServoNet
+        public static partial class ServoNet
         {
             private static readonly Dictionary<string, int> m_Objects = new Dictionary<string, int>();
             private static readonly Dictionary<int, int> m_WatchMode = new Dictionary<int, int>();
@@ -29,10 +29,10 @@ namespace Calleno.OpenCNC
                 return 1;
             }
 
-            /// <summary>The drive's information; no drive answers, so it is empty.</summary>
+            /// <summary>The drive's information (Cnc.Simulate.DriveInfo, Jobs11.cs); "" where the drive gave none.</summary>
             public static string GetDeviceInfo(int nAxisID, int nFunctionCode)
             {
-                return "";
+                return DeviceInfo(nAxisID, nFunctionCode);
             }
 
             public static bool AxisTuningSetWatchMode(int nAxisID, int isWatchMode)

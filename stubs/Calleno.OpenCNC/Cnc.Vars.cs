@@ -92,7 +92,7 @@ namespace Calleno.OpenCNC
             }
         }
 
-        public static class DebugVar
+        public static partial class DebugVar
         {
             private static readonly Dictionary<int, int> m_Values = new Dictionary<int, int>();
 

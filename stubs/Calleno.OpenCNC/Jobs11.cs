@@ -11,6 +11,9 @@
 //   </Grid>
 // InputStorage: an input bound to a kernel store shows the store's value while the page is registered
 // (RegisterPageUpdateInfo) and writes a value stored in it back: "P<no>" is Cnc.Param[no].
+// RadioButton and CheckBox take the focus and raise their Action on Enter, as Buttons do; a RadioButton
+// whose Select becomes True clears Select on the other RadioButtons of its group (the name up to its
+// last '.').
 // A page just loaded has the focus on its first input or button, without a focus event: the screens
 // move the focus where they want it (SetFocusTo, SetFocusFirst) once they have filled the page.
 // Parameter schema: the kernel's definition of a parameter (range and title), as it loads its parameter
@@ -93,6 +96,37 @@ namespace Calleno.OpenCNC
             {
                 Rot.Connect(nAxes);
             }
+
+            /// <summary>The information a drive gives (model, software, serial number ...) for a function code.</summary>
+            public static void DriveInfo(int nAxisID, int nFunctionCode, string szInfo)
+            {
+                lock (ServoNet.m_DeviceInfo) { ServoNet.m_DeviceInfo[nAxisID + ":" + nFunctionCode] = szInfo; }
+            }
+
+            /// <summary>A debug variable of the kernel as it changes (e.g. an axis's command position).</summary>
+            public static void DebugVariable(int nVar, int nValue)
+            {
+                DebugVar.Put(nVar, nValue);
+            }
+        }
+
+        public static partial class ServoNet
+        {
+            internal static readonly Dictionary<string, string> m_DeviceInfo = new Dictionary<string, string>();
+
+            private static string DeviceInfo(int nAxisID, int nFunctionCode)
+            {
+                string szInfo;
+                lock (m_DeviceInfo) { return m_DeviceInfo.TryGetValue(nAxisID + ":" + nFunctionCode, out szInfo) ? szInfo : ""; }
+            }
+        }
+
+        public static partial class DebugVar
+        {
+            internal static void Put(int nVar, int nValue)
+            {
+                lock (m_Values) { m_Values[nVar] = nValue; }
+            }
         }
     }
 }
@@ -133,6 +167,16 @@ namespace Calleno.OpenCNC.Forms
                     }
                 }
             return true;
+        }
+
+        internal void Selected(PageComponent c, string szProp)
+        {
+            if (!c.Is("RadioButton") || string.Compare(szProp, "Select", StringComparison.OrdinalIgnoreCase) != 0 || !c.Flag("Select", false))
+                return;
+            string szGroup = c.Name.Substring(0, Math.Max(c.Name.LastIndexOf('.'), 0));
+            foreach (PageComponent o in m_Components)
+                if (o != c && o.Is("RadioButton") && o.Name.Substring(0, Math.Max(o.Name.LastIndexOf('.'), 0)) == szGroup)
+                    o.Property["Select"] = "False";
         }
 
         private void FocusFirstQuietly()

@@ -178,7 +178,7 @@ namespace Calleno.OpenCNC.Forms
 
             public bool IsButton
             {
-                get { return Is("Button"); }
+                get { return Is("Button") || Is("RadioButton") || Is("CheckBox"); }
             }
 
             public bool ShowsCaption
@@ -263,6 +263,7 @@ namespace Calleno.OpenCNC.Forms
                     PageComponent c = m_Owner.GetComponent(szKey.Substring(0, nDot));
                     string szProp = szKey.Substring(nDot + 1);
                     c.Property[szProp] = value == null ? "" : value;
+                    m_Owner.Selected(c, szProp);
                     if (string.Compare(szProp, "Value", StringComparison.OrdinalIgnoreCase) == 0)
                         c.Value = null;
                     m_Owner.Invalidate();

@@ -10,9 +10,9 @@ using NUnit.Framework;
 
 /// <summary>
 /// The device as CncMon finds it at start, laid once before any test touches the library (its statics
-/// read the disks and the kernel once): CncMon's data files on \DiskC, and the kernel of a machine with
-/// serial servos (SoftMotion) whose drives answer on ports 1..3: X and Y on drives of vendor 2000, Z on
-/// vendor 1000; the MMI settings read as the start reads them.
+/// read the disks and the kernel once): CncMon's data files on \DiskC, and the kernel of a machine with an
+/// 8-key function bar and serial servos (SoftMotion) whose drives answer on ports 1..3: X and Y on drives
+/// of vendor 2000, Z on vendor 1000; the MMI settings read as the start reads them.
 /// </summary>
 [SetUpFixture]
 public class CncMonDevice
@@ -23,6 +23,7 @@ public class CncMonDevice
         string root = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", ".."));
         Copy(Path.Combine(root, "001_Calleno", "res", "DiskC"), "/DiskC");
         Cnc.Param[9] = 102;
+        Cnc.Param[3205] = 1;
         int[] names = { 100, 200, 300 };
         int[] vendors = { 2000, 2000, 1000 };
         for (int i = 0; i < 3; i++)
@@ -63,6 +64,8 @@ namespace Calleno.Tests.Parameters
         public ScreenBase Active;
         public readonly List<string> Dialogs = new List<string>();
         public readonly Queue<string> Answers = new Queue<string>();
+        /// <summary>The serial drive writes that Machine reports (port, index, subindex, value), as FrmBackgnd hears them.</summary>
+        public readonly List<string> DriveWrites = new List<string>();
         private readonly Timer m_Answerer = new Timer();
 
         public CncMonShell()
@@ -88,6 +91,8 @@ namespace Calleno.Tests.Parameters
             Manager.DoBrowserAction += delegate (object s, ActionEventArgs e) { Do(e.Action); };
             Manager.ActiveScreenChanged += delegate (ScreenBase screen) { if (screen != null) Active = screen; };
             Manager.SendKeyBoardValueToInputLine += delegate (string v) { Backgnd.ComponentProperty["Inl_Inputbox.Value"] = v; };
+
+            Machine.SerialParamChange += DriveWritten;
 
             m_Answerer.Interval = 50;
             m_Answerer.Tick += AnswerDialogs;
@@ -140,14 +145,27 @@ namespace Calleno.Tests.Parameters
             get { return Backgnd.ComponentProperty["Lab_Hint.Caption"]; }
         }
 
-        /// <summary>The page of the active screen that has the focus.</summary>
+        /// <summary>The page of the active screen (or of the panel open on it) that has the focus.</summary>
         public OCBrowser Page
         {
             get
             {
-                if (Active.ActiveBrowserOrCycleEdit.Type == ScreenBase.BrowserType.OCBrowser)
-                    return Active.ActiveBrowserOrCycleEdit.Browser;
-                return Find<OCBrowser>(Active);
+                ScreenBase s = Active.ActivePanel != null ? Active.ActivePanel : Active;
+                if (s.ActiveBrowserOrCycleEdit.Type == ScreenBase.BrowserType.OCBrowser)
+                    return s.ActiveBrowserOrCycleEdit.Browser;
+                return Find<OCBrowser>(s);
+            }
+        }
+
+        /// <summary>Lets the program run (timers, background loads) until the condition holds.</summary>
+        public static void WaitFor(Func<bool> condition, string szWhat)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!condition())
+            {
+                Assert.Less(DateTime.Now, end, "waiting for " + szWhat);
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
             }
         }
 
@@ -228,8 +246,14 @@ namespace Calleno.Tests.Parameters
                 yield return f;
         }
 
+        private void DriveWritten(int nPortID, int nIndex, int nSubIndex, int nValue)
+        {
+            DriveWrites.Add(nPortID + ":" + nIndex + ":" + nSubIndex + "=" + nValue);
+        }
+
         public void Dispose()
         {
+            Machine.SerialParamChange -= DriveWritten;
             m_Answerer.Enabled = false;
             m_Answerer.Dispose();
             Form.Dispose();

@@ -161,6 +161,7 @@ namespace Calleno.Tests.Parameters
         public void MMISettings_WriteTheCustomerFile_AndTheMakersDefaultTakesTheSettingBack()
         {
             string szCustomer = MMIConfig.m_szCustomCfgFile;
+            Directory.CreateDirectory(Paths.Res.Maker.Common);
             m_Shell.Add(new Scr_MMIConfig());
             m_Shell.Press("Parameter", "MMIConfig");
             string szItem = m_Shell.Page.ComponentProperty["MMIGrid.Lab_Item[2].Caption"];
