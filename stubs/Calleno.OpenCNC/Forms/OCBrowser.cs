@@ -271,7 +271,7 @@ namespace Calleno.OpenCNC.Forms
             }
         }
 
-        /// <summary>ComponentValue["Name"]: the component's value as an object (int, double or text).</summary>
+        /// <summary>ComponentValue["Name"]: the component's value as an object (int, double or text; Vacant when empty).</summary>
         public class ComponentValueBag
         {
             private readonly OCBrowser m_Owner;
@@ -295,7 +295,7 @@ namespace Calleno.OpenCNC.Forms
                         return n;
                     if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                         return d;
-                    return s;
+                    return s.Length == 0 ? (object)new Vacant() : s;
                 }
                 set
                 {

@@ -11,7 +11,8 @@ namespace Calleno.Tests.Parameters
     /// <summary>
     /// The serial drives: the makers' menu (Scr_SerialParamMenu), their parameter tables and input
     /// panel (Scr_SerialTunning, Scr_TunningInput), the drives' information (Scr_SerialServoInfo) and
-    /// the factory defaults (Scr_SerialParam with SerialParamBackup/Restore). The drives answer as the
+    /// the factory defaults (Scr_SerialParam with SerialParamBackup/Restore), and the auto-tuning wizard
+    /// (Scr_STAutoTune, TuneFlowManager, the Calleno drive's flow). The drives answer as the
     /// device's do: X and Y on Calleno drives (ports 1, 2), Z on a Yaskawa Sigma-5 (port 3); CncMon's
     /// start has loaded their parameters (Machine.SerialServo.Initialize, ServoCacheData).
     /// </summary>
@@ -101,6 +102,54 @@ namespace Calleno.Tests.Parameters
             {
                 Cnc.ServoNet.WriteData(3, 8450, 2, 300);
                 Cnc.ServoNet.WriteData(3, 8448, 2, 0x10);
+            }
+        }
+
+        [Test]
+        public void AutoTuning_TunesACallenoAxis_StepByStep_AndRefusesEqualLimits()
+        {
+            Cnc.Simulate.DebugVariable((int)Cnc.EDebugVars.axLIU8_SEND_POSI_CMD_1, 0);
+            m_Shell.Add(new Scr_STAutoTune());
+            try
+            {
+                m_Shell.Press("Servo", "AutoTune");
+                string szList = m_Shell.Page.ComponentProperty["Param1.ListItems"];
+                StringAssert.Contains("<ItemCaption>" + Axis(0) + "</ItemCaption><ItemValue>0</ItemValue>", szList);
+                StringAssert.Contains("<ItemCaption>" + Axis(2) + "</ItemCaption><ItemValue>2</ItemValue>", szList);
+
+                m_Shell.Press("ST_AutoTuning_Home", "Next");
+                Assert.AreEqual("AutoTuning_SetLimit_2000", m_Shell.Page.PageName);
+                Assert.AreEqual(Axis(0), m_Shell.Page.ComponentProperty["Result1.Caption"]);
+                m_Shell.Press("ST_AutoTuning_Limit", "Limit1");
+                m_Shell.Press("ST_AutoTuning_Limit", "Limit2");
+                m_Shell.Press("ST_AutoTuning_Limit", "Next");
+                StringAssert.Contains("LimitError", m_Shell.Dialogs[0]);
+                Assert.AreEqual("AutoTuning_SetLimit_2000", m_Shell.Page.PageName);
+
+                Cnc.Simulate.DebugVariable((int)Cnc.EDebugVars.axLIU8_SEND_POSI_CMD_1, 50000);
+                m_Shell.Press("ST_AutoTuning_Limit", "Limit2");
+                m_Shell.Press("ST_AutoTuning_Limit", "Next");
+                Assert.AreEqual("AutoTuning_SetMode_2000", m_Shell.Page.PageName);
+
+                m_Shell.FocusTo("Param6");
+                m_Shell.Key(Keys.Enter);
+                m_Shell.Type("2");
+                m_Shell.Key(Keys.Enter);
+                m_Shell.Press("ST_AutoTuning_Mode", "Next");
+                Assert.AreEqual(2, Drive(1, 8449, 4));
+                Assert.AreEqual(50000, Drive(1, 8453, 4));
+                Assert.AreEqual(1, Drive(1, 8450, 4));
+                Assert.AreEqual(2, Drive(1, 8448, 4));
+                Assert.AreEqual("AutoTuning_Result_2000", m_Shell.Page.PageName);
+                Assert.AreEqual("400 (0.1/s)", m_Shell.Page.ComponentProperty["P1-01.Value"]);
+
+                Cnc.ServoNet.WriteData(1, 8451, 4, 1);
+                CncMonShell.WaitFor(delegate { return m_Shell.Fenu.ActiveFenu == "ST_AutoTuning_Calleno_Result"; }, "the tuning's end");
+                Assert.AreEqual(0, Drive(1, 8448, 4));
+            }
+            finally
+            {
+                Cnc.ServoNet.WriteData(1, 8451, 4, 0);
             }
         }
 
