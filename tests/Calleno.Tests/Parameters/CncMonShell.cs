@@ -12,7 +12,8 @@ using NUnit.Framework;
 /// The device as CncMon finds it at start, laid once before any test touches the library (its statics
 /// read the disks and the kernel once): CncMon's data files on \DiskC, and the kernel of a machine with an
 /// 8-key function bar and serial servos (SoftMotion) whose drives answer on ports 1..3: X and Y on drives
-/// of vendor 2000, Z on vendor 1000; the MMI settings read as the start reads them.
+/// of vendor 2000, Z on vendor 1000, and a remote I/O COM1 that is on; the MMI settings read as the start
+/// reads them.
 /// </summary>
 [SetUpFixture]
 public class CncMonDevice
@@ -32,6 +33,13 @@ public class CncMonDevice
             Cnc.Param[321 + i] = names[i];
             Cnc.ServoNet.WriteData(i + 1, 4120, 1, vendors[i]);
         }
+        CallenoRemoteInterfaceStruct.TComPortConfig com1 = new CallenoRemoteInterfaceStruct.TComPortConfig();
+        com1.bEnabled = true;
+        com1.ProtocolType = 1;
+        com1.BaudrateType = 3;
+        com1.nScanTime = 10;
+        com1.nTimeout = 100;
+        CallenoRemoteInterfaceAPI.WriteComPortConfig(1, com1);
         MMIConfig.Init();
     }
 
@@ -219,8 +227,9 @@ namespace Calleno.Tests.Parameters
         }
 
         /// <summary>
-        /// Answers the modal boxes that are open: an input box gets the next answer typed in and OK; a
-        /// message box gets OK, or Cancel when the next answer is "Cancel".
+        /// Answers the modal boxes that are open: an input box gets the next answer typed in and OK
+        /// (Cancel for "Cancel"); a message box gets its Yes or OK button pressed, or the button the
+        /// next answer names ("No", "Cancel").
         /// </summary>
         private void AnswerDialogs(object sender, EventArgs e)
         {
@@ -234,10 +243,31 @@ namespace Calleno.Tests.Parameters
                         szText += "|" + c.Text;
                 Dialogs.Add(szText);
                 string szAnswer = Answers.Count > 0 ? Answers.Dequeue() : "";
+                Button b = null;
                 if (f is Frm_MMIInput)
                     ((Frm_MMIInput)f).InputValue = szAnswer;
-                f.DialogResult = szAnswer == "Cancel" ? DialogResult.Cancel : DialogResult.OK;
+                else if (szAnswer == "No" || szAnswer == "Cancel")
+                    b = FindButton(f, szAnswer);
+                else
+                    b = FindButton(f, "Yes") ?? FindButton(f, "OK");
+                if (b != null)
+                    b.PerformClick();
+                else
+                    f.DialogResult = szAnswer == "Cancel" ? DialogResult.Cancel : DialogResult.OK;
             }
+        }
+
+        private static Button FindButton(Control parent, string szName)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is Button && c.Text == ResMap.Lookup("MMI::Common::Btn" + szName))
+                    return (Button)c;
+                Button inner = FindButton(c, szName);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
         }
 
         private static IEnumerable<Form> OpenForms()
