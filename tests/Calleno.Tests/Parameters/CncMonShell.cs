@@ -12,8 +12,8 @@ using NUnit.Framework;
 /// The device as CncMon finds it at start, laid once before any test touches the library (its statics
 /// read the disks and the kernel once): CncMon's data files on \DiskC, and the kernel of a machine with an
 /// 8-key function bar and serial servos (SoftMotion) whose drives answer on ports 1..3: X and Y on drives
-/// of vendor 2000, Z on vendor 1000, and a remote I/O COM1 that is on; the MMI settings read as the start
-/// reads them.
+/// of vendor 2000, Z on vendor 1000, and a remote I/O COM1 that is on with station 1 set to two modules
+/// (one reading R100..103, one writing R200..203); the MMI settings read as the start reads them.
 /// </summary>
 [SetUpFixture]
 public class CncMonDevice
@@ -40,6 +40,19 @@ public class CncMonDevice
         com1.nScanTime = 10;
         com1.nTimeout = 100;
         CallenoRemoteInterfaceAPI.WriteComPortConfig(1, com1);
+        CallenoRemoteInterfaceStruct.TStationInfo station = new CallenoRemoteInterfaceStruct.TStationInfo();
+        station.nID = 1;
+        station.nModuleCount = 2;
+        station.moduleInfoArray = new CallenoRemoteInterfaceStruct.TModuleInfo[16];
+        station.moduleInfoArray[0].nModuleID = 1;
+        station.moduleInfoArray[0].szDeviceType = "DI16";
+        station.moduleInfoArray[0].nRValue_Read = 100;
+        station.moduleInfoArray[0].nRValue_ReadSize = 4;
+        station.moduleInfoArray[1].nModuleID = 2;
+        station.moduleInfoArray[1].szDeviceType = "DO16";
+        station.moduleInfoArray[1].nRValue_Write = 200;
+        station.moduleInfoArray[1].nRValue_WriteSize = 4;
+        CallenoRemoteInterfaceAPI.WriteStationInfo(1, 1, station);
         MMIConfig.Init();
     }
 
