@@ -103,6 +103,21 @@ namespace Calleno.OpenCNC
                 lock (ServoNet.m_DeviceInfo) { ServoNet.m_DeviceInfo[nAxisID + ":" + nFunctionCode] = szInfo; }
             }
 
+            /// <summary>The kernel catches an event's record: every listener that registered the event gets it.</summary>
+            public static void Catch(EventTriggerStruct.DataRecord record)
+            {
+                lock (m_Listeners)
+                {
+                    foreach (int nID in m_Listeners.Keys)
+                        foreach (CEvt evt in m_Listeners[nID].Events)
+                            if (evt.nEvtID == record.tType.EventID)
+                            {
+                                Record(nID, record);
+                                break;
+                            }
+                }
+            }
+
             /// <summary>A debug variable of the kernel as it changes (e.g. an axis's command position).</summary>
             public static void DebugVariable(int nVar, int nValue)
             {

@@ -11,9 +11,11 @@ using NUnit.Framework;
 /// <summary>
 /// The device as CncMon finds it at start, laid once before any test touches the library (its statics
 /// read the disks and the kernel once): CncMon's data files on \DiskC, and the kernel of a machine with an
-/// 8-key function bar and serial servos (SoftMotion) whose drives answer on ports 1..3: X and Y on drives
-/// of vendor 2000, Z on vendor 1000, and a remote I/O COM1 that is on with station 1 set to two modules
-/// (one reading R100..103, one writing R200..203); the MMI settings read as the start reads them.
+/// 8-key function bar and serial servos (SoftMotion) whose drives answer on ports 1..4: X and Y on drives
+/// of vendor 2000, Z on vendor 1000, spindle S1 (axis 4, hidden) on vendor 2000; the spindle and ball-bar
+/// parameters of the adjust tests (AdjustParam.Xml) defined; a remote I/O COM1 that is on with station 1
+/// set to two modules (one reading R100..103, one writing R200..203); the MMI settings read as the start
+/// reads them.
 /// </summary>
 [SetUpFixture]
 public class CncMonDevice
@@ -25,14 +27,20 @@ public class CncMonDevice
         Copy(Path.Combine(root, "001_Calleno", "res", "DiskC"), "/DiskC");
         Cnc.Param[9] = 102;
         Cnc.Param[3205] = 1;
-        int[] names = { 100, 200, 300 };
-        int[] vendors = { 2000, 2000, 1000 };
-        for (int i = 0; i < 3; i++)
+        int[] names = { 100, 200, 300, 1000 };
+        int[] vendors = { 2000, 2000, 1000, 2000 };
+        for (int i = 0; i < 4; i++)
         {
             Cnc.Param[21 + i] = i + 1;
             Cnc.Param[321 + i] = names[i];
             Cnc.ServoNet.WriteData(i + 1, 4120, 1, vendors[i]);
         }
+        Cnc.Param[1621] = 4;
+        Cnc.Param[1791] = 1;
+        for (int no = 1701; no <= 1736; no++)
+            Cnc.Param.Define(no, 0, 99999, "");
+        for (int no = 2501; no <= 2512; no++)
+            Cnc.Param.Define(no, 0, 99999, "");
         CallenoRemoteInterfaceStruct.TComPortConfig com1 = new CallenoRemoteInterfaceStruct.TComPortConfig();
         com1.bEnabled = true;
         com1.ProtocolType = 1;

@@ -13,7 +13,7 @@ namespace Calleno.Tests.Parameters
     /// panel (Scr_SerialTunning, Scr_TunningInput), the drives' information (Scr_SerialServoInfo) and
     /// the factory defaults (Scr_SerialParam with SerialParamBackup/Restore), and the auto-tuning wizard
     /// (Scr_STAutoTune, TuneFlowManager, the Calleno drive's flow). The drives answer as the
-    /// device's do: X and Y on Calleno drives (ports 1, 2), Z on a Yaskawa Sigma-5 (port 3); CncMon's
+    /// device's do: X, Y and spindle S1 on Calleno drives (ports 1, 2, 4), Z on a Yaskawa Sigma-5 (port 3); CncMon's
     /// start has loaded their parameters (Machine.SerialServo.Initialize, ServoCacheData).
     /// </summary>
     [TestFixture, Apartment(ApartmentState.STA)]
@@ -69,7 +69,7 @@ namespace Calleno.Tests.Parameters
 
             m_Shell.Press("ParameterNext", "SerialTunning");
             Assert.AreEqual("CALLENO", m_Shell.Page.ComponentProperty["SerialServoType.RB_ServoType0.Caption"]);
-            Assert.AreEqual(Axis(0) + ", " + Axis(1), m_Shell.Page.ComponentProperty["SerialServoType.RB_ServoType0.HintLabel"]);
+            Assert.AreEqual(Axis(0) + ", " + Axis(1) + ", S1", m_Shell.Page.ComponentProperty["SerialServoType.RB_ServoType0.HintLabel"]);
             Assert.AreEqual("YASKAWA_SIGMA_5", m_Shell.Page.ComponentProperty["SerialServoType.RB_ServoType1.Caption"]);
             m_Shell.Key(Keys.Down);
             m_Shell.Key(Keys.Enter);
