@@ -214,11 +214,17 @@ namespace Calleno.Tests.Parameters
                 Call(Page, "OnKeyPress", new KeyPressEventArgs(ch));
         }
 
-        /// <summary>Moves the focus of the page down (or up) to a component.</summary>
+        /// <summary>Moves the focus of the page down to a component.</summary>
         public void FocusTo(string szName)
         {
+            FocusTo(szName, Keys.Down);
+        }
+
+        /// <summary>Moves the focus of the page to a component with a key.</summary>
+        public void FocusTo(string szName, Keys key)
+        {
             for (int i = 0; i < 400 && Page.FocusName != szName; i++)
-                Key(Keys.Down);
+                Key(key);
             Assert.AreEqual(szName, Page.FocusName);
         }
 

@@ -9,7 +9,7 @@ namespace Calleno.Tests.Parameters
 {
     /// <summary>
     /// The parameter screen (Scr_Param) by group: the list shown, the value edited within its range and
-    /// the user's rights, the jump to a number, and the R-bit page.
+    /// the user's rights, the jump to a number, the R-bit page and the pitch error table.
     /// </summary>
     [TestFixture, Apartment(ApartmentState.STA)]
     public class SystemParamTest
@@ -77,7 +77,7 @@ namespace Calleno.Tests.Parameters
             {
                 m_Shell.Add(new Scr_Param());
                 m_Shell.Press("main", "Parameter");
-                m_Shell.Do("DoShowMaker");
+                m_Shell.Press("ParameterNext2", "Maker");
 
                 m_Shell.FocusTo("ParamGrid.Inp_Param[" + RowOf(3270) + "]");
                 m_Shell.Key(Keys.Enter);
@@ -102,7 +102,7 @@ namespace Calleno.Tests.Parameters
             m_Shell.Press("main", "Parameter");
 
             m_Shell.Answers.Enqueue("3290");
-            m_Shell.Do("DoGotoParameter");
+            m_Shell.Press("ParameterNext2", "GotoParameter");
 
             string szFocus = m_Shell.Page.FocusName;
             StringAssert.StartsWith("ParamGrid.Inp_Param[", szFocus);
@@ -110,7 +110,7 @@ namespace Calleno.Tests.Parameters
             Assert.AreEqual("2", m_Shell.Page.ComponentProperty["Inp_ParamPageNo.Value"]);
 
             m_Shell.Answers.Enqueue("77777");
-            m_Shell.Do("DoGotoParameter");
+            m_Shell.Press("ParameterNext2", "GotoParameter");
             StringAssert.Contains("No.NotExist", m_Shell.Dialogs[m_Shell.Dialogs.Count - 1]);
         }
 
@@ -144,6 +144,40 @@ namespace Calleno.Tests.Parameters
             finally
             {
                 Cnc.Param[3401] = 0;
+            }
+        }
+        [Test]
+        public void PitchErrorTable_ShowsThePointsOfTheAxes_AndStoresAPointsError()
+        {
+            for (int no = 8001; no <= 8600; no++)
+                Cnc.Param.Define(no, -999, 999, "");
+            Cnc.Param[8002] = 5;
+            try
+            {
+                m_Shell.Add(new Scr_Param());
+                m_Shell.Press("main", "Parameter");
+                m_Shell.Press("ParameterNext2", "PitchTable");
+                Assert.AreEqual("X", m_Shell.Page.ComponentProperty["Lab_Axis1.Caption"]);
+                Assert.AreEqual("Z", m_Shell.Page.ComponentProperty["Lab_Axis3.Caption"]);
+                Assert.AreEqual("2", m_Shell.Page.ComponentProperty["LabNoGrid_Axis1.Lab[2][1].Caption"]);
+                Assert.AreEqual("5", m_Shell.Page.ComponentProperty["InpParamGrid_Axis1.Inp[2][1].Value"]);
+
+                m_Shell.FocusTo("InpParamGrid_Axis1.Inp[3][1]", Keys.Right);
+                m_Shell.Key(Keys.Enter);
+                m_Shell.Type("12");
+                m_Shell.Key(Keys.Enter);
+                Assert.AreEqual(12, Cnc.Param[8003]);
+
+                m_Shell.Key(Keys.Enter);
+                m_Shell.Type("5000");
+                m_Shell.Key(Keys.Enter);
+                Assert.AreEqual(12, Cnc.Param[8003]);
+                StringAssert.Contains("ErrInvalidRange", m_Shell.Dialogs[0]);
+            }
+            finally
+            {
+                Cnc.Param[8002] = 0;
+                Cnc.Param[8003] = 0;
             }
         }
     }
