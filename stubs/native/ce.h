@@ -21,4 +21,10 @@ const char *ce_run_dir(void);
  * coredll_*.c file whose handles they are. */
 DWORD ce_wait_handle(HANDLE h, DWORD ms);
 BOOL ce_close_handle(HANDLE h);
+/* a partition of the storage stand-in (coredll_sb.c), whose address is the partition handle that
+ * fatutil's ScanVolumeEx is given: volume is its folder in the run directory (DiskA) */
+struct stand_part {
+    const char *name, *volume;
+    int dismounted, dropped;
+};
 #endif

@@ -1,5 +1,6 @@
 using System;
 using Calleno.MMICommon;
+using WinApiStruct = Calleno.MMICommon.WinApiStruct;
 using System.Runtime.InteropServices;
 
 namespace VolumeScan

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Calleno.MMICommon;
+using WinApiStruct = Calleno.MMICommon.WinApiStruct;
 
 namespace VolumeScan
 {

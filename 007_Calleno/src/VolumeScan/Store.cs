@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Calleno.MMICommon;
+using WinApiStruct = Calleno.MMICommon.WinApiStruct;
 
 namespace VolumeScan
 {
