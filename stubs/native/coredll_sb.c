@@ -29,6 +29,7 @@
 
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_INVALID_HANDLE 6
+#define ERROR_NOT_READY 21
 #define ERROR_INVALID_PARAMETER 87
 #define ERROR_ALREADY_EXISTS 183
 #define ERROR_NO_MORE_ITEMS 259
@@ -231,8 +232,10 @@ static struct {
 };
 static pthread_mutex_t storage_lock = PTHREAD_MUTEX_INITIALIZER;
 
-#define SEARCH_MAGIC 0x53524348u
-typedef struct { DWORD magic; int store, next; } search;
+#define SEARCH_TAG 0x53000000u
+#define MAX_SEARCHES 64
+typedef struct { int used, store, next; } search;
+static search searches[MAX_SEARCHES]; /* open FindFirstStore / FindFirstPartition searches */
 
 static void part_dir(const struct stand_part *p, char *out, size_t size)
 {
@@ -327,24 +330,30 @@ static int part_index(HANDLE h, int *p)
     return -1;
 }
 
-static search *new_search(int store)
+static HANDLE new_search(int store)
 {
-    search *f = calloc(1, sizeof *f);
-    if (f) {
-        f->magic = SEARCH_MAGIC;
-        f->store = store;
+    int i;
+    pthread_mutex_lock(&storage_lock);
+    for (i = 0; i < MAX_SEARCHES && searches[i].used; i++)
+        ;
+    if (i < MAX_SEARCHES) {
+        searches[i].used = 1;
+        searches[i].store = store;
+        searches[i].next = 0;
     }
-    return f;
+    pthread_mutex_unlock(&storage_lock);
+    return i < MAX_SEARCHES ? (HANDLE)(uintptr_t)(SEARCH_TAG | (unsigned)i) : INVALID_HANDLE_VALUE;
 }
 
 static search *get_search(HANDLE h)
 {
-    search *f = (search *)h;
-    if (!f || h == INVALID_HANDLE_VALUE || f->magic != SEARCH_MAGIC) {
+    uintptr_t v = (uintptr_t)h;
+    if ((v & 0xFF000000u) != SEARCH_TAG || v > 0xFFFFFFFFu || (v & 0xFFFFFFu) >= MAX_SEARCHES ||
+        !searches[v & 0xFFFFFFu].used) {
         errno = ERROR_INVALID_HANDLE;
         return NULL;
     }
-    return f;
+    return &searches[v & 0xFFFFFFu];
 }
 
 static BOOL next_store(search *f, STOREINFO *si)
@@ -381,12 +390,22 @@ static BOOL next_part(search *f, PARTINFO *pi)
     return found;
 }
 
+static BOOL close_search(HANDLE h)
+{
+    search *f = get_search(h);
+    if (!f)
+        return FALSE;
+    f->used = 0;
+    return TRUE;
+}
+
 CE_API HANDLE FindFirstStore(STOREINFO *si)
 {
-    search *f = new_search(0);
+    HANDLE h = new_search(0);
+    search *f = get_search(h);
     if (f && next_store(f, si))
-        return (HANDLE)f;
-    free(f);
+        return h;
+    close_search(h);
     return INVALID_HANDLE_VALUE;
 }
 
@@ -398,12 +417,7 @@ CE_API BOOL FindNextStore(HANDLE h, STOREINFO *si)
 
 CE_API BOOL FindCloseStore(HANDLE h)
 {
-    search *f = get_search(h);
-    if (!f)
-        return FALSE;
-    f->magic = 0;
-    free(f);
-    return TRUE;
+    return close_search(h);
 }
 
 CE_API HANDLE OpenStore(const char *device)
@@ -419,16 +433,18 @@ CE_API HANDLE OpenStore(const char *device)
 CE_API HANDLE FindFirstPartition(HANDLE store, PARTINFO *pi)
 {
     int s = store_index(store);
+    HANDLE h;
     search *f;
 
     if (s < 0) {
         errno = ERROR_INVALID_HANDLE;
         return INVALID_HANDLE_VALUE;
     }
-    f = new_search(s);
+    h = new_search(s);
+    f = get_search(h);
     if (f && next_part(f, pi))
-        return (HANDLE)f;
-    free(f);
+        return h;
+    close_search(h);
     return INVALID_HANDLE_VALUE;
 }
 
@@ -440,7 +456,7 @@ CE_API BOOL FindNextPartition(HANDLE h, PARTINFO *pi)
 
 CE_API BOOL FindClosePartition(HANDLE h)
 {
-    return FindCloseStore(h);
+    return close_search(h);
 }
 
 CE_API BOOL GetStoreInfo(HANDLE store, STOREINFO *si)
@@ -539,7 +555,7 @@ static void empty_dir(const char *dir)
     closedir(d);
 }
 
-/* a new, empty store: every partition's folder emptied and the partition gone */
+/* a new, empty store: every partition's folder emptied and the partition gone (all dismounted first) */
 CE_API BOOL FormatStore(HANDLE store)
 {
     int s = store_index(store), p;
@@ -550,6 +566,12 @@ CE_API BOOL FormatStore(HANDLE store)
         return FALSE;
     }
     pthread_mutex_lock(&storage_lock);
+    for (p = 0; p < 2; p++)
+        if (part_present(s, p) && !stores[s].parts[p].dismounted) {
+            pthread_mutex_unlock(&storage_lock);
+            errno = ERROR_NOT_READY;
+            return FALSE;
+        }
     for (p = 0; p < 2; p++)
         if (part_present(s, p)) {
             part_dir(&stores[s].parts[p], dir, sizeof dir);
