@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.IO;
 
 namespace ObmeTec
 {
@@ -14,8 +15,6 @@ namespace ObmeTec
             EnableLbl,
         }
 
-        private const string LOGO_FILE = "\\DiskC\\Bootcepc.bmp";
-
         public static Color getColor(ClrType type)
         {
             switch (type)
@@ -29,7 +28,8 @@ namespace ObmeTec
 
         public static string getLogoFileName()
         {
-            return LOGO_FILE;
+            // Built with the system's separator: Bitmap hands the name to the native image loader as it is.
+            return Path.DirectorySeparatorChar + "DiskC" + Path.DirectorySeparatorChar + "Bootcepc.bmp";
         }
     }
 }
