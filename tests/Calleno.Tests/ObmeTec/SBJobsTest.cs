@@ -19,6 +19,28 @@ namespace Calleno.Tests.SBJobs
         private static readonly string Run = Environment.GetEnvironmentVariable("CALLENO_RUN");
         private const string SettingIni = "/USBDisk/Setting0.ini";
         private const string SettingOut = "/USBDisk/Setting0.out";
+        private object m_Platform, m_Cpu;
+
+        // An x86 board (ATOM): the DiskA check is x86's, and AM335x would add its boot delay.
+        [OneTimeSetUp]
+        public void X86Board()
+        {
+            RegistryKey hardware = Registry.LocalMachine.CreateSubKey("HARDWARE");
+            m_Platform = hardware.GetValue("Platform");
+            m_Cpu = hardware.GetValue("CPU");
+            hardware.SetValue("Platform", "x86");
+            hardware.SetValue("CPU", "ATOM");
+            hardware.Close();
+        }
+
+        [OneTimeTearDown]
+        public void FormerBoard()
+        {
+            RegistryKey hardware = Registry.LocalMachine.CreateSubKey("HARDWARE");
+            if (m_Platform != null) hardware.SetValue("Platform", m_Platform); else hardware.DeleteValue("Platform", false);
+            if (m_Cpu != null) hardware.SetValue("CPU", m_Cpu); else hardware.DeleteValue("CPU", false);
+            hardware.Close();
+        }
 
         [Test]
         public void Start_SecondInstanceOnlySignalsItsNumber_WhileTheFirstRuns()
