@@ -5,10 +5,10 @@
  * - SignalStarted appends the launch sequence number to <run dir>/.signalstarted, where the device's
  *   boot would learn that the program started.
  * - GetAsyncKeyState reads the keyboard of the X display (libX11, loaded when first needed), so keys
- *   held down there (xdotool keydown Left Right) are the keys held at boot.
+ *   held down there are the keys held at boot (XTest keys stay down while their client is connected).
  * - The device's disks are folders of the run directory: store DSK1: holds \DiskC and \DiskC2,
- *   DSK2: \DiskA, DSK3: \USBDisk. A partition is there while its folder is; its size and free space
- *   are the host file system's. FormatStore empties the store's folders and drops its partitions,
+ *   DSK2: \DiskA, DSK3: \USBDisk. A partition is there while its folder is; its size is the host
+ *   file system's. FormatStore empties the store's folders and drops its partitions,
  *   CreatePartition gives the first missing one back. A partition handle is a struct stand_part
  *   (ce.h) that fatutil's ScanVolumeEx reads. CreateMutex, ReleaseMutex and ShowCursor are weak, so
  *   another coredll_*.c may define them for all programs. */
