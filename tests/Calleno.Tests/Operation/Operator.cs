@@ -1,0 +1,249 @@
+using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.OpenCNC.Forms;
+using NUnit.Framework;
+
+namespace Calleno.Tests.Operation
+{
+    /// <summary>
+    /// CncMon's main window as FrmBackgnd.CreateScreen builds it, for the screens one test needs:
+    /// the Backgnd page (hint and input line), the function-key bar on CncFenu.xml, and a
+    /// ScreenManager on the Pan_BackBone rectangle, wired as FrmBackgnd wires it. Actions go the
+    /// way Fbr_FunctionKey_DoAction sends them. Keys reach a control as the operator's keyboard
+    /// sends them; a modal box that opens is answered and its text kept in Messages.
+    /// </summary>
+    internal sealed class Shell : IDisposable
+    {
+        public readonly Form Form = new Form();
+        public readonly OCBrowser Backgnd = new OCBrowser();
+        public readonly OCFenuBar Fenubar = new OCFenuBar();
+        public readonly ScreenManager Manager;
+        public readonly List<string> Messages = new List<string>();
+        /// <summary>Answers a modal form that opens; the default closes it.</summary>
+        public Action<Form> Answer = delegate(Form f) { f.Close(); };
+        public ScreenBase Active;
+        private readonly Timer m_tmrDialogs = new Timer();
+        private static bool m_bInstalled;
+
+        public Shell()
+        {
+            Install();
+            string szBackgnd = Paths.Res.RePath(@"\Common\AppData\Backgnd.xml");
+            Form.FormBorderStyle = FormBorderStyle.None;
+            Form.ClientSize = new Size(800, 600);
+            Backgnd.Size = new Size(800, 550);
+            Form.Controls.Add(Backgnd);
+            Backgnd.DoAction += delegate(object s, ActionEventArgs e) { Do(e.Action); };
+            Backgnd.LoadPage(szBackgnd, true);
+            CustomApi.OCB_Backgnd = Backgnd;
+
+            CustomApi.PanelRectangle rect = CustomApi.GetPanelRectangle(szBackgnd, "Pan_FenuBar");
+            Fenubar.Location = new Point(rect.Left, rect.Top);
+            Fenubar.Size = new Size(rect.Width, rect.Height);
+            Fenubar.NumOfButton = 8;
+            Fenubar.FenuXML = Paths.Res.RePath(@"\Common\CncFenu.xml");
+            Fenubar.DoAction += delegate(object s, ActionEventArgs e) { Do(e.Action); };
+            Form.Controls.Add(Fenubar);
+            CustomApi.Fbr_FunctionKey = Fenubar;
+
+            rect = CustomApi.GetPanelRectangle(szBackgnd, "Pan_BackBone");
+            Panel backbone = new Panel();
+            backbone.Location = new Point(rect.Left, rect.Top);
+            backbone.Size = new Size(rect.Width, rect.Height);
+            Manager = new ScreenManager(backbone);
+            Manager.DoPutHint += delegate(object s, ScreenBase.HintEventArgs e) { Backgnd.ComponentProperty["Lab_Hint.Caption"] = e.Hint; };
+            Manager.DoReadInput += delegate(object s, ScreenManager m) { m.SetInputLine(ReadInputLine()); };
+            Manager.DoChangeFenu += delegate(object s, ScreenBase.HintEventArgs e) { Fenubar.LinkTo(e.Hint); };
+            Manager.DoBrowserAction += delegate(object s, ActionEventArgs e) { Do(e.Action); };
+            Manager.ActiveScreenChanged += delegate(ScreenBase scr) { if (scr != null) Active = scr; };
+            Manager.SendKeyBoardValueToInputLine += delegate(string v) { Backgnd.ComponentProperty["Inl_Inputbox.Value"] = v; };
+            Form.Show();
+
+            m_tmrDialogs.Interval = 50;
+            m_tmrDialogs.Tick += AnswerDialogs;
+            m_tmrDialogs.Enabled = true;
+        }
+
+        /// <summary>Lays the program's data files (001_Calleno/res) on the device's disks once.</summary>
+        public static void Install()
+        {
+            if (m_bInstalled)
+                return;
+            string root = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "../.."));
+            CopyDir(Path.Combine(root, "001_Calleno/res/DiskC"), "/DiskC");
+            m_bInstalled = true;
+        }
+
+        private static void CopyDir(string from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (string f in Directory.GetFiles(from))
+                File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
+            foreach (string d in Directory.GetDirectories(from))
+                CopyDir(d, Path.Combine(to, Path.GetFileName(d)));
+        }
+
+        public void Add(ScreenBase screen)
+        {
+            Manager.AddScreen(screen, Form);
+        }
+
+        public void AddPopup(ScreenBase screen, Point location, Size size)
+        {
+            Manager.AddPopupScreen(screen, Form, location, size);
+        }
+
+        /// <summary>FrmBackgnd.Fbr_FunctionKey_DoAction: each action of a ";" list by its key.</summary>
+        public void Do(string szActions)
+        {
+            foreach (string s in szActions.Split(';'))
+            {
+                if (s.Length == 0 || !AuthoManager.CheckActionValid(s))
+                    continue;
+                ActionEventArgs e = new ActionEventArgs(s);
+                int i = s.IndexOf("_");
+                string key = i == -1 ? s : s.ToUpper().Substring(0, i);
+                if (key == "FENULINKTO")
+                    Fenubar.LinkTo(s.Substring(11));
+                else if (!Manager.ProcessAction(this, e, key) && Active != null)
+                    Active.ProcessAction(this, e);
+            }
+            Wait(0);
+        }
+
+        /// <summary>The operator presses a function key: the bar runs the button at that place.</summary>
+        public void Press(Keys fkey)
+        {
+            Fenubar.SendKeyDown(fkey);
+            Fenubar.SendKeyUp(fkey);
+            Wait(0);
+        }
+
+        /// <summary>Types a value into the input line, as the keyboard does there.</summary>
+        public void Input(string szValue)
+        {
+            Backgnd.ComponentProperty["Inl_Inputbox.Value"] = szValue;
+        }
+
+        private string ReadInputLine()
+        {
+            string szResult = Backgnd.ComponentProperty["Inl_Inputbox.Value"].Trim();
+            Backgnd.ComponentProperty["Inl_Inputbox.Value"] = "";
+            return szResult;
+        }
+
+        /// <summary>The first control of type T on the screen (a page browser, a text box).</summary>
+        public static T Find<T>(Control parent) where T : Control
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (c is T)
+                    return (T)c;
+                T inner = Find<T>(c);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
+
+        /// <summary>A key pressed while the control has the focus.</summary>
+        public static void Key(Control c, Keys key)
+        {
+            Invoke(c, "OnKeyDown", new KeyEventArgs(key));
+            Invoke(c, "OnKeyUp", new KeyEventArgs(key));
+            Wait(0);
+        }
+
+        /// <summary>Text typed while the control has the focus, then the keys after it.</summary>
+        public static void Type(Control c, string szText, params Keys[] then)
+        {
+            foreach (char ch in szText)
+                Invoke(c, "OnKeyPress", new KeyPressEventArgs(ch));
+            foreach (Keys k in then)
+                Key(c, k);
+        }
+
+        /// <summary>Moves the focus of a page to a component as the arrow keys do.</summary>
+        public static void FocusTo(OCBrowser page, string szName)
+        {
+            for (int i = 0; i < 100 && page.FocusName != szName; i++)
+                Key(page, Keys.Down);
+            Assert.AreEqual(szName, page.FocusName);
+        }
+
+        private static void Invoke(Control c, string szMethod, EventArgs e)
+        {
+            typeof(Control).GetMethod(szMethod, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { e });
+        }
+
+        /// <summary>Lets the window's timers run for a while.</summary>
+        public static void Wait(int ms)
+        {
+            DateTime end = DateTime.Now.AddMilliseconds(ms);
+            do
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(10);
+            } while (DateTime.Now < end);
+        }
+
+        private void AnswerDialogs(object sender, EventArgs e)
+        {
+            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            {
+                if (f == Form || !f.Modal)
+                    continue;
+                Messages.Add(Texts(f));
+                Answer(f);
+            }
+        }
+
+        private static string Texts(Control c)
+        {
+            string s = c.Text;
+            foreach (Control child in c.Controls)
+                s += "|" + Texts(child);
+            return s;
+        }
+
+        public void Dispose()
+        {
+            m_tmrDialogs.Enabled = false;
+            if (Active != null)
+                Active.setScreenHide(Active);
+            Form.Dispose();
+        }
+    }
+
+    /// <summary>
+    /// The machine as the kernel holds it when CncMon starts: three linear axes X, Y, Z in axis
+    /// group 1 (three decimals), spindle 1 on group 1. Machine reads the axis tables once, at its
+    /// start, so they are read again here in case another test started it first.
+    /// </summary>
+    [SetUpFixture]
+    public class OperationSetUp
+    {
+        [OneTimeSetUp]
+        public void Machine3Axes()
+        {
+            for (int i = 0; i < 3; i++)
+            {
+                Calleno.OpenCNC.Cnc.Param[21 + i] = i + 1;
+                Calleno.OpenCNC.Cnc.Param[321 + i] = (i + 1) * 100;
+                Calleno.OpenCNC.Cnc.Param[701 + i] = 1;
+                Calleno.OpenCNC.Cnc.State[261 + i] = 3;
+            }
+            Calleno.OpenCNC.Cnc.PLC.RRegister[791] = 1;
+            Machine.Param.AxisCorrespond.Reset(Machine.Param.GetAxisArray(21, 16));
+            Machine.Param.AxisName.Reset(Machine.Param.GetAxisArray(321, 16));
+            Machine.Param.AxesGroupOfAxis.Reset(Machine.Param.GetAxisArray(701, 16));
+            Machine.Refresh();
+        }
+    }
+}
