@@ -70,12 +70,6 @@ namespace Calleno.OpenCNC
             lock (m_MachinePosition) { m_MachinePosition[nAxisID] = nPosition; }
         }
 
-        /// <summary>The load of an axis; the stand-in drives no motor, so it is 0.</summary>
-        public static int GetAxisLoad(int nAxisID)
-        {
-            return 0;
-        }
-
         /// <summary>
         /// The kernel's DNC buffer, which the MMI fills while it has room: blocks put in are run at once
         /// (ExecutedBlocks) as a cycle is here, so the buffer's whole room stays free.

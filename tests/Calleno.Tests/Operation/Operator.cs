@@ -25,8 +25,8 @@ namespace Calleno.Tests.Operation
         public readonly OCFenuBar Fenubar = new OCFenuBar();
         public readonly ScreenManager Manager;
         public readonly List<string> Messages = new List<string>();
-        /// <summary>Answers a modal form that opens; the default closes it.</summary>
-        public Action<Form> Answer = delegate(Form f) { f.Close(); };
+        /// <summary>Answers a modal form that opens; the default is OK.</summary>
+        public Action<Form> Answer = delegate(Form f) { f.DialogResult = DialogResult.OK; };
         public ScreenBase Active;
         private readonly Timer m_tmrDialogs = new Timer();
         private static bool m_bInstalled;
@@ -138,17 +138,18 @@ namespace Calleno.Tests.Operation
             return szResult;
         }
 
-        /// <summary>The first control of type T on the screen (a page browser, a text box).</summary>
+        /// <summary>The control of type T on the screen nearest to it (a page, a text box, a sub-screen).</summary>
         public static T Find<T>(Control parent) where T : Control
         {
-            foreach (Control c in parent.Controls)
-            {
-                if (c is T)
-                    return (T)c;
-                T inner = Find<T>(c);
-                if (inner != null)
-                    return inner;
-            }
+            Queue<Control> queue = new Queue<Control>();
+            queue.Enqueue(parent);
+            while (queue.Count > 0)
+                foreach (Control c in queue.Dequeue().Controls)
+                {
+                    if (c is T)
+                        return (T)c;
+                    queue.Enqueue(c);
+                }
             return null;
         }
 
