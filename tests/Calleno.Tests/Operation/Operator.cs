@@ -153,25 +153,37 @@ namespace Calleno.Tests.Operation
             return null;
         }
 
-        /// <summary>A key pressed while the control has the focus.</summary>
-        public static void Key(Control c, Keys key)
+        /// <summary>
+        /// A key pressed while the control has the focus: the window sees it first (KeyPreview), and
+        /// FrmBackgnd hands it to the active screen's On_KeyDown; then the control takes it.
+        /// </summary>
+        public void Key(Control c, Keys key)
         {
-            Invoke(c, "OnKeyDown", new KeyEventArgs(key));
+            KeyEventArgs e = new KeyEventArgs(key);
+            if (Active != null)
+                Active.On_KeyDown(Form, e);
+            if (!e.Handled)
+                Invoke(c, "OnKeyDown", e);
             Invoke(c, "OnKeyUp", new KeyEventArgs(key));
             Wait(0);
         }
 
-        /// <summary>Text typed while the control has the focus, then the keys after it.</summary>
-        public static void Type(Control c, string szText, params Keys[] then)
+        /// <summary>Text typed while the control has the focus (each character's key, then the character), then the keys after it.</summary>
+        public void Type(Control c, string szText, params Keys[] then)
         {
             foreach (char ch in szText)
+            {
+                KeyEventArgs e = new KeyEventArgs(ch == '.' ? Keys.OemPeriod : ch == '-' ? Keys.OemMinus : (Keys)char.ToUpperInvariant(ch));
+                if (Active != null)
+                    Active.On_KeyDown(Form, e);
                 Invoke(c, "OnKeyPress", new KeyPressEventArgs(ch));
+            }
             foreach (Keys k in then)
                 Key(c, k);
         }
 
         /// <summary>Moves the focus of a page to a component as the arrow keys do.</summary>
-        public static void FocusTo(OCBrowser page, string szName)
+        public void FocusTo(OCBrowser page, string szName)
         {
             for (int i = 0; i < 100 && page.FocusName != szName; i++)
                 Key(page, Keys.Down);

@@ -39,19 +39,19 @@ namespace Calleno.Tests.Operation
                 Assert.AreEqual("K141", page.ComponentProperty["Dsp_1Axis_Cord1.DisplaySource"]);
                 Assert.AreEqual("K101", page.ComponentProperty["Dsp_1Axis_Cord4.DisplaySource"]);
 
-                Shell.FocusTo(page, "Inp_Temp");
-                Shell.Key(page, Keys.Enter);
-                Shell.Type(page, "X=1.5", Keys.Enter);
+                shell.FocusTo(page, "Inp_Temp");
+                shell.Key(page, Keys.Enter);
+                shell.Type(page, "X=1.5", Keys.Enter);
                 Assert.AreEqual(1500, Cnc.State.RelativePosition[0]);
-                Shell.Key(page, Keys.Enter);
-                Shell.Type(page, "Y-2.5Z3", Keys.Enter);
+                shell.Key(page, Keys.Enter);
+                shell.Type(page, "Y-2.5Z3", Keys.Enter);
                 Assert.AreEqual(-2500, Cnc.State.RelativePosition[1]);
                 Assert.AreEqual(3, Cnc.State.RelativePosition[2]);
-                Shell.Key(page, Keys.Enter);
-                Shell.Type(page, "X=abc", Keys.Enter);          // not a number: X stays
+                shell.Key(page, Keys.Enter);
+                shell.Type(page, "X=abc", Keys.Enter);          // not a number: X stays
                 Assert.AreEqual(1500, Cnc.State.RelativePosition[0]);
-                Shell.Key(page, Keys.Enter);
-                Shell.Type(page, "X0", Keys.Enter);
+                shell.Key(page, Keys.Enter);
+                shell.Type(page, "X0", Keys.Enter);
                 Assert.AreEqual(0, Cnc.State.RelativePosition[0]);
             }
             Cnc.PLC.RRegister[5901] = 0;
@@ -83,12 +83,12 @@ namespace Calleno.Tests.Operation
                 Assert.AreEqual("1", page.ComponentProperty["Lab_AccHourValue.Caption"]);
                 Assert.AreEqual("K223", page.ComponentProperty["Dsp_3Axis_Cord2.DisplaySource"]);
 
-                Shell.FocusTo(page, "Inp_NLabelValue");          // break point by N label
-                Shell.Key(page, Keys.Enter);
-                Shell.Type(page, "N30", Keys.Enter);
+                shell.FocusTo(page, "Inp_NLabelValue");          // break point by N label
+                shell.Key(page, Keys.Enter);
+                shell.Type(page, "N30", Keys.Enter);
                 Assert.AreEqual(4, Cnc.State.CurrentExecuteBlockLineno(1));
-                Shell.Key(page, Keys.Enter);
-                Shell.Type(page, "N99", Keys.Enter);
+                shell.Key(page, Keys.Enter);
+                shell.Type(page, "N99", Keys.Enter);
                 StringAssert.Contains("MMI::BreakPoint::SearchNoFind", shell.Messages[shell.Messages.Count - 1]);
                 Assert.AreEqual(4, Cnc.State.CurrentExecuteBlockLineno(1));
 
@@ -97,16 +97,16 @@ namespace Calleno.Tests.Operation
                 Scr_MonSubData sub = Shell.Find<Scr_MonSubData>(shell.Active);
                 Assert.IsTrue(sub.Visible);
                 OB_Extension data = Shell.Find<OB_Extension>(sub);
-                Shell.FocusTo(data, "Inp_FeedrateValue");
+                shell.FocusTo(data, "Inp_FeedrateValue");
                 shell.Input("0");
-                Shell.Key(data, Keys.Enter);
+                shell.Key(data, Keys.Enter);
                 StringAssert.Contains("MMI::Run::FeedrateToless", shell.Messages[shell.Messages.Count - 1]);
                 shell.Input("1500");
-                Shell.Key(data, Keys.Enter);
+                shell.Key(data, Keys.Enter);
                 Assert.AreEqual(1500.0, Cnc.SystemVar[1, 1822]);
-                Shell.FocusTo(data, "Inp_SpindleValue");
+                shell.FocusTo(data, "Inp_SpindleValue");
                 shell.Input("800");
-                Shell.Key(data, Keys.Enter);
+                shell.Key(data, Keys.Enter);
                 Assert.AreEqual(800, Cnc.SystemVar[1, 1823]);
                 Shell.Wait(200);
                 Assert.AreEqual("1500", data.ComponentProperty["Inp_FeedrateValue.Value"]);
