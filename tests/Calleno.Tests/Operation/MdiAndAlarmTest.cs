@@ -43,5 +43,51 @@ namespace Calleno.Tests.Operation
             Assert.AreEqual("G1 Y-5.5 F200", lines[1]);
             Cnc.PLC.RRegister[13] = 0;
         }
+    
+        [Test]
+        public void Alarms_PopUpWhenRaised_ListPendingAndHistory_SaveTheList()
+        {
+            Directory.CreateDirectory("/USBDisk");
+            File.Delete("/USBDisk/Histalm.txt");
+            using (Shell shell = new Shell())
+            {
+                shell.Add(new Scr_PosCoord());
+                shell.Add(new Scr_Alarm());
+                shell.Press(Keys.F1);                            // start page: Machine
+                shell.AddPopup(new Scr_PopupAlarm(), new Point(100, 150), new Size(600, 194));
+
+                Cnc.Simulate.PostAlarm(EAlarmClassID.Spindle, 12, 0, "");
+                Cnc.Simulate.PostAlarm(EAlarmClassID.Servo, 0x1A, 1, "");
+                Shell.Wait(200);
+                Assert.IsInstanceOf<Scr_PopupAlarm>(shell.Active);
+                Assert.IsTrue(shell.Manager.bScreenLocked);
+                ListBox popup = Shell.Find<ListBox>(shell.Active);
+                Assert.AreEqual(2, popup.Items.Count);
+                StringAssert.StartsWith("Servo", popup.Items[0].ToString());
+                shell.Press(Keys.F1);                            // MessageBox: close
+                Assert.IsInstanceOf<Scr_PosCoord>(shell.Active);
+                Assert.IsFalse(shell.Manager.bScreenLocked);
+
+                shell.Fenubar.LinkTo("main");
+                shell.Press(Keys.F5);                            // main: Alarm
+                ListView list = Shell.Find<ListView>(shell.Active);
+                Assert.AreEqual(2, list.Items.Count);
+                Assert.AreEqual("Servo", list.Items[0].SubItems[1].Text);
+                Assert.AreEqual("1Ah", list.Items[0].SubItems[2].Text);
+                Assert.AreEqual("Spindle", list.Items[1].SubItems[1].Text);
+
+                Cnc.ResetCNC();                                  // the pending alarms go, the history stays
+                Shell.Wait(200);
+                Assert.AreEqual(0, list.Items.Count);
+                shell.Press(Keys.F2);                            // Alarm: history
+                Assert.AreEqual(2, list.Items.Count);
+                shell.Press(Keys.F3);                            // Alarm: save
+                Assert.IsInstanceOf<Scr_Alarm>(shell.Active);
+            }
+            string[] saved = File.ReadAllLines("/USBDisk/Histalm.txt");
+            Assert.AreEqual(2, saved.Length);
+            StringAssert.StartsWith("Spindle", saved[0]);
+            StringAssert.Contains("1Ah", saved[1]);
+        }
     }
 }

@@ -25,15 +25,24 @@ namespace Calleno.Tests.Operation
         public readonly OCFenuBar Fenubar = new OCFenuBar();
         public readonly ScreenManager Manager;
         public readonly List<string> Messages = new List<string>();
-        /// <summary>Answers a modal form that opens; the default is OK.</summary>
-        public Action<Form> Answer = delegate(Form f) { f.DialogResult = DialogResult.OK; };
+        /// <summary>Answers a modal form that opens, each 50 ms until it closes; the default is OK.</summary>
+        public Action<Form> Answer = Ok;
         public ScreenBase Active;
         private readonly Timer m_tmrDialogs = new Timer();
+        private readonly List<Form> m_Seen = new List<Form>();
         private static bool m_bInstalled;
+        private static bool m_bEvents;
 
         public Shell()
         {
             Install();
+            if (!m_bEvents)
+            {
+                // Init.MMI_Phase1 and MMI_Phase4: the kernel's events reach the screens on the UI thread.
+                CncEvent.Init();
+                CncEvent.Enable();
+                m_bEvents = true;
+            }
             string szBackgnd = Paths.Res.RePath(@"\Common\AppData\Backgnd.xml");
             Form.FormBorderStyle = FormBorderStyle.None;
             Form.ClientSize = new Size(800, 600);
@@ -212,9 +221,25 @@ namespace Calleno.Tests.Operation
             {
                 if (f == Form || !f.Modal)
                     continue;
-                Messages.Add(Texts(f));
+                if (!m_Seen.Contains(f))
+                {
+                    m_Seen.Add(f);
+                    Messages.Add(Texts(f));
+                }
                 Answer(f);
             }
+        }
+
+        /// <summary>OK: a message box's OK, a file dialog's OK key (F1) on the name it shows.</summary>
+        public static void Ok(Form f)
+        {
+            if (f is Calleno.MMICommon.Dialog.Frm_FileDialog)
+            {
+                Invoke(f, "OnKeyDown", new KeyEventArgs(Keys.F1));
+                Invoke(f, "OnKeyUp", new KeyEventArgs(Keys.F1));
+            }
+            else
+                f.DialogResult = DialogResult.OK;
         }
 
         private static string Texts(Control c)
@@ -231,13 +256,31 @@ namespace Calleno.Tests.Operation
             if (Active != null)
                 Active.setScreenHide(Active);
             Form.Dispose();
+            foreach (Type t in new Type[] { typeof(CncEvent), typeof(Calleno.MMICommon.Event.MMIEvent), typeof(MMIApi), typeof(Machine.Param) })
+                Unsubscribe(t);
+        }
+
+        /// <summary>The screens gone with the window leave the library's static events, as the program's end would.</summary>
+        private static void Unsubscribe(Type t)
+        {
+            foreach (FieldInfo field in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                Delegate d = field.GetValue(null) as Delegate;
+                if (d == null)
+                    continue;
+                foreach (Delegate one in d.GetInvocationList())
+                    if (one.Target is Control && ((Control)one.Target).IsDisposed)
+                        d = Delegate.Remove(d, one);
+                field.SetValue(null, d);
+            }
         }
     }
 
     /// <summary>
     /// The machine as the kernel holds it when CncMon starts: three linear axes X, Y, Z in axis
-    /// group 1 (three decimals), spindle 1 on group 1. Machine reads the axis tables once, at its
-    /// start, so they are read again here in case another test started it first.
+    /// group 1 (three decimals), spindle 1 on group 1, the USB disk as external device. Machine
+    /// reads the axis tables once, at its start, so they are read again here in case another test
+    /// started it first.
     /// </summary>
     [SetUpFixture]
     public class OperationSetUp
@@ -253,6 +296,7 @@ namespace Calleno.Tests.Operation
                 Calleno.OpenCNC.Cnc.State[261 + i] = 3;
             }
             Calleno.OpenCNC.Cnc.PLC.RRegister[791] = 1;
+            Calleno.OpenCNC.Cnc.Param[3213] = 1;                 // the external device: the USB disk
             Machine.Param.AxisCorrespond.Reset(Machine.Param.GetAxisArray(21, 16));
             Machine.Param.AxisName.Reset(Machine.Param.GetAxisArray(321, 16));
             Machine.Param.AxesGroupOfAxis.Reset(Machine.Param.GetAxisArray(701, 16));
