@@ -37,7 +37,7 @@ using System.Xml;
 
 namespace Calleno.OpenCNC.Forms
 {
-    public class OCBrowser : Control
+    public partial class OCBrowser : Control
     {
         #region Types
         public enum Parm_RequestEditMode
@@ -560,10 +560,11 @@ namespace Calleno.OpenCNC.Forms
             return c;
         }
 
-        // The kernel refreshes the page's bound values (DisplaySource) while it is registered; this
-        // stand-in binds none, so there is nothing to register.
+        // The kernel refreshes the page's bound values while it is registered; this stand-in reads the
+        // inputs bound to a kernel variable (InputStorage, Jobs8.cs) when the page registers.
         public void RegisterPageUpdateInfo()
         {
+            RefreshBound(m_Components);
         }
 
         public void UnRegisterPageUpdateInfo()
@@ -667,6 +668,7 @@ namespace Calleno.OpenCNC.Forms
                 {
                     c.Property["Value"] = szText;
                     c.Value = null;
+                    StoreBound(c);
                     IntPtr p = Marshal.StringToHGlobalUni(szName);
                     try
                     {
