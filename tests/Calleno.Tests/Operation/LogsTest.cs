@@ -81,5 +81,66 @@ namespace Calleno.Tests.Operation
             CollectionAssert.AreEqual(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes("/USBDisk/OPLog.0"));
             CollectionAssert.AreEqual(new byte[] { 5, 6 }, File.ReadAllBytes("/USBDisk/OPLog.1"));
         }
+    
+        [Test]
+        public void JobLog_ARowPerProgramRun_ExportedAsText_ClearedOnlyWhenConfirmed()
+        {
+            Directory.CreateDirectory(Paths.CncDir.NC);
+            Directory.CreateDirectory(Paths.Dir.User);
+            File.Delete(Paths.Dir.User + "\\Records.str");
+            File.WriteAllText(Paths.CncDir.NC + "\\O0201", "(BRACKET)\r\nG0 X0\r\nM30\r\n");
+            File.WriteAllText(Paths.CncDir.NC + "\\O0202", "(FLANGE)\r\nG0 Y0\r\nM30\r\n");
+            Directory.CreateDirectory("/USBDisk");
+            File.Delete("/USBDisk/WorkRec.txt");
+            DialogResult answer = DialogResult.No;
+            int reg3 = (int)CncRegistryVarIndex.USER_REG3;
+            using (Shell shell = new Shell())
+            {
+                shell.Answer = delegate(Form f)
+                {
+                    if (f is Frm_MMIMessageBox && f.Text.StartsWith("MMI::WorkRecord::Title"))
+                        f.DialogResult = answer;
+                    else
+                        Shell.Ok(f);
+                };
+                shell.Add(new Scr_WorkRecord());
+                shell.Fenubar.LinkTo("Run_Mill");
+                shell.Press(Keys.F5);                            // Run: work record
+                Assert.IsInstanceOf<Scr_WorkRecord>(shell.Active);
+                OCCycleEdit table = Shell.Find<OCCycleEdit>(shell.Active);
+                Assert.AreEqual(1, table.Length);                // the end of the table only
+
+                Assert.IsTrue(MMIApi.SelectMainProgram("O0201"));
+                Assert.AreEqual("O0201", table.ComponentProperty["Lab_CurProgram.Caption"]);
+                Cnc.PLC.RRegister[1000] = 1;                     // the PLC: a cycle ran
+                Cnc.RegistryVar[reg3] = Cnc.State[Device_Type.T_TIME] - 3725;
+                Assert.IsTrue(MMIApi.SelectMainProgram("O0202"));
+                Assert.AreEqual(2, table.Length);
+                StringAssert.Contains("Value=\"O0201\"", table.LineXml[0]);
+                StringAssert.Contains("Value=\"(BRACKET)\"", table.LineXml[0]);
+                StringAssert.Contains("Value=\"1:02:0", table.LineXml[0]);
+                shell.Do("DoAddWorkRecord");                     // no cycle since: no row
+                Assert.AreEqual(2, table.Length);
+                Cnc.PLC.RRegister[1000] = 1;
+                shell.Do("DoAddWorkRecord");                     // the part count reached: O0202's row
+                Assert.AreEqual(3, table.Length);
+                StringAssert.Contains("Value=\"O0202\"", table.LineXml[0]);
+
+                shell.Press(Keys.F1);                            // WorkRecord: export
+                shell.Press(Keys.F2);                            // WorkRecord: clear, answered No
+                Assert.AreEqual(3, table.Length);
+                answer = DialogResult.Yes;
+                shell.Press(Keys.F2);
+                Assert.AreEqual(1, table.Length);
+            }
+            string[] lines = File.ReadAllLines("/USBDisk/WorkRec.txt");
+            Assert.AreEqual(4, lines.Length);
+            StringAssert.StartsWith("MMI::WorkRecord::No\tMMI::WorkRecord::Col_ProgName\t", lines[0]);
+            StringAssert.StartsWith("0\tO0202\t", lines[1]);
+            StringAssert.StartsWith("1\tO0201\t", lines[2]);
+            StringAssert.EndsWith("\t(BRACKET)\t", lines[2]);
+            Cnc.PLC.RRegister[1000] = 0;
+            Cnc.AssignMainProgram(1, "", 0, 1);
+        }
     }
 }
