@@ -1,5 +1,5 @@
 // Stand-in: the COM ports of the kernel's remote I/O interface: each port's configuration is kept
-// in memory and read back as written; no station is attached, so a port's debug state shows it idle.
+// in memory and read back as written; a port's debug state is the one the kernel last reported (Jobs8.cs).
 using System.Collections.Generic;
 
 namespace Calleno.OpenCNC
@@ -24,13 +24,6 @@ namespace Calleno.OpenCNC
         {
             if (nComNo < 1 || nComNo > ReadSupportComPortNum()) return false;
             lock (m_ComPorts) { m_ComPorts[nComNo] = config; }
-            return true;
-        }
-
-        public static bool ReadComPortDbState(int nComNo, ref CallenoRemoteInterfaceStruct.TComPortDbState state)
-        {
-            if (nComNo < 1 || nComNo > ReadSupportComPortNum()) return false;
-            state = new CallenoRemoteInterfaceStruct.TComPortDbState();
             return true;
         }
     }

@@ -1,5 +1,6 @@
-// Stand-in: the kernel's rotary turret axes. No drive is connected, so there is no axis and every monitor
-// reads still (all 0); the parameters (Rot.Param[no], GetSchema) are kept in memory as Cnc.Param's are.
+// Stand-in: the kernel's rotary turret axes. No drive is connected, so there is no axis; a monitor reads
+// what the axis's drive last reported (Jobs8.cs); the parameters (Rot.Param[no], GetSchema) are kept in
+// memory as Cnc.Param's are.
 namespace Calleno.OpenCNC
 {
     public struct TRotMonitor
@@ -20,19 +21,13 @@ namespace Calleno.OpenCNC
         public int CurVel;
     }
 
-    public static class Rot
+    public static partial class Rot
     {
         public static readonly Cnc.ParamTable Param = new Cnc.ParamTable();
 
         public static int NumOfRotAxis
         {
             get { return 0; }
-        }
-
-        /// <summary>The monitor of axis nAxis (from 0); no drive moves, so it is all 0.</summary>
-        public static TRotMonitor GetMonitorData(int nAxis)
-        {
-            return new TRotMonitor();
         }
     }
 }

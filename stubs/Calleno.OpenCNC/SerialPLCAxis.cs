@@ -1,5 +1,5 @@
-// Stand-in: the kernel's serial PLC axes. No drive is connected, so there is no axis and every monitor
-// reads still (all 0); the axes' parameters (SerialPLCAxis.Param[axis, no], GetSchema) are kept in memory, a
+// Stand-in: the kernel's serial PLC axes: the axes whose drives report a monitor (Jobs8.cs), none until one
+// does; the axes' parameters (SerialPLCAxis.Param[axis, no], GetSchema) are kept in memory, a
 // parameter never written reads 0.
 using System.Collections.Generic;
 
@@ -21,20 +21,9 @@ namespace Calleno.OpenCNC
         public int CurVelocity;
     }
 
-    public static class SerialPLCAxis
+    public static partial class SerialPLCAxis
     {
         public static readonly AxisParamTable Param = new AxisParamTable();
-
-        public static int NumOfAxis
-        {
-            get { return 0; }
-        }
-
-        /// <summary>The monitor of axis nAxis (from 1); no drive moves, so it is all 0.</summary>
-        public static TSPLCAMonitor GetMonitorData(int nAxis)
-        {
-            return new TSPLCAMonitor();
-        }
 
         public sealed class AxisParamTable
         {
