@@ -1,5 +1,5 @@
 // Stand-in: the kernel's tool tables (Cnc.ToolTable.Mill[no], Lathe[no]), kept in memory. Reading a
-// tool gives a copy; writing it (indexer) stores every field, PutMillTool/PutLatheTool store one field.
+// tool gives a copy; writing it (indexer, PutMillTool, PutLatheTool) stores every field.
 using System.Collections.Generic;
 
 namespace Calleno.OpenCNC
@@ -68,19 +68,10 @@ namespace Calleno.OpenCNC
                 set { lock (m_Tools) { m_Tools[no] = value.Copy(); } }
             }
 
+            /// <summary>Stores the tool; eField names the offset the operator changed.</summary>
             public void PutMillTool(TMillTool tool, int no, ToolCompenstation eField)
             {
-                lock (m_Tools)
-                {
-                    TMillTool stored = Get(no);
-                    switch (eField)
-                    {
-                        case ToolCompenstation.LENGTH_GEO: stored.LengthGeometry = tool.LengthGeometry; break;
-                        case ToolCompenstation.LENGTH_WEAR: stored.LengthWear = tool.LengthWear; break;
-                        case ToolCompenstation.RADIUS_GEO: stored.RadiusGeometry = tool.RadiusGeometry; break;
-                        case ToolCompenstation.RADIUS_WEAR: stored.RadiusWear = tool.RadiusWear; break;
-                    }
-                }
+                this[no] = tool;
             }
 
             private TMillTool Get(int no)
@@ -101,22 +92,11 @@ namespace Calleno.OpenCNC
                 set { lock (m_Tools) { m_Tools[no] = value.Copy(); } }
             }
 
-            /// <summary>Stores one field: 10 the tool nose, 12 the radius, 13 the radius wear,
-            /// 14 the length of axis nAxis, 15 the length wear of axis nAxis.</summary>
+            /// <summary>Stores the tool; eField names the offset the operator changed (10 the tool nose,
+            /// 12 the radius, 13 the radius wear, 14 the length of axis nAxis, 15 its length wear).</summary>
             public void PutLatheTool(TLatheTool tool, int no, int nAxis, ToolCompenstation eField)
             {
-                lock (m_Tools)
-                {
-                    TLatheTool stored = Get(no);
-                    switch (eField)
-                    {
-                        case ToolCompenstation.Dimension_10: stored.ToolNose = tool.ToolNose; break;
-                        case ToolCompenstation.Dimension_12: stored.RadiusGeometry = tool.RadiusGeometry; break;
-                        case ToolCompenstation.Dimension_13: stored.RadiusWear = tool.RadiusWear; break;
-                        case ToolCompenstation.Dimension_14: stored.LengthGeometry[nAxis] = tool.LengthGeometry[nAxis]; break;
-                        case ToolCompenstation.Dimension_15: stored.LengthWear[nAxis] = tool.LengthWear[nAxis]; break;
-                    }
-                }
+                this[no] = tool;
             }
 
             private TLatheTool Get(int no)
