@@ -35,5 +35,34 @@ namespace Calleno.Tests.Tools
                 Assert.AreEqual(new string[] { "MMI::Tool4M::DoSetToolMachCoord" }, shell.Boxes.ToArray());
             }
         }
+
+        [Test]
+        public void LatheToolOffsets_WearLengthAndNoseArePerToolAndAxis()
+        {
+            using (CncMonShell shell = new CncMonShell())
+            {
+                shell.OnClose(delegate { for (int n = 1; n <= 12; n++) Cnc.ToolTable.Lathe[n] = new Cnc.TLatheTool(); });
+                shell.Param(3245, 500);
+                Scr_ToolLathe screen = shell.Add(new Scr_ToolLathe());
+                OB_Extension page;
+
+                shell.Do("DoSetToolWear");
+                page = CncMonShell.Part<OB_Extension>(screen, "m_obeToolTable");
+                shell.Enter(page, "TableLathe.Inp_Field3[2]", "0.1");
+                shell.Do("DoSetToolLength");
+                shell.Enter(page, "TableLathe.Inp_Field3[1]", "12.5");
+                shell.Enter(page, "TableLathe.Inp_Field1[1]", "-3.25");
+                shell.Do("DoSetToolNose");
+                shell.Enter(page, "TableLathe.Inp_Field1[3]", "0.4");
+                shell.Enter(page, "TableLathe.Inp_Field3[3]", "3");
+
+                Assert.AreEqual(0.1, Cnc.ToolTable.Lathe[2].LengthWear[2]);
+                Assert.AreEqual(12.5, Cnc.ToolTable.Lathe[1].LengthGeometry[2]);
+                Assert.AreEqual(-3.25, Cnc.ToolTable.Lathe[1].LengthGeometry[0]);
+                Assert.AreEqual(0.4, Cnc.ToolTable.Lathe[3].RadiusGeometry);
+                Assert.AreEqual(3, Cnc.ToolTable.Lathe[3].ToolNose);
+                Assert.IsEmpty(shell.Boxes);
+            }
+        }
     }
 }
