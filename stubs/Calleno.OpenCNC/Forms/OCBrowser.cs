@@ -141,7 +141,7 @@ namespace Calleno.OpenCNC.Forms
         {
             public readonly string Name;
             public string Type;
-            public readonly Hashtable Property = new Hashtable(StringComparer.OrdinalIgnoreCase);
+            public readonly Hashtable Property = new ComponentProperties();
             public object Value;
 
             public PageComponent(string szName, string szType)
