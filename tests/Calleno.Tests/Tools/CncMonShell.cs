@@ -30,6 +30,7 @@ namespace Calleno.Tests.Tools
         public readonly List<string> Boxes = new List<string>();
         private readonly Timer m_BoxWatch = new Timer();
         private readonly List<Action> m_Restore = new List<Action>();
+        private readonly List<ScreenBase> m_Screens = new List<ScreenBase>();
 
         public CncMonShell()
         {
@@ -57,12 +58,14 @@ namespace Calleno.Tests.Tools
         public T Add<T>(T screen) where T : ScreenBase
         {
             Manager.AddScreen(screen, Form);
+            m_Screens.Add(screen);
             return screen;
         }
 
         public T AddPopup<T>(T screen, int x, int y, int width, int height) where T : ScreenBase
         {
             Manager.AddPopupScreen(screen, Form, new System.Drawing.Point(x, y), new System.Drawing.Size(width, height));
+            m_Screens.Add(screen);
             return screen;
         }
 
@@ -138,7 +141,12 @@ namespace Calleno.Tests.Tools
         public void Param(int no, int value)
         {
             int old = Cnc.Param[no];
-            m_Restore.Add(delegate { Cnc.Param[no] = old; Machine.Refresh(); Machine.Param.ToolMgr_isChange(); });
+            m_Restore.Add(delegate { ChangeParam(no, old); });
+            ChangeParam(no, value);
+        }
+
+        private void ChangeParam(int no, int value)
+        {
             Cnc.Param[no] = value;
             Machine.Refresh();
             if (Machine.Param.ToolMgr_isChange())
@@ -174,7 +182,7 @@ namespace Calleno.Tests.Tools
             Cnc.PLC.SBit[no] = value;
         }
 
-        /// <summary>Runs when the shell closes: puts back what the job wrote.</summary>
+        /// <summary>Runs when the shell closes, its screens hidden: puts back what the job wrote.</summary>
         public void OnClose(Action undo)
         {
             m_Restore.Add(undo);
@@ -225,9 +233,12 @@ namespace Calleno.Tests.Tools
         public void Dispose()
         {
             m_BoxWatch.Enabled = false;
-            Form.Dispose();
+            foreach (ScreenBase screen in m_Screens)
+                if (screen.Visible)
+                    screen.setScreenHide(screen);
             for (int i = m_Restore.Count - 1; i >= 0; i--)
                 m_Restore[i]();
+            Form.Dispose();
         }
     }
 

@@ -35,5 +35,44 @@ namespace Calleno.Tests.Tools
                 Assert.AreEqual("5", page.ComponentProperty["ToolNoTable.Inp_Col1[1].Value"]);
             }
         }
+
+        [Test]
+        public void ToolLife_IsKeptInTheRegisters_AndAToolNearItsEndOrPastItIsMarked()
+        {
+            using (CncMonShell shell = new CncMonShell())
+            {
+                shell.OnClose(delegate
+                {
+                    for (int no = 2100; no <= 3100; no++)
+                    {
+                        Cnc.PLC.RRegister[no] = 0;
+                        Cnc.RegistryVar[no] = 0;
+                    }
+                });
+                shell.Param(3228, 1);
+                Scr_ToolManagement screen = shell.Add(new Scr_ToolManagement());
+                shell.Do("ShowMenuTooManager");
+                OCBrowser page = CncMonShell.Part<OCBrowser>(screen, "m_ocbToolManagement");
+
+                shell.Enter(page, "inp_status[0]", "1");
+                shell.Enter(page, "inp_maxLife[0]", "600");
+                shell.Enter(page, "inp_announce[0]", "20");
+                shell.Enter(page, "inp_curLife[0]", "590");
+                shell.Enter(page, "inp_status[1]", "1");
+                shell.Enter(page, "inp_maxLife[1]", "300");
+                shell.Enter(page, "inp_curLife[1]", "300");
+                shell.Enter(page, "inp_Turr[1]", "120");
+                shell.Wait(700);
+
+                Assert.AreEqual(600, Cnc.PLC.RRegister[2114]);
+                Assert.AreEqual(590, Cnc.RegistryVar[2113]);
+                Assert.AreEqual((int)ToolMgrStatus.AlmostOver, Cnc.PLC.RRegister[2116]);
+                Assert.AreEqual((int)ToolMgrStatus.Over, Cnc.PLC.RRegister[2126]);
+                Assert.AreEqual(1, Cnc.PLC.RRegister[3100]);
+                Assert.AreEqual(0, Cnc.PLC.RRegister[2120]);
+                Assert.AreEqual(new string[] { ResMap.Lookup("OCBrowser::ErrInvalidRange") }, shell.Boxes.ToArray());
+                Assert.AreEqual(ResMap.Lookup("ToolManagement::AlmostOver"), page.ComponentProperty["inp_status[0].Value"]);
+            }
+        }
     }
 }

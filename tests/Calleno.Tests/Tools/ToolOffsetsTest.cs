@@ -32,7 +32,7 @@ namespace Calleno.Tests.Tools
                 Assert.AreEqual(123.456, Cnc.ToolTable.Mill[4].LengthGeometry);
                 Assert.AreEqual(0, Cnc.ToolTable.Mill[4].LengthWear);
                 Assert.AreEqual("123.456", page.ComponentProperty["TableMill.Inp_LengthGeometry[4].Value"]);
-                Assert.AreEqual(new string[] { "MMI::Tool4M::DoSetToolMachCoord" }, shell.Boxes.ToArray());
+                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Tool4M::DoSetToolMachCoord") }, shell.Boxes.ToArray());
             }
         }
 
