@@ -64,5 +64,38 @@ namespace Calleno.Tests.Tools
                 Assert.AreEqual("G69", LastBlock());
             }
         }
+
+        [Test]
+        public void FeatureCoordinates_TakeNoPointOutsideG69OrWithoutToolTipControl_AndRefusePointsInALine()
+        {
+            using (CncMonShell shell = new CncMonShell())
+            {
+                OB_Extension page = FeatureCoordinates(shell);
+                string before = LastBlock();
+                page.SetFocusTo("Inp_OriginX");
+                MoveTo(shell, 1000, 2000, 3000);
+                shell.State(82, 68002);
+                shell.Do("DoSetupCoord");
+                shell.State(82, 69);
+                shell.State(78, 49);
+                shell.Do("DoSetupCoord");
+                Assert.AreEqual(0, Cnc.RegistryVar[4751]);
+
+                shell.State(78, 43004);
+                shell.Do("DoSetupCoord");
+                page.SetFocusTo("Inp_Point2X");
+                MoveTo(shell, 2000, 2000, 3000);
+                shell.Do("DoSetupCoord");
+                page.SetFocusTo("Inp_Point3X");
+                MoveTo(shell, 4000, 2000, 3000);
+                shell.Do("DoSetupCoord");
+                shell.Do("DoCompleteSetup");
+
+                Assert.AreEqual(1000, Cnc.RegistryVar[4751]);
+                Assert.AreEqual(before, LastBlock());
+                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::FeatureCoordinate::BackToG69"), ResMap.Lookup("MMI::FeatureCoordinate::ChooseTool"),
+                    ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear") }, shell.Boxes.ToArray());
+            }
+        }
     }
 }
