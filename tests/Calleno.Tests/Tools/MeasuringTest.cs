@@ -97,5 +97,79 @@ namespace Calleno.Tests.Tools
                     ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear") }, shell.Boxes.ToArray());
             }
         }
+
+        private static OB_Extension CentreFinding(CncMonShell shell, int mode, int contour)
+        {
+            shell.OnClose(delegate { foreach (int no in new int[] { 1024, 1025, 1026, 1027, 1028, 1029, 5910, 5911, 5912, 5913, 5914, 5915, 5916 }) Cnc.PLC.RRegister[no] = 0; });
+            shell.Registry(4022, mode);
+            shell.Registry(4023, contour);
+            shell.S(16, 0xFF);
+            shell.S(17, 0xFF);
+            Scr_AutoCenter screen = shell.Add(new Scr_AutoCenter());
+            shell.Do("DoAutoCenter");
+            return CncMonShell.Part<OB_Extension>(screen, "m_obeAutoCenter");
+        }
+
+        [Test]
+        public void CentreFinding_ByTwoEdgesAnAxis_AndByThreePointsOfACircle()
+        {
+            using (CncMonShell shell = new CncMonShell())
+            {
+                OB_Extension page = CentreFinding(shell, 0, 0);
+                shell.R(31, 100000);
+                shell.Do("DoTeachPx1");
+                shell.R(31, 140000);
+                shell.Do("DoTeachPx2");
+                shell.R(32, -20000);
+                shell.Do("DoTeachPy1");
+                shell.R(32, 30000);
+                shell.Do("DoTeachPy2");
+                Assert.AreEqual(new int[] { 120000, 5000 }, new int[] { Cnc.PLC.RRegister[1026], Cnc.PLC.RRegister[1029] });
+                Assert.AreEqual("120000", page.ComponentProperty["Dsp_XCenter.Value"]);
+
+                shell.Enter(page, "Inp_OUTINMode", "1");
+                Assert.AreEqual(1, Cnc.RegistryVar[4023]);
+                Assert.AreEqual("ThreePtsCenter", page.PageName);
+                int[][] points = { new int[] { 3000, 14000 }, new int[] { 13000, 4000 }, new int[] { 3000, -6000 } };
+                for (int i = 0; i < 3; i++)
+                {
+                    shell.R(31, points[i][0]);
+                    shell.R(32, points[i][1]);
+                    shell.Do("DoTeach3PtsP" + (i + 1));
+                }
+                shell.Do("Do3PtsCenterResult");
+
+                Assert.AreEqual(new int[] { 3000, 4000, 10000 }, new int[] { Cnc.PLC.RRegister[1026], Cnc.PLC.RRegister[1029], Cnc.PLC.RRegister[5916] });
+                Assert.IsEmpty(shell.Boxes);
+            }
+        }
+
+        [Test]
+        public void AutomaticCentreFinding_RunsTheProbingCycle_OnlyHomedAndInAuto()
+        {
+            using (CncMonShell shell = new CncMonShell())
+            {
+                OB_Extension page = CentreFinding(shell, 1, 0);
+                Cnc.ECncMode mode = Cnc.State.CncMode;
+                shell.OnClose(delegate { Cnc.State.CncMode = mode; });
+                string before = LastBlock();
+                shell.Enter(page, "Inp_Length", "50");
+                shell.Enter(page, "Inp_Width", "30.5");
+                shell.Enter(page, "Inp_SafeDistance", "5");
+                shell.Enter(page, "Inp_Feedrate", "300");
+                shell.Enter(page, "Inp_ZCoord", "-10");
+                Cnc.State.CncMode = Cnc.ECncMode.MDI;
+                shell.Do("DoAutoCenterStart");
+                Cnc.State.CncMode = Cnc.ECncMode.AUTO;
+                shell.S(17, 0);
+                shell.Do("DoAutoCenterStart");
+                Assert.AreEqual(before, LastBlock());
+
+                shell.S(17, 0xFF);
+                shell.Do("DoAutoCenterStart");
+                Assert.AreEqual("G999000 I50 J30.5 H5 F300 Z-10 P0", LastBlock());
+                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AutoCenter::NotInAuto"), "X or Y " + ResMap.Lookup("MMI::Axis::Not_Home") }, shell.Boxes.ToArray());
+            }
+        }
     }
 }
