@@ -95,7 +95,7 @@ namespace Calleno.Tests.Tools
 
         /// <summary>
         /// Types a line into the input line, moves to the field and presses Enter on it; when the page
-        /// opens its editor for the field, a second Enter closes it.
+        /// opens its own editor for the field instead, the line is keyed into that and Enter closes it.
         /// </summary>
         public void Enter(OCBrowser page, string field, string line)
         {
@@ -103,7 +103,11 @@ namespace Calleno.Tests.Tools
             InputLine = line;
             Key(page, Keys.Enter);
             if (typeof(OCBrowser).GetField("m_szEditText", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(page) != null)
+            {
+                InputLine = "";
+                Type(page, line);
                 Key(page, Keys.Enter);
+            }
         }
 
         /// <summary>A key pressed on the main window: the active screen sees it, then the focused control.</summary>

@@ -171,5 +171,82 @@ namespace Calleno.Tests.Tools
                 Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AutoCenter::NotInAuto"), "X or Y " + ResMap.Lookup("MMI::Axis::Not_Home") }, shell.Boxes.ToArray());
             }
         }
+
+        private static OB_Extension ToolMeasuring(CncMonShell shell)
+        {
+            Cnc.ECncMode mode = Cnc.State.CncMode;
+            shell.OnClose(delegate { Cnc.State.CncMode = mode; Cnc.Param[4053] = 0; Cnc.Param[4054] = 0; Cnc.SystemVar[1, 2099] = 0.0; });
+            foreach (int no in new int[] { 4016, 4024, 4025, 4028, 4029, 4039 })
+                shell.Registry(no, Cnc.RegistryVar[no]);
+            shell.Registry(4024, 1);
+            for (int no = 16; no <= 18; no++)
+                shell.S(no, 0xFF);
+            for (int no = 261; no <= 263; no++)
+                shell.State(no, 3);
+            Cnc.State.CncMode = Cnc.ECncMode.Auto;
+            Scr_AutoTool screen = shell.Add(new Scr_AutoTool());
+            shell.Do("DoAutoTool");
+            return CncMonShell.Part<OB_Extension>(screen, "m_obeAutoTool");
+        }
+
+        private static void ToolMeasuringValues(CncMonShell shell, OB_Extension page)
+        {
+            shell.Enter(page, "Inp_RefZ", "-120.5");
+            shell.Enter(page, "Inp_MinZCoord", "-200");
+            shell.Enter(page, "Inp_Feedrate", "500");
+            shell.Enter(page, "Inp_AirBlowOn", "1");
+            shell.Enter(page, "Inp_AirBlowOff", "2");
+            shell.Enter(page, "Inp_SafeZCoord", "-50");
+        }
+
+        [Test]
+        public void ToolLengthMeasuring_TeachesTheReferences_AndRunsTheCycleForTheWorkpieceFrame()
+        {
+            using (CncMonShell shell = new CncMonShell())
+            {
+                shell.Registry(4027, 1);
+                shell.State(101, 150000);
+                shell.State(102, -30000);
+                shell.State(103, -120250);
+                Cnc.SystemVar[1, 2099] = 7.0;
+                OB_Extension page = ToolMeasuring(shell);
+                ToolMeasuringValues(shell, page);
+                shell.Enter(page, "Inp_WorkPieceNo2", "2");
+                shell.Do("DoXYRefTeach");
+                page.SetFocusTo("Inp_RefZ");
+                shell.Do("DoZMachTeach");
+                shell.Wait(400);
+                shell.Do("DoAutoToolStart");
+
+                Assert.AreEqual(new int[] { 150000, -30000 }, new int[] { Cnc.Param[4053], Cnc.Param[4054] });
+                Assert.AreEqual(-120250, Cnc.RegistryVar[4028]);
+                Assert.AreEqual(2, Cnc.RegistryVar[4016]);
+                Assert.AreEqual("G55", page.ComponentProperty["Lab_WorkPieceG.Caption"]);
+                Assert.AreEqual("G999001 Q1 X150.000 Y-30.000 P2 R7 Z-120.5 F500 H-200 D1 I1 J2 K-50;", LastBlock());
+            }
+        }
+
+        [Test]
+        public void ToolLengthMeasuring_ByToolNumber_GaugesTheTool_AndTeachesZOnlyIntoItsFields()
+        {
+            using (CncMonShell shell = new CncMonShell())
+            {
+                OB_Extension page = ToolMeasuring(shell);
+                shell.Enter(page, "Inp_Mode1", "3");
+                shell.Enter(page, "Inp_ToolNo", "12");
+                ToolMeasuringValues(shell, page);
+                page.SetFocusTo("Inp_Feedrate");
+                shell.Do("DoZMachTeach");
+                shell.S(18, 0);
+                shell.Do("DoGaugeToolSetting");
+                Assert.AreEqual(0, Cnc.RegistryVar[4028]);
+
+                shell.S(18, 0xFF);
+                shell.Do("DoGaugeToolSetting");
+                Assert.AreEqual(3, Cnc.RegistryVar[4024]);
+                Assert.AreEqual("G999001 Q0 T12 Z-120.5 F500 H-200 D3 I1 J2 K-50;", LastBlock());
+                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AutoTool::CannotSetCoord"), "X or Y or Z " + ResMap.Lookup("MMI::Axis::Not_Home") }, shell.Boxes.ToArray());
+            }
+        }
     }
 }
