@@ -37,6 +37,46 @@ namespace Calleno.Tests.Tools
         }
 
         [Test]
+        public void MillToolInput_KeepsWearWithinItsLimit_SwitchesToIncremental_AndGuardsGeometryWhileMachining()
+        {
+            using (CncMonShell shell = new CncMonShell())
+            {
+                shell.OnClose(delegate { Cnc.ToolTable.Mill[6] = new Cnc.TMillTool(); Cnc.State.CncStatus = Cnc.ECncStatus.Ready; });
+                shell.Param(3245, 100);
+                shell.Registry(4013, 0);
+                shell.State(143, -45678);
+                shell.State(263, 3);
+                Cnc.TMillTool tool = new Cnc.TMillTool();
+                tool.RadiusGeometry = 4;
+                tool.RadiusWear = 0.05;
+                tool.LengthWear = 0.01;
+                Cnc.ToolTable.Mill[6] = tool;
+                Scr_ToolMill screen = shell.AddPopup(new Scr_ToolMill(), 0, 0, 800, 470);
+                shell.Do("ShowMenuToolSetMill");
+                OB_Extension page = CncMonShell.Part<OB_Extension>(screen, "m_obeToolTable");
+
+                Cnc.State.CncStatus = Cnc.ECncStatus.CycleStart;
+                shell.Enter(page, "TableMill.Inp_ToolGeometry[6]", "3");
+                shell.Enter(page, "TableMill.Inp_ToolWear[6]", "0.08");
+                Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
+                shell.Enter(page, "TableMill.Inp_ToolWear[6]", "I0.01");
+                shell.Enter(page, "TableMill.Inp_ToolWear[6]", "0.2");
+                shell.Enter(page, "TableMill.Inp_LengthGeometry[6]", "Z");
+                shell.Enter(page, "TableMill.Inp_LengthGeometry[6]", "Z5");
+
+                tool = Cnc.ToolTable.Mill[6];
+                Assert.AreEqual(4, tool.RadiusGeometry);
+                Assert.AreEqual(0.09, tool.RadiusWear, 1e-9);
+                Assert.AreEqual(-45.678, tool.LengthGeometry);
+                Assert.AreEqual(0, tool.LengthWear);
+                Assert.AreEqual(1, Cnc.RegistryVar[4013]);
+                Assert.AreEqual("0.09", page.ComponentProperty["TableMill.Inp_ToolWear[6].Value"]);
+                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Tool4M::SetToolLengthInthibit"), ResMap.Lookup("OCBrowser::ErrInvalidRange"),
+                    ResMap.Lookup("OCBrowser::ErrNumberOnly") }, shell.Boxes.ToArray());
+            }
+        }
+
+        [Test]
         public void LatheToolOffsets_WearLengthAndNoseArePerToolAndAxis()
         {
             using (CncMonShell shell = new CncMonShell())
