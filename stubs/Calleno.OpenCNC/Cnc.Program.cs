@@ -9,7 +9,6 @@ namespace Calleno.OpenCNC
         private static string m_szEditProgramName = "";
         private static readonly List<string> m_ExecutedBlocks = new List<string>();
         private static readonly Dictionary<int, int> m_BreakLineNo = new Dictionary<int, int>();
-        private static readonly Dictionary<int, int> m_MachinePosition = new Dictionary<int, int>();
 
         /// <summary>The program open in the editor.</summary>
         public static string EditProgramName
@@ -65,9 +64,11 @@ namespace Calleno.OpenCNC
             State.CncStatus = ECncStatus.Ready;
         }
 
+        /// <summary>Sets the machine position of axis nAxisID (from 1): state 100 + nAxisID, where the
+        /// screens read it.</summary>
         public static void NcSetMachinePosition(int nAxisID, int nPosition)
         {
-            lock (m_MachinePosition) { m_MachinePosition[nAxisID] = nPosition; }
+            State[100 + nAxisID] = nPosition;
         }
 
         /// <summary>The load of an axis; the stand-in drives no motor, so it is 0.</summary>

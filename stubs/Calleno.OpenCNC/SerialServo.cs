@@ -1,6 +1,7 @@
-// Stand-in: the kernel's serial servo parameters (CiA402 axes). No drive is connected: no channel reports
-// a drive type, the axes' parameters are ready at once, and a parameter written to an axis is kept in
-// memory and read back (status 1); one never written is not answered (status 0, value untouched).
+// Stand-in: the kernel's serial servo parameters (CiA402 axes). The channels report the drive types that
+// Cnc.Simulate.DriveConnected put on the network (none at first), the axes' parameters are ready at once,
+// and a parameter written to an axis is kept in memory and read back (status 1); one never written is not
+// answered (status 0, value untouched).
 // Status values are those of SerialServoEnum.EParamStatus, which the library declares: int here.
 using System.Collections.Generic;
 
@@ -37,7 +38,7 @@ namespace Calleno.OpenCNC
         }
     }
 
-    public static class SerialServo
+    public static partial class SerialServo
     {
         private const int STATUS_FAIL = 0;
         private const int STATUS_READ = 1;
@@ -52,10 +53,10 @@ namespace Calleno.OpenCNC
             get { return true; }
         }
 
-        /// <summary>The drive type of each channel; no drive is connected, so none.</summary>
+        /// <summary>The drive type of each channel, from channel 0 on.</summary>
         public static int[] AxisParamGetTypeOfChArray()
         {
-            return new int[0];
+            lock (m_ChannelTypes) { return m_ChannelTypes.ToArray(); }
         }
 
         public static int AxisParamGetCapacity(int nAxisID)

@@ -277,7 +277,8 @@ namespace Calleno.Tests
 {
     /// <summary>
     /// The kernel's parameters as the controller holds them before any program reads them: a
-    /// three-axis machine (X, Y, Z on drives 1 to 3, in axis group 1) at 0.001 mm, in metric mode (G71).
+    /// three-axis machine (X, Y, Z on drives 1 to 3, in axis group 1, with absolute encoders) at 0.001 mm,
+    /// in metric mode (G71).
     /// </summary>
     [SetUpFixture]
     public class KernelParameters
@@ -291,6 +292,7 @@ namespace Calleno.Tests
                 Cnc.Param[21 + i] = i + 1;
                 Cnc.Param[321 + i] = (i + 1) * 100;
                 Cnc.Param[701 + i] = 1;
+                Cnc.Param[201 + i] = 3;
             }
             Cnc.State[76] = 71;
         }

@@ -248,5 +248,45 @@ namespace Calleno.Tests.Tools
                 Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AutoTool::CannotSetCoord"), "X or Y or Z " + ResMap.Lookup("MMI::Axis::Not_Home") }, shell.Boxes.ToArray());
             }
         }
+
+        [Test]
+        public void AbsoluteHome_IsSetOnAnAxisWhoseDriveKeepsAbsolutePositions_AndASetOneAsksFirst()
+        {
+            using (CncMonShell shell = new CncMonShell())
+            {
+                shell.OnClose(delegate { for (int i = 0; i < 3; i++) Cnc.Simulate.DriveConnected(i, 0); });
+                shell.State(101, 12345);
+                shell.State(102, -6789);
+                shell.S(16, 0xFF);
+                shell.S(17, 0);
+                shell.Param(9, 103);
+                for (int i = 0; i < 3; i++)
+                    Cnc.Simulate.DriveConnected(i, (int)Calleno.OpenCNC.SerialServoEnum.EVendorID.hgr);
+                SerialServo.AxisParamPutValue(2, 2, 0x0100);
+                Machine.SerialServo.Initialize();
+                for (int n = 0; n < 50 && Machine.SerialServo.m_AbsUsageAxesID.Count == 0; n++)
+                    shell.Wait(20);
+
+                Scr_AbsoluteSetting screen = shell.Add(new Scr_AbsoluteSetting());
+                shell.Do("DoShowAbsHomeSet");
+                OB_Extension page = CncMonShell.Part<OB_Extension>(screen, "m_ocbAbsoluteSetting");
+                Assert.AreEqual(new int[] { 1, 2 }, Machine.SerialServo.m_AbsUsageAxesID.ToArray());
+                Assert.AreEqual("0,255,0", page.ComponentProperty["Btn_Status_1.BackColor"]);
+                Assert.AreEqual("255,0,0", page.ComponentProperty["Btn_Status_2.BackColor"]);
+                Assert.IsFalse(page.Component["Btn_Status_3"].Flag("Visible", true));
+
+                page.SetFocusTo("Btn_Status_2");
+                shell.Key(page, Keys.Enter);
+                shell.Accept = false;
+                page.SetFocusTo("Btn_Status_1");
+                shell.Key(page, Keys.Enter);
+
+                Assert.AreEqual(0, Cnc.State[102]);
+                Assert.AreEqual(12345, Cnc.State[101]);
+                Assert.AreEqual("255,255,0", page.ComponentProperty["Btn_Status_2.BackColor"]);
+                Assert.AreEqual(ResMap.Lookup("MMI::AbsoluteSetting::TippsWaitSetContext"), page.ComponentProperty["Btn_Status_2.Caption"]);
+                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AbsoluteSetting::QueryUpdateSet") }, shell.Boxes.ToArray());
+            }
+        }
     }
 }
