@@ -121,6 +121,10 @@ namespace Calleno.Tests.Tools
                 shell.R(31, 140000);
                 shell.Do("DoTeachPx2");
                 shell.R(32, -20000);
+                shell.S(17, 0);
+                shell.Do("DoTeachPy1");
+                Assert.AreEqual(0, Cnc.PLC.RRegister[1027]);
+                shell.S(17, 0xFF);
                 shell.Do("DoTeachPy1");
                 shell.R(32, 30000);
                 shell.Do("DoTeachPy2");
@@ -140,7 +144,7 @@ namespace Calleno.Tests.Tools
                 shell.Do("Do3PtsCenterResult");
 
                 Assert.AreEqual(new int[] { 3000, 4000, 10000 }, new int[] { Cnc.PLC.RRegister[1026], Cnc.PLC.RRegister[1029], Cnc.PLC.RRegister[5916] });
-                Assert.IsEmpty(shell.Boxes);
+                Assert.AreEqual(new string[] { "Y " + ResMap.Lookup("MMI::Axis::Not_Home") }, shell.Boxes.ToArray());
             }
         }
 

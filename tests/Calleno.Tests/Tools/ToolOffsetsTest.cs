@@ -95,13 +95,14 @@ namespace Calleno.Tests.Tools
                 shell.Do("DoSetToolNose");
                 shell.Enter(page, "TableLathe.Inp_Field1[3]", "0.4");
                 shell.Enter(page, "TableLathe.Inp_Field3[3]", "3");
+                shell.Enter(page, "TableLathe.Inp_Field3[3]", "12");
 
                 Assert.AreEqual(0.1, Cnc.ToolTable.Lathe[2].LengthWear[2]);
                 Assert.AreEqual(12.5, Cnc.ToolTable.Lathe[1].LengthGeometry[2]);
                 Assert.AreEqual(-3.25, Cnc.ToolTable.Lathe[1].LengthGeometry[0]);
                 Assert.AreEqual(0.4, Cnc.ToolTable.Lathe[3].RadiusGeometry);
                 Assert.AreEqual(3, Cnc.ToolTable.Lathe[3].ToolNose);
-                Assert.IsEmpty(shell.Boxes);
+                Assert.AreEqual(new string[] { ResMap.Lookup("OCBrowser::ErrInvalidRange") }, shell.Boxes.ToArray());
             }
         }
     }

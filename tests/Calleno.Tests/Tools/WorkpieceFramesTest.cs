@@ -27,12 +27,13 @@ namespace Calleno.Tests.Tools
                 OB_Extension page = CncMonShell.Part<OB_Extension>(screen, "m_obeWorkPiece");
 
                 shell.Enter(page, "TableTop.Inp_Axis_1[1]", "10.5");
+                shell.Enter(page, "TableTop.Inp_Axis_1[2]", "Y5");
                 page.SetFocusTo("TableTop.Inp_Axis_2[2]");
                 shell.Do("LatchMachCordCheck");
                 shell.Key(page, Keys.Next);
                 shell.Enter(page, "TableTop.Inp_Axis_1[3]", "-4");
 
-                Assert.AreEqual(10.5, Cnc.WorkpieceFrame[1].Origin[0]);
+                Assert.AreEqual(new double[] { 10.5, 0 }, new double[] { Cnc.WorkpieceFrame[1].Origin[0], Cnc.WorkpieceFrame[1].Origin[1] });
                 Assert.AreEqual(-75.25, Cnc.WorkpieceFrame[2].Origin[1]);
                 Assert.AreEqual(-4, Cnc.WorkpieceFrame[7].Origin[2]);
                 Assert.AreEqual("-4.00000", page.ComponentProperty["TableTop.Inp_Axis_1[3].Value"]);
