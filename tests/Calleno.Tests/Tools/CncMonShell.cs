@@ -246,10 +246,7 @@ namespace Calleno.Tests.Tools
         }
     }
 
-    /// <summary>
-    /// CncMon's resource files laid on \DiskC the way the device holds them, and the input limits
-    /// that its start takes from the machine.
-    /// </summary>
+    /// <summary>The input limits that CncMon's start takes from the machine.</summary>
     [SetUpFixture]
     public class CncMonStart
     {
@@ -257,18 +254,7 @@ namespace Calleno.Tests.Tools
         public void Start()
         {
             Assert.AreEqual(2, Machine.Param.CtrlPrecision, "the kernel's parameters were read before they were set");
-            string res = Path.Combine(TestContext.CurrentContext.TestDirectory, "../../001_Calleno/res/DiskC");
-            Copy(new DirectoryInfo(res), "/DiskC");
             Machine.Limit.GetLimitValue();
-        }
-
-        private static void Copy(DirectoryInfo from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (FileInfo f in from.GetFiles())
-                f.CopyTo(Path.Combine(to, f.Name), true);
-            foreach (DirectoryInfo d in from.GetDirectories())
-                Copy(d, Path.Combine(to, d.Name));
         }
     }
 }
@@ -276,12 +262,12 @@ namespace Calleno.Tests.Tools
 namespace Calleno.Tests
 {
     /// <summary>
-    /// The kernel's parameters as the controller holds them before any program reads them: a
-    /// three-axis machine (X, Y, Z on drives 1 to 3, in axis group 1, with absolute encoders) at 0.001 mm,
-    /// in metric mode (G71).
+    /// The device at power-on, before any program reads it: the kernel's parameters of a three-axis
+    /// machine (X, Y, Z on drives 1 to 3, in axis group 1, with absolute encoders) at 0.001 mm in metric
+    /// mode (G71), and CncMon's data files on \DiskC as the device holds them.
     /// </summary>
     [SetUpFixture]
-    public class KernelParameters
+    public class DevicePowerOn
     {
         [OneTimeSetUp]
         public void PowerOn()
@@ -295,6 +281,16 @@ namespace Calleno.Tests
                 Cnc.Param[201 + i] = 3;
             }
             Cnc.State[76] = 71;
+            Copy(new DirectoryInfo(Path.Combine(TestContext.CurrentContext.TestDirectory, "../../001_Calleno/res/DiskC")), "/DiskC");
+        }
+
+        private static void Copy(DirectoryInfo from, string to)
+        {
+            Directory.CreateDirectory(to);
+            foreach (FileInfo f in from.GetFiles())
+                f.CopyTo(Path.Combine(to, f.Name), true);
+            foreach (DirectoryInfo d in from.GetDirectories())
+                Copy(d, Path.Combine(to, d.Name));
         }
     }
 }
