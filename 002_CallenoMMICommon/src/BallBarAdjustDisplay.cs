@@ -487,6 +487,9 @@ namespace Calleno.MMICommon
       {
         for (int szCol=0; szCol<m_SysPDZone.ColSize; szCol++)
         {
+          // A row shorter than the zone (fewer axes enabled, or the row not in the file) ends there.
+          if (szRow >= schemeFilter.IndexArray2D.Count || szCol >= schemeFilter.IndexArray2D[szRow].Count)
+            break;
           // ParamDescriptor(Zone) Loader
           m_SysPDZone[szCol, szRow].LoadParamInfo(fullParamSchema[schemeFilter.IndexArray2D[szRow][szCol]].No.ToString(),fullParamSchema[schemeFilter.IndexArray2D[szRow][szCol]]);
         }
