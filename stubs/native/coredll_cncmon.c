@@ -1,6 +1,6 @@
 /* Stand-in: the coredll functions that CncMon (Cncmonce.exe) calls on its start and in its message
  * boxes: the named event of the single-instance check (CreateEvent), fonts (AddFontResource,
- * RemoveFontResource), windows (FindWindowW, PostMessage, SendMessage).
+ * RemoveFontResource), windows (FindWindowW, PostMessage(W), SendMessage(W)).
  * - A named event is one of CE's named kernel objects, which share one namespace: it is held as a
  *   named mutex (coredll_sa.c), so it exists while a process holds a handle to it, and CloseHandle
  *   ends it. The last error (ERROR_ALREADY_EXISTS when the name was held) is left in errno, where
@@ -204,16 +204,27 @@ static int close_window(XID w)
     return 1;
 }
 
-CE_API BOOL PostMessage(HANDLE hwnd, int msg, intptr_t wParam, intptr_t lParam)
+CE_API BOOL PostMessageW(HANDLE hwnd, int msg, intptr_t wParam, intptr_t lParam)
 {
     if (msg == WM_CLOSE && (uintptr_t)hwnd != HWND_BROADCAST && hwnd)
         return close_window((XID)(uintptr_t)hwnd);
     return FALSE;
 }
 
-CE_API intptr_t SendMessage(HANDLE hwnd, int msg, intptr_t wParam, intptr_t lParam)
+CE_API intptr_t SendMessageW(HANDLE hwnd, int msg, intptr_t wParam, intptr_t lParam)
 {
     if (msg == WM_CLOSE && (uintptr_t)hwnd != HWND_BROADCAST && hwnd)
         close_window((XID)(uintptr_t)hwnd);
     return 0;
+}
+
+/* the same under the names without W, as a DllImport that names no character set finds them */
+CE_API BOOL PostMessage(HANDLE hwnd, int msg, intptr_t wParam, intptr_t lParam)
+{
+    return PostMessageW(hwnd, msg, wParam, lParam);
+}
+
+CE_API intptr_t SendMessage(HANDLE hwnd, int msg, intptr_t wParam, intptr_t lParam)
+{
+    return SendMessageW(hwnd, msg, wParam, lParam);
 }
