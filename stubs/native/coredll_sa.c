@@ -1,12 +1,9 @@
 /* Stand-in: the coredll functions that SystemAgent (SA.exe) and the library code it runs call:
  * named mutexes (CreateMutex, ReleaseMutex), ShowCursor, the file calls of Tools.Disk (DeleteFile,
- * SetFileAttributes, CopyFileEx, GetDiskFreeSpaceEx), the storage manager calls that format DiskA
- * (OpenStore, FindFirstPartition, DismountStore, FormatStore, CreatePartition) and the platform
- * driver "PAP1:" (CreateFile, DeviceIoControl).
+ * SetFileAttributes, CopyFileEx, GetDiskFreeSpaceEx) and the platform driver "PAP1:" (CreateFile,
+ * DeviceIoControl). The storage manager calls that format DiskA are coredll_sb.c's.
  * - A named mutex exists while any process holds a handle to it: each handle keeps a shared flock
  *   on <run>/.mutex/<name>, so the name is seen across processes; the lock goes with the process.
- * - The device's DiskA store ("DSK2:") is the run directory's DiskA folder: formatting it empties
- *   the folder; the store has one partition, "Part00", whose sectors are the folder's file system.
  * - PAP1: keeps the LCD resolution in <run>/pap1 ("width height", 800x600 until set) and answers
  *   the platform version (7.00); a reboot request is written to <run>/reboot; other codes are
  *   not supported (FALSE).
@@ -16,7 +13,6 @@
 #include <dirent.h>
 #include <errno.h>
 #include <fcntl.h>
-#include <ftw.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
@@ -31,7 +27,6 @@
 #define ERROR_FILE_NOT_FOUND 2
 #define ERROR_ACCESS_DENIED 5
 #define ERROR_INVALID_HANDLE 6
-#define ERROR_NOT_READY 21
 #define ERROR_FILE_EXISTS 80
 #define ERROR_INVALID_PARAMETER 87
 #define ERROR_DISK_FULL 112
@@ -40,12 +35,10 @@
 #define INVALID_HANDLE ((HANDLE)(intptr_t)-1)
 
 #define MUTEX_TAG 0x71000000u
-#define STORE_TAG 0x72000000u
 #define PAP_HANDLE 0x73000001
 #define MAX_HANDLES 32
 
 static int mutex_fd[MAX_HANDLES];   /* fd + 1 of each open mutex handle, 0 when free */
-static struct { int open, partitions, mounted; } stores[MAX_HANDLES];
 static int cursor_count;             /* ShowCursor's display counter, 0 = shown */
 
 /* resolves a CE path component by component, each matched without regard to case */
@@ -209,118 +202,13 @@ CE_API BOOL GetDiskFreeSpaceEx(const char *dir, uint64_t *available, uint64_t *t
     return TRUE;
 }
 
-/* ---- the storage manager: DSK2: is DiskA ---- */
-
-static int store_slot(HANDLE h)
-{
-    uintptr_t v = (uintptr_t)h;
-    if ((v & 0xFF000000u) != STORE_TAG || (v & 0xFFFFFFu) >= MAX_HANDLES || !stores[v & 0xFFFFFFu].open)
-        return -1;
-    return (int)(v & 0xFFFFFFu);
-}
-
-static void store_dir(char *out, size_t size)
-{
-    snprintf(out, size, "%s/DiskA", ce_run_dir());
-}
-
-CE_API HANDLE OpenStore(const char *device)
-{
-    char dir[4096];
-    struct stat st;
-    int slot;
-
-    store_dir(dir, sizeof dir);
-    if (!device || strcasecmp(device, "DSK2:") != 0 || stat(dir, &st) != 0) {
-        errno = ERROR_FILE_NOT_FOUND;
-        return INVALID_HANDLE;
-    }
-    for (slot = 0; slot < MAX_HANDLES && stores[slot].open; slot++) ;
-    if (slot == MAX_HANDLES) { errno = ERROR_INVALID_PARAMETER; return INVALID_HANDLE; }
-    stores[slot].open = 1;
-    stores[slot].partitions = 1;
-    stores[slot].mounted = 1;
-    return (HANDLE)(uintptr_t)(STORE_TAG | slot);
-}
-
-/* CE's PARTINFO as the caller lays it out: cbSize, three names of 32, 32 and 64 characters
- * (1 or 2 bytes each, told by cbSize), then the sector count on an 8-byte boundary */
-CE_API HANDLE FindFirstPartition(HANDLE hStore, unsigned char *info)
-{
-    char dir[4096];
-    struct statvfs vfs;
-    int slot = store_slot(hStore), cs, off;
-    int32_t cbSize;
-    int64_t sectors;
-    const char *names[3] = { "Part00", "FAT", "DiskA" };
-    int lens[3] = { 32, 32, 64 }, i, j;
-
-    if (slot < 0) { errno = ERROR_INVALID_HANDLE; return INVALID_HANDLE; }
-    if (!stores[slot].partitions) { errno = ERROR_FILE_NOT_FOUND; return INVALID_HANDLE; }
-    memcpy(&cbSize, info, 4);
-    cs = cbSize >= 296 ? 2 : 1;
-    store_dir(dir, sizeof dir);
-    sectors = statvfs(dir, &vfs) == 0 ? (int64_t)vfs.f_blocks * vfs.f_frsize / 512 : 0;
-    off = 4;
-    for (i = 0; i < 3; i++) {
-        memset(info + off, 0, lens[i] * cs);
-        for (j = 0; names[i][j]; j++) info[off + j * cs] = (unsigned char)names[i][j];
-        off += lens[i] * cs;
-    }
-    off = (off + 7) & ~7;
-    memcpy(info + off, &sectors, 8);
-    return (HANDLE)(uintptr_t)(STORE_TAG | 0x800000u | slot);
-}
-
-CE_API BOOL DismountStore(HANDLE hStore)
-{
-    int slot = store_slot(hStore);
-    if (slot < 0) { errno = ERROR_INVALID_HANDLE; return FALSE; }
-    stores[slot].mounted = 0;
-    return TRUE;
-}
-
-static int remove_entry(const char *path, const struct stat *st, int flag, struct FTW *ftw)
-{
-    return ftw->level == 0 ? 0 : remove(path);
-}
-
-/* formatting deletes the partitions: the folder is emptied (the folder itself stays) */
-CE_API BOOL FormatStore(HANDLE hStore)
-{
-    char dir[4096];
-    int slot = store_slot(hStore);
-    if (slot < 0) { errno = ERROR_INVALID_HANDLE; return FALSE; }
-    if (stores[slot].partitions && stores[slot].mounted) { errno = ERROR_NOT_READY; return FALSE; }
-    store_dir(dir, sizeof dir);
-    if (nftw(dir, remove_entry, 16, FTW_DEPTH | FTW_PHYS) != 0) { errno = win_error(errno); return FALSE; }
-    stores[slot].partitions = 0;
-    stores[slot].mounted = 0;
-    return TRUE;
-}
-
-CE_API BOOL CreatePartition(HANDLE hStore, const char *name, int64_t sectors)
-{
-    int slot = store_slot(hStore);
-    if (slot < 0) { errno = ERROR_INVALID_HANDLE; return FALSE; }
-    if (!name || !*name || stores[slot].partitions) { errno = ERROR_ALREADY_EXISTS; return FALSE; }
-    stores[slot].partitions = 1;
-    stores[slot].mounted = 1; /* a new partition is mounted at once, as CE's automount does */
-    return TRUE;
-}
-
-/* CloseHandle (coredll_process.c) hands mutex and store handles on to here */
+/* CloseHandle (coredll_process.c) hands mutex handles on to here (store handles are coredll_sb.c's) */
 BOOL ce_close_handle(HANDLE h)
 {
     int slot = mutex_slot(h);
     if (slot >= 0) {
         close(mutex_fd[slot] - 1);
         mutex_fd[slot] = 0;
-        return TRUE;
-    }
-    slot = store_slot(h);
-    if (slot >= 0) {
-        stores[slot].open = 0;
         return TRUE;
     }
     return (uintptr_t)h == (uintptr_t)PAP_HANDLE;
