@@ -32,8 +32,13 @@ namespace Calleno.Tests.Tools
         private readonly List<Action> m_Restore = new List<Action>();
         private readonly List<ScreenBase> m_Screens = new List<ScreenBase>();
 
+        /// <summary>CncMon's window over an idle controller; its status and mode are put back when it closes.</summary>
         public CncMonShell()
         {
+            Cnc.ECncStatus status = Cnc.State.CncStatus;
+            Cnc.ECncMode mode = Cnc.State.CncMode;
+            m_Restore.Add(delegate { Cnc.State.CncStatus = status; Cnc.State.CncMode = mode; });
+            Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
             Form.Size = new System.Drawing.Size(800, 600);
             BackBone.Location = new System.Drawing.Point(1, 21);
             BackBone.Size = new System.Drawing.Size(798, 478);

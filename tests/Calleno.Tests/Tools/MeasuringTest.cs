@@ -154,8 +154,6 @@ namespace Calleno.Tests.Tools
             using (CncMonShell shell = new CncMonShell())
             {
                 OB_Extension page = CentreFinding(shell, 1, 0);
-                Cnc.ECncMode mode = Cnc.State.CncMode;
-                shell.OnClose(delegate { Cnc.State.CncMode = mode; });
                 string before = LastBlock();
                 shell.Enter(page, "Inp_Length", "50");
                 shell.Enter(page, "Inp_Width", "30.5");
@@ -178,8 +176,7 @@ namespace Calleno.Tests.Tools
 
         private static OB_Extension ToolMeasuring(CncMonShell shell)
         {
-            Cnc.ECncMode mode = Cnc.State.CncMode;
-            shell.OnClose(delegate { Cnc.State.CncMode = mode; Cnc.Param[4053] = 0; Cnc.Param[4054] = 0; Cnc.SystemVar[1, 2099] = 0.0; });
+            shell.OnClose(delegate { Cnc.Param[4053] = 0; Cnc.Param[4054] = 0; Cnc.SystemVar[1, 2099] = 0.0; });
             foreach (int no in new int[] { 4016, 4024, 4025, 4028, 4029, 4039 })
                 shell.Registry(no, Cnc.RegistryVar[no]);
             shell.Registry(4024, 1);

@@ -41,7 +41,7 @@ namespace Calleno.Tests.Tools
         {
             using (CncMonShell shell = new CncMonShell())
             {
-                shell.OnClose(delegate { Cnc.ToolTable.Mill[6] = new Cnc.TMillTool(); Cnc.State.CncStatus = Cnc.ECncStatus.Ready; });
+                shell.OnClose(delegate { Cnc.ToolTable.Mill[6] = new Cnc.TMillTool(); });
                 shell.Param(3245, 100);
                 shell.Registry(4013, 0);
                 shell.State(143, -45678);

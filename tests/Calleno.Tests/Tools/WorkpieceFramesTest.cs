@@ -82,7 +82,6 @@ namespace Calleno.Tests.Tools
                 Assert.AreSame(screen, shell.Active);
 
                 Cnc.State.CncStatus = Cnc.ECncStatus.FeedHold;
-                shell.OnClose(delegate { Cnc.State.CncStatus = Cnc.ECncStatus.Ready; });
                 shell.State(25, 1);
                 shell.Enter(page, "TableTop.Inp_Axis_1[1]", "9");
                 shell.Enter(page, "TableTop.Inp_Axis_2[1]", "8");
