@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Calleno.MMICommon;
@@ -267,9 +266,8 @@ namespace Calleno.Tests.Tools
 namespace Calleno.Tests
 {
     /// <summary>
-    /// The device at power-on, before any program reads it: the kernel's parameters of a three-axis
-    /// machine (X, Y, Z on drives 1 to 3, in axis group 1, with absolute encoders) at 0.001 mm in metric
-    /// mode (G71), and CncMon's data files on \DiskC as the device holds them.
+    /// The kernel at power-on, before any program reads it: the parameters of a three-axis machine (X, Y,
+    /// Z on drives 1 to 3, in axis group 1, with absolute encoders) at 0.001 mm, in metric mode (G71).
     /// </summary>
     [SetUpFixture]
     public class DevicePowerOn
@@ -286,16 +284,6 @@ namespace Calleno.Tests
                 Cnc.Param[201 + i] = 3;
             }
             Cnc.State[76] = 71;
-            Copy(new DirectoryInfo(Path.Combine(TestContext.CurrentContext.TestDirectory, "../../001_Calleno/res/DiskC")), "/DiskC");
-        }
-
-        private static void Copy(DirectoryInfo from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (FileInfo f in from.GetFiles())
-                f.CopyTo(Path.Combine(to, f.Name), true);
-            foreach (DirectoryInfo d in from.GetDirectories())
-                Copy(d, Path.Combine(to, d.Name));
         }
     }
 }
