@@ -1,5 +1,5 @@
-// Stand-in: the parts of the kernel's page control (OCBrowser) that the tool, offset and measuring
-// screens use.
+// Stand-in: the parts of the kernel (its page control, OCBrowser, and its serial drives) that the tool,
+// offset and measuring screens use.
 //
 // InputStorage "R<no>": a page input bound to PLC register R<no> (<InputStorage>R103</InputStorage>, or
 // set by the screen) shows the register as its Value, and a Value put in it (by the screen or the
