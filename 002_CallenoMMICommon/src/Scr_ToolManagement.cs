@@ -350,7 +350,7 @@ namespace Calleno.MMICommon
         m_nToolMgrBuf[i] = nValueGetBuf[i];
       }
 
-      for (int k = 0; k < 96; ++k)
+      for (int k = 1; k <= 96; ++k)
       { 
         if ((m_nToolMgrBuf[6 + k * 10] != (int)ToolMgrStatus.Disable) && (m_nToolMgrBuf[6 + k * 10] != (int)ToolMgrStatus.Damage) && (m_nToolMgrBuf[6 + k * 10] != (int)ToolMgrStatus.NoMNG))
         {

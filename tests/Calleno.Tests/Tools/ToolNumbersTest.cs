@@ -62,16 +62,22 @@ namespace Calleno.Tests.Tools
                 shell.Enter(page, "inp_maxLife[1]", "300");
                 shell.Enter(page, "inp_curLife[1]", "300");
                 shell.Enter(page, "inp_Turr[1]", "120");
+                shell.Key(page, Keys.PageUp);
+                shell.Enter(page, "inp_status[11]", "1");
+                shell.Enter(page, "inp_maxLife[11]", "60");
+                shell.Enter(page, "inp_curLife[11]", "61");
                 shell.Wait(700);
 
                 Assert.AreEqual(600, Cnc.PLC.RRegister[2114]);
                 Assert.AreEqual(590, Cnc.RegistryVar[2113]);
                 Assert.AreEqual((int)ToolMgrStatus.AlmostOver, Cnc.PLC.RRegister[2116]);
                 Assert.AreEqual((int)ToolMgrStatus.Over, Cnc.PLC.RRegister[2126]);
+                Assert.AreEqual((int)ToolMgrStatus.Over, Cnc.PLC.RRegister[3066]);
                 Assert.AreEqual(1, Cnc.PLC.RRegister[3100]);
                 Assert.AreEqual(0, Cnc.PLC.RRegister[2120]);
                 Assert.AreEqual(new string[] { ResMap.Lookup("OCBrowser::ErrInvalidRange") }, shell.Boxes.ToArray());
-                Assert.AreEqual(ResMap.Lookup("ToolManagement::AlmostOver"), page.ComponentProperty["inp_status[0].Value"]);
+                Assert.AreEqual("96", page.ComponentProperty["lal_No[11].Caption"]);
+                Assert.AreEqual(ResMap.Lookup("ToolManagement::Over"), page.ComponentProperty["inp_status[11].Value"]);
             }
         }
     }
