@@ -37,7 +37,7 @@ using System.Xml;
 
 namespace Calleno.OpenCNC.Forms
 {
-    public partial class OCBrowser : Control
+    public class OCBrowser : Control
     {
         #region Types
         public enum Parm_RequestEditMode
@@ -141,7 +141,7 @@ namespace Calleno.OpenCNC.Forms
         {
             public readonly string Name;
             public string Type;
-            public readonly Hashtable Property = new Hashtable(StringComparer.OrdinalIgnoreCase);
+            public readonly Hashtable Property = new ComponentProperties();
             public object Value;
 
             public PageComponent(string szName, string szType)
@@ -560,11 +560,10 @@ namespace Calleno.OpenCNC.Forms
             return c;
         }
 
-        // The kernel refreshes the page's bound values while it is registered; this stand-in reads the
-        // inputs bound to a kernel variable (InputStorage, Jobs8.cs) when the page registers.
+        // The kernel refreshes the page's bound values (DisplaySource) while it is registered; this
+        // stand-in binds none, so there is nothing to register.
         public void RegisterPageUpdateInfo()
         {
-            RefreshBound(m_Components);
         }
 
         public void UnRegisterPageUpdateInfo()
@@ -668,7 +667,6 @@ namespace Calleno.OpenCNC.Forms
                 {
                     c.Property["Value"] = szText;
                     c.Value = null;
-                    StoreBound(c);
                     IntPtr p = Marshal.StringToHGlobalUni(szName);
                     try
                     {

@@ -30,12 +30,10 @@ namespace Calleno.Tests.Operation
         public ScreenBase Active;
         private readonly Timer m_tmrDialogs = new Timer();
         private readonly List<Form> m_Seen = new List<Form>();
-        private static bool m_bInstalled;
         private static bool m_bEvents;
 
         public Shell()
         {
-            Install();
             if (!m_bEvents)
             {
                 // Init.MMI_Phase1 and MMI_Phase4: the kernel's events reach the screens on the UI thread.
@@ -77,25 +75,6 @@ namespace Calleno.Tests.Operation
             m_tmrDialogs.Interval = 50;
             m_tmrDialogs.Tick += AnswerDialogs;
             m_tmrDialogs.Enabled = true;
-        }
-
-        /// <summary>Lays the program's data files (001_Calleno/res) on the device's disks once.</summary>
-        public static void Install()
-        {
-            if (m_bInstalled)
-                return;
-            string root = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "../.."));
-            CopyDir(Path.Combine(root, "001_Calleno/res/DiskC"), "/DiskC");
-            m_bInstalled = true;
-        }
-
-        private static void CopyDir(string from, string to)
-        {
-            Directory.CreateDirectory(to);
-            foreach (string f in Directory.GetFiles(from))
-                File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
-            foreach (string d in Directory.GetDirectories(from))
-                CopyDir(d, Path.Combine(to, Path.GetFileName(d)));
         }
 
         public void Add(ScreenBase screen)
@@ -277,30 +256,21 @@ namespace Calleno.Tests.Operation
     }
 
     /// <summary>
-    /// The machine as the kernel holds it when CncMon starts: three linear axes X, Y, Z in axis
-    /// group 1 (three decimals), spindle 1 on group 1, the USB disk as external device. Machine
-    /// reads the axis tables once, at its start, so they are read again here in case another test
-    /// started it first.
+    /// The machine as the tests' power-on leaves it (three axes X, Y, Z in group 1), with what the
+    /// operation screens read besides: three decimals on each axis, spindle 1 on group 1 (R791), and
+    /// the USB disk as external device (P3213), which CncMon reads on the parameter change.
     /// </summary>
     [SetUpFixture]
     public class OperationSetUp
     {
         [OneTimeSetUp]
-        public void Machine3Axes()
+        public void OperationMachine()
         {
             for (int i = 0; i < 3; i++)
-            {
-                Calleno.OpenCNC.Cnc.Param[21 + i] = i + 1;
-                Calleno.OpenCNC.Cnc.Param[321 + i] = (i + 1) * 100;
-                Calleno.OpenCNC.Cnc.Param[701 + i] = 1;
                 Calleno.OpenCNC.Cnc.State[261 + i] = 3;
-            }
             Calleno.OpenCNC.Cnc.PLC.RRegister[791] = 1;
-            Calleno.OpenCNC.Cnc.Param[3213] = 1;                 // the external device: the USB disk
-            Machine.Param.AxisCorrespond.Reset(Machine.Param.GetAxisArray(21, 16));
-            Machine.Param.AxisName.Reset(Machine.Param.GetAxisArray(321, 16));
-            Machine.Param.AxesGroupOfAxis.Reset(Machine.Param.GetAxisArray(701, 16));
-            Machine.Refresh();
+            Calleno.OpenCNC.Cnc.Param[3213] = 1;
+            Calleno.MMICommon.Machine.Refresh();
         }
     }
 }

@@ -17,7 +17,6 @@ namespace Calleno.Tests.Operation
         {
             Cnc.PLC.RRegister[5901] = 12345;
             Cnc.State[12] = 3;
-            Cnc.State[76] = 71;
             Cnc.PLC.RRegister[771] = 1200;
             using (Shell shell = new Shell())
             {
@@ -79,7 +78,7 @@ namespace Calleno.Tests.Operation
                 StringAssert.Contains("N20 G1 X10 F100", prog.Text);
                 Assert.AreEqual(2, prog.LineNo);
                 OB_Extension page = Shell.Find<OB_Extension>(shell.Active);
-                Assert.AreEqual("25.00", page.ComponentProperty["Dis_Feedrate.Caption"]);
+                Assert.AreEqual("25.0", page.ComponentProperty["Dis_Feedrate.Caption"]);
                 Assert.AreEqual("1", page.ComponentProperty["Lab_AccHourValue.Caption"]);
                 Assert.AreEqual("K223", page.ComponentProperty["Dsp_3Axis_Cord2.DisplaySource"]);
 
