@@ -49,6 +49,7 @@ namespace Calleno.Tests.Operation
         {
             Directory.CreateDirectory("/USBDisk");
             File.Delete("/USBDisk/Histalm.txt");
+            int nOlder = Cnc.Alarm.GetHistory().Length;
             using (Shell shell = new Shell())
             {
                 shell.Add(new Scr_PosCoord());
@@ -80,14 +81,14 @@ namespace Calleno.Tests.Operation
                 Shell.Wait(200);
                 Assert.AreEqual(0, list.Items.Count);
                 shell.Press(Keys.F2);                            // Alarm: history
-                Assert.AreEqual(2, list.Items.Count);
+                Assert.AreEqual(nOlder + 2, list.Items.Count);
                 shell.Press(Keys.F3);                            // Alarm: save
                 Assert.IsInstanceOf<Scr_Alarm>(shell.Active);
             }
             string[] saved = File.ReadAllLines("/USBDisk/Histalm.txt");
-            Assert.AreEqual(2, saved.Length);
-            StringAssert.StartsWith("Spindle", saved[0]);
-            StringAssert.Contains("1Ah", saved[1]);
+            Assert.AreEqual(nOlder + 2, saved.Length);
+            StringAssert.StartsWith("Spindle", saved[nOlder]);
+            StringAssert.Contains("1Ah", saved[nOlder + 1]);
         }
     }
 }

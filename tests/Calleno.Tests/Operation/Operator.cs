@@ -34,6 +34,7 @@ namespace Calleno.Tests.Operation
 
         public Shell()
         {
+            UnsubscribeGone();
             if (!m_bEvents)
             {
                 // Init.MMI_Phase1 and MMI_Phase4: the kernel's events reach the screens on the UI thread.
@@ -235,23 +236,77 @@ namespace Calleno.Tests.Operation
             if (Active != null)
                 Active.setScreenHide(Active);
             Form.Dispose();
-            foreach (Type t in new Type[] { typeof(CncEvent), typeof(Calleno.MMICommon.Event.MMIEvent), typeof(MMIApi), typeof(Machine.Param) })
-                Unsubscribe(t);
+            UnsubscribeGone();
         }
 
-        /// <summary>The screens gone with the window leave the library's static events, as the program's end would.</summary>
-        private static void Unsubscribe(Type t)
+        /// <summary>
+        /// The screens gone with a window leave the library's static events, as the program's end
+        /// would: no closed window of this or another test hears the kernel any more.
+        /// </summary>
+        public static void UnsubscribeGone()
         {
-            foreach (FieldInfo field in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+            foreach (Type t in new Type[] { typeof(CncEvent), typeof(Calleno.MMICommon.Event.MMIEvent), typeof(MMIApi), typeof(Machine.Param) })
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                {
+                    Delegate d = field.GetValue(null) as Delegate;
+                    if (d == null)
+                        continue;
+                    foreach (Delegate one in d.GetInvocationList())
+                        if (one.Target is Control && ((Control)one.Target).IsDisposed)
+                            d = Delegate.Remove(d, one);
+                    field.SetValue(null, d);
+                }
+        }
+    }
+
+    /// <summary>
+    /// CncMon's own main window (FrmBackgnd) as Main starts it, for the jobs that its timers run;
+    /// message boxes are answered OK and their texts kept in Messages.
+    /// </summary>
+    internal sealed class CncMonWindow : IDisposable
+    {
+        public readonly global::CncMon.FrmBackgnd Form;
+        public readonly List<string> Messages = new List<string>();
+        private readonly Timer m_tmrDialogs = new Timer();
+
+        public CncMonWindow()
+        {
+            Calleno.MMICommon.Install_Backup.SB.InitMsgQueue();
+            m_tmrDialogs.Interval = 50;
+            m_tmrDialogs.Tick += delegate
             {
-                Delegate d = field.GetValue(null) as Delegate;
-                if (d == null)
-                    continue;
-                foreach (Delegate one in d.GetInvocationList())
-                    if (one.Target is Control && ((Control)one.Target).IsDisposed)
-                        d = Delegate.Remove(d, one);
-                field.SetValue(null, d);
-            }
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                    if (f is Frm_MMIMessageBox)
+                    {
+                        Messages.Add(f.Text);
+                        f.DialogResult = DialogResult.OK;
+                    }
+            };
+            m_tmrDialogs.Enabled = true;
+            Form = new global::CncMon.FrmBackgnd();
+            Form.Show();
+            Shell.Wait(0);
+        }
+
+        /// <summary>
+        /// The window's timer (m_tmrTime: 1 s, m_tmr300ms) ticks n times, as time passing does; from
+        /// then on the test, not the clock, moves that timer.
+        /// </summary>
+        public void Tick(string szTimer, int n)
+        {
+            Timer t = (Timer)typeof(global::CncMon.FrmBackgnd).GetField(szTimer, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Form);
+            MethodInfo onTick = typeof(Timer).GetMethod("OnTick", BindingFlags.Instance | BindingFlags.NonPublic);
+            t.Enabled = false;
+            for (int i = 0; i < n; i++)
+                onTick.Invoke(t, new object[] { EventArgs.Empty });
+            Shell.Wait(0);
+        }
+
+        public void Dispose()
+        {
+            m_tmrDialogs.Enabled = false;
+            Form.Dispose();
+            Shell.UnsubscribeGone();
         }
     }
 
