@@ -1,8 +1,8 @@
 // Stand-in: the kernel's remote I/O interface: three COM ports of 16 stations each. No station is
 // attached: every station reads as installed with nothing (ID 0, no module), its module states read 0 and
 // its debug counters are those the kernel last reported (Jobs8.cs). The setting written to a station is
-// kept in memory and read back; saving checks that no R register is given to two module areas. With no module installed there is no
-// firmware to update: UpdateFirmware refuses and no update is in progress.
+// kept in memory and read back; saving checks that no R register is given to two module areas. With no
+// module installed there is no firmware to update: UpdateFirmware refuses and no update is in progress.
 using System.Collections.Generic;
 
 namespace Calleno.OpenCNC
