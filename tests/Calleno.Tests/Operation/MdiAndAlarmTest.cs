@@ -84,11 +84,26 @@ namespace Calleno.Tests.Operation
                 Assert.AreEqual(nOlder + 2, list.Items.Count);
                 shell.Press(Keys.F3);                            // Alarm: save
                 Assert.IsInstanceOf<Scr_Alarm>(shell.Active);
+                File.AppendAllText("/USBDisk/Histalm.txt", "kept\r\n");
+                shell.Answer = delegate(Form f)                  // saved again: not over the file
+                {
+                    if (f is Frm_MMIMessageBox)
+                        f.DialogResult = DialogResult.No;
+                    else if (shell.Messages.Exists(m => m.Contains("MMI::Program::OverWrite")))
+                        Shell.KeyOn(f, Keys.Escape);
+                    else
+                        Shell.Ok(f);
+                };
+                shell.Press(Keys.F3);
+                Shell.Wait(100);
+                Assert.IsTrue(shell.Messages.Exists(m => m.Contains("MMI::Program::OverWrite")));
             }
             string[] saved = File.ReadAllLines("/USBDisk/Histalm.txt");
-            Assert.AreEqual(nOlder + 2, saved.Length);
+            Assert.AreEqual(nOlder + 3, saved.Length);
+            Assert.AreEqual("kept", saved[nOlder + 2]);
             StringAssert.StartsWith("Spindle", saved[nOlder]);
             StringAssert.Contains("1Ah", saved[nOlder + 1]);
+            Cnc.ResetCNC();
         }
     }
 }

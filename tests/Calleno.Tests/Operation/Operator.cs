@@ -195,31 +195,37 @@ namespace Calleno.Tests.Operation
             } while (DateTime.Now < end);
         }
 
+        /// <summary>
+        /// The modal form opened last is answered, after this tick (a box that its answer opens is
+        /// answered on a later tick).
+        /// </summary>
         private void AnswerDialogs(object sender, EventArgs e)
         {
-            foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+            Form f = Application.OpenForms.Cast<Form>().LastOrDefault(x => x != Form && x.Modal);
+            if (f == null)
+                return;
+            if (!m_Seen.Contains(f))
             {
-                if (f == Form || !f.Modal)
-                    continue;
-                if (!m_Seen.Contains(f))
-                {
-                    m_Seen.Add(f);
-                    Messages.Add(Texts(f));
-                }
-                Answer(f);
+                m_Seen.Add(f);
+                Messages.Add(Texts(f));
             }
+            Form.BeginInvoke(new Action<Form>(Answer), f);
         }
 
         /// <summary>OK: a message box's OK, a file dialog's OK key (F1) on the name it shows.</summary>
         public static void Ok(Form f)
         {
             if (f is Calleno.MMICommon.Dialog.Frm_FileDialog)
-            {
-                Invoke(f, "OnKeyDown", new KeyEventArgs(Keys.F1));
-                Invoke(f, "OnKeyUp", new KeyEventArgs(Keys.F1));
-            }
+                KeyOn(f, Keys.F1);
             else
                 f.DialogResult = DialogResult.OK;
+        }
+
+        /// <summary>A key pressed and let go on a dialog.</summary>
+        public static void KeyOn(Form f, Keys key)
+        {
+            Invoke(f, "OnKeyDown", new KeyEventArgs(key));
+            Invoke(f, "OnKeyUp", new KeyEventArgs(key));
         }
 
         private static string Texts(Control c)
