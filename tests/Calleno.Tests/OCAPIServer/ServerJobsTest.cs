@@ -123,11 +123,13 @@ namespace Calleno.Tests.OCAPIServerJobs
             finally
             {
                 // Stop aborts the listening thread, which may be writing the log then: end the routine first
-                // (a datagram without ':' does) and wait until its last line is written.
+                // (a datagram without ':' does) and wait until its last line is in the file and the log is free.
                 Send("no address");
                 ended.WaitOne(5000);
                 ServerLog.UILogEvent -= ui;
-                ServerLog.LogMsg("AutoConnect ended");
+                for (int i = 0; i < 50 && !File.ReadAllText("ServLOG.txt").Contains("UDP listen routine exception"); i++)
+                    Thread.Sleep(100);
+                Thread.Sleep(200);
                 client.Stop();
                 udpServer.Stop();
             }
