@@ -1,6 +1,6 @@
-// Stand-in: the device's OS-image tool. "ImgUpdate U <image>" checks the image file as the installer
-// names it (NK_<image>_<version>.bin) and exits with 0, or with the tool's error code; it writes no
-// flash.
+// Stand-in: the device's OS-image tool. "ImgUpdate U <image>" checks the image file as its callers
+// name it (<prefix>_<image>_<version>.bin: NK_, CE7_, WCE7_ or RD_ from the installer and SystemAgent)
+// and exits with 0, or with the tool's error code; it writes no flash.
 using System;
 using System.IO;
 
@@ -19,7 +19,7 @@ static class ImgUpdate
             return ERR_OPEN_FILE;
         string[] parts = Path.GetFileNameWithoutExtension(image).Split('_');
         if (!Path.GetExtension(image).Equals(".bin", StringComparison.OrdinalIgnoreCase) || parts.Length != 3
-            || !parts[0].StartsWith("NK", StringComparison.OrdinalIgnoreCase) || parts[1].Length == 0 || parts[2].Length == 0)
+            || parts[0].Length == 0 || parts[1].Length == 0 || parts[2].Length == 0)
             return ERR_FILE_TYPE;
         return 0;
     }

@@ -8,8 +8,9 @@
  * - The device's DiskA store ("DSK2:") is the run directory's DiskA folder: formatting it empties
  *   the folder; the store has one partition, "Part00", whose sectors are the folder's file system.
  * - PAP1: keeps the LCD resolution in <run>/pap1 ("width height", 800x600 until set) and answers
- *   the platform version (7.00); a reboot request is written to <run>/reboot; other codes are
- *   not supported (FALSE).
+ *   the platform version (7.00) and the base board's name (the board the device's image names in
+ *   HKLM\HARDWARE\CPU); a reboot request is written to <run>/reboot; other codes are not
+ *   supported (FALSE).
  * CE paths (\DiskC\x) are found under the Linux root component by component, without regard to
  * case; the last error is left in errno, where Mono reads it for SetLastError. */
 #define _GNU_SOURCE
@@ -340,6 +341,11 @@ CE_API int CreateFile(const char *name, DWORD access, DWORD share, DWORD securit
 }
 
 #define PAP_CODE(f) (((f) << 2) | (50 << 16))
+#define HKLM 0x80000002u
+
+int RegOpenKeyEx(DWORD hKey, const char *sub, int options, int sam, DWORD *result);
+int RegQueryValueEx(DWORD hKey, const char *name, int reserved, DWORD *type, unsigned char *data, DWORD *dataLen);
+int RegCloseKey(DWORD hKey);
 #define PAPI_S_OK 0
 
 static void lcd_file(char *out, size_t size)
@@ -359,6 +365,23 @@ CE_API BOOL DeviceIoControl(int hDevice, int code, int32_t *in, int inSize, int3
         uint32_t *version;
         memcpy(&version, (char *)out + 8, sizeof version);
         if (version) *version = 700;
+        out[0] = PAPI_S_OK;
+        return TRUE;
+    }
+    if (code == PAP_CODE(2578) && out && outSize >= 32) {         /* GetBaseBoardID: hr, buffer, n, uint* */
+        WCHAR *buffer, name[64] = { 0 };
+        uint32_t n, *read, i;
+        DWORD key, len = sizeof name - sizeof(WCHAR), type;
+        memcpy(&buffer, (char *)out + 8, sizeof buffer);
+        memcpy(&n, (char *)out + 16, sizeof n);
+        memcpy(&read, (char *)out + 24, sizeof read);
+        if (RegOpenKeyEx(HKLM, "HARDWARE", 0, 0, &key) != 0) { errno = ERROR_NOT_READY; return FALSE; }
+        i = RegQueryValueEx(key, "CPU", 0, &type, (unsigned char *)name, &len);
+        RegCloseKey(key);
+        if (i != 0 || type != 1) { errno = ERROR_NOT_READY; return FALSE; }
+        for (i = 0; buffer && i + 1 < n && name[i]; i++) buffer[i] = name[i];
+        if (buffer && n) buffer[i] = 0;
+        if (read) *read = i;
         out[0] = PAPI_S_OK;
         return TRUE;
     }

@@ -126,7 +126,7 @@ namespace SystemAgent
                     "MachineType : " + Type + "\n" +
                     "ProductVersion : " + versionPMC + "\n" +
                     "KernelVersion : " + versionKernel + "\n" +
-                    "ImageVersion : " + Calleno.MMICommon.Platform.NKVer;
+                    "ImageVersion : " + Calleno.MMICommon.Platform.NKVer.Text;
         }
         
         static string GetIPInfo()
