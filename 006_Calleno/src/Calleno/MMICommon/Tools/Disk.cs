@@ -70,6 +70,7 @@ namespace Calleno.MMICommon.Tools
             catch
             {
             }
+            szFullPath = szFullPath.Replace(System.IO.Path.DirectorySeparatorChar, '\\');
             if (!szFullPath.StartsWith("\\"))
                 return "";
             string[] szParts = szFullPath.Split('\\');

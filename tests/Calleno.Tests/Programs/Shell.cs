@@ -1,0 +1,240 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.MMICommon.Tools;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
+using NUnit.Framework;
+using Timer = System.Windows.Forms.Timer;
+
+namespace Calleno.Tests.Programs
+{
+    /// <summary>
+    /// CncMon's main window as FrmBackgnd.CreateScreen joins it, for the screens of the program and file
+    /// jobs: the backgnd page with its input line, the function-key bar, the ScreenManager with the
+    /// window's handlers, the screens added in CreateScreen's order, and FrmBackgnd's action dispatch
+    /// (high-priority keys aside: the ScreenManager's table, then the active screen). The use-time
+    /// password popup is not added, so the jobs behind its lock can be reached. Modal dialogs are
+    /// answered as an operator would, from a queue of answers; the prompts of message boxes are kept.
+    /// </summary>
+    internal static class Shell
+    {
+        private static Form s_Form;
+        private static ScreenManager s_Manager;
+        private static Timer s_Answerer;
+
+        public static OCBrowser Backgnd;
+        public static OCFenuBar Fenu;
+        /// <summary>The prompts of the message boxes shown, in order.</summary>
+        public static readonly List<string> Messages = new List<string>();
+        /// <summary>Every action dispatched, in order.</summary>
+        public static readonly List<string> Actions = new List<string>();
+        /// <summary>
+        /// Answers for the next modal dialogs: text for an input box (OK), "Cancel" cancels it; "Yes",
+        /// "No", "OK" press that button of a message box. A message box with no answer queued gets Yes
+        /// (or OK); an input box with none is cancelled.
+        /// </summary>
+        public static readonly Queue<string> Answers = new Queue<string>();
+
+        public static Form Form
+        {
+            get { Build(); return s_Form; }
+        }
+
+        public static void Build()
+        {
+            if (s_Form != null)
+                return;
+            Init.MMI_Phase1();
+
+            s_Form = new Form();
+            s_Form.ClientSize = new Size(Machine.Param.ScrResolutionWidth, Machine.Param.ScrResolutionHeight);
+            Backgnd = new OCBrowser();
+            Backgnd.Location = new Point(0, 0);
+            Backgnd.Size = new Size(800, 550);
+            s_Form.Controls.Add(Backgnd);
+            CustomApi.OCB_Backgnd = Backgnd;
+            Panel backBone = new Panel();
+            backBone.Location = new Point(1, 21);
+            backBone.Size = new Size(798, 478);
+            Fenu = new OCFenuBar();
+            Fenu.Location = new Point(0, 550);
+            Fenu.Size = new Size(800, 45);
+            Fenu.NumOfButton = 8;
+            Fenu.FenuXML = Paths.Res.RePath(@"\Common\CncFenu.xml");
+            Fenu.DoAction += delegate(object sender, ActionEventArgs e) { Do(e.Action); };
+            s_Form.Controls.Add(Fenu);
+            CustomApi.Fbr_FunctionKey = Fenu;
+
+            s_Manager = new ScreenManager(backBone);
+            s_Manager.DoPutHint += delegate(object sender, ScreenBase.HintEventArgs e) { Backgnd.ComponentProperty["Lab_Hint.Caption"] = e.Hint; };
+            s_Manager.DoReadInput += delegate(object sender, ScreenManager e) { e.SetInputLine(ReadInputLine()); };
+            s_Manager.DoChangeFenu += delegate(object sender, ScreenBase.HintEventArgs e) { Fenu.LinkTo(e.Hint); };
+            s_Manager.DoShowHelp += delegate(object sender, ScreenBase.CncHelpEventArgs e) { Fenu.LinkTo("Empty"); HelpBox.Show(e); };
+            s_Manager.DoBrowserAction += delegate(object sender, ActionEventArgs e) { Do(e.Action); };
+            s_Manager.SendKeyBoardValueToInputLine += delegate(string value) { InputLine = value; };
+
+            s_Manager.AddScreen(new Scr_TxtEditor(), s_Form);
+            s_Manager.AddScreen(new Scr_FileMgr(), s_Form);
+            s_Manager.AddScreen(new Scr_Simu(), s_Form);
+            s_Manager.AddScreen(new Scr_MacroMgr(), s_Form);
+            s_Manager.AddScrCustomXML(new Scr_CustomXml(), s_Form);
+            s_Manager.AddScrPopupCustomXML(new Scr_CustomXml(true), s_Form);
+            s_Manager.AddPopupScreen(new Scr_FileSel(), s_Form, ReLayout.Point(50, 5), ReLayout.Size(700, 455));
+            s_Manager.AddPopupScreen(new Scr_SimuParam(), s_Form, ReLayout.Point(80, 55), ReLayout.Size(640, 450));
+            s_Manager.AddPopupScreen(new Scr_KeyBoard(), s_Form, new Point(0, 0), new Size(0, 0));
+            s_Manager.AddPopupScreen(new Scr_PopupInput(), s_Form, new Point(0, 0), new Size(0, 0));
+            s_Manager.AddPopupScreen(new Scr_CallenoFileSystem(), s_Form, ReLayout.Point(50, 15), ReLayout.Size(700, 455));
+
+            s_Answerer = new Timer();
+            s_Answerer.Interval = 50;
+            s_Answerer.Tick += AnswerDialogs;
+            s_Answerer.Start();
+            s_Form.Show();
+            Pump(100);
+        }
+
+        /// <summary>The text on the input line, as the operator keys it in (the screens read and clear it).</summary>
+        public static string InputLine
+        {
+            get { return Backgnd.ComponentProperty["Inl_Inputbox.Value"]; }
+            set { Backgnd.ComponentProperty["Inl_Inputbox.Value"] = value; }
+        }
+
+        private static string ReadInputLine()
+        {
+            string szResult = InputLine.Trim();
+            InputLine = "";
+            return szResult;
+        }
+
+        /// <summary>FrmBackgnd's dispatch of an action string (a fenu button's, a page's or a screen's).</summary>
+        public static void Do(string szActions)
+        {
+            Build();
+            foreach (string s in szActions.Split(';'))
+            {
+                Actions.Add(s);
+                ActionEventArgs each = new ActionEventArgs(s);
+                int i = s.IndexOf("_");
+                string key = i != -1 ? s.ToUpper().Substring(0, i) : s;
+                if (!s_Manager.ProcessAction(s_Form, each, key) && ScreenManager.ActiveScreen != null)
+                    ScreenManager.ActiveScreen.ProcessAction(s_Form, each);
+            }
+            Pump(20);
+        }
+
+        public static T Screen<T>() where T : ScreenBase
+        {
+            return (T)ScreenManager.ActiveScreen;
+        }
+
+        /// <summary>Runs the message loop for nMilliseconds.</summary>
+        public static void Pump(int nMilliseconds)
+        {
+            Stopwatch watch = Stopwatch.StartNew();
+            do
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(5);
+            } while (watch.ElapsedMilliseconds < nMilliseconds);
+        }
+
+        /// <summary>A key pressed and released on a control, as the message loop hands the keyboard's messages on.</summary>
+        public static void Key(Control c, Keys key)
+        {
+            Send(c, 0x100, (int)key);
+            Send(c, 0x101, (int)key);
+        }
+
+        /// <summary>Characters typed on a control.</summary>
+        public static void Type(Control c, string szText)
+        {
+            foreach (char ch in szText)
+                Send(c, 0x102, ch);
+        }
+
+        private static void Send(Control c, int nMsg, int nParam)
+        {
+            Message m = Message.Create(c.Handle, nMsg, (IntPtr)nParam, IntPtr.Zero);
+            if (!c.PreProcessMessage(ref m))
+                typeof(Control).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(c, new object[] { m });
+        }
+
+        /// <summary>Moves a list's cursor to the named row with the arrow keys, as the operator does.</summary>
+        public static void Select(ListView list, string szName)
+        {
+            Key(list, Keys.Home);
+            for (int i = 0; i < list.Items.Count && (list.FocusedItem == null || list.FocusedItem.Text != szName); i++)
+                Key(list, Keys.Down);
+            Assert.IsNotNull(list.FocusedItem, "no row " + szName);
+            Assert.AreEqual(szName, list.FocusedItem.Text);
+        }
+
+        /// <summary>The first control of type T inside c (depth first).</summary>
+        public static T Find<T>(Control c) where T : Control
+        {
+            foreach (Control child in c.Controls)
+            {
+                if (child is T)
+                    return (T)child;
+                T inner = Find<T>(child);
+                if (inner != null)
+                    return inner;
+            }
+            return null;
+        }
+
+        private static void AnswerDialogs(object sender, EventArgs e)
+        {
+            List<Form> open = new List<Form>();
+            foreach (Form f in Application.OpenForms)
+                if (f.Modal)
+                    open.Add(f);
+            foreach (Form box in open)
+            {
+                string szAnswer = Answers.Count > 0 ? Answers.Peek() : null;
+                if (box is Frm_MMIMessageBox)
+                {
+                    Label prompt = Find<Label>(box);
+                    Messages.Add(prompt != null ? prompt.Text : "");
+                    if (szAnswer == "Yes" || szAnswer == "No" || szAnswer == "OK")
+                        Answers.Dequeue();
+                    if (!Press(box, szAnswer ?? "Yes") && !Press(box, "OK"))
+                        box.Close();
+                }
+                else if (box is Frm_MMIInput)
+                {
+                    Frm_MMIInput input = (Frm_MMIInput)box;
+                    if (szAnswer == null || szAnswer == "Cancel")
+                    {
+                        if (szAnswer != null)
+                            Answers.Dequeue();
+                        Press(box, "Cancel");
+                        continue;
+                    }
+                    input.InputValue = Answers.Dequeue();
+                    Press(box, "OK");
+                }
+            }
+        }
+
+        /// <summary>Clicks the button whose caption is the resource text of that answer.</summary>
+        private static bool Press(Form box, string szAnswer)
+        {
+            string szCaption = ResMap.Lookup("MMI::Common::Btn" + szAnswer);
+            foreach (Control c in box.Controls)
+                if (c is Button && c.Text == szCaption && c.Visible)
+                {
+                    ((Button)c).PerformClick();
+                    return true;
+                }
+            return false;
+        }
+    }
+}
