@@ -6,16 +6,15 @@ namespace Calleno.OpenCNC
 {
     public static partial class Cnc
     {
-        private static string m_szEditProgramName = "";
         private static readonly List<string> m_ExecutedBlocks = new List<string>();
         private static readonly Dictionary<int, int> m_BreakLineNo = new Dictionary<int, int>();
         private static readonly Dictionary<int, int> m_MachinePosition = new Dictionary<int, int>();
 
-        /// <summary>The program open in the editor.</summary>
+        /// <summary>The program open in the editor; the kernel keeps its name in a registry variable (EditProgramNameNo).</summary>
         public static string EditProgramName
         {
-            get { return m_szEditProgramName; }
-            set { m_szEditProgramName = value == null ? "" : value; }
+            get { return RegistryVar.GetString(EditProgramNameNo); }
+            set { RegistryVar.PutString(EditProgramNameNo, value); }
         }
 
         /// <summary>The blocks given to ExecuteBlocks and DNC.PutBlocks, oldest first.</summary>

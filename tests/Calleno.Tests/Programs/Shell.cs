@@ -91,6 +91,20 @@ namespace Calleno.Tests.Programs
             s_Manager.AddPopupScreen(new Scr_PopupInput(), s_Form, new Point(0, 0), new Size(0, 0));
             s_Manager.AddPopupScreen(new Scr_CallenoFileSystem(), s_Form, ReLayout.Point(50, 15), ReLayout.Size(700, 455));
 
+            // the window's keys: the function keys to the bar, then the active screen (FrmBackgnd's KeyPreview)
+            s_Form.KeyPreview = true;
+            s_Form.KeyDown += delegate(object sender, KeyEventArgs e)
+            {
+                if (e.KeyCode == Keys.Escape || (e.KeyCode >= Keys.F1 && e.KeyCode <= Keys.F12))
+                    Fenu.SendKeyDown(e.KeyCode);
+                ScreenManager.ActiveScreen.On_KeyDown(sender, e);
+            };
+            s_Form.KeyUp += delegate(object sender, KeyEventArgs e)
+            {
+                if (e.KeyCode == Keys.Escape || (e.KeyCode >= Keys.F1 && e.KeyCode <= Keys.F12))
+                    Fenu.SendKeyUp(e.KeyCode);
+            };
+
             s_Answerer = new Timer();
             s_Answerer.Interval = 50;
             s_Answerer.Tick += AnswerDialogs;
@@ -152,11 +166,18 @@ namespace Calleno.Tests.Programs
             Send(c, 0x101, (int)key);
         }
 
-        /// <summary>Characters typed on a control.</summary>
+        /// <summary>Characters typed on a control: each key's down, its character and its up.</summary>
         public static void Type(Control c, string szText)
         {
             foreach (char ch in szText)
+            {
+                int nKey = char.IsLetterOrDigit(ch) || ch == ' ' ? char.ToUpper(ch) : ch == '.' ? (int)Keys.OemPeriod : ch == '-' ? (int)Keys.OemMinus : 0;
+                if (nKey != 0)
+                    Send(c, 0x100, nKey);
                 Send(c, 0x102, ch);
+                if (nKey != 0)
+                    Send(c, 0x101, nKey);
+            }
         }
 
         private static void Send(Control c, int nMsg, int nParam)
