@@ -19,10 +19,11 @@ namespace Calleno.Tests.Programs
             Shell.Build();
         }
 
-        /// <summary>Opens a program in the editor; the first pane, which has the keys.</summary>
+        /// <summary>Opens a program in the editor from the program manager; the first pane, which has the keys.</summary>
         private static OCText Open(string szName, string szText)
         {
             File.WriteAllText(NC + szName, szText);
+            Shell.Do("ShowProgramFileMang");
             Cnc.EditProgramName = szName;
             Shell.Do("ShowMenuProgram");
             Assert.IsInstanceOf<Scr_TxtEditor>(ScreenManager.ActiveScreen);
@@ -39,6 +40,64 @@ namespace Calleno.Tests.Programs
             Shell.Type(text, " F100");
             Shell.Do("DoSaveFile");
             CollectionAssert.AreEqual(new[] { "G0 X0", "G1 X10 F100", "M30" }, File.ReadAllLines(NC + "O9101"));
+        }
+
+        [Test]
+        public void FindAndReplace_ReplacesEveryMatch_AndAMissingTextIsReported()
+        {
+            OCText text = Open("O9102", "G0 X0\r\nG1 X10\r\nG1 X20 X10\r\nM30\r\n");
+            Shell.Do("ShowMenuFind");
+            TextBox find = Shell.Find<TextBox>(Shell.Screen<Scr_TxtEditor>());
+            Shell.Type(find, "X10");
+            Shell.Do("DoFindNext");
+            Assert.AreEqual(1, text.LineNo);
+            Assert.AreEqual("X10", text.SelectionText);
+            Shell.Do("DoFindNext");
+            Assert.AreEqual(2, text.LineNo);
+
+            // past the last match: the editor offers to search from the top, the operator declines
+            Shell.Messages.Clear();
+            Shell.Answers.Enqueue("No");
+            Shell.Do("DoFindNext");
+            Assert.AreEqual("MMI::Program::Research", Shell.Messages[0]);
+            Shell.Do("DoCancelFind");
+
+            Shell.Do("ShowMenuReplace");
+            TextBox replace = (TextBox)find.Parent.Controls[find.Parent.Controls.IndexOf(find) + 1];
+            Shell.Type(replace, "X15");
+            Shell.Do("DoReplaceAll");
+            Shell.Do("DoCancelReplace");
+            Shell.Do("DoSaveFile");
+            CollectionAssert.AreEqual(new[] { "G0 X0", "G1 X15", "G1 X20 X15", "M30" }, File.ReadAllLines(NC + "O9102"));
+        }
+
+        [Test]
+        public void GotoLine_AndBlockCopyPaste()
+        {
+            OCText text = Open("O9103", "N1 G0 X0\r\nN2 G1 X10\r\nN3 G1 Y10\r\nN4 M30\r\n");
+
+            // a line number that is not a number is refused and asked again
+            Shell.Messages.Clear();
+            Shell.Answers.Enqueue("three");
+            Shell.Answers.Enqueue("3");
+            Shell.Do("DoGotoLine");
+            Assert.AreEqual("MMI::Program::LineIncorrect", Shell.Messages[0]);
+            Assert.AreEqual(2, text.LineNo);
+
+            // lines 1-2 copied before line 4
+            Shell.Key(text, Keys.Up);
+            Shell.Key(text, Keys.Up);
+            Shell.Do("DoBlockStart");
+            Shell.Key(text, Keys.Down);
+            Shell.Key(text, Keys.Down);
+            Shell.Do("DoBlockEnd");
+            Shell.Do("DoBlockCopy");
+            Shell.Key(text, Keys.Down);
+            Shell.Key(text, Keys.Down);
+            Shell.Key(text, Keys.Down);
+            Shell.Do("DoBlockPaste");
+            Shell.Do("DoSaveFile");
+            CollectionAssert.AreEqual(new[] { "N1 G0 X0", "N2 G1 X10", "N3 G1 Y10", "N1 G0 X0", "N2 G1 X10", "N4 M30" }, File.ReadAllLines(NC + "O9103"));
         }
     }
 }
