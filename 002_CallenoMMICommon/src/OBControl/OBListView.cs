@@ -396,6 +396,14 @@ namespace Calleno.MMICommon.OBControl
 			base.OnKeyUp (e);
 		}
 
+		/// <summary>
+		/// The arrow keys move the cursor (OnKeyDown), not the focus to the next control.
+		/// </summary>
+		protected override bool IsInputKey (Keys keyData)
+		{
+			return ((keyData & Keys.KeyCode) >= Keys.Left && (keyData & Keys.KeyCode) <= Keys.Down) || base.IsInputKey (keyData);
+		}
+
 		protected override void OnKeyDown (KeyEventArgs e)
 		{
 			if (e.Control) 

@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using Calleno.MMICommon;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
+using Calleno.MMICommon.OBControl;
 using NUnit.Framework;
 
 namespace Calleno.Tests.Programs
@@ -98,6 +99,92 @@ namespace Calleno.Tests.Programs
             Shell.Do("DoBlockPaste");
             Shell.Do("DoSaveFile");
             CollectionAssert.AreEqual(new[] { "N1 G0 X0", "N2 G1 X10", "N3 G1 Y10", "N1 G0 X0", "N2 G1 X10", "N4 M30" }, File.ReadAllLines(NC + "O9103"));
+        }
+
+        /// <summary>A value keyed into a page's input field: Enter opens it, the text, Enter stores it.</summary>
+        private static void KeyIn(OCBrowser page, string szValue)
+        {
+            Shell.Key(page, Keys.Enter);
+            Shell.Type(page, szValue);
+            Shell.Key(page, Keys.Enter);
+        }
+
+        [Test]
+        public void CannedCycles_FromTheMenu_InsertTheirBlocks()
+        {
+            OCText text = Open("O9104", "G0 X0 Y0\r\nM30\r\n");
+            Scr_TxtEditor editor = Shell.Screen<Scr_TxtEditor>();
+
+            // an unknown code cannot be edited as a cycle
+            Shell.Messages.Clear();
+            Shell.Do("DoEditCycle");
+            Assert.AreEqual("MMI::CannedCycle::GCodeNotDefine", Shell.Messages[0]);
+
+            // G81 from the drilling menu, its arguments keyed into its page
+            Shell.Do("DoInsertCycle");
+            OBListView menu = Shell.Find<OBListView>(editor.ActivePanel);
+            Shell.Key(menu, Keys.Enter);
+            Shell.Key(menu, Keys.Enter);
+            Assert.IsInstanceOf<Scr_CycleInput>(editor.ActivePanel);
+            OCBrowser page = Shell.Find<OCBrowser>(editor.ActivePanel);
+            Assert.AreEqual("G81", page.PageName);
+            foreach (string szValue in new[] { "10", "20", "-5", "2", "100" })
+            {
+                KeyIn(page, szValue);
+                Shell.Key(page, Keys.Down);
+            }
+            Shell.Do("ScrCanCycleDoInputOk");
+
+            // G80 inserted as it is
+            Shell.Do("DoInsertCycle");
+            menu = Shell.Find<OBListView>(editor.ActivePanel);
+            Shell.Key(menu, Keys.Enter);
+            Shell.Key(menu, Keys.Down);
+            Shell.Key(menu, Keys.Enter);
+
+            Shell.Do("DoSaveFile");
+            CollectionAssert.AreEqual(new[] { "G0 X0 Y0", "G81  X10 Y20 Z-5 R2 F100;", "G80;", "M30" }, File.ReadAllLines(NC + "O9104"));
+        }
+
+        [Test]
+        public void Teach_PutsTheMachinePositionIntoTheProgram()
+        {
+            // a machine with X and Y (the parameters that the MMI read at its start)
+            Machine.Param.AxisCorrespond[0] = 1;
+            Machine.Param.AxisCorrespond[1] = 2;
+            Machine.Param.AxisName[0] = 100;
+            Machine.Param.AxisName[1] = 200;
+            Cnc.State[261] = 3;
+            Cnc.State[262] = 3;
+            Cnc.State[181] = 12345;
+            Cnc.State[182] = 20000;
+            string X = Machine.Axis.GetName(0), Y = Machine.Axis.GetName(1);
+            try
+            {
+                OCText text = Open("O9105", "G0 X0 Y0\r\n");
+                Shell.Do("ShowMenuTeach");
+                Shell.Key(text, Keys.End);
+                Shell.Do("DoLineCutTeach");
+
+                // nothing moved: nothing is taught
+                Shell.Do("DoPointTeach");
+
+                // X moved; the pendant's rapid key (R604 bit 0)
+                Cnc.State[181] = 15000;
+                Cnc.PLC.RRegister[604] = 1;
+                Shell.Pump(300);
+                Cnc.PLC.RRegister[604] = 0;
+                Shell.Do("ExitProgramTeach");
+                Shell.Do("DoSaveFile");
+                CollectionAssert.AreEqual(new[] { "G0 X0 Y0", "G01 " + X + "=12.345 " + Y + "=20.000 ", "G00 " + X + "=15.000 " },
+                    File.ReadAllLines(NC + "O9105"));
+            }
+            finally
+            {
+                Machine.Param.AxisCorrespond[0] = Machine.Param.AxisCorrespond[1] = 0;
+                Machine.Param.AxisName[0] = Machine.Param.AxisName[1] = 0;
+                Cnc.State[181] = Cnc.State[182] = Cnc.State[261] = Cnc.State[262] = 0;
+            }
         }
     }
 }
