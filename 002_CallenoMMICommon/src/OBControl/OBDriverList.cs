@@ -114,7 +114,7 @@ namespace Calleno.MMICommon.OBControl
         public void SetFocus()
         {
             m_DeviceListView.Focus();
-            if (m_nStartIndex < m_DeviceListView.Items.Count)
+            if (m_nStartIndex >= 0 && m_nStartIndex < m_DeviceListView.Items.Count)
                 SelectItem(m_nStartIndex);
         }
 

@@ -516,7 +516,7 @@ namespace Calleno.MMICommon.OBControl
             {
                 string szFileName = Fileinfo[i].Name;
 
-                string szFullName = DirInfo + @"\" + szFileName;
+                string szFullName = Fileinfo[i].FullName;
 
                 //give back file extension name
                 string szFileExt = Disk.File.Ext(szFullName);

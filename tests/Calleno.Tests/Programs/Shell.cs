@@ -21,12 +21,14 @@ namespace Calleno.Tests.Programs
     /// (high-priority keys aside: the ScreenManager's table, then the active screen). The use-time
     /// password popup is not added, so the jobs behind its lock can be reached. Modal dialogs are
     /// answered as an operator would, from a queue of answers; the prompts of message boxes are kept.
+    /// The machine's external device is the USB disk.
     /// </summary>
     internal static class Shell
     {
         private static Form s_Form;
         private static ScreenManager s_Manager;
         private static Timer s_Answerer;
+        private static Form s_Answering;
 
         public static OCBrowser Backgnd;
         public static OCFenuBar Fenu;
@@ -40,6 +42,8 @@ namespace Calleno.Tests.Programs
         /// (or OK); an input box with none is cancelled.
         /// </summary>
         public static readonly Queue<string> Answers = new Queue<string>();
+        /// <summary>What the operator does on the next other modal windows (file dialogs, forms), in order.</summary>
+        public static readonly Queue<Action<Form>> Operator = new Queue<Action<Form>>();
 
         public static Form Form
         {
@@ -50,7 +54,11 @@ namespace Calleno.Tests.Programs
         {
             if (s_Form != null)
                 return;
-            Init.MMI_Phase1();
+            // a machine whose external device is the USB disk (P3213 1), its parameters read again as on a change
+            Cnc.Param[3213] = 1;
+            if (Init.m_CanCycle == null)
+                Init.MMI_Phase1();
+            Machine.Refresh();
 
             s_Form = new Form();
             s_Form.ClientSize = new Size(Machine.Param.ScrResolutionWidth, Machine.Param.ScrResolutionHeight);
@@ -104,6 +112,10 @@ namespace Calleno.Tests.Programs
                 if (e.KeyCode == Keys.Escape || (e.KeyCode >= Keys.F1 && e.KeyCode <= Keys.F12))
                     Fenu.SendKeyUp(e.KeyCode);
             };
+
+            // the kernel's events, and the parameters read again when they change (Load, Cnc_OnParamChanged)
+            CncEvent.CncParamChanged += delegate(object sender, EventArgs e) { Machine.Refresh(); };
+            CncEvent.Enable();
 
             s_Answerer = new Timer();
             s_Answerer.Interval = 50;
@@ -192,7 +204,13 @@ namespace Calleno.Tests.Programs
         {
             Key(list, Keys.Home);
             for (int i = 0; i < list.Items.Count && (list.FocusedItem == null || list.FocusedItem.Text != szName); i++)
+            {
+                // the next row, or in an icon view laid out across, the next column
+                ListViewItem at = list.FocusedItem;
                 Key(list, Keys.Down);
+                if (list.FocusedItem == at)
+                    Key(list, Keys.Right);
+            }
             Assert.IsNotNull(list.FocusedItem, "no row " + szName);
             Assert.AreEqual(szName, list.FocusedItem.Text);
         }
@@ -211,38 +229,79 @@ namespace Calleno.Tests.Programs
             return null;
         }
 
+        /// <summary>
+        /// Answers the top modal window: a message box, an input box, or another as the operator queue says.
+        /// The answer runs from the message loop (not inside the timer's tick), so a window it opens is answered too.
+        /// </summary>
         private static void AnswerDialogs(object sender, EventArgs e)
         {
-            List<Form> open = new List<Form>();
+            Form box = null;
             foreach (Form f in Application.OpenForms)
-                if (f.Modal)
-                    open.Add(f);
-            foreach (Form box in open)
+                if (f.Modal && f.Visible)
+                    box = f;
+            if (box == null || box == s_Answering)
+                return;
+            MethodInvoker act = null;
+            string szAnswer = Answers.Count > 0 ? Answers.Peek() : null;
+            if (box is Frm_MMIMessageBox)
             {
-                string szAnswer = Answers.Count > 0 ? Answers.Peek() : null;
-                if (box is Frm_MMIMessageBox)
+                Label prompt = Find<Label>(box);
+                Messages.Add(prompt != null ? prompt.Text : "");
+                if (szAnswer == "Yes" || szAnswer == "No" || szAnswer == "OK")
+                    Answers.Dequeue();
+                act = delegate
                 {
-                    Label prompt = Find<Label>(box);
-                    Messages.Add(prompt != null ? prompt.Text : "");
-                    if (szAnswer == "Yes" || szAnswer == "No" || szAnswer == "OK")
-                        Answers.Dequeue();
-                    if (!Press(box, szAnswer ?? "Yes") && !Press(box, "OK"))
+                    if (!Press(box, szAnswer == "Yes" || szAnswer == "No" || szAnswer == "OK" ? szAnswer : "Yes") && !Press(box, "OK"))
                         box.Close();
-                }
-                else if (box is Frm_MMIInput)
+                };
+            }
+            else if (box is Frm_MMIInput)
+            {
+                if (szAnswer == null || szAnswer == "Cancel")
                 {
-                    Frm_MMIInput input = (Frm_MMIInput)box;
-                    if (szAnswer == null || szAnswer == "Cancel")
+                    if (szAnswer != null)
+                        Answers.Dequeue();
+                    act = delegate { Press(box, "Cancel"); };
+                }
+                else
+                {
+                    string szValue = Answers.Dequeue();
+                    act = delegate
                     {
-                        if (szAnswer != null)
-                            Answers.Dequeue();
-                        Press(box, "Cancel");
-                        continue;
-                    }
-                    input.InputValue = Answers.Dequeue();
-                    Press(box, "OK");
+                        ((Frm_MMIInput)box).InputValue = szValue;
+                        Press(box, "OK");
+                    };
                 }
             }
+            else if (Operator.Count > 0)
+            {
+                Action<Form> step = Operator.Dequeue();
+                act = delegate { step(box); };
+            }
+            else if (box.Tag == null)
+                box.Tag = Stopwatch.StartNew();
+            else if (((Stopwatch)box.Tag).ElapsedMilliseconds > 3000)
+            {
+                // nothing left to do on it: the test failed to act, the window goes
+                Messages.Add("unanswered " + box.GetType().Name);
+                act = delegate { box.Close(); };
+            }
+            if (act == null)
+                return;
+            s_Answering = box;
+            box.BeginInvoke((MethodInvoker)delegate
+            {
+                s_Answering = null;
+                try
+                {
+                    act();
+                }
+                catch (Exception ex)
+                {
+                    Messages.Add("operator failed: " + ex.Message);
+                    box.Close();
+                }
+            });
         }
 
         /// <summary>Clicks the button whose caption is the resource text of that answer.</summary>

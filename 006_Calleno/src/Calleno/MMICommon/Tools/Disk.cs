@@ -211,7 +211,8 @@ namespace Calleno.MMICommon.Tools
             /// <returns>File Path</returns>
             static public string Path(string szFullname)
             {
-                return System.IO.Path.GetDirectoryName(szFullname);
+                string szDir = System.IO.Path.GetDirectoryName(szFullname);
+                return szDir == null ? null : szDir.Replace(System.IO.Path.DirectorySeparatorChar, '\\');
             }
 
             /// <summary>
