@@ -1001,7 +1001,7 @@ namespace Calleno.MMICommon
             else
             {
                 Disk.File.CheckAndRemove(szNewTableFile);
-                File.Create(szNewTableFile);
+                File.Create(szNewTableFile).Close();
             }
 
             // Must be set before LoadTableFile, whose empty-file path seeds the new table from

@@ -1,11 +1,14 @@
 // Stand-in: the kernel's cycle (record table) editor: a page like OCBrowser's (its events, args and
 // ComponentProperty) over a list of cycle lines, each the XML of one cycle (<Cycle Name="..." Field="..."/>).
-// Cycle file (LoadCycleFile/SaveCycleFile), plain XML: <CycleFile><Header>text</Header><Line>cycle xml</Line>...</CycleFile>.
+// The page's inputs that name a Field show that attribute of the current line; a value keyed into one
+// (in EDIT mode) is stored in the line.
+// Cycle file (LoadCycleFile/SaveCycleFile), plain XML: <CycleFile><Header>xml</Header><Line>cycle xml</Line>...</CycleFile>.
 // Keys: PageUp/PageDown move the current line (LineNo); the page's own keys work as in OCBrowser.
 using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -153,11 +156,11 @@ namespace Calleno.OpenCNC.Forms
             foreach (XmlNode n in doc.DocumentElement.ChildNodes)
             {
                 if (n.Name == "Header")
-                    Header = n.InnerText;
+                    Header = n.InnerXml;
                 else if (n.Name == "Line")
                     m_Lines.Add(n.InnerText);
             }
-            Invalidate();
+            ShowLine();
         }
 
         public void SaveCycleFile(string szFileName)
@@ -166,7 +169,7 @@ namespace Calleno.OpenCNC.Forms
             XmlElement root = doc.CreateElement("CycleFile");
             doc.AppendChild(root);
             XmlElement h = doc.CreateElement("Header");
-            h.InnerText = Header;
+            h.InnerXml = Header;
             root.AppendChild(h);
             foreach (string s in m_Lines)
             {
@@ -188,12 +191,46 @@ namespace Calleno.OpenCNC.Forms
                     m_nLineNo = n;
                     if (m_nLineNo < m_nTopLine)
                         m_nTopLine = m_nLineNo;
-                    Invalidate();
+                    ShowLine();
                 }
                 e.Handled = true;
                 return;
             }
             base.OnKeyDown(e);
+        }
+
+        /// <summary>Puts the current line's fields into the page's inputs that name them.</summary>
+        private void ShowLine()
+        {
+            XmlElement line = CurrentLine();
+            foreach (PageComponent c in Components)
+                if (c.Get("Field").Length != 0)
+                    ComponentProperty[c.Name + ".Value"] = line == null ? "" : line.GetAttribute(c.Get("Field"));
+            Invalidate();
+        }
+
+        private XmlElement CurrentLine()
+        {
+            if (m_nLineNo >= m_Lines.Count)
+                return null;
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(m_Lines[m_nLineNo]);
+            return doc.DocumentElement;
+        }
+
+        /// <summary>A value keyed into an input that names a Field is stored in the current line.</summary>
+        protected override void OnWindowEvent(uint nId, IntPtr Param)
+        {
+            base.OnWindowEvent(nId, Param);
+            if (nId != OCBRNM_VALUECHANGED || OpMode != EOpMode.EDIT)
+                return;
+            string szName = Marshal.PtrToStringUni(Param);
+            string szField = ComponentProperty[szName + ".Field"];
+            XmlElement line = CurrentLine();
+            if (szField.Length == 0 || line == null)
+                return;
+            line.SetAttribute(szField, ComponentProperty[szName + ".Value"]);
+            LineXml[m_nLineNo] = line.OuterXml;
         }
 
         protected override void OnPaint(PaintEventArgs e)
