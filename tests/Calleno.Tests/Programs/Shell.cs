@@ -75,7 +75,7 @@ namespace Calleno.Tests.Programs
             Fenu.Size = new Size(800, 45);
             Fenu.NumOfButton = 8;
             Fenu.FenuXML = Paths.Res.RePath(@"\Common\CncFenu.xml");
-            Fenu.DoAction += delegate(object sender, ActionEventArgs e) { Do(e.Action); };
+            Fenu.DoAction += delegate(object sender, ActionEventArgs e) { Do(sender, e.Action); };
             s_Form.Controls.Add(Fenu);
             CustomApi.Fbr_FunctionKey = Fenu;
 
@@ -84,7 +84,7 @@ namespace Calleno.Tests.Programs
             s_Manager.DoReadInput += delegate(object sender, ScreenManager e) { e.SetInputLine(ReadInputLine()); };
             s_Manager.DoChangeFenu += delegate(object sender, ScreenBase.HintEventArgs e) { Fenu.LinkTo(e.Hint); };
             s_Manager.DoShowHelp += delegate(object sender, ScreenBase.CncHelpEventArgs e) { Fenu.LinkTo("Empty"); HelpBox.Show(e); };
-            s_Manager.DoBrowserAction += delegate(object sender, ActionEventArgs e) { Do(e.Action); };
+            s_Manager.DoBrowserAction += delegate(object sender, ActionEventArgs e) { Do(sender, e.Action); };
             s_Manager.SendKeyBoardValueToInputLine += delegate(string value) { InputLine = value; };
 
             s_Manager.AddScreen(new Scr_TxtEditor(), s_Form);
@@ -139,18 +139,24 @@ namespace Calleno.Tests.Programs
             return szResult;
         }
 
-        /// <summary>FrmBackgnd's dispatch of an action string (a fenu button's, a page's or a screen's).</summary>
+        /// <summary>FrmBackgnd's dispatch of an action string, as the function keys raise it.</summary>
         public static void Do(string szActions)
         {
             Build();
+            Do(Fenu, szActions);
+        }
+
+        /// <summary>FrmBackgnd's dispatch of an action string raised by sender (a screen, a page, the function keys).</summary>
+        private static void Do(object sender, string szActions)
+        {
             foreach (string s in szActions.Split(';'))
             {
                 Actions.Add(s);
                 ActionEventArgs each = new ActionEventArgs(s);
                 int i = s.IndexOf("_");
                 string key = i != -1 ? s.ToUpper().Substring(0, i) : s;
-                if (!s_Manager.ProcessAction(s_Form, each, key) && ScreenManager.ActiveScreen != null)
-                    ScreenManager.ActiveScreen.ProcessAction(s_Form, each);
+                if (!s_Manager.ProcessAction(sender, each, key) && ScreenManager.ActiveScreen != null)
+                    ScreenManager.ActiveScreen.ProcessAction(sender, each);
             }
             Pump(20);
         }
