@@ -20,6 +20,12 @@ namespace Calleno.Tests.Programs
             Shell.Build();
         }
 
+        [TearDown]
+        public void CloseThePrograms()
+        {
+            Cnc.EditProgramName = "";
+        }
+
         /// <summary>Opens a program in the editor from the program manager; the first pane, which has the keys.</summary>
         private static OCText Open(string szName, string szText)
         {

@@ -18,6 +18,13 @@ namespace Calleno.Tests.Programs
             Shell.Build();
         }
 
+        [TearDown]
+        public void CloseThePrograms()
+        {
+            Cnc.EditProgramName = "";
+            Cnc.AssignMainProgram(1, "", 0, 1);
+        }
+
         [Test]
         public void ProgramManager_NewCopyRenameDelete_AndTheMainProgramChosen()
         {

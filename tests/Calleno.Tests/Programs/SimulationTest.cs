@@ -23,6 +23,7 @@ namespace Calleno.Tests.Programs
             Cnc.RegistryVar.PutString(4004, "");
             Cnc.RegistryVar.PutString(4006, "");
             Cnc.RegistryVar[4036] = 0;
+            Cnc.EditProgramName = "";
         }
 
         [Test]
