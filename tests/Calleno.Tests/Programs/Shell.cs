@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
-using System.IO;
 using System.Reflection;
 using System.Windows.Forms;
 using Calleno.MMICommon;
@@ -30,12 +29,10 @@ namespace Calleno.Tests.Programs
         private static Timer s_Answerer;
         private static Form s_Answering;
 
-        public static OCBrowser Backgnd;
+        private static OCBrowser Backgnd;
         public static OCFenuBar Fenu;
         /// <summary>The prompts of the message boxes shown, in order.</summary>
         public static readonly List<string> Messages = new List<string>();
-        /// <summary>Every action dispatched, in order.</summary>
-        public static readonly List<string> Actions = new List<string>();
         /// <summary>
         /// Answers for the next modal dialogs: text for an input box (OK), "Cancel" cancels it; "Yes",
         /// "No", "OK" press that button of a message box. A message box with no answer queued gets Yes
@@ -44,11 +41,6 @@ namespace Calleno.Tests.Programs
         public static readonly Queue<string> Answers = new Queue<string>();
         /// <summary>What the operator does on the next other modal windows (file dialogs, forms), in order.</summary>
         public static readonly Queue<Action<Form>> Operator = new Queue<Action<Form>>();
-
-        public static Form Form
-        {
-            get { Build(); return s_Form; }
-        }
 
         public static void Build()
         {
@@ -151,7 +143,6 @@ namespace Calleno.Tests.Programs
         {
             foreach (string s in szActions.Split(';'))
             {
-                Actions.Add(s);
                 ActionEventArgs each = new ActionEventArgs(s);
                 int i = s.IndexOf("_");
                 string key = i != -1 ? s.ToUpper().Substring(0, i) : s;
