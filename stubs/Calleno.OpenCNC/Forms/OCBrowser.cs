@@ -23,7 +23,8 @@
 // Button raises DoAction with its Action. Enter on an INPUT raises OnRequestEdit; unless the handler sets
 // bHandled the editor opens (with REMODE_NUMORLETTERORSTAR a digit, letter or '*' opens it too, starting
 // with that key); typed keys build the text, Back deletes, Enter stores it as Value (OnValueChanged, or
-// OnErrorMessage when it is outside InputRange "min~max"), Escape drops it; both close the editor
+// OnErrorMessage when it is outside InputRange "min~max"; nothing when it is empty and the component's
+// EmptyVal is "ignor"), Escape drops it; both close the editor
 // (OnEditorClose).
 using System;
 using System.Collections;
@@ -662,6 +663,10 @@ namespace Calleno.OpenCNC.Forms
                     ErrorMessageEventArgs err = new ErrorMessageEventArgs(szName, "OCBrowser::ErrInvalidRange");
                     if (OnErrorMessage != null)
                         OnErrorMessage(this, err);
+                }
+                else if (szText.Length == 0 && string.Compare(c.Get("EmptyVal"), "ignor", StringComparison.OrdinalIgnoreCase) == 0)
+                {
+                    // EmptyVal "ignor": an empty entry leaves the value as it is
                 }
                 else
                 {
