@@ -202,6 +202,29 @@ namespace Calleno.Tests.CncMonSystem
             Answer(delegate(Form f) { f.DialogResult = result; });
         }
 
+        /// <summary>Answers the next dialog with texts typed into its boxes, in their order, and OK.</summary>
+        public static void AnswerText(params string[] texts)
+        {
+            Answer(delegate(Form f)
+            {
+                List<TextBox> boxes = new List<TextBox>();
+                Collect(f, boxes);
+                for (int i = 0; i < texts.Length && i < boxes.Count; i++)
+                    boxes[i].Text = texts[i];
+                f.DialogResult = DialogResult.OK;
+            });
+        }
+
+        private static void Collect(Control c, List<TextBox> boxes)
+        {
+            foreach (Control child in c.Controls)
+            {
+                if (child is TextBox)
+                    boxes.Add((TextBox)child);
+                Collect(child, boxes);
+            }
+        }
+
         /// <summary>The dialogs answered so far: type and texts.</summary>
         public static List<string> Seen
         {
