@@ -225,6 +225,23 @@ namespace Calleno.Tests.CncMonSystem
             }
         }
 
+        /// <summary>Answers the next dialog with a click on its button of that field name (a file dialog's Btn_Ok).</summary>
+        public static void AnswerClick(string szButton)
+        {
+            Answer(delegate(Form f)
+            {
+                for (Type t = f.GetType(); t != null; t = t.BaseType)
+                {
+                    FieldInfo field = t.GetField(szButton, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                    if (field != null)
+                    {
+                        ((Button)field.GetValue(f)).PerformClick();
+                        return;
+                    }
+                }
+            });
+        }
+
         /// <summary>The dialogs answered so far: type and texts.</summary>
         public static List<string> Seen
         {

@@ -65,7 +65,8 @@ namespace Calleno.MMICommon.Tools
             string szFullPath = "";
             try
             {
-                szFullPath = System.IO.Path.GetFullPath(szPath);
+                // with CE's separators, whichever the runtime gives
+                szFullPath = System.IO.Path.GetFullPath(szPath).Replace(System.IO.Path.DirectorySeparatorChar, '\\');
             }
             catch
             {
@@ -210,7 +211,9 @@ namespace Calleno.MMICommon.Tools
             /// <returns>File Path</returns>
             static public string Path(string szFullname)
             {
-                return System.IO.Path.GetDirectoryName(szFullname);
+                // the folder as the caller wrote it: the runtime may give it with other separators
+                string szPath = System.IO.Path.GetDirectoryName(szFullname);
+                return szPath == null ? null : szFullname.Substring(0, szPath.Length);
             }
 
             /// <summary>

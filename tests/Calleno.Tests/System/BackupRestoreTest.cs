@@ -1,0 +1,93 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.OpenCNC;
+using ICSharpCode.SharpZipLib.Zip;
+using NUnit.Framework;
+
+namespace Calleno.Tests.CncMonSystem
+{
+    /// <summary>Backup (Scr_Backup with Scr_SelectItem), restore (Scr_Restore) and the automatic backup between the disks (AB).</summary>
+    [TestFixture]
+    public class BackupRestoreTest
+    {
+        private Backgnd m_Backgnd;
+
+        [SetUp]
+        public void Build()
+        {
+            Directory.CreateDirectory("/DiskC/OpenCNC/Ladder");
+            Directory.CreateDirectory("/DiskC/OpenCNC/Data");
+            Directory.CreateDirectory("/DiskC/OpenCNC/Macro");
+            File.WriteAllText("/DiskC/OpenCNC/Macro/O9001", "%\nO9001\nM99\n%\n");
+            File.WriteAllText("/DiskC/OpenCNC/Ladder/cnc.lad", "C0N01:I005|-|C1N05:O010\n");
+            File.WriteAllText("/DiskC/OpenCNC/Data/param.dat", "P1=5\n");
+            foreach (string f in Directory.GetFiles("/USBDisk", "*.zip"))
+                File.Delete(f);
+            Cnc.Param[3213] = 1;
+            Machine.Param.Refresh();
+            m_Backgnd = new Backgnd();
+        }
+
+        [TearDown]
+        public void Close()
+        {
+            m_Backgnd.Dispose();
+            Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
+            Cnc.Param[3213] = 0;
+            Machine.Param.Refresh();
+        }
+
+        [Test]
+        public void Backup_OfTheChosenItems_ToTheUsbDisk_NotWhileTheMachineRuns()
+        {
+            Scr_Backup backup = m_Backgnd.Add(new Scr_Backup());
+            m_Backgnd.Do("DoShowSelectItem");
+            // F1: the items chosen (all that the controller holds), then on to the place
+            m_Backgnd.Active.On_KeyDown(this, new KeyEventArgs(Keys.F1));
+            Dialogs.AnswerClick("Btn_Ok");
+            m_Backgnd.Do("DoSelectBackupLoc");
+            TextBox[] boxes = Boxes(backup);
+            boxes[0].Text = "M1";
+            Backgnd.Key(boxes[0], Keys.Return);
+            boxes[1].Text = "before the update";
+            Backgnd.Key(boxes[1], Keys.Return);
+
+            Cnc.State.CncStatus = Cnc.ECncStatus.CycleStart;
+            Dialogs.Answer(DialogResult.OK);
+            m_Backgnd.Do("DoBackSys");
+            Assert.AreEqual(0, Directory.GetFiles("/USBDisk", "*.zip").Length);
+            Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
+            Dialogs.Answer(DialogResult.OK);
+            m_Backgnd.Do("DoBackSys");
+
+            StringAssert.Contains("MMI::Setup::Backup::CNCStateCheck", Dialogs.Seen[1]);
+            StringAssert.Contains("MMI::Setup::BackupSuccess", Dialogs.Seen[2], string.Join("\n", Dialogs.Seen.ToArray()));
+            string[] zips = Directory.GetFiles("/USBDisk", "M1_MB_*.zip");
+            Assert.AreEqual(1, zips.Length);
+            using (ZipFile zip = new ZipFile(zips[0]))
+            {
+                StringAssert.StartsWith("before the update#", zip.ZipFileComment);
+                List<string> names = new List<string>();
+                foreach (ZipEntry e in zip)
+                    names.Add(e.Name.Replace('\\', '/'));
+                CollectionAssert.Contains(names, "Ladder/cnc.lad");
+                CollectionAssert.Contains(names, "Parameter/param.dat");
+                CollectionAssert.Contains(names, "Macro/O9001");
+                CollectionAssert.Contains(names, "OpenInstallerConfigurationFile.xml");
+            }
+        }
+
+        /// <summary>The file name and comment boxes of the item screen.</summary>
+        private static TextBox[] Boxes(Control screen)
+        {
+            Scr_SelectItem select = Backgnd.Find<Scr_SelectItem>(screen);
+            List<TextBox> boxes = new List<TextBox>();
+            foreach (Control c in select.Controls)
+                if (c is TextBox)
+                    boxes.Add((TextBox)c);
+            return boxes.ToArray();
+        }
+    }
+}
