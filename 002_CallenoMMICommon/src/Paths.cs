@@ -54,7 +54,7 @@ namespace Calleno.MMICommon
 				RootDir = "";
 				string szTemp = Cnc.LookupDirs("Shared");
 				if(szTemp != null && szTemp.Length > 0)
-					RootDir = System.IO.Path.GetFullPath(szTemp);
+					RootDir = System.IO.Path.GetFullPath(szTemp).Replace(System.IO.Path.DirectorySeparatorChar, '\\');
 
 				// The order matters. Std and Prd read RootDir, so they must follow it.
 				// GetAllResList reads all three classes, so it comes last.

@@ -351,9 +351,9 @@ namespace Calleno.MMICommon
 		{
 			try
 			{
-				// The trailing backslash keeps "C:\Data" from matching "C:\Data2\x". Case is
+				// The trailing separator keeps "C:\Data" from matching "C:\Data2\x". Case is
 				// ignored, as in Windows paths.
-				string strBase = Path.GetFullPath(strBaseDir + "\\").TrimEnd('\\') + "\\";
+				string strBase = Path.GetFullPath(strBaseDir + "\\").TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
 				string strFull = Path.GetFullPath(strPath);
 				return strFull.StartsWith(strBase, StringComparison.OrdinalIgnoreCase);
 			}

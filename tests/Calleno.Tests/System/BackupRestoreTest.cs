@@ -89,5 +89,72 @@ namespace Calleno.Tests.CncMonSystem
                     boxes.Add((TextBox)c);
             return boxes.ToArray();
         }
+
+        [Test]
+        public void Restore_OfTheChosenItems_HandsThePackageToTheInstaller_NotAFileWhoseCrcIsWrong()
+        {
+            string szZip = Zip("/USBDisk/M1_MB_CRC.zip", "before#");
+            File.Copy(szZip, "/USBDisk/M2_MB_00000001.zip");
+            Scr_Restore restore = m_Backgnd.Add(new Scr_Restore());
+            try
+            {
+                Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", "M2_MB_00000001.zip"); });
+                Dialogs.Answer(DialogResult.OK);
+                m_Backgnd.Do("DoShowRestorePath");
+                StringAssert.Contains("MMI::Common::CRCFail", Dialogs.Seen[1]);
+
+                Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", Path.GetFileName(szZip)); });
+                m_Backgnd.Do("DoShowRestorePath");
+                m_Backgnd.Do("DoShowRestoreItem;MoveToNextRestoreItem;DoSelectRestoreItem");
+                Dialogs.Answer(DialogResult.OK);
+                m_Backgnd.Do("DoRestoreFile");
+
+                StringAssert.Contains("MMI::Setup::InstallSuccess", Dialogs.Seen[3], string.Join("\n", Dialogs.Seen.ToArray()));
+                string[] packages = Directory.GetFiles("/DiskC", "package_*.zip");
+                Assert.AreEqual(1, packages.Length);
+                using (ZipFile zip = new ZipFile(packages[0]))
+                {
+                    Assert.IsNotNull(zip.GetEntry("DiskC/OpenCNC/Data/param.dat"), Names(zip));
+                    Assert.IsNull(zip.GetEntry("DiskC/OpenCNC/Ladder/cnc.lad"), Names(zip));
+                    Assert.IsNotNull(zip.GetEntry("OpenInstallerConfigurationFile.xml"), Names(zip));
+                }
+                StringAssert.Contains(@"<ARGUMENT>\DiskC\" + Path.GetFileName(packages[0]) + "</ARGUMENT>", File.ReadAllText("/DiskC/CEInit.xml"));
+            }
+            finally
+            {
+                foreach (string f in Directory.GetFiles("/DiskC", "package_*.zip"))
+                    File.Delete(f);
+                File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "../../001_Calleno/res/DiskC/CEInit.xml"), "/DiskC/CEInit.xml", true);
+            }
+        }
+
+        /// <summary>A backup zip as Scr_Backup writes it (the items' folders, a comment), named with its CRC.</summary>
+        private static string Zip(string szPath, string szComment)
+        {
+            using (ZipOutputStream zip = new ZipOutputStream(File.Create(szPath)))
+            {
+                zip.SetComment(szComment);
+                foreach (string[] entry in new string[][] { new string[] { @"Ladder\cnc.lad", "C0N01:I009|-|C1N05:O019\n" },
+                    new string[] { @"Parameter\param.dat", "P1=7\n" } })
+                {
+                    zip.PutNextEntry(new ZipEntry(entry[0]));
+                    byte[] bytes = System.Text.Encoding.ASCII.GetBytes(entry[1]);
+                    zip.Write(bytes, 0, bytes.Length);
+                }
+            }
+            ICSharpCode.SharpZipLib.Checksum.Crc32 crc = new ICSharpCode.SharpZipLib.Checksum.Crc32();
+            crc.Update(File.ReadAllBytes(szPath));
+            string szNamed = szPath.Replace("CRC", crc.Value.ToString("X8"));
+            File.Move(szPath, szNamed);
+            return szNamed;
+        }
+
+        private static string Names(ZipFile zip)
+        {
+            List<string> names = new List<string>();
+            foreach (ZipEntry e in zip)
+                names.Add(e.Name);
+            return string.Join(", ", names.ToArray());
+        }
     }
 }

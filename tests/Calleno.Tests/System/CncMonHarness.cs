@@ -242,6 +242,21 @@ namespace Calleno.Tests.CncMonSystem
             });
         }
 
+        /// <summary>Text typed into the dialog's box of that field name (a file dialog's TxtFileName), then its OK.</summary>
+        public static void Type(Form f, string szBox, string szText)
+        {
+            for (Type t = f.GetType(); t != null; t = t.BaseType)
+            {
+                FieldInfo field = t.GetField(szBox, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                if (field != null)
+                {
+                    ((TextBox)field.GetValue(f)).Text = szText;
+                    Backgnd.Key((TextBox)field.GetValue(f), Keys.Return);
+                    return;
+                }
+            }
+        }
+
         /// <summary>The dialogs answered so far: type and texts.</summary>
         public static List<string> Seen
         {

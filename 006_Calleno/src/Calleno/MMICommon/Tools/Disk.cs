@@ -211,9 +211,9 @@ namespace Calleno.MMICommon.Tools
             /// <returns>File Path</returns>
             static public string Path(string szFullname)
             {
-                // the folder as the caller wrote it: the runtime may give it with other separators
+                // with CE's separators, whichever the runtime gives
                 string szPath = System.IO.Path.GetDirectoryName(szFullname);
-                return szPath == null ? null : szFullname.Substring(0, szPath.Length);
+                return szPath == null ? null : szPath.Replace(System.IO.Path.DirectorySeparatorChar, '\\');
             }
 
             /// <summary>
