@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using Calleno.MMICommon;
+using Calleno.MMICommon.BackupRestore;
 using Calleno.OpenCNC;
 using ICSharpCode.SharpZipLib.Zip;
 using NUnit.Framework;
@@ -155,6 +156,53 @@ namespace Calleno.Tests.CncMonSystem
             foreach (ZipEntry e in zip)
                 names.Add(e.Name);
             return string.Join(", ", names.ToArray());
+        }
+
+        [Test]
+        public void AutoBackup_AtTheNextStart_CopiesDiskCToDiskA_OnlyWhenAJobAskedForIt()
+        {
+            Directory.CreateDirectory("/DiskA/AB");
+            foreach (string f in Directory.GetFiles("/DiskA/AB"))
+                File.Delete(f);
+            File.Delete("/DiskC/AB/isNeedAutoBackup.txt");
+            string szMsg = "";
+            Assert.IsTrue(AuthoManager.LogIn("M", "", ref szMsg), szMsg);
+            try
+            {
+                StartAutoBackup();
+                Assert.AreEqual(0, Directory.GetFiles("/DiskA/AB", "*.zip").Length);
+
+                m_Backgnd.Add(new Scr_AuthoManager());
+                m_Backgnd.Do("ShowAuthorityManager;ShowMultiUserRights;DoAddUser");
+                Assert.IsTrue(File.Exists("/DiskC/AB/isNeedAutoBackup.txt"));
+                StartAutoBackup();
+
+                Assert.IsFalse(File.Exists("/DiskC/AB/isNeedAutoBackup.txt"));
+                string[] zips = Directory.GetFiles("/DiskA/AB", "00000000_*_AB_*.zip");
+                Assert.AreEqual(1, zips.Length);
+                using (ZipFile zip = new ZipFile(zips[0]))
+                {
+                    StringAssert.StartsWith("AutoBackup at: ", zip.ZipFileComment);
+                    Assert.IsNotNull(zip.GetEntry("DiskC/OpenCNC/Ladder/cnc.lad"), Names(zip));
+                    Assert.IsNotNull(zip.GetEntry("DiskC/OpenCNC/Macro/O9001"), Names(zip));
+                    Assert.IsNotNull(zip.GetEntry("DiskC/OpenCNC/Data/Autho.xml"), Names(zip));
+                }
+            }
+            finally
+            {
+                File.Delete("/DiskC/OpenCNC/Data/Autho.xml");
+                AuthoManager.Init();
+            }
+        }
+
+        /// <summary>The auto backup as CncMon starts it (FrmBackgnd.RunAutoBackup), waited for.</summary>
+        private static void StartAutoBackup()
+        {
+            System.Threading.Thread thread = new System.Threading.Thread(AB.DoAutoBackup);
+            thread.IsBackground = true;
+            thread.Start();
+            while (!thread.Join(20))
+                Application.DoEvents();
         }
     }
 }
