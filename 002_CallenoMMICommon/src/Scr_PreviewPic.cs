@@ -65,7 +65,8 @@ namespace Calleno.MMICommon
         {
             // Call this only after On_Init has created the picture box. The path must name a
             // readable image file, or the Bitmap constructor throws.
-            Bitmap m_Bmp = new Bitmap(szPathName);
+            // The native image loader takes the path with the system's separator.
+            Bitmap m_Bmp = new Bitmap(szPathName.Replace('\\', System.IO.Path.DirectorySeparatorChar));
             m_PreviewPic.Image = m_Bmp;
             m_PreviewPic.SizeMode = PictureBoxSizeMode.StretchImage;
         }

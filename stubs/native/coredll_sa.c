@@ -5,8 +5,8 @@
  * - A named mutex exists while any process holds a handle to it: each handle keeps a shared flock
  *   on <run>/.mutex/<name>, so the name is seen across processes; the lock goes with the process.
  * - PAP1: keeps the LCD resolution in <run>/pap1 ("width height", 800x600 until set) and answers
- *   the platform version (7.00); a reboot request is written to <run>/reboot; other codes are
- *   not supported (FALSE).
+ *   the platform version (7.00) and the base board (coredll_jobs12.c); a reboot request is written
+ *   to <run>/reboot; other codes are not supported (FALSE).
  * CE paths (\DiskC\x) are found under the Linux root component by component, without regard to
  * case; the last error is left in errno, where Mono reads it for SetLastError. */
 #define _GNU_SOURCE
@@ -228,6 +228,7 @@ CE_API int CreateFile(const char *name, DWORD access, DWORD share, DWORD securit
 }
 
 #define PAP_CODE(f) (((f) << 2) | (50 << 16))
+BOOL ce_pap_base_board(int32_t *out);
 #define PAPI_S_OK 0
 
 static void lcd_file(char *out, size_t size)
@@ -284,6 +285,8 @@ CE_API BOOL DeviceIoControl(int hDevice, int code, int32_t *in, int inSize, int3
         out[0] = PAPI_S_OK;
         return TRUE;
     }
+    if (code == PAP_CODE(2578) && out && outSize >= (int)sizeof(void *) * 4) /* GetBaseBoardID */
+        return ce_pap_base_board(out); /* coredll_jobs12.c */
     errno = ERROR_INVALID_PARAMETER;
     return FALSE;
 }

@@ -97,6 +97,8 @@ namespace Calleno.Tests.CncMonSystem
 
         public void Dispose()
         {
+            if (TestContext.CurrentContext.Result.Outcome.Status != NUnit.Framework.Interfaces.TestStatus.Passed)
+                TestContext.WriteLine("Dialogs:\n" + string.Join("\n", Dialogs.Seen.ToArray()));
             Form.Dispose();
         }
 

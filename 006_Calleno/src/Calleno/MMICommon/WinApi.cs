@@ -287,6 +287,7 @@ namespace Calleno.MMICommon
         /// Declared as a class so it is marshaled by reference and CreateProcess can fill it in.
         /// Both handles must be closed with CloseHandle after use.
         /// </summary>
+        [StructLayout(LayoutKind.Sequential)]
         public sealed class PROCESS_INFORMATION
         {
             public IntPtr hProcess = IntPtr.Zero;
