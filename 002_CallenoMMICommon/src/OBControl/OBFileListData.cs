@@ -400,7 +400,9 @@ namespace Calleno.MMICommon.OBControl
                 }
                 else
                 {
-                    fifArry = di.GetFiles(szTmp);
+                    // names match without regard to case, as on CE's file system
+                    System.Text.RegularExpressions.Regex pattern = new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(szTmp).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    fifArry = Array.FindAll(di.GetFiles("*"), f => pattern.IsMatch(f.Name));
                     for (int j = 0; j < fifArry.Length; j++)
                     {
                         fifArry[j] = CheckAndReNameToUnicodeFile(fifArry[j]);
