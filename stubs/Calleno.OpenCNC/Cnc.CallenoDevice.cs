@@ -1,6 +1,7 @@
-// Stand-in: the kernel's device manager (stations of drive modules and their firmware units). No
-// station is attached: the list is ready and empty, a station asked for has no module, boot mode
-// and burn-in of a station that is not there fail at once.
+// Stand-in: the kernel's device manager (stations of drive modules and their firmware units). The
+// stations attached are those in Stations (Jobs12.cs; none until one is added): the list is ready, a
+// station that is not there has no module and its boot mode and burn-in fail at once; a burn-in in
+// boot mode gives the modules the version of the units burnt and finishes at once.
 using System.Collections.Generic;
 
 namespace Calleno.OpenCNC
@@ -36,7 +37,7 @@ namespace Calleno.OpenCNC
             public string lpszFullFilename;
         }
 
-        public static class CallenoDevice
+        public static partial class CallenoDevice
         {
             public static bool isReady
             {
@@ -46,27 +47,34 @@ namespace Calleno.OpenCNC
             /// <summary>The number of stations attached.</summary>
             public static int Count
             {
-                get { return 0; }
+                get { return Stations.Count; }
             }
 
             /// <summary>The ID of the station at index nIndex; 0 where there is none.</summary>
             public static int GetID(int nIndex)
             {
-                return 0;
+                return nIndex >= 0 && nIndex < Stations.Count ? Stations[nIndex].ID : 0;
             }
 
             public static int GetType(int nStationID)
             {
-                return 0;
+                TDevStation station = Find(nStationID);
+                return station == null ? 0 : station.Type;
             }
 
             public static TDevInfo GetInfo(int nStationID)
             {
-                return new TDevInfo();
+                TDevStation station = Find(nStationID);
+                TDevInfo info = new TDevInfo();
+                info.nModNum = station == null ? 0 : station.Modules.Count;
+                return info;
             }
 
             public static TDevModule GetModuleInfo(int nStationID, int nModule)
             {
+                TDevStation station = Find(nStationID);
+                if (station != null && nModule >= 0 && nModule < station.Modules.Count)
+                    return station.Modules[nModule];
                 TDevModule module = new TDevModule();
                 module.szSN = "";
                 return module;
@@ -74,35 +82,56 @@ namespace Calleno.OpenCNC
 
             public static TModuleUnit GetUnitInfo(int nStationID, int nModule, int nUnit)
             {
+                TDevStation station = Find(nStationID);
+                if (station != null && nModule >= 0 && nModule < station.Units.Count && nUnit >= 0 && nUnit < station.Units[nModule].Count)
+                    return station.Units[nModule][nUnit];
                 TModuleUnit unit = new TModuleUnit();
                 unit.lpszKey = "";
                 return unit;
             }
 
-            /// <summary>Puts the station into boot mode: finished at once, failed as there is no station.</summary>
+            /// <summary>Puts the station into boot mode: finished at once, failed where there is no station.</summary>
             public static bool OpenBootMode(int nStationID, ref bool isFailed)
             {
-                isFailed = true;
+                TDevStation station = Find(nStationID);
+                isFailed = station == null;
+                if (station != null) station.BootMode = true;
                 return true;
             }
 
             public static bool CloseBootMode(int nStationID, ref bool isFailed)
             {
-                isFailed = true;
+                TDevStation station = Find(nStationID);
+                isFailed = station == null;
+                if (station != null) station.BootMode = false;
                 return true;
             }
 
+            /// <summary>Burns the units' files into a station in boot mode; false when it is not, or a file is missing.</summary>
             public static bool ModuleBurnin(int nStationID, List<TUnitBurnin> units)
             {
-                return false;
+                TDevStation station = Find(nStationID);
+                if (station == null || !station.BootMode)
+                    return false;
+                foreach (TUnitBurnin unit in units)
+                    if (unit.nModuleNo < 0 || unit.nModuleNo >= station.Modules.Count || !System.IO.File.Exists(LocalPath(unit.lpszFullFilename)))
+                        return false;
+                foreach (TUnitBurnin unit in units)
+                {
+                    TDevModule module = station.Modules[unit.nModuleNo];
+                    module.nVer = unit.nModuleVer;
+                    station.Modules[unit.nModuleNo] = module;
+                    station.Burnt.Add(System.IO.Path.GetFileName(LocalPath(unit.lpszFullFilename)));
+                }
+                return true;
             }
 
-            /// <summary>The percentage burnt; no burn-in runs, so finished and failed at 0.</summary>
+            /// <summary>The percentage burnt: a burn-in finishes at once; failed where there is no station.</summary>
             public static int GetBurninProgress(int nStationID, ref bool isFailed, ref bool isFinished)
             {
-                isFailed = true;
+                isFailed = Find(nStationID) == null;
                 isFinished = true;
-                return 0;
+                return isFailed ? 0 : 100;
             }
         }
     }

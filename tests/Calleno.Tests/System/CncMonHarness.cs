@@ -97,7 +97,7 @@ namespace Calleno.Tests.CncMonSystem
 
         public void Dispose()
         {
-            if (TestContext.CurrentContext.Result.Outcome.Status != NUnit.Framework.Interfaces.TestStatus.Passed)
+            if (TestContext.CurrentContext.Result.Outcome.Status == NUnit.Framework.Interfaces.TestStatus.Failed)
                 TestContext.WriteLine("Dialogs:\n" + string.Join("\n", Dialogs.Seen.ToArray()));
             Form.Dispose();
         }
