@@ -11,9 +11,10 @@ namespace OCAPIServer
 
         static private Mutex m_WriterMutex = new Mutex();
         static private StreamWriter m_StreamWriter;
-        private const string m_szServerLogPath = "ServLOG.txt";
-        private const string m_szServerLogPathBak1 = "ServLOG_1.txt";
-        private const string m_szServerLogPathBak2 = "ServLOG_2.txt";
+        // the log that CncMon shows (Scr_DipoleLog), and its two earlier ones
+        private const string m_szServerLogPath = @"\DiskC\ServLOG.txt";
+        private const string m_szServerLogPathBak1 = @"\DiskC\ServLOG_1.txt";
+        private const string m_szServerLogPathBak2 = @"\DiskC\ServLOG_2.txt";
 
         static public void LogFileInit()
         {

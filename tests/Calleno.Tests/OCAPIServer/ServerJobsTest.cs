@@ -43,11 +43,11 @@ namespace Calleno.Tests.OCAPIServerJobs
         [Test]
         public void Start_RotatesTheLogs_AndLogsToWindowAndFile()
         {
-            File.WriteAllText("ServLOG.txt", "run 2");
-            File.WriteAllText("ServLOG_1.txt", "run 1");
+            File.WriteAllText("/DiskC/ServLOG.txt", "run 2");
+            File.WriteAllText("/DiskC/ServLOG_1.txt", "run 1");
             ServerLog.LogFileInit();
-            Assert.AreEqual("run 1", File.ReadAllText("ServLOG_2.txt"));
-            Assert.AreEqual("run 2", File.ReadAllText("ServLOG_1.txt"));
+            Assert.AreEqual("run 1", File.ReadAllText("/DiskC/ServLOG_2.txt"));
+            Assert.AreEqual("run 2", File.ReadAllText("/DiskC/ServLOG_1.txt"));
 
             string shown = null;
             ServerLog.UILogCallBack ui = delegate(string s) { shown = s; };
@@ -55,7 +55,7 @@ namespace Calleno.Tests.OCAPIServerJobs
             ServerLog.LogMsg("Server start");
             ServerLog.UILogEvent -= ui;
             StringAssert.EndsWith("] Server start", shown);
-            Assert.AreEqual(shown + Environment.NewLine, File.ReadAllText("ServLOG.txt"));
+            Assert.AreEqual(shown + Environment.NewLine, File.ReadAllText("/DiskC/ServLOG.txt"));
         }
 
         [Test]
