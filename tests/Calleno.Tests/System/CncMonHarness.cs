@@ -230,33 +230,27 @@ namespace Calleno.Tests.CncMonSystem
         /// <summary>Answers the next dialog with a click on its button of that field name (a file dialog's Btn_Ok).</summary>
         public static void AnswerClick(string szButton)
         {
-            Answer(delegate(Form f)
-            {
-                for (Type t = f.GetType(); t != null; t = t.BaseType)
-                {
-                    FieldInfo field = t.GetField(szButton, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-                    if (field != null)
-                    {
-                        ((Button)field.GetValue(f)).PerformClick();
-                        return;
-                    }
-                }
-            });
+            Answer(delegate(Form f) { Field<Button>(f, szButton).PerformClick(); });
         }
 
-        /// <summary>Text typed into the dialog's box of that field name (a file dialog's TxtFileName), then its OK.</summary>
-        public static void Type(Form f, string szBox, string szText)
+        /// <summary>A control of a dialog by its field's name.</summary>
+        public static T Field<T>(Form f, string szField) where T : Control
         {
             for (Type t = f.GetType(); t != null; t = t.BaseType)
             {
-                FieldInfo field = t.GetField(szBox, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+                FieldInfo field = t.GetField(szField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
                 if (field != null)
-                {
-                    ((TextBox)field.GetValue(f)).Text = szText;
-                    Backgnd.Key((TextBox)field.GetValue(f), Keys.Return);
-                    return;
-                }
+                    return (T)field.GetValue(f);
             }
+            return null;
+        }
+
+        /// <summary>Text typed into the dialog's box of that field name (a file dialog's TxtFileName), then its Enter.</summary>
+        public static void Type(Form f, string szBox, string szText)
+        {
+            TextBox box = Field<TextBox>(f, szBox);
+            box.Text = szText;
+            Backgnd.Key(box, Keys.Return);
         }
 
         /// <summary>The dialogs answered so far: type and texts.</summary>

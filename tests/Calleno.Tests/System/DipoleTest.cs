@@ -98,6 +98,32 @@ namespace Calleno.Tests.CncMonSystem
             }
         }
 
+        [Test]
+        public void ConnectionLost_TheOperatorTurnsToTheRemoteKernel()
+        {
+            const string SETTINGS = "/DiskC/OCRes/Common/DipoleSettings.xml";
+            Frm_ClientErrorConf lost = new Frm_ClientErrorConf();
+            lost.setPromptMsg("connection lost");
+            Dialogs.Answer(delegate(Form f)
+            {
+                Dialogs.Field<TextBox>(f, "m_tbKernelIP").Text = "localhost";
+                Dialogs.Field<Button>(f, "m_btRemoteKernel").PerformClick();
+            });
+            try
+            {
+                Assert.AreEqual(DialogResult.OK, lost.ShowDialog());
+                string szWritten = File.ReadAllText(SETTINGS);
+                StringAssert.Contains("<TransferMode>1</TransferMode>", szWritten);
+                StringAssert.Contains("<ServerIP>localhost</ServerIP>", szWritten);
+            }
+            finally
+            {
+                lost.Dispose();
+                Scr_ClientConf.ConfigFile.SetConfigNodeValue("TransferMode", "0");
+                Scr_ClientConf.ConfigFile.SetConfigNodeValue("ServerIP", "127.0.0.1");
+            }
+        }
+
         private static bool Wait(Func<bool> done)
         {
             DateTime end = DateTime.Now.AddSeconds(20);
