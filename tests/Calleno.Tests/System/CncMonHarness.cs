@@ -76,7 +76,17 @@ namespace Calleno.Tests.CncMonSystem
             {
                 int i = s.IndexOf("_");
                 string key = i != -1 ? s.ToUpper().Substring(0, i) : s;
-                if (!Manager.ProcessAction(this, new ActionEventArgs(s), key) && Active != null)
+                if (Manager.ProcessAction(this, new ActionEventArgs(s), key) || Active == null)
+                    continue;
+                if (key == "DLL")
+                {
+                    // FrmBackgnd.DLL: the method runs on the innermost panel of the active screen
+                    ScreenBase screen = Active;
+                    while (screen.ActivePanel != null)
+                        screen = screen.ActivePanel;
+                    screen.DoDllAction(s.Substring(4));
+                }
+                else
                     Active.ProcessAction(this, new ActionEventArgs(s));
             }
             Application.DoEvents();
