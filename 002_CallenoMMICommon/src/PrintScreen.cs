@@ -100,7 +100,8 @@ namespace Calleno.MMICommon
                     // before the stream closes, since a stream-based Bitmap may read the stream
                     // while it lives.
                     System.Drawing.Bitmap bp = new System.Drawing.Bitmap(Picture);
-                    bp.Save(szfileName, System.Drawing.Imaging.ImageFormat.Jpeg);
+                    // the native image writer takes the path with the system's separator
+                    bp.Save(szfileName.Replace('\\', System.IO.Path.DirectorySeparatorChar), System.Drawing.Imaging.ImageFormat.Jpeg);
                     bp.Dispose();
                     Picture.Close();
                 }

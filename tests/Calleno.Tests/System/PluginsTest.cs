@@ -12,7 +12,7 @@ namespace Calleno.Tests.CncMonSystem
         private const string MAKER = "/DiskC/OCRes/Common/";
 
         [Test]
-        public void DllAction_RunsTheMakersMethodOnTheActiveScreen_NotOneTheDllLacks()
+        public void DllAction_RunsTheMakersMethodsOnTheActiveScreen_APrintOfTheScreen_NotOneTheDllLacks()
         {
             Directory.CreateDirectory(MAKER + "DllAction/Config");
             Directory.CreateDirectory(MAKER + "DllAction/Dll");
@@ -20,6 +20,8 @@ namespace Calleno.Tests.CncMonSystem
             File.WriteAllText(MAKER + "DllAction/Config/DllAction.config", "<Config><DllActionDecl>"
                 + "<DllAction><ID>Oil</ID><FileName>Maint.dll</FileName><NameSpace>Calleno.Tests.CncMonSystem</NameSpace>"
                 + "<ClassName>MakerActions</ClassName><ProcName>Lubricate</ProcName></DllAction>"
+                + "<DllAction><ID>Snap</ID><FileName>Maint.dll</FileName><NameSpace>Calleno.Tests.CncMonSystem</NameSpace>"
+                + "<ClassName>MakerActions</ClassName><ProcName>Snap</ProcName></DllAction>"
                 + "<DllAction><ID>Wipe</ID><FileName>Maint.dll</FileName><NameSpace>Calleno.Tests.CncMonSystem</NameSpace>"
                 + "<ClassName>MakerActions</ClassName><ProcName>NoSuchMethod</ProcName></DllAction>"
                 + "</DllActionDecl></Config>");
@@ -33,10 +35,16 @@ namespace Calleno.Tests.CncMonSystem
                 backgnd.Do("DLL_Oil");
                 CollectionAssert.AreEqual(new object[] { about }, MakerActions.Screens);
 
+                backgnd.Do("DLL_Snap");
+                Assert.IsNotNull(MakerActions.Shot);
+                using (System.Drawing.Image shot = System.Drawing.Image.FromFile(MakerActions.Shot.Replace('\\', '/')))
+                    Assert.AreEqual(Screen.PrimaryScreen.Bounds.Width, shot.Width);
+                StringAssert.StartsWith(@"\DiskC\OpenCNC\User\PtrScr", MakerActions.Shot);
+
                 Dialogs.Answer(DialogResult.OK);
                 backgnd.Do("DLL_Wipe");
                 StringAssert.Contains("Dll Load Error", Dialogs.Seen[0]);
-                Assert.AreEqual(1, MakerActions.Screens.Count);
+                Assert.AreEqual(2, MakerActions.Screens.Count);
             }
             finally
             {
@@ -76,9 +84,18 @@ namespace Calleno.Tests.CncMonSystem
     {
         public static readonly System.Collections.Generic.List<object> Screens = new System.Collections.Generic.List<object>();
 
+        public static string Shot;
+
         public void Lubricate(DllActionParameter parameter)
         {
             Screens.Add(parameter.Screen);
+        }
+
+        /// <summary>A picture of the screen (PrintScreen), kept in the controller's folder of them.</summary>
+        public void Snap(DllActionParameter parameter)
+        {
+            Screens.Add(parameter.Screen);
+            Shot = new PrintScreen().DoPrintScreen();
         }
     }
 }
