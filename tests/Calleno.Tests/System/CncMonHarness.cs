@@ -315,3 +315,14 @@ namespace Calleno.Tests.CncMonSystem
         }
     }
 }
+
+/// <summary>Before any test of the assembly reads a resource (Paths.Res finds its folders once): the data files laid.</summary>
+[SetUpFixture]
+public class CncMonDeviceLayout
+{
+    [OneTimeSetUp]
+    public void Lay()
+    {
+        Calleno.Tests.CncMonSystem.Device.Lay();
+    }
+}
