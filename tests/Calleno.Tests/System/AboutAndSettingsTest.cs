@@ -42,7 +42,7 @@ namespace Calleno.Tests.CncMonSystem
         }
 
         [Test]
-        public void SystemInfo_ShowsTheOptionsLocked_AndTheOptionKeyIsRefused()
+        public void SystemInfo_ShowsTheOptionsLocked_AndTheOptionSerialAndRestoreKeysAreRefused()
         {
             Scr_SystemInfo info = m_Backgnd.Add(new Scr_SystemInfo());
             m_Backgnd.Do("DoViewSystemInfo");
@@ -54,21 +54,27 @@ namespace Calleno.Tests.CncMonSystem
             m_Backgnd.Active.On_KeyDown(this, new KeyEventArgs(Keys.Next));
             Assert.AreEqual("21. MMI::SysInfo::Option21", page.ComponentProperty["OptionSet.lbl_Col1[1].Caption"]);
 
-            // the six parts of the key, typed into the dialog's boxes
-            Dialogs.Answer(delegate(Form f)
+            // the option, serial and restore keys, each typed in six parts into the dialog's boxes
+            foreach (string action in new string[] { "DoSetOption", "DoSetSerial", "DoSetRestore" })
             {
-                string[] parts = { "12345", "67890", "ABCDE", "FGHIJ", "KLMNO", "PQ" };
-                int i = 0;
-                foreach (Control c in Backgnd.Find<Panel>(f).Controls)
-                    if (c is TextBox)
-                        c.Text = parts[i++];
-                Backgnd.Key(f, Keys.Enter);
-            });
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoSetOption");
+                Dialogs.Answer(delegate(Form f)
+                {
+                    string[] parts = { "12345", "67890", "ABCDE", "FGHIJ", "KLMNO", "PQ" };
+                    int i = 0;
+                    foreach (Control c in Backgnd.Find<Panel>(f).Controls)
+                        if (c is TextBox)
+                            c.Text = parts[i++];
+                    Backgnd.Key(f, Keys.Enter);
+                });
+                Dialogs.Answer(DialogResult.OK);
+                m_Backgnd.Do(action);
+            }
 
-            StringAssert.StartsWith("Frm_PassOption", Dialogs.Seen[0]);
-            StringAssert.Contains("MMI::Password::InputError", Dialogs.Seen[1]);
+            StringAssert.Contains("MMI::SysInfo::SetOption", Dialogs.Seen[0]);
+            StringAssert.Contains("MMI::SysInfo::SetSerial", Dialogs.Seen[2]);
+            StringAssert.Contains("MMI::SysInfo::SetRestore", Dialogs.Seen[4]);
+            for (int i = 1; i < 6; i += 2)
+                StringAssert.Contains("MMI::Password::InputError", Dialogs.Seen[i]);
             Assert.AreEqual("128,128,128", page.ComponentProperty["OptionSet.lbl_Col1[1].ForeColor"]);
         }
 
