@@ -127,7 +127,7 @@ namespace Calleno.Tests.OCAPIServerJobs
                 Send("no address");
                 ended.WaitOne(5000);
                 ServerLog.UILogEvent -= ui;
-                for (int i = 0; i < 50 && !File.ReadAllText("ServLOG.txt").Contains("UDP listen routine exception"); i++)
+                for (int i = 0; i < 50 && !File.ReadAllText("/DiskC/ServLOG.txt").Contains("UDP listen routine exception"); i++)
                     Thread.Sleep(100);
                 Thread.Sleep(200);
                 client.Stop();

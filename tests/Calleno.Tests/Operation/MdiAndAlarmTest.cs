@@ -49,6 +49,8 @@ namespace Calleno.Tests.Operation
         {
             Directory.CreateDirectory("/USBDisk");
             File.Delete("/USBDisk/Histalm.txt");
+            Cnc.ResetCNC();                                      // no alarm left pending by an earlier test
+            Calleno.MMICommon.Event.MMIAlarmMsg.ClearAlarmMsg();
             int nOlder = Cnc.Alarm.GetHistory().Length;
             using (Shell shell = new Shell())
             {

@@ -22,6 +22,7 @@ namespace Calleno.Tests.Programs
         public void Build()
         {
             Shell.Build();
+            Shell.EmptyUsbDisk();
             Directory.CreateDirectory(PAGES);
         }
 

@@ -155,7 +155,12 @@ namespace Calleno.Tests.Programs
         [Test]
         public void Teach_PutsTheMachinePositionIntoTheProgram()
         {
-            // a machine with X and Y (the parameters that the MMI read at its start)
+            // a machine with X and Y only (the parameters that the MMI read at its start); what was set is put back
+            int[] nCorrespond = { Machine.Param.AxisCorrespond[0], Machine.Param.AxisCorrespond[1], Machine.Param.AxisCorrespond[2] };
+            int[] nName = { Machine.Param.AxisName[0], Machine.Param.AxisName[1], Machine.Param.AxisName[2] };
+            int[] nState = { Cnc.State[181], Cnc.State[182], Cnc.State[261], Cnc.State[262] };
+            Machine.Param.AxisCorrespond[2] = 0;
+            Machine.Param.AxisName[2] = 0;
             Machine.Param.AxisCorrespond[0] = 1;
             Machine.Param.AxisCorrespond[1] = 2;
             Machine.Param.AxisName[0] = 100;
@@ -187,9 +192,15 @@ namespace Calleno.Tests.Programs
             }
             finally
             {
-                Machine.Param.AxisCorrespond[0] = Machine.Param.AxisCorrespond[1] = 0;
-                Machine.Param.AxisName[0] = Machine.Param.AxisName[1] = 0;
-                Cnc.State[181] = Cnc.State[182] = Cnc.State[261] = Cnc.State[262] = 0;
+                for (int i = 0; i < 3; i++)
+                {
+                    Machine.Param.AxisCorrespond[i] = nCorrespond[i];
+                    Machine.Param.AxisName[i] = nName[i];
+                }
+                Cnc.State[181] = nState[0];
+                Cnc.State[182] = nState[1];
+                Cnc.State[261] = nState[2];
+                Cnc.State[262] = nState[3];
             }
         }
     }

@@ -42,8 +42,20 @@ namespace Calleno.Tests.Programs
         /// <summary>What the operator does on the next other modal windows (file dialogs, forms), in order.</summary>
         public static readonly Queue<Action<Form>> Operator = new Queue<Action<Form>>();
 
+        /// <summary>A USB disk with nothing left on it by earlier tests, as the file lists of a test expect.</summary>
+        public static void EmptyUsbDisk()
+        {
+            foreach (string d in System.IO.Directory.GetDirectories("/USBDisk"))
+                System.IO.Directory.Delete(d, true);
+            foreach (string f in System.IO.Directory.GetFiles("/USBDisk"))
+                System.IO.File.Delete(f);
+        }
+
         public static void Build()
         {
+            // the copy box that the program's start makes (DiskUI), made again if an earlier test disposed it
+            if (DiskUI.m_FileCopyBox.IsDisposed)
+                typeof(DiskUI).TypeInitializer.Invoke(null, null);
             if (s_Form != null)
                 return;
             // a machine whose external device is the USB disk (P3213 1), its parameters read again as on a change

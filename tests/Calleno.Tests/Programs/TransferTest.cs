@@ -23,6 +23,7 @@ namespace Calleno.Tests.Programs
         public void Build()
         {
             Shell.Build();
+            Shell.EmptyUsbDisk();
         }
 
         [TearDown]
