@@ -6,16 +6,14 @@ namespace Calleno.OpenCNC
 {
     public static partial class Cnc
     {
-        private static string m_szEditProgramName = "";
         private static readonly List<string> m_ExecutedBlocks = new List<string>();
         private static readonly Dictionary<int, int> m_BreakLineNo = new Dictionary<int, int>();
-        private static readonly Dictionary<int, int> m_MachinePosition = new Dictionary<int, int>();
 
-        /// <summary>The program open in the editor.</summary>
+        /// <summary>The program open in the editor; the kernel keeps its name in a registry variable (EditProgramNameNo).</summary>
         public static string EditProgramName
         {
-            get { return m_szEditProgramName; }
-            set { m_szEditProgramName = value == null ? "" : value; }
+            get { return RegistryVar.GetString(EditProgramNameNo); }
+            set { RegistryVar.PutString(EditProgramNameNo, value); }
         }
 
         /// <summary>The blocks given to ExecuteBlocks and DNC.PutBlocks, oldest first.</summary>
@@ -65,15 +63,11 @@ namespace Calleno.OpenCNC
             State.CncStatus = ECncStatus.Ready;
         }
 
+        /// <summary>Sets the machine position of axis nAxisID (from 1): state 100 + nAxisID, where the
+        /// screens read it.</summary>
         public static void NcSetMachinePosition(int nAxisID, int nPosition)
         {
-            lock (m_MachinePosition) { m_MachinePosition[nAxisID] = nPosition; }
-        }
-
-        /// <summary>The load of an axis; the stand-in drives no motor, so it is 0.</summary>
-        public static int GetAxisLoad(int nAxisID)
-        {
-            return 0;
+            State[100 + nAxisID] = nPosition;
         }
 
         /// <summary>

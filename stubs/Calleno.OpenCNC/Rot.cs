@@ -1,5 +1,6 @@
 // Stand-in: the kernel's rotary turret axes. No drive is connected unless Cnc.Simulate.ConnectRotAxes
-// connects some (Jobs11.cs); every monitor reads still (all 0); the parameters (Rot.Param[no], GetSchema) are kept in memory as Cnc.Param's are.
+// connects some (Jobs11.cs); a monitor reads what the axis's drive last reported (Jobs8.cs); the
+// parameters (Rot.Param[no], GetSchema) are kept in memory as Cnc.Param's are.
 namespace Calleno.OpenCNC
 {
     public struct TRotMonitor
@@ -27,12 +28,6 @@ namespace Calleno.OpenCNC
         public static int NumOfRotAxis
         {
             get { return m_nRotAxes; }
-        }
-
-        /// <summary>The monitor of axis nAxis (from 0); no drive moves, so it is all 0.</summary>
-        public static TRotMonitor GetMonitorData(int nAxis)
-        {
-            return new TRotMonitor();
         }
     }
 }

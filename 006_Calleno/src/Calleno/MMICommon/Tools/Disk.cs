@@ -70,6 +70,7 @@ namespace Calleno.MMICommon.Tools
             catch
             {
             }
+            szFullPath = szFullPath.Replace(System.IO.Path.DirectorySeparatorChar, '\\');
             if (!szFullPath.StartsWith("\\"))
                 return "";
             string[] szParts = szFullPath.Split('\\');
@@ -210,7 +211,8 @@ namespace Calleno.MMICommon.Tools
             /// <returns>File Path</returns>
             static public string Path(string szFullname)
             {
-                return System.IO.Path.GetDirectoryName(szFullname);
+                string szDir = System.IO.Path.GetDirectoryName(szFullname);
+                return szDir == null ? null : szDir.Replace(System.IO.Path.DirectorySeparatorChar, '\\');
             }
 
             /// <summary>

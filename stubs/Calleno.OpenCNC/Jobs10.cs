@@ -1,0 +1,107 @@
+// Stand-in: the parts of the kernel (its page control, OCBrowser, and its serial drives) that the tool,
+// offset and measuring screens use.
+//
+// InputStorage "R<no>": a page input bound to PLC register R<no> (<InputStorage>R103</InputStorage>, or
+// set by the screen) shows the register as its Value, and a Value put in it (by the screen or the
+// page's editor) is written to the register. "@<no>" binds global variable no the same way, shown as
+// its InputFormat says ("Long" a whole number, "Double:5F" five decimals).
+// Serial drives (CiA402): Cnc.Simulate.DriveConnected puts a drive of a type on an axis channel, as the
+// kernel finds the drives on the network; SerialServo.AxisParamGetTypeOfChArray reports them.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+
+namespace Calleno.OpenCNC
+{
+    public static partial class SerialServo
+    {
+        private static readonly List<int> m_ChannelTypes = new List<int>();
+
+        internal static void Connect(int nAxisID, int nType)
+        {
+            lock (m_ChannelTypes)
+            {
+                while (m_ChannelTypes.Count <= nAxisID)
+                    m_ChannelTypes.Add(0);
+                m_ChannelTypes[nAxisID] = nType;
+                while (m_ChannelTypes.Count > 0 && m_ChannelTypes[m_ChannelTypes.Count - 1] == 0)
+                    m_ChannelTypes.RemoveAt(m_ChannelTypes.Count - 1);
+            }
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            /// <summary>A drive of type nType (SerialServoEnum.EVendorID) answers on channel nAxisID (from
+            /// 0); type 0 takes it off the network.</summary>
+            public static void DriveConnected(int nAxisID, int nType)
+            {
+                SerialServo.Connect(nAxisID, nType);
+            }
+        }
+    }
+}
+
+namespace Calleno.OpenCNC.Forms
+{
+    /// <summary>The properties of a page component, by name (case ignored).</summary>
+    internal sealed class ComponentProperties : Hashtable
+    {
+        public ComponentProperties()
+            : base(StringComparer.OrdinalIgnoreCase)
+        {
+        }
+
+        public override object this[object key]
+        {
+            get
+            {
+                int no = Register(key);
+                if (no >= 0 && IsVariable())
+                    return base["InputFormat"] as string == "Long" ? ((long)Cnc.GlobalVar[no]).ToString(CultureInfo.InvariantCulture)
+                        : Cnc.GlobalVar[no].ToString("F" + Decimals(), CultureInfo.InvariantCulture);
+                return no < 0 ? base[key] : Cnc.PLC.RRegister[no].ToString(CultureInfo.InvariantCulture);
+            }
+            set
+            {
+                base[key] = value;
+                int no = Register(key);
+                double d;
+                if (no >= 0 && double.TryParse(value as string, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
+                {
+                    if (IsVariable())
+                        Cnc.GlobalVar[no] = base["InputFormat"] as string == "Long" ? Math.Round(d) : d;
+                    else
+                        Cnc.PLC.RRegister[no] = (int)d;
+                }
+            }
+        }
+
+        /// <summary>The register or variable that holds the Value ("R103" or "@103" gives 103); -1 for other properties or none.</summary>
+        private int Register(object key)
+        {
+            string s = base["InputStorage"] as string;
+            int no;
+            if (string.Compare(key as string, "Value", StringComparison.OrdinalIgnoreCase) != 0 || s == null || s.Length < 2
+                || (char.ToUpper(s[0]) != 'R' && s[0] != '@') || !int.TryParse(s.Substring(1), NumberStyles.None, CultureInfo.InvariantCulture, out no))
+                return -1;
+            return no;
+        }
+
+        private bool IsVariable()
+        {
+            return ((string)base["InputStorage"])[0] == '@';
+        }
+
+        /// <summary>The decimals of an InputFormat "Double:5F" (5); 3 when it gives none.</summary>
+        private string Decimals()
+        {
+            string s = base["InputFormat"] as string;
+            int nColon = s == null ? -1 : s.IndexOf(':');
+            return nColon < 0 ? "3" : s.Substring(nColon + 1).TrimEnd('F', 'f');
+        }
+    }
+}
