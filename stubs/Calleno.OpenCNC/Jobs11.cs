@@ -1,21 +1,20 @@
 // Stand-in: the parts of the kernel's page control (OCBrowser) and kernel that the parameter, drive and
 // tuning screens use.
 //
-// Grid: a page element <Grid Name="G" Repeat="N"> with a Left, Top and RowHeight (default 24) holds the
-// components of one row; row i (from 1) gets each of them as "G.Name[i]", moved down by
-// (i-1)*RowHeight. A component of the row with its own Repeat="M" gives M columns "G.Name[i][j]",
-// each moved right by its Width.
+// Grid: a page element <Grid Name="G" Repeat="N"> (or with Name and Repeat as elements) is the
+// component G, its attributes and elements its properties (G.Repeat); with a Left, Top and RowHeight
+// (default 24) it holds the components of one row: row i (from 1) gets each of them as "G.Name[i]",
+// moved down by (i-1)*RowHeight. A component of the row with its own Repeat="M" gives M columns
+// "G.Name[i][j]", each moved right by its Width.
 //   <Grid Name="ParamGrid" Repeat="16"><Top>40</Top>
 //     <Label><Name>Lab_ParamNo</Name><Left>4</Left><Width>60</Width></Label>
 //     <INPUT><Name>Inp_Param</Name><Left>300</Left><Width>120</Width></INPUT>
 //   </Grid>
 // InputStorage: an input bound to a kernel store shows the store's value while the page is registered
 // (RegisterPageUpdateInfo) and writes a value stored in it back: "P<no>" is Cnc.Param[no].
-// RadioButton and CheckBox take the focus and raise their Action on Enter, as Buttons do; a RadioButton
+// A RadioButton or CheckBox with an Action takes the focus and raises it on Enter, as Buttons do; a RadioButton
 // whose Select becomes True clears Select on the other RadioButtons of its group (the name up to its
 // last '.').
-// A page just loaded has the focus on its first input or button, without a focus event: the screens
-// move the focus where they want it (SetFocusTo, SetFocusFirst) once they have filled the page.
 // Parameter schema: the kernel's definition of a parameter (range and title), as it loads its parameter
 // definitions, is given by Define; the specs compare by number, as the screens search them.
 using System;
@@ -155,8 +154,16 @@ namespace Calleno.OpenCNC.Forms
             if (string.Compare(grid.Name, "Grid", StringComparison.OrdinalIgnoreCase) != 0)
                 return false;
             XmlAttribute nameAttr = grid.Attributes["Name"];
-            string szGrid = nameAttr != null ? nameAttr.Value : "";
-            int nRows = Attribute(grid, "Repeat", 1);
+            XmlNode nameNode = FindChild(grid, "Name");
+            string szGrid = nameAttr != null ? nameAttr.Value : nameNode != null ? nameNode.InnerText.Trim() : "";
+            PageComponent g = new PageComponent(szGrid, grid.Name);
+            foreach (XmlAttribute a in grid.Attributes)
+                g.Property[a.Name] = a.Value;
+            foreach (XmlNode p in grid.ChildNodes)
+                if (p.NodeType == XmlNodeType.Element && FindChild(p, "Name") == null)
+                    g.Property[p.Name] = p.InnerText;
+            AddComponent(g);
+            int nRows = Attribute(grid, "Repeat", Number(grid, "Repeat", 1));
             int nLeft = Number(grid, "Left", 0);
             int nTop = Number(grid, "Top", 0);
             int nRowHeight = Number(grid, "RowHeight", 24);
@@ -192,16 +199,6 @@ namespace Calleno.OpenCNC.Forms
             foreach (PageComponent o in m_Components)
                 if (o != c && o.Is("RadioButton") && o.Name.Substring(0, Math.Max(o.Name.LastIndexOf('.'), 0)) == szGroup)
                     o.Property["Select"] = "False";
-        }
-
-        private void FocusFirstQuietly()
-        {
-            foreach (PageComponent c in m_Components)
-                if (CanFocus(c))
-                {
-                    m_szFocusName = c.Name;
-                    return;
-                }
         }
 
         private static int Attribute(XmlNode n, string szName, int nDefault)

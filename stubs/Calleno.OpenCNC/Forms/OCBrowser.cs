@@ -179,7 +179,7 @@ namespace Calleno.OpenCNC.Forms
 
             public bool IsButton
             {
-                get { return Is("Button") || Is("RadioButton") || Is("CheckBox"); }
+                get { return Is("Button") || ((Is("RadioButton") || Is("CheckBox")) && Get("Action").Length != 0); }
             }
 
             public bool ShowsCaption
@@ -272,7 +272,7 @@ namespace Calleno.OpenCNC.Forms
             }
         }
 
-        /// <summary>ComponentValue["Name"]: the component's value as an object (int, double or text; Vacant when empty).</summary>
+        /// <summary>ComponentValue["Name"]: the component's value as an object (int, double or text; Vacant when it has none).</summary>
         public class ComponentValueBag
         {
             private readonly OCBrowser m_Owner;
@@ -296,7 +296,7 @@ namespace Calleno.OpenCNC.Forms
                         return n;
                     if (double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out d))
                         return d;
-                    return s.Length == 0 ? (object)new Vacant() : s;
+                    return c.Property["Value"] == null ? (object)new Vacant() : s;
                 }
                 set
                 {
@@ -516,7 +516,7 @@ namespace Calleno.OpenCNC.Forms
                     AddComponent(c);
                 }
             }
-            FocusFirstQuietly();
+            SetFocusFirst();
             if (OnPageLoad != null)
                 OnPageLoad(this, new PageLoadEventArgs(m_szPageName));
             Invalidate();

@@ -8,74 +8,86 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
 
-/// <summary>
-/// The device as CncMon finds it at start, laid once before any test touches the library (its statics
-/// read the disks and the kernel once): CncMon's data files on \DiskC, and the kernel of a machine with an
-/// 8-key function bar and serial servos (SoftMotion) whose drives answer on ports 1..4: X and Y on drives
-/// of vendor 2000, Z on vendor 1000, spindle S1 (axis 4, hidden) on vendor 2000; the spindle and ball-bar
-/// parameters of the adjust tests (AdjustParam.Xml) defined; a remote I/O COM1 that is on with station 1
-/// set to two modules (one reading R100..103, one writing R200..203); the MMI settings read as the start
-/// reads them.
-/// </summary>
-[SetUpFixture]
-public class CncMonDevice
-{
-    [OneTimeSetUp]
-    public void LayTheDevice()
-    {
-        string root = Path.GetFullPath(Path.Combine(TestContext.CurrentContext.TestDirectory, "..", ".."));
-        Copy(Path.Combine(root, "001_Calleno", "res", "DiskC"), "/DiskC");
-        Cnc.Param[9] = 102;
-        Cnc.Param[3205] = 1;
-        int[] names = { 100, 200, 300, 1000 };
-        int[] vendors = { 2000, 2000, 1000, 2000 };
-        for (int i = 0; i < 4; i++)
-        {
-            Cnc.Param[21 + i] = i + 1;
-            Cnc.Param[321 + i] = names[i];
-            Cnc.ServoNet.WriteData(i + 1, 4120, 1, vendors[i]);
-        }
-        Cnc.Param[1621] = 4;
-        Cnc.Param[1791] = 1;
-        for (int no = 1701; no <= 1736; no++)
-            Cnc.Param.Define(no, 0, 99999, "");
-        for (int no = 2501; no <= 2512; no++)
-            Cnc.Param.Define(no, 0, 99999, "");
-        CallenoRemoteInterfaceStruct.TComPortConfig com1 = new CallenoRemoteInterfaceStruct.TComPortConfig();
-        com1.bEnabled = true;
-        com1.ProtocolType = 1;
-        com1.BaudrateType = 3;
-        com1.nScanTime = 10;
-        com1.nTimeout = 100;
-        CallenoRemoteInterfaceAPI.WriteComPortConfig(1, com1);
-        CallenoRemoteInterfaceStruct.TStationInfo station = new CallenoRemoteInterfaceStruct.TStationInfo();
-        station.nID = 1;
-        station.nModuleCount = 2;
-        station.moduleInfoArray = new CallenoRemoteInterfaceStruct.TModuleInfo[16];
-        station.moduleInfoArray[0].nModuleID = 1;
-        station.moduleInfoArray[0].szDeviceType = "DI16";
-        station.moduleInfoArray[0].nRValue_Read = 100;
-        station.moduleInfoArray[0].nRValue_ReadSize = 4;
-        station.moduleInfoArray[1].nModuleID = 2;
-        station.moduleInfoArray[1].szDeviceType = "DO16";
-        station.moduleInfoArray[1].nRValue_Write = 200;
-        station.moduleInfoArray[1].nRValue_WriteSize = 4;
-        CallenoRemoteInterfaceAPI.WriteStationInfo(1, 1, station);
-        MMIConfig.Init();
-    }
-
-    private static void Copy(string from, string to)
-    {
-        Directory.CreateDirectory(to);
-        foreach (string f in Directory.GetFiles(from))
-            File.Copy(f, Path.Combine(to, Path.GetFileName(f)), true);
-        foreach (string d in Directory.GetDirectories(from))
-            Copy(d, Path.Combine(to, Path.GetFileName(d)));
-    }
-}
-
 namespace Calleno.Tests.Parameters
 {
+    /// <summary>
+    /// The machine these jobs run on, laid before the library first reads it (it reads the machine
+    /// once, at power-on: Machine's and Machine.Param's static constructors): serial servos
+    /// (SoftMotion) whose drives answer on ports 1..4: X and Y on drives of vendor 2000, Z on vendor
+    /// 1000, spindle S1 (axis 4) on vendor 2000; the spindle and ball-bar parameters of the adjust
+    /// tests (AdjustParam.Xml) defined; a remote I/O COM1 that is on with station 1 set to two modules
+    /// (one reading R100..103, one writing R200..203); the MMI settings read as the start reads them.
+    /// The other jobs' machine has no serial servos, so these run in a process of their own (.ci/run);
+    /// in a process whose library has read that other machine already, they are ignored.
+    /// </summary>
+    [SetUpFixture]
+    public class SerialMachine
+    {
+        private static readonly int[] s_Params = { 9, 21, 22, 23, 24, 321, 322, 323, 324, 1621, 1791 };
+        private readonly Dictionary<int, int> m_Saved = new Dictionary<int, int>();
+
+        [OneTimeSetUp]
+        public void PowerOn()
+        {
+            foreach (int no in s_Params)
+                m_Saved[no] = Cnc.Param[no];
+            Cnc.Param[9] = 102;
+            int[] names = { 100, 200, 300, 1000 };
+            int[] vendors = { 2000, 2000, 1000, 2000 };
+            for (int i = 0; i < 4; i++)
+            {
+                Cnc.Param[21 + i] = i + 1;
+                Cnc.Param[321 + i] = names[i];
+                Cnc.ServoNet.WriteData(i + 1, 4120, 1, vendors[i]);
+            }
+            Cnc.Param[1621] = 4;
+            Cnc.Param[1791] = 1;
+            if (!Machine.isSerialServo)
+            {
+                PowerOff();
+                Assert.Ignore("the library of this process read a machine without serial servos: these jobs run in a process of their own (.ci/run)");
+            }
+            for (int no = 1701; no <= 1736; no++)
+                Cnc.Param.Define(no, 0, 99999, "");
+            for (int no = 2501; no <= 2512; no++)
+                Cnc.Param.Define(no, 0, 99999, "");
+            CallenoRemoteInterfaceStruct.TComPortConfig com1 = new CallenoRemoteInterfaceStruct.TComPortConfig();
+            com1.bEnabled = true;
+            com1.ProtocolType = 1;
+            com1.BaudrateType = 3;
+            com1.nScanTime = 10;
+            com1.nTimeout = 100;
+            CallenoRemoteInterfaceAPI.WriteComPortConfig(1, com1);
+            CallenoRemoteInterfaceStruct.TStationInfo station = new CallenoRemoteInterfaceStruct.TStationInfo();
+            station.nID = 1;
+            station.nModuleCount = 2;
+            station.moduleInfoArray = new CallenoRemoteInterfaceStruct.TModuleInfo[16];
+            station.moduleInfoArray[0].nModuleID = 1;
+            station.moduleInfoArray[0].szDeviceType = "DI16";
+            station.moduleInfoArray[0].nRValue_Read = 100;
+            station.moduleInfoArray[0].nRValue_ReadSize = 4;
+            station.moduleInfoArray[1].nModuleID = 2;
+            station.moduleInfoArray[1].szDeviceType = "DO16";
+            station.moduleInfoArray[1].nRValue_Write = 200;
+            station.moduleInfoArray[1].nRValue_WriteSize = 4;
+            CallenoRemoteInterfaceAPI.WriteStationInfo(1, 1, station);
+            MMIConfig.Init();
+        }
+
+        [OneTimeTearDown]
+        public void PowerOff()
+        {
+            foreach (KeyValuePair<int, int> p in m_Saved)
+                Cnc.Param[p.Key] = p.Value;
+            for (int i = 0; i < 4; i++)
+                Cnc.ServoNet.WriteData(i + 1, 4120, 1, 0);
+            CallenoRemoteInterfaceAPI.WriteComPortConfig(1, new CallenoRemoteInterfaceStruct.TComPortConfig());
+            CallenoRemoteInterfaceStruct.TStationInfo station = new CallenoRemoteInterfaceStruct.TStationInfo();
+            station.moduleInfoArray = new CallenoRemoteInterfaceStruct.TModuleInfo[16];
+            CallenoRemoteInterfaceAPI.WriteStationInfo(1, 1, station);
+        }
+    }
+
     /// <summary>
     /// CncMon's main window as FrmBackgnd.CreateScreen builds it: the Backgnd page (input line, hint),
     /// the back-bone panel the screens fill, the function-key bar with CncFenu.xml, and a ScreenManager
