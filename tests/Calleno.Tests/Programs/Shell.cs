@@ -22,6 +22,17 @@ namespace Calleno.Tests.Programs
     /// answered as an operator would, from a queue of answers; the prompts of message boxes are kept.
     /// The machine's external device is the USB disk.
     /// </summary>
+    /// <summary>The program screens' window closed when the namespace's tests end.</summary>
+    [SetUpFixture]
+    public class ProgramsTearDown
+    {
+        [OneTimeTearDown]
+        public void CloseShell()
+        {
+            Shell.Close();
+        }
+    }
+
     internal static class Shell
     {
         private static Form s_Form;
@@ -129,6 +140,33 @@ namespace Calleno.Tests.Programs
             Pump(100);
         }
 
+        /// <summary>
+        /// The window closed at the end of the namespace: the answering timer stopped and disposed (so it
+        /// does not answer the next namespace's boxes), the window and any form left open by these tests gone.
+        /// </summary>
+        public static void Close()
+        {
+            if (s_Answerer != null)
+            {
+                s_Answerer.Stop();
+                s_Answerer.Tick -= AnswerDialogs;
+                s_Answerer.Dispose();
+                s_Answerer = null;
+            }
+            s_Answering = null;
+            Answers.Clear();
+            Operator.Clear();
+            foreach (Form f in new List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+                if (f != s_Form && f.Modal && f.Visible && !f.IsDisposed)
+                    f.Close();
+            if (s_Form != null)
+            {
+                s_Form.Dispose();
+                s_Form = null;
+            }
+            Application.DoEvents();
+        }
+
         /// <summary>The text on the input line, as the operator keys it in (the screens read and clear it).</summary>
         public static string InputLine
         {
@@ -183,6 +221,8 @@ namespace Calleno.Tests.Programs
         /// <summary>A key pressed and released on a control, as the message loop hands the keyboard's messages on.</summary>
         public static void Key(Control c, Keys key)
         {
+            if (!c.Focused)
+                c.Focus();
             Send(c, 0x100, (int)key);
             Send(c, 0x101, (int)key);
         }
@@ -211,14 +251,28 @@ namespace Calleno.Tests.Programs
         /// <summary>Moves a list's cursor to the named row with the arrow keys, as the operator does.</summary>
         public static void Select(ListView list, string szName)
         {
+            // the list has the focus, as the operator's cursor is on it (a form left from earlier does not)
+            Form owner = list.FindForm();
+            if (owner != null)
+                owner.Activate();
+            list.Focus();
+            // the list fills from the message loop: its rows are waited for
+            for (int n = 0; n < 100 && list.Items.Count == 0; n++)
+                Pump(20);
+            Pump(20);
             Key(list, Keys.Home);
+            Pump(10);
             for (int i = 0; i < list.Items.Count && (list.FocusedItem == null || list.FocusedItem.Text != szName); i++)
             {
                 // the next row, or in an icon view laid out across, the next column
                 ListViewItem at = list.FocusedItem;
                 Key(list, Keys.Down);
+                Pump(10);
                 if (list.FocusedItem == at)
+                {
                     Key(list, Keys.Right);
+                    Pump(10);
+                }
             }
             Assert.IsNotNull(list.FocusedItem, "no row " + szName);
             Assert.AreEqual(szName, list.FocusedItem.Text);

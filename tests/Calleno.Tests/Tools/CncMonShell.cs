@@ -38,6 +38,11 @@ namespace Calleno.Tests.Tools
             Cnc.ECncMode mode = Cnc.State.CncMode;
             m_Restore.Add(delegate { Cnc.State.CncStatus = status; Cnc.State.CncMode = mode; });
             Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
+            // the state the jobs rely on, set here rather than left by another fixture: X, Y, Z homed
+            // (S16..S18), AUTO mode; all put back when the shell closes
+            Cnc.State.CncMode = Cnc.ECncMode.Auto;
+            for (int no = 16; no <= 18; no++)
+                S(no, 0xFF);
             Form.Size = new System.Drawing.Size(800, 600);
             BackBone.Location = new System.Drawing.Point(1, 21);
             BackBone.Size = new System.Drawing.Size(798, 478);
@@ -241,6 +246,8 @@ namespace Calleno.Tests.Tools
         public void Dispose()
         {
             m_BoxWatch.Enabled = false;
+            m_BoxWatch.Tick -= AnswerBoxes;
+            m_BoxWatch.Dispose();
             foreach (ScreenBase screen in m_Screens)
                 if (screen.Visible)
                     screen.setScreenHide(screen);
