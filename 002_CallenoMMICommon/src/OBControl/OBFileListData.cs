@@ -400,8 +400,8 @@ namespace Calleno.MMICommon.OBControl
                 }
                 else
                 {
-                    // names match without regard to case, as on CE's file system
-                    System.Text.RegularExpressions.Regex pattern = new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(szTmp).Replace(@"\*", ".*").Replace(@"\?", ".") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+                    // names match without regard to case, and "*.*" takes names without a dot, as on CE's file system
+                    System.Text.RegularExpressions.Regex pattern = new System.Text.RegularExpressions.Regex("^" + System.Text.RegularExpressions.Regex.Escape(szTmp).Replace(@"\.\*", @"(\..*)?").Replace(@"\*", ".*").Replace(@"\?", ".") + "$", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
                     fifArry = Array.FindAll(di.GetFiles("*"), f => pattern.IsMatch(f.Name));
                     for (int j = 0; j < fifArry.Length; j++)
                     {
