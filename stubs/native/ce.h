@@ -15,6 +15,8 @@ typedef uint16_t WCHAR; /* Mono marshals CE's wide strings as UTF-16 */
 
 /* the run directory that stands for the device's root (CALLENO_RUN, else the working directory's run/) */
 const char *ce_run_dir(void);
+/* a CE path (\\DiskC\\x) as the Linux path that holds it, each component matched without regard to case */
+void ce_path(const char *ce, char *out, size_t size);
 
 /* WaitForSingleObject and CloseHandle (coredll_process.c) take process handles themselves and hand
  * any other handle on to these; they are weak there (WAIT_FAILED, FALSE): define them in the

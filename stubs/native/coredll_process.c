@@ -52,30 +52,6 @@ static int find_proc(HANDLE h)
     return -1;
 }
 
-/* resolves a CE path component by component, each matched without regard to case */
-static void map_ce_path(const char *ce, char *out, size_t size)
-{
-    char work[4096], *part, *save;
-    size_t n;
-
-    snprintf(work, sizeof work, "%s", ce);
-    for (part = work; *part; part++)
-        if (*part == '\\') *part = '/';
-    snprintf(out, size, "%s", work[0] == '/' ? "" : ".");
-    for (part = strtok_r(work, "/", &save); part; part = strtok_r(NULL, "/", &save)) {
-        DIR *d = opendir(out[0] ? out : "/");
-        struct dirent *e;
-        const char *name = part;
-        if (d) {
-            while ((e = readdir(d)) != NULL)
-                if (strcasecmp(e->d_name, part) == 0) { name = e->d_name; break; }
-        }
-        n = strlen(out);
-        snprintf(out + n, size - n, "/%s", name);
-        if (d) closedir(d);
-    }
-}
-
 /* splits a Windows command line: blanks separate, double quotes group, \" is a quote */
 static int split_args(const char *cmd, char **argv, int max, char *buf)
 {
@@ -108,7 +84,7 @@ CE_API BOOL CreateProcess(const char *image, const char *cmdline, void *psaProce
 
     if (!image)
         return FALSE;
-    map_ce_path(image, path, sizeof path);
+    ce_path(image, path, sizeof path);
     if (access(path, F_OK) != 0)
         return FALSE;
     buf = malloc((cmdline ? strlen(cmdline) : 0) + 64);

@@ -43,31 +43,6 @@
 static int mutex_fd[MAX_HANDLES];   /* fd + 1 of each open mutex handle, 0 when free */
 static int cursor_count;             /* ShowCursor's display counter, 0 = shown */
 
-/* resolves a CE path component by component, each matched without regard to case */
-static void ce_path(const char *ce, char *out, size_t size)
-{
-    char work[4096], *part, *save;
-    size_t n;
-
-    snprintf(work, sizeof work, "%s", ce);
-    for (part = work; *part; part++)
-        if (*part == '\\') *part = '/';
-    snprintf(out, size, "%s", work[0] == '/' ? "" : ".");
-    for (part = strtok_r(work, "/", &save); part; part = strtok_r(NULL, "/", &save)) {
-        DIR *d = opendir(out[0] ? out : "/");
-        struct dirent *e;
-        const char *name = part;
-        if (d) {
-            while ((e = readdir(d)) != NULL)
-                if (strcasecmp(e->d_name, part) == 0) { name = e->d_name; break; }
-        }
-        n = strlen(out);
-        snprintf(out + n, size - n, "/%s", name);
-        if (d) closedir(d);
-    }
-    if (!out[0]) snprintf(out, size, "/");
-}
-
 static int win_error(int e)
 {
     switch (e) {
