@@ -101,7 +101,7 @@ namespace Calleno.MMICommon
             }
         }
 
-        private static string GetTitle (string szValue)
+        internal static string GetTitle (string szValue)
         {
             // An empty value shows the resource text for an empty favourite slot.
             if (szValue == "")

@@ -1300,6 +1300,7 @@ namespace Calleno.MMICommon
                     binfo.szFenu = szpath.Substring(0, szpath.LastIndexOf('-'));
                     binfo.nPos = Convert.ToInt32(szpath.Substring(szpath.LastIndexOf('-') + 1));
                     binfo.szVal = GetValue(MMIConfig.m_NodeInfo[i].szPpath).szValue;
+                    binfo.szTitle = FavorInfo.GetTitle(binfo.szVal);
                     rlist.Add(binfo);
                 }
             }

@@ -14,6 +14,7 @@
 //     <Button><Name>Btn_Ok</Name><Caption>OK</Caption><Action>DoOk</Action>...</Button>
 //   </Screen>
 // Every child element of a component is one of its properties: ComponentProperty["Inp_Length.Value"].
+// Setting a component's Name property renames it.
 // A component that the page does not hold is made (as a Label) when the code first names it; one with no
 // Left/Top is placed below the others. Label/Display/Panel show Caption, others show Value (or Caption).
 // INPUT components and Buttons take the focus, in page order. Component["Marq_Alarm"].AddItem(i, "Caption", text)
@@ -140,7 +141,7 @@ namespace Calleno.OpenCNC.Forms
         /// <summary>One component of the page: its type and its properties by name (case ignored).</summary>
         public class PageComponent
         {
-            public readonly string Name;
+            public string Name;
             public string Type;
             public readonly Hashtable Property = new ComponentProperties();
             public object Value;
@@ -263,6 +264,8 @@ namespace Calleno.OpenCNC.Forms
                         return;
                     PageComponent c = m_Owner.GetComponent(szKey.Substring(0, nDot));
                     string szProp = szKey.Substring(nDot + 1);
+                    if (string.Compare(szProp, "Name", StringComparison.OrdinalIgnoreCase) == 0)
+                        m_Owner.Rename(c, value);
                     c.Property[szProp] = value == null ? "" : value;
                     m_Owner.Selected(c, szProp);
                     if (string.Compare(szProp, "Value", StringComparison.OrdinalIgnoreCase) == 0)
@@ -547,6 +550,16 @@ namespace Calleno.OpenCNC.Forms
             m_Components.Add(c);
             if (c.Name.Length != 0 && !m_ByName.ContainsKey(c.Name))
                 m_ByName.Add(c.Name, c);
+        }
+
+        /// <summary>Setting a component's Name: the page and its focus know it by the new name.</summary>
+        private void Rename(PageComponent c, string szName)
+        {
+            m_ByName.Remove(c.Name);
+            if (string.Compare(m_szFocusName, c.Name, StringComparison.OrdinalIgnoreCase) == 0)
+                m_szFocusName = szName;
+            c.Name = szName;
+            m_ByName[szName] = c;
         }
 
         /// <summary>The named component; made (as a Label) when the page does not hold it.</summary>

@@ -169,7 +169,6 @@ namespace Calleno.Tests.Programs
             Cnc.State[262] = 3;
             Cnc.State[181] = 12345;
             Cnc.State[182] = 20000;
-            string X = Machine.Axis.GetName(0), Y = Machine.Axis.GetName(1);
             try
             {
                 OCText text = Open("O9105", "G0 X0 Y0\r\n");
@@ -187,7 +186,7 @@ namespace Calleno.Tests.Programs
                 Cnc.PLC.RRegister[604] = 0;
                 Shell.Do("ExitProgramTeach");
                 Shell.Do("DoSaveFile");
-                CollectionAssert.AreEqual(new[] { "G0 X0 Y0", "G01 " + X + "=12.345 " + Y + "=20.000 ", "G00 " + X + "=15.000 " },
+                CollectionAssert.AreEqual(new[] { "G0 X0 Y0", "G01 X12.345 Y20.000 ", "G00 X15.000 " },
                     File.ReadAllLines(NC + "O9105"));
             }
             finally

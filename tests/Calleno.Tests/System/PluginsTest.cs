@@ -1,15 +1,68 @@
 using System.IO;
 using System.Windows.Forms;
 using Calleno.MMICommon;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
 
 namespace Calleno.Tests.CncMonSystem
 {
-    /// <summary>The machine maker's additions: DLL actions (DllAction.config, LDFS) and plug-in screens (Plugin.config).</summary>
+    /// <summary>
+    /// Favourite keys (Scr_MyFavorite, FavorInfo) and the machine maker's additions: DLL actions (DllAction.config,
+    /// LDFS) and plug-in screens (Plugin.config).
+    /// </summary>
     [TestFixture]
     public class PluginsTest
     {
         private const string MAKER = "/DiskC/OCRes/Common/";
+
+        [Test]
+        public void FavoriteKeys_AFunctionChosenForMainF7_IsPutOnTheMainMenu_NotOneTheMenuLacks()
+        {
+            string list = "/DiskC/StdMMIRes/Common/Favor/Favorite.xml";
+            string shipped = File.ReadAllText(list);
+            File.WriteAllText(list, shipped.Replace("<btnentry>Machine.AutoCenter", "<btnentry>Machine.NoSuchKey</btnentry><btnentry>Machine.AutoCenter"));
+            Backgnd backgnd = new Backgnd();
+            try
+            {
+                MMIConfig.Init();                                   // as Init.MMI_Phase1 at the start
+                // FrmBackgnd adds the screen and puts the favourites on the main menu on a new-MMI model with
+                // 8 keys; that model comes from the option protection, which stays locked here.
+                Scr_MyFavorite favor = backgnd.Add(new Scr_MyFavorite());
+                foreach (Keys key in new Keys[] { Keys.F8, Keys.F8, Keys.F8, Keys.F3, Keys.F2 })
+                {
+                    backgnd.Fenu.SendKeyDown(key);                  // System, Next, Next, Favourites, Main F7
+                    backgnd.Fenu.SendKeyUp(key);
+                }
+                OCBrowser page = Backgnd.Find<OCBrowser>(favor);
+                Assert.AreSame(favor, backgnd.Active);
+                Assert.AreEqual("7", page.ComponentProperty["lbl_btnIndex.Caption"]);
+                Assert.AreEqual(ResMap.Lookup("Browser::FavoriteItem::null"), page.ComponentProperty["lbl_SelItem.Caption"]);
+                Assert.AreEqual("Centering", page.ComponentProperty["Machine.AutoCenter.Value"]);
+                Assert.AreEqual("About", page.ComponentProperty["SystemNext.DoAbout.Value"]);
+                Assert.AreEqual("false", page.ComponentProperty["inp_item[7].visible"]);
+
+                page.SetFocusFirst();                               // "none", then down to the third function
+                for (int i = 0; i < 3; i++)
+                    Backgnd.Key(page, Keys.Down);
+                backgnd.Fenu.SendKeyDown(Keys.F4);                  // Select
+                backgnd.Fenu.SendKeyUp(Keys.F4);
+                Assert.AreEqual("MDI", page.ComponentProperty["lbl_SelItem.Caption"]);
+                StringAssert.Contains("<main-7>Machine.MDI</main-7>", File.ReadAllText("/DiskC/OCRes/Common/MMIConfig_Customer.xml"));
+
+                FavorInfo.ChangeFavorBtn();                         // at the next start
+                Assert.AreEqual("DoMDI", backgnd.Fenu.Button["main.MDI"].Action);
+                Assert.AreEqual(7, backgnd.Fenu.Button["main.MDI"].Position);
+                backgnd.Do("mainF7FavorSet");
+                Assert.AreEqual("MDI", page.ComponentProperty["lbl_SelItem.Caption"]);
+            }
+            finally
+            {
+                backgnd.Dispose();
+                File.WriteAllText(list, shipped);
+                File.Delete("/DiskC/OCRes/Common/MMIConfig_Customer.xml");
+            }
+        }
 
         [Test]
         public void DllAction_RunsTheMakersMethodsOnTheActiveScreen_APrintOfTheScreen_NotOneTheDllLacks()

@@ -83,6 +83,8 @@ namespace Calleno.Tests.Tools
             {
                 shell.OnClose(delegate { for (int n = 1; n <= 12; n++) Cnc.ToolTable.Lathe[n] = new Cnc.TLatheTool(); });
                 shell.Param(3245, 500);
+                shell.State(181, 50000);
+                shell.State(261, 3);
                 Scr_ToolLathe screen = shell.Add(new Scr_ToolLathe());
                 OB_Extension page;
 
@@ -92,6 +94,7 @@ namespace Calleno.Tests.Tools
                 shell.Do("DoSetToolLength");
                 shell.Enter(page, "TableLathe.Inp_Field3[1]", "12.5");
                 shell.Enter(page, "TableLathe.Inp_Field1[1]", "-3.25");
+                shell.Enter(page, "TableLathe.Inp_Field3[4]", "X20.");
                 shell.Do("DoSetToolNose");
                 shell.Enter(page, "TableLathe.Inp_Field1[3]", "0.4");
                 shell.Enter(page, "TableLathe.Inp_Field3[3]", "3");
@@ -100,6 +103,8 @@ namespace Calleno.Tests.Tools
                 Assert.AreEqual(0.1, Cnc.ToolTable.Lathe[2].LengthWear[2]);
                 Assert.AreEqual(12.5, Cnc.ToolTable.Lathe[1].LengthGeometry[2]);
                 Assert.AreEqual(-3.25, Cnc.ToolTable.Lathe[1].LengthGeometry[0]);
+                Assert.AreEqual(30, Cnc.ToolTable.Lathe[4].LengthGeometry[0]);
+                Assert.AreEqual(0, Cnc.ToolTable.Lathe[4].LengthGeometry[2]);
                 Assert.AreEqual(0.4, Cnc.ToolTable.Lathe[3].RadiusGeometry);
                 Assert.AreEqual(3, Cnc.ToolTable.Lathe[3].ToolNose);
                 Assert.AreEqual(new string[] { ResMap.Lookup("OCBrowser::ErrInvalidRange") }, shell.Boxes.ToArray());
