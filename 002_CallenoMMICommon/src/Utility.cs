@@ -21,13 +21,14 @@ namespace Calleno.MMICommon
         }
 
         /// <summary>
-        /// Decimal integer with an optional sign and no white space, e.g. "-12" gives -12.
-        /// Anything else throws FormatException, as int.Parse does.
+        /// Decimal integer with an optional sign and no white space, e.g. "-12" gives -12; null or
+        /// "" gives 0 (OB_Extension's colour pass ends at a slot with no axis that way). Anything
+        /// else throws FormatException, as int.Parse does.
         /// </summary>
         public static int FastIntParse(string szValue)
         {
             if (szValue == null || szValue.Length == 0)
-                throw new FormatException("Empty number");
+                return 0;
             int nStart = (szValue[0] == '-' || szValue[0] == '+') ? 1 : 0;
             if (nStart == szValue.Length)
                 throw new FormatException("No digit in \"" + szValue + "\"");
