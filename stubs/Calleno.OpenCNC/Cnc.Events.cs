@@ -44,14 +44,6 @@ namespace Calleno.OpenCNC
             public static void ResetHappen() { Raise(OnResetHappen); }
             public static void CncModeChanged() { Raise(OnCncModeChanged); }
             public static void CncStatusChanged() { Raise(OnCncStatusChanged); }
-            public static void AbsCoordChanged() { Raise(OnAbsCoordChanged); }
-            public static void ServoPowerOff() { Raise(SvoPowerOff); }
-
-            public static void CheckedRegisterValueChanged(int nRegisterAddress)
-            {
-                CheckedRegisterEventHandler handler = OnCheckedRegisterValueChanged;
-                if (handler != null) handler(new RegisterValueChangeArgs(nRegisterAddress));
-            }
 
             public static void SriEventHappen(int nSubEventID)
             {
