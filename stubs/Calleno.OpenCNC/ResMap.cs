@@ -1,7 +1,7 @@
 // Stand-in: the kernel's resource map. Locale is the language of the texts, kept in memory; the
 // resource directories added are kept in order. The kernel's resource files are not read: texts come
-// from plain "key=text" lines in ResMap.txt of each directory's locale folder, then its Common folder
-// (the directory added last searched first). Lookup gives its key back where no file holds the key,
+// from plain "key=text" lines in Common\ResMap.txt of each directory (the directory added last searched
+// first). Lookup gives its key back where no file holds the key,
 // and RemoteLookup finds nothing (null).
 using System.Collections.Generic;
 using System.IO;
@@ -17,7 +17,7 @@ namespace Calleno.OpenCNC
         public static int Locale
         {
             get { return m_nLocale; }
-            set { lock (m_ResDirs) { m_nLocale = value; m_Texts = null; } }
+            set { m_nLocale = value; }
         }
 
         /// <summary>Adds a resource directory; the last one added is searched first.</summary>
@@ -45,17 +45,14 @@ namespace Calleno.OpenCNC
                 dirs.Add(Root);
             foreach (string szDir in dirs)
             {
-                foreach (string szFolder in new string[] { LocaleName, "Common" })
+                string szFile = szDir + "\\Common\\ResMap.txt";
+                if (!File.Exists(szFile))
+                    continue;
+                foreach (string szLine in File.ReadAllLines(szFile))
                 {
-                    string szFile = szDir + "\\" + szFolder + "\\ResMap.txt";
-                    if (!File.Exists(szFile))
-                        continue;
-                    foreach (string szLine in File.ReadAllLines(szFile))
-                    {
-                        int nEq = szLine.IndexOf('=');
-                        if (nEq > 0 && !texts.ContainsKey(szLine.Substring(0, nEq)))
-                            texts[szLine.Substring(0, nEq)] = szLine.Substring(nEq + 1);
-                    }
+                    int nEq = szLine.IndexOf('=');
+                    if (nEq > 0 && !texts.ContainsKey(szLine.Substring(0, nEq)))
+                        texts[szLine.Substring(0, nEq)] = szLine.Substring(nEq + 1);
                 }
             }
             return texts;
@@ -76,12 +73,7 @@ namespace Calleno.OpenCNC
         /// <summary>The folder of the locale's language (0 CHT, 1 CHS, others ENG) in that directory.</summary>
         public static string LocaleDirectory
         {
-            get { return Root + "\\" + LocaleName; }
-        }
-
-        private static string LocaleName
-        {
-            get { return m_nLocale == 0 ? "CHT" : m_nLocale == 1 ? "CHS" : "ENG"; }
+            get { return Root + "\\" + (m_nLocale == 0 ? "CHT" : m_nLocale == 1 ? "CHS" : "ENG"); }
         }
 
         private static string Root

@@ -459,19 +459,6 @@ CE_API BOOL FindClosePartition(HANDLE h)
     return close_search(h);
 }
 
-CE_API BOOL GetStoreInfo(HANDLE store, STOREINFO *si)
-{
-    int s = store_index(store);
-    if (s < 0) {
-        errno = ERROR_INVALID_HANDLE;
-        return FALSE;
-    }
-    pthread_mutex_lock(&storage_lock);
-    fill_store(s, si);
-    pthread_mutex_unlock(&storage_lock);
-    return TRUE;
-}
-
 CE_API HANDLE OpenPartition(HANDLE store, const char *name)
 {
     int s = store_index(store), p;
@@ -481,19 +468,6 @@ CE_API HANDLE OpenPartition(HANDLE store, const char *name)
             return (HANDLE)&stores[s].parts[p];
     errno = s < 0 ? ERROR_INVALID_HANDLE : ERROR_FILE_NOT_FOUND;
     return INVALID_HANDLE_VALUE;
-}
-
-CE_API BOOL GetPartitionInfo(HANDLE part, PARTINFO *pi)
-{
-    int p, s = part_index(part, &p);
-    if (s < 0) {
-        errno = ERROR_INVALID_HANDLE;
-        return FALSE;
-    }
-    pthread_mutex_lock(&storage_lock);
-    fill_part(s, p, pi);
-    pthread_mutex_unlock(&storage_lock);
-    return TRUE;
 }
 
 static BOOL set_mounted(HANDLE part, int mounted)
