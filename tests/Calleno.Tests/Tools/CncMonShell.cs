@@ -291,6 +291,9 @@ namespace Calleno.Tests
                 Cnc.Param[201 + i] = 3;
             }
             Cnc.State[76] = 71;
+            // CALLENO_FENU=8: the controller with eight function keys (CncFenu.xml), as CI's second pass runs CncMon's jobs
+            if (Environment.GetEnvironmentVariable("CALLENO_FENU") == "8")
+                Cnc.Param[3205] = 1;
         }
     }
 }
