@@ -50,7 +50,7 @@ namespace Calleno.MMICommon
             AddAction("DoIncrementalModifyValue", DoIncrementalModifyValue);
             AddAction("DoMassModifyValue"      , DoMassModifyValue);
             AddAction("GetScrPopupInput"       , GetScrPopupInput);
-            AddAction("DoExitScrPopup_Input"   , DoExitScrPopup_Input);
+            AddAction("DoExitScrPopupInput"    , DoExitScrPopup_Input);
         }
 
         #region Override Windows Functions

@@ -16,278 +16,308 @@ namespace Calleno.Tests.Tools
         }
 
         /// <summary>The tool tip at a point (thousandths of a mm), as the PLC reports it in R26..R28.</summary>
-        private static void MoveTo(CncMonShell shell, int x, int y, int z)
+        private static void MoveTo(int x, int y, int z)
         {
-            shell.R(26, x);
-            shell.R(27, y);
-            shell.R(28, z);
+            Cnc.PLC.RRegister[26] = x;
+            Cnc.PLC.RRegister[27] = y;
+            Cnc.PLC.RRegister[28] = z;
         }
 
-        /// <summary>The screen built behind the check of option 13, which stays off: its key is not enabled.</summary>
-        private static OB_Extension FeatureCoordinates(CncMonShell shell)
+        /// <summary>
+        /// Option 13 stays locked: the five-axis key is hidden and the feature-coordinate key disabled.
+        /// The test begins behind that check: it shows and enables the two keys, then presses them.
+        /// </summary>
+        private static OB_Extension FeatureCoordinates()
         {
-            shell.OnClose(delegate { for (int no = 4750; no <= 4762; no++) Cnc.RegistryVar[no] = 0; });
-            shell.OnClose(delegate { Cnc.ToolTable.Mill[5] = new Cnc.TMillTool(); });
-            shell.Registry(4750, 0);
-            shell.State(78, 43004);
-            shell.State(82, 69);
-            Scr_FeatureCoordinate screen = shell.Add(new Scr_FeatureCoordinate());
-            shell.Do("ShowMenuFeatureCoord");
-            return CncMonShell.Part<OB_Extension>(screen, "m_obeFeatureCoordinate");
+            At.Start();
+            Assert.IsFalse(MainWindow.Bar.Button["FiveAxes"].Visible);
+            Assert.IsFalse(MainWindow.Bar.Button["FeatureCoord"].Enabled);
+            MainWindow.Bar.Button["FiveAxes"].Visible = true;
+            MainWindow.Bar.Button["FeatureCoord"].Enabled = true;
+            for (int no = 4750; no <= 4762; no++)
+                Cnc.RegistryVar[no] = 0;
+            Cnc.State[78] = 43004;
+            Cnc.State[82] = 69;
+            MainWindow.Press("Machine", "FiveAxes", "FeatureCoord");
+            At.Menu("FeatureCoord");
+            return At.Page<OB_Extension>();
+        }
+
+        [TearDown]
+        public void LockedAgain()
+        {
+            MainWindow.Bar.Button["FiveAxes"].Visible = false;
+            MainWindow.Bar.Button["FeatureCoord"].Enabled = false;
+            MainWindow.Bar.Button["AutoTool"].Visible = false;
+            Cnc.ToolTable.Mill[5] = new Cnc.TMillTool();
         }
 
         [Test]
         public void FeatureCoordinates_FromThreeTaughtPoints_RunTheTiltedPlaneBlock()
         {
-            using (CncMonShell shell = new CncMonShell())
-            {
-                OB_Extension page = FeatureCoordinates(shell);
-                Cnc.TMillTool tool = new Cnc.TMillTool();
-                tool.RadiusGeometry = 2;
-                Cnc.ToolTable.Mill[5] = tool;
-                shell.State(16, 5);
+            OB_Extension page = FeatureCoordinates();
+            Cnc.TMillTool tool = new Cnc.TMillTool();
+            tool.RadiusGeometry = 2;
+            Cnc.ToolTable.Mill[5] = tool;
+            Cnc.State[16] = 5;
 
-                page.SetFocusTo("Inp_OriginX");
-                MoveTo(shell, 10000, 20000, -5000);
-                shell.Do("DoSetupCoord");
-                page.SetFocusTo("Inp_Point2Y");
-                MoveTo(shell, 20000, 20000, 5000);
-                shell.Do("DoSetupCoord");
-                page.SetFocusTo("Inp_Point3Z");
-                MoveTo(shell, 10000, 30000, -5000);
-                shell.Do("DoSetupCoord");
-                shell.Do("DoCompleteSetup");
-                Assert.AreEqual("G68.2 X11.414 Y20.000 Z-6.414 I-90.000 J45.000 K90.000", LastBlock());
-                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::FeatureCoordinate::ConfirmTransform") }, shell.Boxes.ToArray());
+            page.SetFocusTo("Inp_OriginX");
+            MoveTo(10000, 20000, -5000);
+            MainWindow.Press("SetupCoord");
+            page.SetFocusTo("Inp_Point2Y");
+            MoveTo(20000, 20000, 5000);
+            MainWindow.Press("SetupCoord");
+            page.SetFocusTo("Inp_Point3Z");
+            MoveTo(10000, 30000, -5000);
+            MainWindow.Press("SetupCoord", "CompleteSetup");
+            Assert.AreEqual("G68.2 X11.414 Y20.000 Z-6.414 I-90.000 J45.000 K90.000", LastBlock());
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::FeatureCoordinate::ConfirmTransform") }, MainWindow.Messages.ToArray());
 
-                shell.Do("DoCancelFeature");
-                Assert.AreEqual("G69", LastBlock());
-            }
+            MainWindow.Press("CancelFeature");
+            Assert.AreEqual("G69", LastBlock());
         }
 
         [Test]
         public void FeatureCoordinates_TakeNoPointOutsideG69OrWithoutToolTipControl_AndRefusePointsInALine()
         {
-            using (CncMonShell shell = new CncMonShell())
-            {
-                OB_Extension page = FeatureCoordinates(shell);
-                string before = LastBlock();
-                page.SetFocusTo("Inp_OriginX");
-                MoveTo(shell, 1000, 2000, 3000);
-                shell.State(82, 68002);
-                shell.Do("DoSetupCoord");
-                shell.State(82, 69);
-                shell.State(78, 49);
-                shell.Do("DoSetupCoord");
-                Assert.AreEqual(0, Cnc.RegistryVar[4751]);
+            OB_Extension page = FeatureCoordinates();
+            string before = LastBlock();
+            page.SetFocusTo("Inp_OriginX");
+            MoveTo(1000, 2000, 3000);
+            Cnc.State[82] = 68002;
+            MainWindow.Press("SetupCoord");
+            Cnc.State[82] = 69;
+            Cnc.State[78] = 49;
+            MainWindow.Press("SetupCoord");
+            Assert.AreEqual(0, Cnc.RegistryVar[4751]);
 
-                shell.State(78, 43004);
-                shell.Do("DoSetupCoord");
-                page.SetFocusTo("Inp_Point2X");
-                MoveTo(shell, 2000, 2000, 3000);
-                shell.Do("DoSetupCoord");
-                page.SetFocusTo("Inp_Point3X");
-                MoveTo(shell, 4000, 2000, 3000);
-                shell.Do("DoSetupCoord");
-                shell.Do("DoCompleteSetup");
+            Cnc.State[78] = 43004;
+            MainWindow.Press("SetupCoord");
+            page.SetFocusTo("Inp_Point2X");
+            MoveTo(2000, 2000, 3000);
+            MainWindow.Press("SetupCoord");
+            page.SetFocusTo("Inp_Point3X");
+            MoveTo(4000, 2000, 3000);
+            MainWindow.Press("SetupCoord", "CompleteSetup");
 
-                Assert.AreEqual(1000, Cnc.RegistryVar[4751]);
-                Assert.AreEqual(before, LastBlock());
-                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::FeatureCoordinate::BackToG69"), ResMap.Lookup("MMI::FeatureCoordinate::ChooseTool"),
-                    ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear") }, shell.Boxes.ToArray());
-            }
+            Assert.AreEqual(1000, Cnc.RegistryVar[4751]);
+            Assert.AreEqual(before, LastBlock());
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::FeatureCoordinate::BackToG69"), ResMap.Lookup("MMI::FeatureCoordinate::ChooseTool"),
+                ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear") }, MainWindow.Messages.ToArray());
         }
 
-        private static OB_Extension CentreFinding(CncMonShell shell, int mode, int contour)
+        /// <summary>The centring key: its screen links the menu of the page that modes 4022/4023 choose.</summary>
+        private static OB_Extension CentreFinding(int mode, int contour, string menu)
         {
-            shell.OnClose(delegate { foreach (int no in new int[] { 1024, 1025, 1026, 1027, 1028, 1029, 5910, 5911, 5912, 5913, 5914, 5915, 5916 }) Cnc.PLC.RRegister[no] = 0; });
-            shell.Registry(4022, mode);
-            shell.Registry(4023, contour);
-            shell.S(16, 0xFF);
-            shell.S(17, 0xFF);
-            Scr_AutoCenter screen = shell.Add(new Scr_AutoCenter());
-            shell.Do("DoAutoCenter");
-            return CncMonShell.Part<OB_Extension>(screen, "m_obeAutoCenter");
+            At.Start();
+            foreach (int no in new int[] { 1024, 1025, 1026, 1027, 1028, 1029, 5910, 5911, 5912, 5913, 5914, 5915, 5916 })
+                Cnc.PLC.RRegister[no] = 0;
+            Cnc.RegistryVar[4022] = mode;
+            Cnc.RegistryVar[4023] = contour;
+            MainWindow.Press("Machine", "AutoCenter");
+            At.Menu(menu);
+            return At.Page<OB_Extension>();
         }
 
         [Test]
         public void CentreFinding_ByTwoEdgesAnAxis_AndByThreePointsOfACircle()
         {
-            using (CncMonShell shell = new CncMonShell())
+            OB_Extension page = CentreFinding(0, 0, "ManualCenter");
+            Cnc.PLC.RRegister[31] = 100000;
+            MainWindow.Press("TeachPx1");
+            Cnc.PLC.RRegister[31] = 140000;
+            MainWindow.Press("TeachPx2");
+            Cnc.PLC.RRegister[32] = -20000;
+            Cnc.PLC.SBit[17] = 0;
+            MainWindow.Press("TeachPy1");
+            Assert.AreEqual(0, Cnc.PLC.RRegister[1027]);
+            Cnc.PLC.SBit[17] = 0xFF;
+            MainWindow.Press("TeachPy1");
+            Cnc.PLC.RRegister[32] = 30000;
+            MainWindow.Press("TeachPy2");
+            Assert.AreEqual(new int[] { 120000, 5000 }, new int[] { Cnc.PLC.RRegister[1026], Cnc.PLC.RRegister[1029] });
+            Assert.AreEqual("120000", page.ComponentProperty["Dsp_XCenter.Value"]);
+
+            At.Enter(page, "Inp_OUTINMode", "1");
+            Assert.AreEqual(1, Cnc.RegistryVar[4023]);
+            Assert.AreEqual("ThreePtsCenter", page.PageName);
+            At.Menu("ThreePtsCenter");
+            int[][] points = { new int[] { 3000, 14000 }, new int[] { 13000, 4000 }, new int[] { 3000, -6000 } };
+            for (int i = 0; i < 3; i++)
             {
-                OB_Extension page = CentreFinding(shell, 0, 0);
-                shell.R(31, 100000);
-                shell.Do("DoTeachPx1");
-                shell.R(31, 140000);
-                shell.Do("DoTeachPx2");
-                shell.R(32, -20000);
-                shell.S(17, 0);
-                shell.Do("DoTeachPy1");
-                Assert.AreEqual(0, Cnc.PLC.RRegister[1027]);
-                shell.S(17, 0xFF);
-                shell.Do("DoTeachPy1");
-                shell.R(32, 30000);
-                shell.Do("DoTeachPy2");
-                Assert.AreEqual(new int[] { 120000, 5000 }, new int[] { Cnc.PLC.RRegister[1026], Cnc.PLC.RRegister[1029] });
-                Assert.AreEqual("120000", page.ComponentProperty["Dsp_XCenter.Value"]);
-
-                shell.Enter(page, "Inp_OUTINMode", "1");
-                Assert.AreEqual(1, Cnc.RegistryVar[4023]);
-                Assert.AreEqual("ThreePtsCenter", page.PageName);
-                int[][] points = { new int[] { 3000, 14000 }, new int[] { 13000, 4000 }, new int[] { 3000, -6000 } };
-                for (int i = 0; i < 3; i++)
-                {
-                    shell.R(31, points[i][0]);
-                    shell.R(32, points[i][1]);
-                    shell.Do("DoTeach3PtsP" + (i + 1));
-                }
-                shell.Do("Do3PtsCenterResult");
-
-                Assert.AreEqual(new int[] { 3000, 4000, 10000 }, new int[] { Cnc.PLC.RRegister[1026], Cnc.PLC.RRegister[1029], Cnc.PLC.RRegister[5916] });
-                Assert.AreEqual(new string[] { "Y " + ResMap.Lookup("MMI::Axis::Not_Home") }, shell.Boxes.ToArray());
+                Cnc.PLC.RRegister[31] = points[i][0];
+                Cnc.PLC.RRegister[32] = points[i][1];
+                MainWindow.Press("Teach3PtsP" + (i + 1));
             }
+            MainWindow.Press("ThreePts");
+
+            Assert.AreEqual(new int[] { 3000, 4000, 10000 }, new int[] { Cnc.PLC.RRegister[1026], Cnc.PLC.RRegister[1029], Cnc.PLC.RRegister[5916] });
+            Assert.AreEqual(new string[] { "Y " + ResMap.Lookup("MMI::Axis::Not_Home") }, MainWindow.Messages.ToArray());
+            Cnc.RegistryVar[4023] = 0;
         }
 
         [Test]
-        public void AutomaticCentreFinding_RunsTheProbingCycle_OnlyHomedAndInAuto()
+        public void AutomaticCentreFinding_RunsTheProbingCycle_OnlyHomedAndInAuto_AndTeachesTheSafeZ()
         {
-            using (CncMonShell shell = new CncMonShell())
-            {
-                OB_Extension page = CentreFinding(shell, 1, 0);
-                string before = LastBlock();
-                shell.Enter(page, "Inp_Length", "50");
-                shell.Enter(page, "Inp_Width", "30.5");
-                shell.Enter(page, "Inp_SafeDistance", "5");
-                shell.Enter(page, "Inp_Feedrate", "300");
-                shell.Enter(page, "Inp_ZCoord", "-10");
-                Cnc.State.CncMode = Cnc.ECncMode.MDI;
-                shell.Do("DoAutoCenterStart");
-                Cnc.State.CncMode = Cnc.ECncMode.AUTO;
-                shell.S(17, 0);
-                shell.Do("DoAutoCenterStart");
-                Assert.AreEqual(before, LastBlock());
+            OB_Extension page = CentreFinding(1, 0, "AutoCenter");
+            string before = LastBlock();
+            At.Enter(page, "Inp_Length", "50");
+            At.Enter(page, "Inp_Width", "30.5");
+            At.Enter(page, "Inp_SafeDistance", "5");
+            At.Enter(page, "Inp_Feedrate", "300");
+            Cnc.State[103] = -10000;
+            Cnc.State[263] = 3;
+            MainWindow.Press("ZSafeHeightTeach");
+            Cnc.State.CncMode = Cnc.ECncMode.MDI;
+            MainWindow.Press("Start");
+            Cnc.State.CncMode = Cnc.ECncMode.AUTO;
+            Cnc.PLC.SBit[17] = 0;
+            MainWindow.Press("Start");
+            Assert.AreEqual(before, LastBlock());
 
-                shell.S(17, 0xFF);
-                shell.Do("DoAutoCenterStart");
-                Assert.AreEqual("G999000 I50 J30.5 H5 F300 Z-10 P0", LastBlock());
-                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AutoCenter::NotInAuto"), "X or Y " + ResMap.Lookup("MMI::Axis::Not_Home") }, shell.Boxes.ToArray());
-            }
+            Cnc.PLC.SBit[17] = 0xFF;
+            MainWindow.Press("Start");
+            Assert.AreEqual("-10.000", page.ComponentProperty["Inp_ZCoord.Value"]);
+            Assert.AreEqual("G999000 I50 J30.5 H5 F300 Z-10.000 P0", LastBlock());
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AutoCenter::DoCoordSet"), ResMap.Lookup("MMI::AutoCenter::NotInAuto"),
+                "X or Y " + ResMap.Lookup("MMI::Axis::Not_Home") }, MainWindow.Messages.ToArray());
+            Cnc.RegistryVar[4022] = 0;
         }
 
-        private static OB_Extension ToolMeasuring(CncMonShell shell)
+        /// <summary>
+        /// The tool-measuring key shows on the mill types only; the controller names none (locked), so
+        /// the test begins behind that check: it shows the key, then presses it.
+        /// </summary>
+        private static OB_Extension ToolMeasuring()
         {
-            shell.OnClose(delegate { Cnc.Param[4053] = 0; Cnc.Param[4054] = 0; Cnc.SystemVar[1, 2099] = 0.0; });
-            foreach (int no in new int[] { 4016, 4024, 4025, 4028, 4029, 4039 })
-                shell.Registry(no, Cnc.RegistryVar[no]);
-            shell.Registry(4024, 1);
-            for (int no = 16; no <= 18; no++)
-                shell.S(no, 0xFF);
+            At.Start();
+            Assert.IsFalse(MainWindow.Bar.Button["AutoTool"].Visible);
+            MainWindow.Bar.Button["AutoTool"].Visible = true;
+            Cnc.Param[4053] = 0;
+            Cnc.Param[4054] = 0;
+            Cnc.RegistryVar[4024] = 1;
+            Cnc.RegistryVar[4028] = 0;
             for (int no = 261; no <= 263; no++)
-                shell.State(no, 3);
-            Cnc.State.CncMode = Cnc.ECncMode.Auto;
-            Scr_AutoTool screen = shell.Add(new Scr_AutoTool());
-            shell.Do("DoAutoTool");
-            return CncMonShell.Part<OB_Extension>(screen, "m_obeAutoTool");
+                Cnc.State[no] = 3;
+            MainWindow.Press("Machine", "AutoTool");
+            At.Menu("AutoTool");
+            return At.Page<OB_Extension>();
         }
 
-        private static void ToolMeasuringValues(CncMonShell shell, OB_Extension page)
+        private static void ToolMeasuringValues(OB_Extension page)
         {
-            shell.Enter(page, "Inp_RefZ", "-120.5");
-            shell.Enter(page, "Inp_MinZCoord", "-200");
-            shell.Enter(page, "Inp_Feedrate", "500");
-            shell.Enter(page, "Inp_AirBlowOn", "1");
-            shell.Enter(page, "Inp_AirBlowOff", "2");
-            shell.Enter(page, "Inp_SafeZCoord", "-50");
+            At.Enter(page, "Inp_RefZ", "-120.5");
+            At.Enter(page, "Inp_MinZCoord", "-200");
+            At.Enter(page, "Inp_Feedrate", "500");
+            At.Enter(page, "Inp_AirBlowOn", "1");
+            At.Enter(page, "Inp_AirBlowOff", "2");
+            At.Enter(page, "Inp_SafeZCoord", "-50");
         }
 
+        /// <summary>
+        /// Five-axis control (functions 41, 42) stays locked: the gauge's Z teach key is off and the
+        /// Z delta key on, as the screen sets them for the pages without five axes.
+        /// </summary>
         [Test]
         public void ToolLengthMeasuring_TeachesTheReferences_AndRunsTheCycleForTheWorkpieceFrame()
         {
-            using (CncMonShell shell = new CncMonShell())
-            {
-                shell.Registry(4027, 1);
-                shell.State(101, 150000);
-                shell.State(102, -30000);
-                shell.State(103, -120250);
-                Cnc.SystemVar[1, 2099] = 7.0;
-                OB_Extension page = ToolMeasuring(shell);
-                ToolMeasuringValues(shell, page);
-                shell.Enter(page, "Inp_WorkPieceNo2", "2");
-                shell.Do("DoXYRefTeach");
-                page.SetFocusTo("Inp_RefZ");
-                shell.Do("DoZMachTeach");
-                shell.Wait(400);
-                shell.Do("DoAutoToolStart");
+            Cnc.RegistryVar[4027] = 1;
+            Cnc.State[101] = 150000;
+            Cnc.State[102] = -30000;
+            Cnc.SystemVar[1, 2099] = 7.0;
+            OB_Extension page = ToolMeasuring();
+            Assert.IsFalse(MainWindow.Bar.Button["AutoTool.GaugeZTeach"].Enabled);
+            Assert.IsTrue(MainWindow.Bar.Button["AutoTool.ZDeltaSet"].Enabled);
+            At.Enter(page, "Inp_Mode1", "1");
+            ToolMeasuringValues(page);
+            At.Enter(page, "Inp_WorkPieceNo2", "2");
+            MainWindow.Press("XYRefTeach");
+            MainWindow.Pump(400);
+            MainWindow.Press("Start");
 
-                Assert.AreEqual(new int[] { 150000, -30000 }, new int[] { Cnc.Param[4053], Cnc.Param[4054] });
-                Assert.AreEqual(-120250, Cnc.RegistryVar[4028]);
-                Assert.AreEqual(2, Cnc.RegistryVar[4016]);
-                Assert.AreEqual("G55", page.ComponentProperty["Lab_WorkPieceG.Caption"]);
-                Assert.AreEqual("G999001 Q1 X150.000 Y-30.000 P2 R7 Z-120.5 F500 H-200 D1 I1 J2 K-50;", LastBlock());
-            }
+            Assert.AreEqual(new int[] { 150000, -30000 }, new int[] { Cnc.Param[4053], Cnc.Param[4054] });
+            Assert.AreEqual(2, Cnc.RegistryVar[4016]);
+            Assert.AreEqual("G55", page.ComponentProperty["Lab_WorkPieceG.Caption"]);
+            Assert.AreEqual("G999001 Q1 X150.000 Y-30.000 P2 R7 Z-120.5 F500 H-200 D1 I1 J2 K-50;", LastBlock());
+
+            MainWindow.Press("ZDeltaSet");
+            Assert.AreEqual("G999002 D1;", LastBlock());
+            Cnc.SystemVar[1, 2099] = 0.0;
         }
 
         [Test]
-        public void ToolLengthMeasuring_ByToolNumber_GaugesTheTool_AndTeachesZOnlyIntoItsFields()
+        public void ToolLengthMeasuring_ByToolNumber_GaugesTheTool_OnlyWithZHomed()
         {
-            using (CncMonShell shell = new CncMonShell())
-            {
-                OB_Extension page = ToolMeasuring(shell);
-                shell.Enter(page, "Inp_Mode1", "3");
-                shell.Enter(page, "Inp_ToolNo", "12");
-                ToolMeasuringValues(shell, page);
-                page.SetFocusTo("Inp_Feedrate");
-                shell.Do("DoZMachTeach");
-                shell.S(18, 0);
-                shell.Do("DoGaugeToolSetting");
-                Assert.AreEqual(0, Cnc.RegistryVar[4028]);
+            OB_Extension page = ToolMeasuring();
+            At.Enter(page, "Inp_Mode1", "3");
+            At.Enter(page, "Inp_ToolNo", "12");
+            ToolMeasuringValues(page);
+            Cnc.PLC.SBit[18] = 0;
+            MainWindow.Press("GaugeSet");
+            MainWindow.Press("ZDeltaSet");
+            string before = LastBlock();
 
-                shell.S(18, 0xFF);
-                shell.Do("DoGaugeToolSetting");
-                Assert.AreEqual(3, Cnc.RegistryVar[4024]);
-                Assert.AreEqual("G999001 Q0 T12 Z-120.5 F500 H-200 D3 I1 J2 K-50;", LastBlock());
-                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AutoTool::CannotSetCoord"), "X or Y or Z " + ResMap.Lookup("MMI::Axis::Not_Home") }, shell.Boxes.ToArray());
-            }
+            Cnc.PLC.SBit[18] = 0xFF;
+            MainWindow.Press("GaugeSet");
+            Assert.AreEqual(3, Cnc.RegistryVar[4024]);
+            Assert.AreNotEqual(before, LastBlock());
+            Assert.AreEqual("G999001 Q0 T12 Z-120.5 F500 H-200 D3 I1 J2 K-50;", LastBlock());
+            Assert.AreEqual(new string[] { "X or Y or Z " + ResMap.Lookup("MMI::Axis::Not_Home"), "Z " + ResMap.Lookup("MMI::Axis::Not_Home") },
+                MainWindow.Messages.ToArray());
         }
 
+        /// <summary>
+        /// The absolute-home screen from the servo menu's key, and its exit back to the servo tuning menu.
+        /// The drives turn serial (servo type 103) after CncMon started, so its servo tuning key is shown
+        /// as CncMon shows it at start on serial drives.
+        /// </summary>
         [Test]
         public void AbsoluteHome_IsSetOnAnAxisWhoseDriveKeepsAbsolutePositions_AndASetOneAsksFirst()
         {
-            using (CncMonShell shell = new CncMonShell())
-            {
-                shell.OnClose(delegate { for (int i = 0; i < 3; i++) Cnc.Simulate.DriveConnected(i, 0); });
-                shell.State(101, 12345);
-                shell.State(102, -6789);
-                shell.S(16, 0xFF);
-                shell.S(17, 0);
-                shell.Param(9, 103);
-                for (int i = 0; i < 3; i++)
-                    Cnc.Simulate.DriveConnected(i, (int)Calleno.OpenCNC.SerialServoEnum.EVendorID.hgr);
-                SerialServo.AxisParamPutValue(2, 2, 0x0100);
-                Machine.SerialServo.Initialize();
-                for (int n = 0; n < 50 && Machine.SerialServo.m_AbsUsageAxesID.Count == 0; n++)
-                    shell.Wait(20);
+            At.Start();
+            Cnc.Param[9] = 103;
+            Cnc.Simulate.ParamChanged();
+            MainWindow.Bar.Button["SerialTunning"].Visible = true;
+            // a serial-drive machine's screens are built at CncMon's start, which here throws on such a machine
+            // (Scr_AdjustApplication): the absolute-home screen built as FrmBackgnd builds it there
+            At.Build(new Scr_AbsoluteSetting());
+            Cnc.State[101] = 12345;
+            Cnc.State[102] = -6789;
+            Cnc.PLC.SBit[17] = 0;
+            for (int i = 0; i < 3; i++)
+                Cnc.Simulate.DriveConnected(i, (int)Calleno.OpenCNC.SerialServoEnum.EVendorID.hgr);
+            SerialServo.AxisParamPutValue(2, 2, 0x0100);
+            Machine.SerialServo.Initialize();
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return Machine.SerialServo.m_AbsUsageAxesID.Count > 0; }, 1000));
 
-                Scr_AbsoluteSetting screen = shell.Add(new Scr_AbsoluteSetting());
-                shell.Do("DoShowAbsHomeSet");
-                OB_Extension page = CncMonShell.Part<OB_Extension>(screen, "m_ocbAbsoluteSetting");
-                Assert.AreEqual(new int[] { 1, 2 }, Machine.SerialServo.m_AbsUsageAxesID.ToArray());
-                Assert.AreEqual("0,255,0", page.ComponentProperty["Btn_Status_1.BackColor"]);
-                Assert.AreEqual("255,0,0", page.ComponentProperty["Btn_Status_2.BackColor"]);
-                Assert.IsFalse(page.Component["Btn_Status_3"].Flag("Visible", true));
+            MainWindow.Press("Parameter", "SerialTunning", "AbsoluteHomeSet");
+            At.Menu("AbsHomeSet");
+            Assert.IsInstanceOf<Scr_AbsoluteSetting>(MainWindow.Active);
+            OB_Extension page = At.Page<OB_Extension>();
+            Assert.AreEqual(new int[] { 1, 2 }, Machine.SerialServo.m_AbsUsageAxesID.ToArray());
+            Assert.AreEqual("0,255,0", page.ComponentProperty["Btn_Status_1.BackColor"]);
+            Assert.AreEqual("255,0,0", page.ComponentProperty["Btn_Status_2.BackColor"]);
+            Assert.IsFalse(page.Component["Btn_Status_3"].Flag("Visible", true));
 
-                page.SetFocusTo("Btn_Status_2");
-                shell.Key(page, Keys.Enter);
-                shell.Accept = false;
-                page.SetFocusTo("Btn_Status_1");
-                shell.Key(page, Keys.Enter);
+            page.SetFocusTo("Btn_Status_2");
+            MainWindow.Key(page, Keys.Enter);
+            MainWindow.Answers.Enqueue("No");
+            page.SetFocusTo("Btn_Status_1");
+            MainWindow.Key(page, Keys.Enter);
 
-                Assert.AreEqual(0, Cnc.State[102]);
-                Assert.AreEqual(12345, Cnc.State[101]);
-                Assert.AreEqual("255,255,0", page.ComponentProperty["Btn_Status_2.BackColor"]);
-                Assert.AreEqual(ResMap.Lookup("MMI::AbsoluteSetting::TippsWaitSetContext"), page.ComponentProperty["Btn_Status_2.Caption"]);
-                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AbsoluteSetting::QueryUpdateSet") }, shell.Boxes.ToArray());
-            }
+            Assert.AreEqual(0, Cnc.State[102]);
+            Assert.AreEqual(12345, Cnc.State[101]);
+            Assert.AreEqual("255,255,0", page.ComponentProperty["Btn_Status_2.BackColor"]);
+            Assert.AreEqual(ResMap.Lookup("MMI::AbsoluteSetting::TippsWaitSetContext"), page.ComponentProperty["Btn_Status_2.Caption"]);
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::AbsoluteSetting::QueryUpdateSet") }, MainWindow.Messages.ToArray());
+
+            MainWindow.Press("Exit");
+            At.Menu("SerialTunning");
+            Assert.IsNotInstanceOf<Scr_AbsoluteSetting>(MainWindow.Active);
+            for (int i = 0; i < 3; i++)
+                Cnc.Simulate.DriveConnected(i, 0);
+            Cnc.Param[9] = 0;
+            Cnc.Simulate.ParamChanged();
         }
     }
 }

@@ -9,114 +9,130 @@ namespace Calleno.Tests.Tools
     [TestFixture]
     public class WorkpieceFramesTest
     {
-        private static void ClearFrames(CncMonShell shell)
+        [TearDown]
+        public void ClearFrames()
         {
-            shell.OnClose(delegate { for (int n = 0; n <= 12; n++) Cnc.WorkpieceFrame[n] = new TWorkpieceFrame(); });
+            for (int n = 0; n <= 12; n++)
+                Cnc.WorkpieceFrame[n] = new TWorkpieceFrame();
         }
 
         [Test]
         public void WorkpieceFrames_TakeTheInputLineAndTheMachinePosition_OnEveryPage()
         {
-            using (CncMonShell shell = new CncMonShell())
-            {
-                ClearFrames(shell);
-                shell.State(102, -75250);
-                shell.State(262, 3);
-                Scr_WorkPiece screen = shell.Add(new Scr_WorkPiece());
-                shell.Do("ShowMenuWorkPieceCord");
-                OB_Extension page = CncMonShell.Part<OB_Extension>(screen, "m_obeWorkPiece");
+            At.Start();
+            Cnc.State[102] = -75250;
+            Cnc.State[262] = 3;
+            // the offset key from another screen: the work frames, on the offset menu's
+            MainWindow.Press("Machine", "ToolNo");
+            MainWindow.Home();
+            MainWindow.Press("Offset");
+            Assert.IsInstanceOf<Scr_WorkPiece>(MainWindow.Active);
+            At.Menu("MenuWorkPieceCord");
+            MainWindow.Key(Keys.Escape);
+            At.Menu("Offset_");
+            MainWindow.Press("WorkPieceCoord");
+            At.Menu("MenuWorkPieceCord");
+            OB_Extension page = At.Page<OB_Extension>();
+            // three axes fill one axis page: the axis-page key stays off
+            Assert.IsFalse(MainWindow.Bar.Button["MenuWorkPieceCord.WorkpieceNextPage"].Enabled);
 
-                shell.Enter(page, "TableTop.Inp_Axis_1[1]", "10.5");
-                shell.Enter(page, "TableTop.Inp_Axis_1[2]", "Y5");
-                page.SetFocusTo("TableTop.Inp_Axis_2[2]");
-                shell.Do("LatchMachCordCheck");
-                shell.Key(page, Keys.Next);
-                shell.Enter(page, "TableTop.Inp_Axis_1[3]", "-4");
+            At.Enter(page, "TableTop.Inp_Axis_1[1]", "10.5");
+            At.Enter(page, "TableTop.Inp_Axis_1[2]", "Y5");
+            page.SetFocusTo("TableTop.Inp_Axis_2[2]");
+            MainWindow.Press("LatchMach");
+            MainWindow.Key(page, Keys.Next);
+            At.Enter(page, "TableTop.Inp_Axis_1[3]", "-4");
 
-                Assert.AreEqual(new double[] { 10.5, 0 }, new double[] { Cnc.WorkpieceFrame[1].Origin[0], Cnc.WorkpieceFrame[1].Origin[1] });
-                Assert.AreEqual(-75.25, Cnc.WorkpieceFrame[2].Origin[1]);
-                Assert.AreEqual(-4, Cnc.WorkpieceFrame[7].Origin[2]);
-                Assert.AreEqual("-4.00000", page.ComponentProperty["TableTop.Inp_Axis_1[3].Value"]);
-                Assert.AreEqual(Machine.Axis.GetName(2), page.ComponentProperty["TableTop.lbl_Axis_1[3].Caption"]);
-                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Machine::SetMachCoord") }, shell.Boxes.ToArray());
-            }
+            Assert.AreEqual(new double[] { 10.5, 0 }, new double[] { Cnc.WorkpieceFrame[1].Origin[0], Cnc.WorkpieceFrame[1].Origin[1] });
+            Assert.AreEqual(-75.25, Cnc.WorkpieceFrame[2].Origin[1]);
+            Assert.AreEqual(-4, Cnc.WorkpieceFrame[7].Origin[2]);
+            Assert.AreEqual("-4.00000", page.ComponentProperty["TableTop.Inp_Axis_1[3].Value"]);
+            Assert.AreEqual(Machine.Axis.GetName(2), page.ComponentProperty["TableTop.lbl_Axis_1[3].Caption"]);
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Machine::SetMachCoord") }, MainWindow.Messages.ToArray());
         }
 
+        /// <summary>The value popup's keys: a new value, a value added, a value added over a range of frames, and its exit.</summary>
         [Test]
         public void PopupInput_SetsAddsAndMassAdds_AndAFrameInUseDuringFeedHoldIsRefused()
         {
-            using (CncMonShell shell = new CncMonShell())
+            At.Start();
+            TWorkpieceFrame frame = new TWorkpieceFrame();
+            frame.Origin[0] = 1;
+            frame.Origin[1] = 2;
+            frame.Origin[2] = 3;
+            Cnc.WorkpieceFrame[3] = frame;
+            MainWindow.Press("Machine", "WorkPiece");
+            ScreenBase screen = MainWindow.Active;
+            OB_Extension page = At.Page<OB_Extension>();
+
+            page.SetFocusTo("TableBottom.Inp_Axis_3[2]");
+            MainWindow.Press("MassModify");
+            At.Menu("PopupInput");
+            Scr_PopupInput popup = (Scr_PopupInput)MainWindow.Active;
+            foreach (string box in new string[] { "m_txt_First:1", "m_txt_Second:2", "m_txt_Third:0.5" })
             {
-                ClearFrames(shell);
-                TWorkpieceFrame frame = new TWorkpieceFrame();
-                frame.Origin[0] = 1;
-                frame.Origin[1] = 2;
-                frame.Origin[2] = 3;
-                Cnc.WorkpieceFrame[3] = frame;
-                Scr_WorkPiece screen = shell.Add(new Scr_WorkPiece());
-                Scr_PopupInput popup = shell.AddPopup(new Scr_PopupInput(), 0, 0, 0, 0);
-                shell.Do("ShowMenuWorkPieceCord");
-                OB_Extension page = CncMonShell.Part<OB_Extension>(screen, "m_obeWorkPiece");
-
-                page.SetFocusTo("TableBottom.Inp_Axis_3[2]");
-                shell.Do("DoMassModifyValue");
-                TextBox first = CncMonShell.Part<TextBox>(popup, "m_txt_First");
-                first.Text = "1";
-                shell.Key(first, Keys.Enter);
-                TextBox second = CncMonShell.Part<TextBox>(popup, "m_txt_Second");
-                second.Text = "2";
-                shell.Key(second, Keys.Enter);
-                TextBox third = CncMonShell.Part<TextBox>(popup, "m_txt_Third");
-                third.Text = "0.5";
-                shell.Key(third, Keys.Enter);
-                page.SetFocusTo("TableTop.Inp_Axis_0[3]");
-                shell.Do("DoAbsoluteModifyValue");
-                first.Text = "7.25";
-                shell.Key(first, Keys.Enter);
-                shell.Do("DoIncrementalModifyValue");
-                first.Text = "-0.25";
-                shell.Key(first, Keys.Enter);
-
-                Assert.AreEqual(new double[] { 1.5, 2.5, 3 }, new double[] { Cnc.WorkpieceFrame[3].Origin[0], Cnc.WorkpieceFrame[3].Origin[1], Cnc.WorkpieceFrame[3].Origin[2] });
-                Assert.AreEqual(7, Cnc.WorkpieceFrame[0].Origin[2]);
-                Assert.AreSame(screen, shell.Active);
-
-                Cnc.State.CncStatus = Cnc.ECncStatus.FeedHold;
-                shell.State(25, 1);
-                shell.Enter(page, "TableTop.Inp_Axis_1[1]", "9");
-                shell.Enter(page, "TableTop.Inp_Axis_2[1]", "8");
-
-                Assert.AreEqual(0, Cnc.WorkpieceFrame[1].Origin[0]);
-                Assert.AreEqual(8, Cnc.WorkpieceFrame[2].Origin[0]);
-                Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Machine::SetInhibit") }, shell.Boxes.ToArray());
+                TextBox text = At.Part<TextBox>(popup, box.Split(':')[0]);
+                MainWindow.Type(text, box.Split(':')[1]);
+                MainWindow.Key(text, Keys.Enter);
             }
+            Assert.AreSame(screen, MainWindow.Active);
+            MainWindow.Home();
+            MainWindow.Press("Machine", "WorkPiece");
+            page.SetFocusTo("TableTop.Inp_Axis_0[3]");
+            MainWindow.Press("AbsModify");
+            TextBox first = At.Part<TextBox>(popup, "m_txt_First");
+            first.Text = "";
+            MainWindow.Type(first, "7.25");
+            MainWindow.Key(first, Keys.Enter);
+            MainWindow.Key(Keys.Escape);
+            MainWindow.Press("IncModify");
+            first.Text = "";
+            MainWindow.Type(first, "-0.25");
+            MainWindow.Key(first, Keys.Enter);
+            MainWindow.Key(Keys.Escape);
+            MainWindow.Press("IncModify");
+            MainWindow.Type(first, "5");
+            MainWindow.Press("Exit");
+
+            Assert.AreEqual(new double[] { 1.5, 2.5, 3 }, new double[] { Cnc.WorkpieceFrame[3].Origin[0], Cnc.WorkpieceFrame[3].Origin[1], Cnc.WorkpieceFrame[3].Origin[2] });
+            Assert.AreEqual(7, Cnc.WorkpieceFrame[0].Origin[2]);
+            Assert.AreSame(screen, MainWindow.Active);
+
+            Cnc.State.CncStatus = Cnc.ECncStatus.FeedHold;
+            Cnc.State[25] = 1;
+            At.Enter(page, "TableTop.Inp_Axis_1[1]", "9");
+            At.Enter(page, "TableTop.Inp_Axis_2[1]", "8");
+            Cnc.State[25] = 0;
+
+            Assert.AreEqual(0, Cnc.WorkpieceFrame[1].Origin[0]);
+            Assert.AreEqual(8, Cnc.WorkpieceFrame[2].Origin[0]);
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Machine::SetInhibit") }, MainWindow.Messages.ToArray());
         }
 
         [Test]
         public void LatheWorkpieceShift_SetsXFromThePositionAndAddsToZ_AfterTheConfirmation()
         {
-            using (CncMonShell shell = new CncMonShell())
-            {
-                shell.OnClose(delegate { Cnc.SystemVar[1, 1901] = 0.0; Cnc.SystemVar[1, 1903] = 0.0; });
-                Cnc.SystemVar[1, 1901] = 1.0;
-                Cnc.SystemVar[1, 1903] = 2.0;
-                shell.State(181, 40500);
-                shell.State(261, 3);
-                Scr_LatheWorkpieceShift screen = shell.Add(new Scr_LatheWorkpieceShift());
-                shell.Do("DoSetWorkShift");
-                OB_Extension page = CncMonShell.Part<OB_Extension>(screen, "m_obeWorkpieceShift");
+            At.Start();
+            At.LatheScreens();
+            Cnc.SystemVar[1, 1901] = 1.0;
+            Cnc.SystemVar[1, 1903] = 2.0;
+            Cnc.State[181] = 40500;
+            Cnc.State[261] = 3;
+            MainWindow.Press("Machine", "WorkShift");
+            OB_Extension page = At.Page<OB_Extension>();
 
-                shell.Enter(page, "Input_X", "X=12.5");
-                shell.Enter(page, "Input_Z", "-0.5");
-                shell.Enter(page, "Input_Z", "Z=1O");
-                shell.Accept = false;
-                shell.Enter(page, "Input_Z", "Z=9");
+            At.Enter(page, "Input_X", "X=12.5");
+            At.Enter(page, "Input_Z", "-0.5");
+            At.Enter(page, "Input_Z", "Z=1O");
+            MainWindow.Answers.Enqueue("No");
+            At.Enter(page, "Input_Z", "Z=9");
 
-                Assert.AreEqual(1.0 - 12.5 + 40.5, (double)Cnc.SystemVar[1, 1901], 1e-9);
-                Assert.AreEqual(1.5, (double)Cnc.SystemVar[1, 1903]);
-                Assert.AreEqual("1.5", page.ComponentProperty["Input_Z.Value"]);
-                Assert.AreEqual(ResMap.Lookup("OCBrowser::ErrNumberOnly"), shell.Boxes[shell.Boxes.Count - 2]);
-            }
+            Assert.AreEqual(1.0 - 12.5 + 40.5, (double)Cnc.SystemVar[1, 1901], 1e-9);
+            Assert.AreEqual(1.5, (double)Cnc.SystemVar[1, 1903]);
+            Assert.AreEqual("1.5", page.ComponentProperty["Input_Z.Value"]);
+            Assert.AreEqual(ResMap.Lookup("OCBrowser::ErrNumberOnly"), MainWindow.Messages[MainWindow.Messages.Count - 2]);
+            Cnc.SystemVar[1, 1901] = 0.0;
+            Cnc.SystemVar[1, 1903] = 0.0;
         }
     }
 }
