@@ -49,6 +49,7 @@ namespace Calleno.Tests.Tools
             MainWindow.Bar.Button["FiveAxes"].Visible = false;
             MainWindow.Bar.Button["FeatureCoord"].Enabled = false;
             MainWindow.Bar.Button["AutoTool"].Visible = false;
+            MainWindow.Bar.Button["SerialTunning"].Visible = false;
             Cnc.ToolTable.Mill[5] = new Cnc.TMillTool();
         }
 
@@ -243,6 +244,14 @@ namespace Calleno.Tests.Tools
             MainWindow.Press("ZDeltaSet");
             Assert.AreEqual("G999002 D1;", LastBlock());
             Cnc.SystemVar[1, 2099] = 0.0;
+
+            // the gauge's Z teach, behind the five-axis check: its key enabled by hand
+            MainWindow.Bar.Button["AutoTool.GaugeZTeach"].Enabled = true;
+            Cnc.State[103] = -120250;
+            page.SetFocusTo("Inp_RefZ");
+            MainWindow.Press("GaugeZTeach");
+            Assert.AreEqual(-120250, Cnc.RegistryVar[4028]);
+            Assert.AreEqual(ResMap.Lookup("MMI::AutoTool::DoCoordSet"), MainWindow.Messages[MainWindow.Messages.Count - 1]);
         }
 
         [Test]
