@@ -24,6 +24,9 @@ namespace Calleno.Tests.Tools
         /// <summary>The main window at its main menu over an idle machine in AUTO, X, Y and Z homed.</summary>
         public static void Start()
         {
+            // each message box leaves the bar's way back longer by its own menu and the one it came from
+            for (int i = 0; MainWindow.Form != null && i < 40 && MainWindow.Bar.ActiveFenu != "main"; i++)
+                MainWindow.Key(Keys.Escape);
             MainWindow.Start();
             Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
             Cnc.State.CncMode = Cnc.ECncMode.Auto;

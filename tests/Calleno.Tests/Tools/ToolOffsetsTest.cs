@@ -67,6 +67,38 @@ namespace Calleno.Tests.Tools
                 MainWindow.Messages.ToArray());
         }
 
+        /// <summary>The offset menu's wear key: the table, a length taught at the cursor, the page cleared, relative positions cleared.</summary>
+        [Test]
+        public void MillToolTable_TeachesALength_ClearsItsPage_AndClearsRelativePositions()
+        {
+            At.Start();
+            Cnc.State[103] = 50000;
+            Cnc.State[263] = 3;
+            Cnc.State.RelativePosition[0] = 1500;
+            Cnc.State.RelativePosition[1] = 2500;
+            Cnc.TMillTool tool = new Cnc.TMillTool();
+            tool.RadiusGeometry = 3;
+            Cnc.ToolTable.Mill[3] = tool;
+            MainWindow.Press("Machine", "ToolNo");
+            MainWindow.Home();
+            MainWindow.Press("Offset");
+            MainWindow.Key(System.Windows.Forms.Keys.Escape);
+            MainWindow.Press("ToolWear");
+            At.Menu("MenuToolSet_");
+            Assert.IsInstanceOf<Scr_ToolMill>(MainWindow.Active);
+            OB_Extension page = At.Page<OB_Extension>();
+
+            page.SetFocusTo("TableMill.Inp_LengthGeometry[2]");
+            MainWindow.Press("AutoToolLenSet");
+            Assert.AreEqual(50.0, Cnc.ToolTable.Mill[2].LengthGeometry);
+            MainWindow.Press("ClearToolPage", "ClearXRelPos", "ClearYRelPos");
+
+            Assert.AreEqual(0, Cnc.ToolTable.Mill[2].LengthGeometry);
+            Assert.AreEqual(0, Cnc.ToolTable.Mill[3].RadiusGeometry);
+            Assert.AreEqual(new int[] { 0, 0 }, new int[] { Cnc.State.RelativePosition[0], Cnc.State.RelativePosition[1] });
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Tool4M::MachTeach"), ResMap.Lookup("MMI::Tool4M::ClrPage") }, MainWindow.Messages.ToArray());
+        }
+
         [Test]
         public void MillToolInput_KeepsWearWithinItsLimit_SwitchesToIncremental_AndGuardsGeometryWhileMachining()
         {

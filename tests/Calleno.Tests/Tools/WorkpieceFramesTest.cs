@@ -51,6 +51,42 @@ namespace Calleno.Tests.Tools
             Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Machine::SetMachCoord") }, MainWindow.Messages.ToArray());
         }
 
+        /// <summary>The other latches: relative or auxiliary position, the position plus the input line, the input line added; a frame cleared.</summary>
+        [Test]
+        public void WorkpieceFrames_LatchTheRelativeOrAuxiliaryPosition_OrAddTheInputLine_AndAFrameClears()
+        {
+            At.Start();
+            for (int no = 261; no <= 263; no++)
+                Cnc.State[no] = 3;
+            Cnc.State[141] = 2500;
+            Cnc.State[103] = 10000;
+            Cnc.PLC.RRegister[1029] = 4000;
+            TWorkpieceFrame frame = new TWorkpieceFrame();
+            frame.Origin[2] = 1;
+            Cnc.WorkpieceFrame[2] = frame;
+            Cnc.WorkpieceFrame[3] = frame;
+            MainWindow.Press("Machine", "WorkPiece");
+            OB_Extension page = At.Page<OB_Extension>();
+
+            page.SetFocusTo("TableBottom.Inp_Axis_3[3]");
+            MainWindow.Press("ClearTable");
+            page.SetFocusTo("TableTop.Inp_Axis_1[1]");
+            MainWindow.Press("LatchRel");
+            page.SetFocusTo("TableTop.Inp_Axis_1[2]");
+            MainWindow.Press("LatchAux");
+            page.SetFocusTo("TableTop.Inp_Axis_1[3]");
+            MainWindow.Enter("-2", "MachTeach");
+            page.SetFocusTo("TableTop.Inp_Axis_2[3]");
+            MainWindow.Enter("1.5", "IncInput");
+
+            Assert.AreEqual(0, Cnc.WorkpieceFrame[3].Origin[2]);
+            Assert.AreEqual(new double[] { 2.5, 4, 8 }, new double[] { Cnc.WorkpieceFrame[1].Origin[0], Cnc.WorkpieceFrame[1].Origin[1], Cnc.WorkpieceFrame[1].Origin[2] });
+            Assert.AreEqual(2.5, Cnc.WorkpieceFrame[2].Origin[2]);
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Message::ClearCurrentWorkPieceTable"), ResMap.Lookup("MMI::Machine::SetRelCoord"),
+                ResMap.Lookup("MMI::Machine::SetAuxCoord"), ResMap.Lookup("MMI::Machine::MachCoordTeach"), ResMap.Lookup("MMI::Machine::CoordIncInput") },
+                MainWindow.Messages.ToArray());
+        }
+
         /// <summary>The value popup's keys: a new value, a value added, a value added over a range of frames, and its exit.</summary>
         [Test]
         public void PopupInput_SetsAddsAndMassAdds_AndAFrameInUseDuringFeedHoldIsRefused()
