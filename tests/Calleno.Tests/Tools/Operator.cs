@@ -1,6 +1,7 @@
+using System.Collections.Generic;
 using System.Reflection;
-using Calleno.MMICommon;
 using System.Windows.Forms;
+using Calleno.MMICommon;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
@@ -36,7 +37,7 @@ namespace Calleno.Tests.Tools
             MainWindow.Answers.Clear();
         }
 
-        private static readonly System.Collections.Generic.List<System.Type> s_Built = new System.Collections.Generic.List<System.Type>();
+        private static readonly List<System.Type> s_Built = new List<System.Type>();
 
         /// <summary>
         /// A screen that CncMon builds only on another machine, built as FrmBackgnd builds it there (once):
@@ -89,6 +90,7 @@ namespace Calleno.Tests.Tools
             return (T)screen.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(screen);
         }
 
+        /// <summary>The bar shows that menu.</summary>
         public static void Menu(string fenu)
         {
             Assert.AreEqual(fenu, MainWindow.Bar.ActiveFenu);

@@ -143,6 +143,7 @@ namespace Calleno.Tests.Tools
             Cnc.Simulate.ParamChanged();
             Cnc.State[181] = 50000;
             Cnc.State[261] = 3;
+            // the offset key from a screen other than the work frames shows them; Esc to the offset menu
             MainWindow.Press("Machine", "ToolNo");
             MainWindow.Home();
             MainWindow.Press("Offset");
