@@ -7,22 +7,37 @@ using NUnit.Framework;
 
 namespace Calleno.Tests.Operation
 {
-    /// <summary>The operation-log viewer (Scr_SysInfo) and the job log (Scr_WorkRecord).</summary>
+    /// <summary>The operation-log viewer (Scr_SysInfo) and the job log (Scr_WorkRecord) at CncMon's main window.</summary>
     [TestFixture]
     public class LogsTest
     {
+        /// <summary>The cell of the n-th entry on a page of the log table (16 to a column).</summary>
+        private static string Cell(int n)
+        {
+            return "LogDataTable.Dis_Col" + ((n - 1) / 16 + 1) + "[" + ((n - 1) % 16 + 1) + "]";
+        }
+
+        /// <summary>The entry that a find marks (green) on the page shown.</summary>
+        private static string Found(OCBrowser table)
+        {
+            for (int n = 1; n <= 80; n++)
+                if (table.ComponentProperty[Cell(n) + ".BackColor"] == "0,255,0")
+                    return table.ComponentProperty[Cell(n) + ".Caption"];
+            return null;
+        }
+
         [Test]
         public void OperationLog_PagesFindsByDateAlarmAndBit_ExportsTheLogFiles()
         {
             ushort spd = (ushort)(0x0C00 | (ushort)EAlarmClassID.SPD);
-            Cnc.OPLogPost(0x0318, 0x0715);                      // 24/07/21
-            Cnc.OPLogPost(0x0400, 0x081E);                      // 08:30:00
-            Cnc.OPLogPost(0x0010, 25);                          // I25
-            Cnc.OPLogPost(spd, 12);                             // alarm SPD12
+            Cnc.OPLogPost(0x0318, 0x0715);                              // 24/07/21
+            Cnc.OPLogPost(0x0400, 0x081E);                              // 08:30:00
+            Cnc.OPLogPost(0x0010, 25);                                  // I25
+            Cnc.OPLogPost(spd, 12);                                     // alarm SPD12
             for (ushort i = 1; i <= 100; i++)
                 Cnc.OPLogPost(0x1004, i);
-            Cnc.OPLogPost(0x0318, 0x0716);                      // 24/07/22
-            Cnc.OPLogPost(0x0400, 0x0905);                      // 09:05:00
+            Cnc.OPLogPost(0x0318, 0x0716);                              // 24/07/22
+            Cnc.OPLogPost(0x0400, 0x0905);                              // 09:05:00
             Cnc.OPLogPost(0x0010, 25);
             Cnc.OPLogPost(spd, 12);
             Directory.CreateDirectory(Paths.Dir.User);
@@ -31,57 +46,56 @@ namespace Calleno.Tests.Operation
             Directory.CreateDirectory("/USBDisk");
             File.Delete("/USBDisk/OPLog.0");
             File.Delete("/USBDisk/OPLog.1");
-            string szFind = "";
-            using (Shell shell = new Shell())
-            {
-                shell.Answer = delegate(Form f)
-                {
-                    if (f is Frm_MMIInput)
-                        ((Frm_MMIInput)f).InputValue = szFind;
-                    Shell.Ok(f);
-                };
-                shell.Add(new Scr_SysInfo());
-                shell.Fenubar.LinkTo("Diagnostic");
-                shell.Press(Keys.F6);                            // Diagnostic: log
-                OCBrowser table = Shell.Find<OCBrowser>(shell.Active);
-                Assert.AreEqual("SPD12 0", table.ComponentProperty["LogDataTable.Dis_Col1[1].Caption"]);
-                Assert.AreEqual("09:05:00", table.ComponentProperty["LogDataTable.Dis_Col1[3].Caption"]);
-                Assert.AreEqual("24/07/22", table.ComponentProperty["LogDataTable.Dis_Col1[4].Caption"]);
-                shell.Key(table, Keys.PageDown);
-                Assert.AreEqual("81", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
-                Assert.AreEqual("24/07/21", table.ComponentProperty["LogDataTable.Dis_Col2[12].Caption"]);
-                shell.Key(table, Keys.PageUp);
+            MainWindow.Start();
+            MainWindow.Press("Diagnostic", "SysLog");
+            Assert.AreEqual("SysLog", MainWindow.Bar.ActiveFenu);
+            OCBrowser table = Window.Page;
+            // newest first, after the entries of the keys pressed (a screen key is logged)
+            int n = 1;
+            while (n < 8 && table.ComponentProperty[Cell(n) + ".Caption"] != "SPD12 0")
+                n++;
+            Assert.AreEqual("09:05:00", table.ComponentProperty[Cell(n + 2) + ".Caption"]);
+            Assert.AreEqual("24/07/22", table.ComponentProperty[Cell(n + 3) + ".Caption"]);
+            string szIBit = table.ComponentProperty[Cell(n + 1) + ".Caption"];
+            MainWindow.Key(table, Keys.PageDown);
+            Assert.AreEqual("81", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
+            MainWindow.Key(table, Keys.PageUp);
 
-                szFind = "2024072";                              // neither a date nor a date and time
-                shell.Press(Keys.F1);
-                StringAssert.Contains("MMI::Message::InvalidDataInput", shell.Messages[shell.Messages.Count - 1]);
-                szFind = "202407220900";                         // the first stamp at or after 09:00 that day
-                shell.Press(Keys.F1);
-                Assert.AreEqual("0,255,0", table.ComponentProperty["LogDataTable.Dis_Col1[3].BackColor"]);
+            MainWindow.Answers.Enqueue("2024072");                      // neither a date nor a date and time
+            MainWindow.Press("FindDateTime");
+            StringAssert.Contains("MMI::Message::InvalidDataInput", Window.LastMessage);
+            MainWindow.Answers.Enqueue("202407220900");                 // the first stamp at or after 09:00 that day
+            MainWindow.Press("FindDateTime");
+            Assert.AreEqual("SysLogFindDateTime", MainWindow.Bar.ActiveFenu);
+            Assert.AreEqual("09:05:00", Found(table));
 
-                shell.Fenubar.LinkTo("SysLog");
-                szFind = "SPD12";                                // the next older SPD12: on page 2
-                shell.Press(Keys.F2);
-                Assert.AreEqual("81", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
-                Assert.AreEqual("0,255,0", table.ComponentProperty["LogDataTable.Dis_Col2[9].BackColor"]);
-                shell.Press(Keys.F1);                            // SysLogFindAlarm: next (newer)
-                Assert.AreEqual("1", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
-                Assert.AreEqual("0,255,0", table.ComponentProperty["LogDataTable.Dis_Col1[1].BackColor"]);
+            MainWindow.Key(Keys.Escape);
+            MainWindow.Answers.Enqueue("SPD12");                        // the next older SPD12: on page 2
+            MainWindow.Press("FindAlarm");
+            Assert.AreEqual("SysLogFindAlarm", MainWindow.Bar.ActiveFenu);
+            Assert.AreEqual("81", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
+            Assert.AreEqual("SPD12 0", Found(table));
+            MainWindow.Press("Next");                                   // the newer one
+            Assert.AreEqual("1", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
+            Assert.AreEqual("SPD12 0", Found(table));
 
-                shell.Fenubar.LinkTo("SysLog");
-                szFind = "I25";
-                shell.Press(Keys.F3);
-                Assert.AreEqual("0,255,0", table.ComponentProperty["LogDataTable.Dis_Col1[2].BackColor"]);
-                shell.Press(Keys.F2);                            // SysLogFindIBit: previous (older)
-                Assert.AreEqual("0,255,0", table.ComponentProperty["LogDataTable.Dis_Col2[10].BackColor"]);
+            MainWindow.Key(Keys.Escape);
+            MainWindow.Answers.Enqueue("I25");
+            MainWindow.Press("FindIBit");
+            Assert.AreEqual(szIBit, Found(table));
+            MainWindow.Press("Prev");                                   // the older one
+            Assert.AreEqual("81", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
+            Assert.AreEqual(szIBit, Found(table));
 
-                shell.Fenubar.LinkTo("SysLog");
-                shell.Press(Keys.F4);                            // export to the USB disk
-            }
+            MainWindow.Key(Keys.Escape);
+            MainWindow.Operator.Enqueue(Window.DialogKey(Keys.F1));
+            MainWindow.Press("Export");                                 // to the USB disk
             CollectionAssert.AreEqual(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes("/USBDisk/OPLog.0"));
             CollectionAssert.AreEqual(new byte[] { 5, 6 }, File.ReadAllBytes("/USBDisk/OPLog.1"));
+            MainWindow.Press("Exit");
+            StringAssert.StartsWith("Diagnostic", MainWindow.Bar.ActiveFenu);
         }
-    
+
         [Test]
         public void JobLog_ARowPerProgramRun_ExportedAsText_ClearedOnlyWhenConfirmed()
         {
@@ -92,47 +106,46 @@ namespace Calleno.Tests.Operation
             File.WriteAllText(Paths.CncDir.NC + "\\O0202", "(FLANGE)\r\nG0 Y0\r\nM30\r\n");
             Directory.CreateDirectory("/USBDisk");
             File.Delete("/USBDisk/WorkRec.txt");
-            DialogResult answer = DialogResult.No;
             int reg3 = (int)CncRegistryVarIndex.USER_REG3;
-            using (Shell shell = new Shell())
-            {
-                shell.Answer = delegate(Form f)
-                {
-                    if (f is Frm_MMIMessageBox && f.Text.StartsWith("MMI::WorkRecord::Title"))
-                        f.DialogResult = answer;
-                    else
-                        Shell.Ok(f);
-                };
-                shell.Add(new Scr_WorkRecord());
-                shell.Fenubar.LinkTo("Run_Mill");
-                shell.Press(Keys.F5);                            // Run: work record
-                Assert.IsInstanceOf<Scr_WorkRecord>(shell.Active);
-                OCCycleEdit table = Shell.Find<OCCycleEdit>(shell.Active);
-                Assert.AreEqual(1, table.Length);                // the end of the table only
+            MainWindow.Start();
+            MainWindow.Press("Run", "WorkRecord");
+            Assert.IsInstanceOf<Scr_WorkRecord>(MainWindow.Active);
+            Assert.AreEqual("WorkRecord", MainWindow.Bar.ActiveFenu);
+            OCCycleEdit table = MainWindow.Find<OCCycleEdit>(MainWindow.Active);
 
-                Assert.IsTrue(MMIApi.SelectMainProgram("O0201"));
-                Assert.AreEqual("O0201", table.ComponentProperty["Lab_CurProgram.Caption"]);
-                Cnc.PLC.RRegister[1000] = 1;                     // the PLC: a cycle ran
-                Cnc.RegistryVar[reg3] = Cnc.State[Device_Type.T_TIME] - 3725;
-                Assert.IsTrue(MMIApi.SelectMainProgram("O0202"));
-                Assert.AreEqual(2, table.Length);
-                StringAssert.Contains("Value=\"O0201\"", table.LineXml[0]);
-                StringAssert.Contains("Value=\"(BRACKET)\"", table.LineXml[0]);
-                StringAssert.Contains("Value=\"1:02:0", table.LineXml[0]);
-                shell.Do("DoAddWorkRecord");                     // no cycle since: no row
-                Assert.AreEqual(2, table.Length);
-                Cnc.PLC.RRegister[1000] = 1;
-                shell.Do("DoAddWorkRecord");                     // the part count reached: O0202's row
-                Assert.AreEqual(3, table.Length);
-                StringAssert.Contains("Value=\"O0202\"", table.LineXml[0]);
+            Assert.IsTrue(MMIApi.SelectMainProgram("O0201"));
+            Assert.AreEqual("O0201", table.ComponentProperty["Lab_CurProgram.Caption"]);
+            Cnc.PLC.RRegister[1000] = 1;                                 // the PLC: a cycle ran
+            Cnc.RegistryVar[reg3] = Cnc.State[Device_Type.T_TIME] - 3725;
+            Assert.IsTrue(MMIApi.SelectMainProgram("O0202"));
+            Assert.AreEqual(2, table.Length);
+            StringAssert.Contains("Value=\"O0201\"", table.LineXml[0]);
+            StringAssert.Contains("Value=\"(BRACKET)\"", table.LineXml[0]);
+            StringAssert.Contains("Value=\"1:02:0", table.LineXml[0]);
+            Cnc.PLC.SBit[34] = 0xFF;                                     // M30 (S34): no cycle since, no row
+            MainWindow.Pump(700);
+            Assert.AreEqual(2, table.Length);
+            Cnc.PLC.SBit[34] = 0;
+            Cnc.PLC.RRegister[1000] = 1;
+            MainWindow.Pump(700);
+            Cnc.PLC.SBit[34] = 0xFF;                                     // the part count reached: O0202's row
+            MainWindow.Pump(700);
+            Assert.AreEqual(3, table.Length);
+            StringAssert.Contains("Value=\"O0202\"", table.LineXml[0]);
+            Cnc.PLC.SBit[34] = 0;
 
-                shell.Press(Keys.F1);                            // WorkRecord: export
-                shell.Press(Keys.F2);                            // WorkRecord: clear, answered No
-                Assert.AreEqual(3, table.Length);
-                answer = DialogResult.Yes;
-                shell.Press(Keys.F2);
-                Assert.AreEqual(1, table.Length);
-            }
+            MainWindow.Operator.Enqueue(Window.DialogKey(Keys.F1));
+            MainWindow.Press("Save");
+            MainWindow.Answers.Enqueue("No");
+            MainWindow.Press("Clear");
+            Assert.AreEqual(3, table.Length);
+            MainWindow.Answers.Enqueue("Yes");
+            MainWindow.Press("Clear");
+            Assert.AreEqual(1, table.Length);
+            MainWindow.Press("Exit");
+            Assert.IsInstanceOf<Scr_Monitor>(MainWindow.Active);
+            StringAssert.StartsWith("Run_Mill", MainWindow.Bar.ActiveFenu);
+
             string[] lines = File.ReadAllLines("/USBDisk/WorkRec.txt");
             Assert.AreEqual(4, lines.Length);
             StringAssert.StartsWith("MMI::WorkRecord::No\tMMI::WorkRecord::Col_ProgName\t", lines[0]);
@@ -140,7 +153,6 @@ namespace Calleno.Tests.Operation
             StringAssert.StartsWith("1\tO0201\t", lines[2]);
             StringAssert.EndsWith("\t(BRACKET)\t", lines[2]);
             Cnc.PLC.RRegister[1000] = 0;
-            Cnc.AssignMainProgram(1, "", 0, 1);
         }
     }
 }

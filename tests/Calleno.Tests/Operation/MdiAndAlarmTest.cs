@@ -1,4 +1,3 @@
-using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
 using Calleno.MMICommon;
@@ -8,98 +7,100 @@ using NUnit.Framework;
 
 namespace Calleno.Tests.Operation
 {
-    /// <summary>Manual data input (Scr_MDI) and the alarm screens (Scr_Alarm, Scr_PopupAlarm).</summary>
+    /// <summary>Manual data input (Scr_MDI) and the alarm screens (Scr_Alarm, Scr_PopupAlarm) at CncMon's main window.</summary>
     [TestFixture]
     public class MdiAndAlarmTest
     {
         [Test]
-        public void Mdi_TypedBlocksAreSavedToMDIBlock_NotWhileC89ForbidsEditing()
+        public void Mdi_TypedBlocksAreSavedToMDIBlockOnOK_ClearEmptiesThem_NotWhileC89ForbidsEditing_OnlyInMdiMode()
         {
             Directory.CreateDirectory(Paths.CncDir.NC);
             File.Delete(Paths.CncDir.NC + "\\MDIBlock");
-            Cnc.PLC.RRegister[13] = 3;                           // the PLC's mode: MDI
-            using (Shell shell = new Shell())
-            {
-                shell.Add(new Scr_PosCoord());
-                shell.AddPopup(new Scr_MDI(), new Point(195, 100), new Size(410, 320));
-                shell.Press(Keys.F1);                            // main: Machine
-                shell.Press(Keys.F5);                            // Machine: MDI
-                Assert.IsInstanceOf<Scr_MDI>(shell.Active);
-                OCText mdi = Shell.Find<OCText>(shell.Active);
+            MainWindow.Start();
+            Cnc.State.CncMode = Cnc.ECncMode.AUTO;
+            Cnc.Simulate.CncModeChanged();
+            MainWindow.Pump(100);
+            Assert.IsFalse(MainWindow.Bar.Button["MDI"].Enabled);        // MDI only in MDI mode
+            Cnc.State.CncMode = Cnc.ECncMode.MDI;
+            Cnc.PLC.RRegister[13] = 3;                                   // the PLC's mode: MDI
+            Cnc.Simulate.CncModeChanged();
+            MainWindow.Pump(100);
 
-                Cnc.PLC.CBit[89] = 255;
-                shell.Type(mdi, "G91");
-                StringAssert.Contains("MMI::Program::C89EditProhibit", shell.Messages[0]);
-                Assert.AreEqual("", mdi.Text.Trim());
-                Cnc.PLC.CBit[89] = 0;
+            MainWindow.Press("Machine", "MDI");
+            Assert.IsInstanceOf<Scr_MDI>(MainWindow.Active);
+            Assert.AreEqual("MDI", MainWindow.Bar.ActiveFenu);
+            OCText mdi = MainWindow.Find<OCText>(MainWindow.Active);
+            Cnc.PLC.CBit[89] = 255;
+            MainWindow.Type(mdi, "G91");
+            StringAssert.Contains("MMI::Program::C89EditProhibit", Window.LastMessage);
+            Assert.AreEqual("", mdi.Text.Trim());
+            Cnc.PLC.CBit[89] = 0;
 
-                shell.Type(mdi, "G0 X10", Keys.Enter);
-                shell.Type(mdi, "G1 Y-5.5 F200");
-                shell.Do("DoMDIOk");
-                Assert.IsInstanceOf<Scr_PosCoord>(shell.Active);
-            }
+            MainWindow.Type(mdi, "M5");
+            MainWindow.Press("Clear");
+            Assert.AreEqual("", mdi.Text.Trim());
+            MainWindow.Type(mdi, "G0 X10");
+            MainWindow.Key(mdi, Keys.Enter);
+            MainWindow.Type(mdi, "G1 Y-5.5 F200");
+            MainWindow.Press("OK");
+            Assert.IsInstanceOf<Scr_PosCoord>(MainWindow.Active);
+            StringAssert.StartsWith("Machine", MainWindow.Bar.ActiveFenu);
             string[] lines = File.ReadAllLines(Paths.CncDir.NC + "\\MDIBlock");
             Assert.AreEqual("G0 X10", lines[0]);
             Assert.AreEqual("G1 Y-5.5 F200", lines[1]);
+
+            MainWindow.Press("MDI", "Exit");                             // the blocks are there again
+            Assert.IsInstanceOf<Scr_PosCoord>(MainWindow.Active);
             Cnc.PLC.RRegister[13] = 0;
+            Cnc.State.CncMode = Cnc.ECncMode.ProgramEdit;
+            Cnc.Simulate.CncModeChanged();
         }
-    
+
         [Test]
-        public void Alarms_PopUpWhenRaised_ListPendingAndHistory_SaveTheList()
+        public void Alarms_PopUpWhenRaised_ListPendingAndHistory_SaveTheList_NotOverAFileUnlessConfirmed()
         {
             Directory.CreateDirectory("/USBDisk");
             File.Delete("/USBDisk/Histalm.txt");
-            Cnc.ResetCNC();                                      // no alarm left pending by an earlier test
+            Cnc.ResetCNC();                                              // no alarm left pending by an earlier test
             Calleno.MMICommon.Event.MMIAlarmMsg.ClearAlarmMsg();
             int nOlder = Cnc.Alarm.GetHistory().Length;
-            using (Shell shell = new Shell())
-            {
-                shell.Add(new Scr_PosCoord());
-                shell.Add(new Scr_Alarm());
-                shell.Press(Keys.F1);                            // start page: Machine
-                shell.AddPopup(new Scr_PopupAlarm(), new Point(100, 150), new Size(600, 194));
+            MainWindow.Start();
+            MainWindow.Press("Machine");
 
-                Cnc.Simulate.PostAlarm(EAlarmClassID.Spindle, 12, 0, "");
-                Cnc.Simulate.PostAlarm(EAlarmClassID.Servo, 0x1A, 1, "");
-                Shell.Wait(200);
-                Assert.IsInstanceOf<Scr_PopupAlarm>(shell.Active);
-                Assert.IsTrue(shell.Manager.bScreenLocked);
-                ListBox popup = Shell.Find<ListBox>(shell.Active);
-                Assert.AreEqual(2, popup.Items.Count);
-                StringAssert.StartsWith("Servo", popup.Items[0].ToString());
-                shell.Press(Keys.F1);                            // MessageBox: close
-                Assert.IsInstanceOf<Scr_PosCoord>(shell.Active);
-                Assert.IsFalse(shell.Manager.bScreenLocked);
+            Cnc.Simulate.PostAlarm(EAlarmClassID.Spindle, 12, 0, "");
+            Cnc.Simulate.PostAlarm(EAlarmClassID.Servo, 0x1A, 1, "");
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return MainWindow.Active is Scr_PopupAlarm; }, 2000));
+            Assert.AreEqual("MessageBox", MainWindow.Bar.ActiveFenu);
+            ListBox popup = MainWindow.Find<ListBox>(MainWindow.Active);
+            Assert.AreEqual(2, popup.Items.Count);
+            StringAssert.StartsWith("Servo", popup.Items[0].ToString());
+            MainWindow.Press("OK");
+            Assert.IsInstanceOf<Scr_PosCoord>(MainWindow.Active);
+            StringAssert.StartsWith("Machine", MainWindow.Bar.ActiveFenu);
 
-                shell.Fenubar.LinkTo("main");
-                shell.Press(Keys.F5);                            // main: Alarm
-                ListView list = Shell.Find<ListView>(shell.Active);
-                Assert.AreEqual(2, list.Items.Count);
-                Assert.AreEqual("Servo", list.Items[0].SubItems[1].Text);
-                Assert.AreEqual("1Ah", list.Items[0].SubItems[2].Text);
-                Assert.AreEqual("Spindle", list.Items[1].SubItems[1].Text);
+            MainWindow.Home();
+            MainWindow.Press("Alarm");
+            ListView list = MainWindow.Find<ListView>(MainWindow.Active);
+            Assert.AreEqual(2, list.Items.Count);
+            Assert.AreEqual("Servo", list.Items[0].SubItems[1].Text);
+            Assert.AreEqual("1Ah", list.Items[0].SubItems[2].Text);
+            Assert.AreEqual("Spindle", list.Items[1].SubItems[1].Text);
 
-                Cnc.ResetCNC();                                  // the pending alarms go, the history stays
-                Shell.Wait(200);
-                Assert.AreEqual(0, list.Items.Count);
-                shell.Press(Keys.F2);                            // Alarm: history
-                Assert.AreEqual(nOlder + 2, list.Items.Count);
-                shell.Press(Keys.F3);                            // Alarm: save
-                Assert.IsInstanceOf<Scr_Alarm>(shell.Active);
-                File.AppendAllText("/USBDisk/Histalm.txt", "kept\r\n");
-                shell.Answer = delegate(Form f)                  // saved again: not over the file
-                {
-                    if (f is Frm_MMIMessageBox)
-                        f.DialogResult = DialogResult.No;
-                    else if (shell.Messages.Exists(m => m.Contains("MMI::Program::OverWrite")))
-                        Shell.KeyOn(f, Keys.Escape);
-                    else
-                        Shell.Ok(f);
-                };
-                shell.Press(Keys.F3);
-                Shell.Wait(100);
-                Assert.IsTrue(shell.Messages.Exists(m => m.Contains("MMI::Program::OverWrite")));
-            }
+            Cnc.ResetCNC();                                              // the pending alarms go, the history stays
+            MainWindow.Pump(200);
+            Assert.AreEqual(0, list.Items.Count);
+            MainWindow.Press("History");
+            Assert.AreEqual(nOlder + 2, list.Items.Count);
+            MainWindow.Operator.Enqueue(Window.DialogKey(Keys.F1));
+            MainWindow.Press("Save");
+            File.AppendAllText("/USBDisk/Histalm.txt", "kept\r\n");
+            MainWindow.Operator.Enqueue(Window.DialogKey(Keys.F1));
+            MainWindow.Answers.Enqueue("No");                            // saved again: not over the file
+            MainWindow.Operator.Enqueue(Window.DialogKey(Keys.Escape));
+            MainWindow.Press("Save");
+            StringAssert.Contains("MMI::Program::OverWrite", Window.LastMessage);
+            Assert.IsInstanceOf<Scr_Alarm>(MainWindow.Active);
+
             string[] saved = File.ReadAllLines("/USBDisk/Histalm.txt");
             Assert.AreEqual(nOlder + 3, saved.Length);
             Assert.AreEqual("kept", saved[nOlder + 2]);
