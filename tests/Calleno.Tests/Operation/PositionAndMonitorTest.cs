@@ -121,8 +121,11 @@ namespace Calleno.Tests.Operation
         }
 
         [Test]
-        public void RunMenus_FollowTheOpenFileType_TheGraphAndToolWearKeysShowAndHideTheirPanels()
+        public void RunMenus_FollowTheOpenFileType_GraphAndToolWearKeysShowAndHideTheirPanels_DncTakesAFile()
         {
+            Directory.CreateDirectory(Paths.CncDir.NC);
+            File.WriteAllText(Paths.CncDir.NC + "\\O0101", "%\r\nN10 G0 X0\r\nN30 M30\r\n");
+            Cnc.AssignMainProgram(1, "O0101", 0, 1);
             MainWindow.Start();
             MMIConfig.ModifyNodeInfo("Common/OpenFileType", "1");        // lathe programs: the lathe's run menus
             MainWindow.Press("Run");
@@ -150,6 +153,21 @@ namespace Calleno.Tests.Operation
             Assert.IsTrue(graph.Visible);
             MainWindow.Press("WearTable");                               // the wear table with its own menu
             Assert.IsInstanceOf<Scr_ToolMill>(MainWindow.Active);
+
+            MainWindow.Home();                                           // a drip-feed file from the USB disk
+            MainWindow.Press("Run");
+            MainWindow.Operator.Enqueue(Window.DialogKey(Keys.Escape));
+            MainWindow.Press("DNC_ProgramFileManager");
+            Assert.AreEqual("O0101", Cnc.State.MainProgram(1));
+            MainWindow.Home();
+            MainWindow.Press("Run");
+            MainWindow.Operator.Enqueue(Window.DialogKey(Keys.F1));
+            MainWindow.Press("DNC_ProgramFileManager");
+            Assert.AreEqual("NETDNC", Cnc.State.MainProgram(1));
+            StringAssert.StartsWith("USBDisk", DNCVar.DNC_FileName.Trim('\\', '/'));
+            Assert.IsInstanceOf<Scr_Monitor>(MainWindow.Active);
+            Assert.AreEqual("Run_Mill", MainWindow.Bar.ActiveFenu);
+            Cnc.AssignMainProgram(1, "O0101", 0, 1);
         }
 
         /// <summary>
