@@ -68,6 +68,12 @@ namespace Calleno.Tests.Operation
             MainWindow.Press("FindDateTime");
             Assert.AreEqual("SysLogFindDateTime", MainWindow.Bar.ActiveFenu);
             Assert.AreEqual("09:05:00", Found(table));
+            MainWindow.Press("FindPrev");                               // the older stamp, on page 2
+            Assert.AreEqual("08:30:00", Found(table));
+            MainWindow.Press("FindNext");
+            Assert.AreEqual("09:05:00", Found(table));
+            MainWindow.Press("FindNext");                               // none newer
+            Assert.AreEqual("MMI::OPLog::SearchNextNotFound", Window.LastMessage);
 
             MainWindow.Key(Keys.Escape);
             MainWindow.Answers.Enqueue("SPD12");                        // the next older SPD12: on page 2
@@ -75,7 +81,7 @@ namespace Calleno.Tests.Operation
             Assert.AreEqual("SysLogFindAlarm", MainWindow.Bar.ActiveFenu);
             Assert.AreEqual("81", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
             Assert.AreEqual("SPD12 0", Found(table));
-            MainWindow.Press("Next");                                   // the newer one
+            MainWindow.Press("FindNext");                               // the newer one
             Assert.AreEqual("1", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
             Assert.AreEqual("SPD12 0", Found(table));
 
@@ -83,7 +89,7 @@ namespace Calleno.Tests.Operation
             MainWindow.Answers.Enqueue("I25");
             MainWindow.Press("FindIBit");
             Assert.AreEqual(szIBit, Found(table));
-            MainWindow.Press("Prev");                                   // the older one
+            MainWindow.Press("FindPrev");                               // the older one
             Assert.AreEqual("81", table.ComponentProperty["LogDataTable.lbl_GrdFlowCol1[1].Caption"]);
             Assert.AreEqual(szIBit, Found(table));
 
