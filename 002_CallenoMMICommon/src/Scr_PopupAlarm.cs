@@ -157,10 +157,12 @@ namespace Calleno.MMICommon
             }
             else
             {
-                // Once nothing is pending, a visible popup leaves through "..".
+                // Once nothing is pending (a reset), a visible popup leaves with its menu, as its OK
+                // key does: locked, it would keep every key with none left to close it.
                 if (this.Visible)
                 {
                     RaiseChangeFenu(this, new HintEventArgs(".."));
+                    RaiseBackPreScreen();
                 }
             }
         }

@@ -56,6 +56,31 @@ namespace Calleno.Tests.Operation
         }
 
         [Test]
+        public void PanelKeys_ShowTheirScreensWithTheirMenus_TheResetKeyResetsTheKernel()
+        {
+            MainWindow.Start();
+            MainWindow.Key(Keys.F17 | Keys.Subtract);                    // Monitor
+            Assert.IsInstanceOf<Scr_Monitor>(MainWindow.Active);
+            Assert.AreEqual("Run_Mill", MainWindow.Bar.ActiveFenu);
+            MainWindow.Key(Keys.F17 | Keys.Divide);                      // Alarm
+            Assert.IsInstanceOf<Scr_Alarm>(MainWindow.Active);
+            Assert.AreEqual("Alarm", MainWindow.Bar.ActiveFenu);
+            MainWindow.Key(Keys.F17 | Keys.F2);                          // Diagnosis
+            Assert.IsInstanceOf<Scr_Diagnostic>(MainWindow.Active);
+            Assert.AreEqual("Diagnostic", MainWindow.Bar.ActiveFenu);
+            MainWindow.Key(Keys.F17 | Keys.Multiply);                    // Position
+            Assert.IsInstanceOf<Scr_PosCoord>(MainWindow.Active);
+            Assert.AreEqual("Machine", MainWindow.Bar.ActiveFenu);
+
+            Cnc.Simulate.PostAlarm(EAlarmClassID.Spindle, 5, 0, "");
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return MainWindow.Active is Scr_PopupAlarm; }, 1000));
+            MainWindow.Key(Keys.F17 | Keys.NumPad9);                     // Reset
+            Assert.AreEqual(0, Cnc.Alarm.PendingCount);
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return MainWindow.Active is Scr_PosCoord; }, 1000));
+            Assert.AreEqual("Machine", MainWindow.Bar.ActiveFenu);
+        }
+
+        [Test]
         public void RunKeys_ResetTheKernel_ClearTheCycleTimeOnlyWhenConfirmed()
         {
             Cnc.PLC.RRegister[1011] = 95;
