@@ -49,7 +49,9 @@ namespace Calleno.Tests.Operation
             Assert.AreEqual("G0 X10", lines[0]);
             Assert.AreEqual("G1 Y-5.5 F200", lines[1]);
 
-            MainWindow.Press("MDI", "Exit");                             // the blocks are there again
+            MainWindow.Press("MDI");                                     // the blocks are there again
+            StringAssert.Contains("G1 Y-5.5 F200", mdi.Text);
+            MainWindow.Press("Exit");
             Assert.IsInstanceOf<Scr_PosCoord>(MainWindow.Active);
             Cnc.PLC.RRegister[13] = 0;
             Cnc.State.CncMode = Cnc.ECncMode.ProgramEdit;
