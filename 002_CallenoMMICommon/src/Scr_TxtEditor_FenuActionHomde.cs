@@ -234,7 +234,7 @@ namespace Calleno.MMICommon
                     }
                     else
                     {
-                        RaiseBrowserAction(this, new ActionEventArgs("COMP_OCTSAVE_OCText"));
+                        RaiseBrowserAction(this, new ActionEventArgs("COMP_OCTSAVE_" + m_szOCT1_NAME));
                     }
                     // m_LastWriteTime is taken after the saves, so it matches the file just
                     // written.

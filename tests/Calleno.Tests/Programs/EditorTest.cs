@@ -1,154 +1,150 @@
 using System.IO;
 using System.Windows.Forms;
 using Calleno.MMICommon;
+using Calleno.MMICommon.OBControl;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
-using Calleno.MMICommon.OBControl;
 using NUnit.Framework;
 
 namespace Calleno.Tests.Programs
 {
-    /// <summary>The program editor (Scr_TxtEditor) and its find/replace box, cycle menus and teach mode.</summary>
+    /// <summary>The program editor (Scr_TxtEditor) through its keys: save, find/replace, go to line, block copy, cycles, teach.</summary>
     [TestFixture]
     public class EditorTest
     {
-        private const string NC = "/DiskC/OpenCNC/NcFiles/";
+        private const string NC = Operator.NC;
 
-        [OneTimeSetUp]
-        public void Build()
+        [SetUp]
+        public void Start()
         {
-            Shell.Build();
+            Operator.Start();
         }
 
         [TearDown]
         public void CloseThePrograms()
         {
+            MainWindow.Home();
             Cnc.EditProgramName = "";
         }
 
-        /// <summary>Opens a program in the editor from the program manager; the first pane, which has the keys.</summary>
-        private static OCText Open(string szName, string szText)
-        {
-            File.WriteAllText(NC + szName, szText);
-            Shell.Do("ShowProgramFileMang");
-            Cnc.EditProgramName = szName;
-            Shell.Do("ShowMenuProgram");
-            Assert.IsInstanceOf<Scr_TxtEditor>(ScreenManager.ActiveScreen);
-            return CustomApi.OCT_TxtEditor_First;
-        }
-
         [Test]
-        public void Edit_AndSave_WritesTheProgram()
+        public void OpenedProgram_IsEditedAndSaved_FromTheProgramMenu()
         {
-            OCText text = Open("O9101", "G0 X0\r\nG1 X10\r\nM30\r\n");
+            OCText text = Operator.Open("O9101", "G0 X0\r\nG1 X10\r\nM30\r\n");
+            Assert.AreEqual("Program_Mill", MainWindow.Bar.ActiveFenu);
             Assert.AreEqual("G0 X0\r\nG1 X10\r\nM30", text.Text);
-            Shell.Key(text, Keys.Down);
-            Shell.Key(text, Keys.End);
-            Shell.Type(text, " F100");
-            Shell.Do("DoSaveFile");
+            MainWindow.Key(text, Keys.Down);
+            MainWindow.Key(text, Keys.End);
+            MainWindow.Type(text, " F100");
+            MainWindow.Press("Save");
             CollectionAssert.AreEqual(new[] { "G0 X0", "G1 X10 F100", "M30" }, File.ReadAllLines(NC + "O9101"));
         }
 
         [Test]
         public void FindAndReplace_ReplacesEveryMatch_AndAMissingTextIsReported()
         {
-            OCText text = Open("O9102", "G0 X0\r\nG1 X10\r\nG1 X20 X10\r\nM30\r\n");
-            Shell.Do("ShowMenuFind");
-            TextBox find = Shell.Find<TextBox>(Shell.Screen<Scr_TxtEditor>());
-            Shell.Type(find, "X10");
-            Shell.Do("DoFindNext");
+            OCText text = Operator.Open("O9102", "G0 X0\r\nG1 X10\r\nG1 X20 X10\r\nM30\r\n");
+            MainWindow.Press("Find");
+            TextBox find = MainWindow.Find<TextBox>(MainWindow.Active);
+            MainWindow.Type(find, "X10");
+            MainWindow.Press("FindNext");
             Assert.AreEqual(1, text.LineNo);
             Assert.AreEqual("X10", text.SelectionText);
-            Shell.Do("DoFindNext");
+            MainWindow.Press("FindNext");
             Assert.AreEqual(2, text.LineNo);
 
-            // past the last match: the editor offers to search from the top, the operator declines
-            Shell.Messages.Clear();
-            Shell.Answers.Enqueue("No");
-            Shell.Do("DoFindNext");
-            Assert.AreEqual("MMI::Program::Research", Shell.Messages[0]);
-            Shell.Do("DoCancelFind");
+            // past the last match: the editor offers to search from the top, the operator declines and is back at the program menu
+            MainWindow.Answers.Enqueue("No");
+            MainWindow.Press("FindNext");
+            Assert.AreEqual("MMI::Program::Research", MainWindow.Messages[0]);
+            Assert.AreEqual("Program_Mill", MainWindow.Bar.ActiveFenu);
 
-            Shell.Do("ShowMenuReplace");
+            MainWindow.Press("Find", "Replace");
             TextBox replace = (TextBox)find.Parent.Controls[find.Parent.Controls.IndexOf(find) + 1];
-            Shell.Type(replace, "X15");
-            Shell.Do("DoReplaceAll");
-            Shell.Do("DoCancelReplace");
-            Shell.Do("DoSaveFile");
+            MainWindow.Type(replace, "X15");
+            MainWindow.Press("ReplaceAll", "Exit");
+            Assert.AreEqual("Program_Mill", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("Save");
             CollectionAssert.AreEqual(new[] { "G0 X0", "G1 X15", "G1 X20 X15", "M30" }, File.ReadAllLines(NC + "O9102"));
         }
 
         [Test]
         public void GotoLine_AndBlockCopyPaste()
         {
-            OCText text = Open("O9103", "N1 G0 X0\r\nN2 G1 X10\r\nN3 G1 Y10\r\nN4 M30\r\n");
+            OCText text = Operator.Open("O9103", "N1 G0 X0\r\nN2 G1 X10\r\nN3 G1 Y10\r\nN4 M30\r\n");
 
             // a line number that is not a number is refused and asked again
-            Shell.Messages.Clear();
-            Shell.Answers.Enqueue("three");
-            Shell.Answers.Enqueue("3");
-            Shell.Do("DoGotoLine");
-            Assert.AreEqual("MMI::Program::LineIncorrect", Shell.Messages[0]);
+            MainWindow.Answers.Enqueue("three");
+            MainWindow.Answers.Enqueue("3");
+            MainWindow.Press("GotoLine");
+            Assert.AreEqual("MMI::Program::LineIncorrect", MainWindow.Messages[0]);
             Assert.AreEqual(2, text.LineNo);
+            MainWindow.Home();
 
-            // lines 1-2 copied before line 4
-            Shell.Key(text, Keys.Up);
-            Shell.Key(text, Keys.Up);
-            Shell.Do("DoBlockStart");
-            Shell.Key(text, Keys.Down);
-            Shell.Key(text, Keys.Down);
-            Shell.Do("DoBlockEnd");
-            Shell.Do("DoBlockCopy");
-            Shell.Key(text, Keys.Down);
-            Shell.Key(text, Keys.Down);
-            Shell.Key(text, Keys.Down);
-            Shell.Do("DoBlockPaste");
-            Shell.Do("DoSaveFile");
+            // lines 1-2 copied before line 4; the block keys are enabled as the block goes on
+            MainWindow.Press("Program", "MenuEdit", "Block");
+            Assert.IsFalse(MainWindow.Bar.Button["BlockEdit.BlockCopy"].Enabled);
+            MainWindow.Key(text, Keys.Up);
+            MainWindow.Key(text, Keys.Up);
+            MainWindow.Press("BlockStart");
+            MainWindow.Key(text, Keys.Down);
+            MainWindow.Key(text, Keys.Down);
+            MainWindow.Press("BlockEnd", "BlockCopy");
+            MainWindow.Key(text, Keys.Down);
+            MainWindow.Key(text, Keys.Down);
+            MainWindow.Key(text, Keys.Down);
+            MainWindow.Press("BlockPaste");
+
+            // leaving the edit menu saves the program
+            Operator.EscTo("ProgramEdit");
+            MainWindow.Press("Exit");
             CollectionAssert.AreEqual(new[] { "N1 G0 X0", "N2 G1 X10", "N3 G1 Y10", "N1 G0 X0", "N2 G1 X10", "N4 M30" }, File.ReadAllLines(NC + "O9103"));
         }
 
         /// <summary>A value keyed into a page's input field: Enter opens it, the text, Enter stores it.</summary>
         private static void KeyIn(OCBrowser page, string szValue)
         {
-            Shell.Key(page, Keys.Enter);
-            Shell.Type(page, szValue);
-            Shell.Key(page, Keys.Enter);
+            MainWindow.Key(page, Keys.Enter);
+            MainWindow.Type(page, szValue);
+            MainWindow.Key(page, Keys.Enter);
         }
 
         [Test]
         public void CannedCycles_FromTheMenu_InsertTheirBlocks()
         {
-            OCText text = Open("O9104", "G0 X0 Y0\r\nM30\r\n");
-            Scr_TxtEditor editor = Shell.Screen<Scr_TxtEditor>();
+            Operator.Open("O9104", "G0 X0 Y0\r\nM30\r\n");
+            Scr_TxtEditor editor = (Scr_TxtEditor)MainWindow.Active;
 
             // an unknown code cannot be edited as a cycle
-            Shell.Messages.Clear();
-            Shell.Do("DoEditCycle");
-            Assert.AreEqual("MMI::CannedCycle::GCodeNotDefine", Shell.Messages[0]);
+            MainWindow.Messages.Clear();
+            MainWindow.Press("EditCycle");
+            CollectionAssert.AreEqual(new[] { "MMI::CannedCycle::GCodeNotDefine" }, MainWindow.Messages);
 
             // G81 from the drilling menu, its arguments keyed into its page
-            Shell.Do("DoInsertCycle");
-            OBListView menu = Shell.Find<OBListView>(editor.ActivePanel);
-            Shell.Key(menu, Keys.Enter);
-            Shell.Key(menu, Keys.Enter);
-            Assert.IsInstanceOf<Scr_CycleInput>(editor.ActivePanel);
-            OCBrowser page = Shell.Find<OCBrowser>(editor.ActivePanel);
+            MainWindow.Press("InsertCycle");
+            Assert.AreEqual("FenuSpace", MainWindow.Bar.ActiveFenu);
+            OBListView menu = MainWindow.Find<OBListView>(editor.ActivePanel);
+            MainWindow.Key(menu, Keys.Enter);
+            MainWindow.Key(menu, Keys.Enter);
+            Assert.AreEqual("CycleInputOk", MainWindow.Bar.ActiveFenu);
+            OCBrowser page = MainWindow.Find<OCBrowser>(editor.ActivePanel);
             Assert.AreEqual("G81", page.PageName);
             foreach (string szValue in new[] { "10", "20", "-5", "2", "100" })
             {
                 KeyIn(page, szValue);
-                Shell.Key(page, Keys.Down);
+                MainWindow.Key(page, Keys.Down);
             }
-            Shell.Do("ScrCanCycleDoInputOk");
+            MainWindow.Press("OK");
+            Assert.AreEqual("Program_Mill", MainWindow.Bar.ActiveFenu);
 
             // G80 inserted as it is
-            Shell.Do("DoInsertCycle");
-            menu = Shell.Find<OBListView>(editor.ActivePanel);
-            Shell.Key(menu, Keys.Enter);
-            Shell.Key(menu, Keys.Down);
-            Shell.Key(menu, Keys.Enter);
+            MainWindow.Press("InsertCycle");
+            menu = MainWindow.Find<OBListView>(editor.ActivePanel);
+            MainWindow.Key(menu, Keys.Enter);
+            MainWindow.Key(menu, Keys.Down);
+            MainWindow.Key(menu, Keys.Enter);
 
-            Shell.Do("DoSaveFile");
+            MainWindow.Press("Save");
             CollectionAssert.AreEqual(new[] { "G0 X0 Y0", "G81  X10 Y20 Z-5 R2 F100;", "G80;", "M30" }, File.ReadAllLines(NC + "O9104"));
         }
 
@@ -171,21 +167,25 @@ namespace Calleno.Tests.Programs
             Cnc.State[182] = 20000;
             try
             {
-                OCText text = Open("O9105", "G0 X0 Y0\r\n");
-                Shell.Do("ShowMenuTeach");
-                Shell.Key(text, Keys.End);
-                Shell.Do("DoLineCutTeach");
+                OCText text = Operator.Open("O9105", "G0 X0 Y0\r\n");
+                MainWindow.Press("MenuTeach");
+                Assert.IsFalse(MainWindow.Bar.Button["TeachArcCancel"].Enabled);
+                MainWindow.Key(text, Keys.End);
+                MainWindow.Press("LineTeach");
 
                 // nothing moved: nothing is taught
-                Shell.Do("DoPointTeach");
+                MainWindow.Press("PointTeach");
+                Operator.EscTo("ProgramTeach");
 
                 // X moved; the pendant's rapid key (R604 bit 0)
                 Cnc.State[181] = 15000;
                 Cnc.PLC.RRegister[604] = 1;
-                Shell.Pump(300);
+                MainWindow.Pump(300);
                 Cnc.PLC.RRegister[604] = 0;
-                Shell.Do("ExitProgramTeach");
-                Shell.Do("DoSaveFile");
+                MainWindow.Press("Exit");
+                Assert.AreEqual("ProgramNext_Mill", MainWindow.Bar.ActiveFenu);
+                MainWindow.Key(Keys.Escape);
+                MainWindow.Press("Save");
                 CollectionAssert.AreEqual(new[] { "G0 X0 Y0", "G01 X12.345 Y20.000 ", "G00 X15.000 " },
                     File.ReadAllLines(NC + "O9105"));
             }

@@ -1,0 +1,82 @@
+using System.IO;
+using System.Windows.Forms;
+using Calleno.MMICommon;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
+using NUnit.Framework;
+
+namespace Calleno.Tests.Programs
+{
+    /// <summary>CncMon's main window closed when the namespace's tests end.</summary>
+    [SetUpFixture]
+    public class ProgramsTearDown
+    {
+        [OneTimeTearDown]
+        public void CloseTheWindow()
+        {
+            MainWindow.Close();
+        }
+    }
+
+    /// <summary>What the program jobs' operator does besides the function keys: the cursor on a list, a program opened.</summary>
+    internal static class Operator
+    {
+        public const string NC = "/DiskC/OpenCNC/NcFiles/";
+
+        /// <summary>The main window, on a machine whose external device is the USB disk (P3213 1), with nothing left on that disk.</summary>
+        public static void Start()
+        {
+            Cnc.Param[3213] = 1;
+            Machine.Refresh();
+            MainWindow.Start();
+            foreach (string d in Directory.GetDirectories("/USBDisk"))
+                Directory.Delete(d, true);
+            foreach (string f in Directory.GetFiles("/USBDisk"))
+                File.Delete(f);
+            MainWindow.Pump(200);
+            MainWindow.Messages.Clear();
+        }
+
+        /// <summary>Esc until the bar shows the named menu (from a later page of it, or a menu under it).</summary>
+        public static void EscTo(string szFenu)
+        {
+            for (int i = 0; i < 4 && MainWindow.Bar.ActiveFenu != szFenu; i++)
+                MainWindow.Key(Keys.Escape);
+            Assert.AreEqual(szFenu, MainWindow.Bar.ActiveFenu);
+        }
+
+        /// <summary>Moves a list's cursor to the named row with the arrow keys.</summary>
+        public static void Select(ListView list, string szName)
+        {
+            MainWindow.PumpUntil(delegate { return list.Items.Count > 0; }, 2000);
+            MainWindow.Key(list, Keys.Home);
+            for (int i = 0; i < list.Items.Count && (list.FocusedItem == null || list.FocusedItem.Text != szName); i++)
+            {
+                ListViewItem at = list.FocusedItem;
+                MainWindow.Key(list, Keys.Down);
+                if (list.FocusedItem == at)
+                    MainWindow.Key(list, Keys.Right);
+            }
+            Assert.IsNotNull(list.FocusedItem, "no row " + szName);
+            Assert.AreEqual(szName, list.FocusedItem.Text);
+        }
+
+        /// <summary>The program manager's list, from the main menu: Program, Files.</summary>
+        public static ListView Files()
+        {
+            MainWindow.Press("Program", "ProgramFileManager");
+            return MainWindow.Find<ListView>(MainWindow.Active);
+        }
+
+        /// <summary>A program written to the NC folder and opened from the program manager (cursor on it, Open); the editor's first pane. The messages shown on the way (the editor with no program: not found) are dropped.</summary>
+        public static OCText Open(string szName, string szText)
+        {
+            File.WriteAllText(NC + szName, szText);
+            Select(Files(), szName);
+            MainWindow.Press("Open");
+            MainWindow.Messages.Clear();
+            Assert.IsInstanceOf<Scr_TxtEditor>(MainWindow.Active);
+            return CustomApi.OCT_TxtEditor_First;
+        }
+    }
+}
