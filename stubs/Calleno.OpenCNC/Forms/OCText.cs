@@ -2,10 +2,11 @@
 // between two marks) loaded as lines that the callers read, search, edit, show from LineNo and save. A
 // text position is line * 256 + column, as the kernel gives it; a selection runs from SelectionStart over
 // SelectionLength positions, so 256 from a line's start takes the whole line with its end. A position past
-// a line's end stands for the line's end. The caret is at SelectionStart: LineNo and Col are its line and
-// column. Keys: arrows, Home/End and PageUp/PageDown move the caret; when isEditable and the mode is EDIT or
-// AlwaysEdit, typed characters, Back, Delete and Enter edit the text. OnSelChanged is raised whenever the
-// caret or the selection changes. Text is the whole text (lines joined by "\r\n"). The caret line is drawn
+// a line's end stands for the line's end. The caret is at the selection's end (at SelectionStart when nothing
+// is selected; a selection is made from its start): LineNo and Col are its line and column. Keys: arrows,
+// Home/End and PageUp/PageDown move the caret; when isEditable and the mode is EDIT or AlwaysEdit, typed
+// characters, Back, Delete and Enter edit the text. OnSelChanged is raised whenever the caret or the
+// selection changes. Text is the whole text (lines joined by "\r\n"). The caret line is drawn
 // on BarColor, keywords in their colors; ModifyColor and ErrCodeColor are kept.
 using System;
 using System.Collections.Generic;
@@ -90,14 +91,14 @@ namespace Calleno.OpenCNC.Forms
         /// <summary>The caret's line, from 0; setting it puts the caret at that line's start.</summary>
         public int LineNo
         {
-            get { return m_nSelStart / LINE_WIDTH; }
+            get { return (m_nSelStart + m_nSelLength) / LINE_WIDTH; }
             set { SelectionStart = Math.Max(0, value) * LINE_WIDTH; }
         }
 
         /// <summary>The caret's column, from 0.</summary>
         public int Col
         {
-            get { return m_nSelStart % LINE_WIDTH; }
+            get { return (m_nSelStart + m_nSelLength) % LINE_WIDTH; }
         }
 
         /// <summary>Setting it moves the caret (to the nearest text position) and empties the selection.</summary>
@@ -343,10 +344,10 @@ namespace Calleno.OpenCNC.Forms
             switch (e.KeyCode)
             {
                 case Keys.Left:
-                    SelectionStart = nCol > 0 ? m_nSelStart - 1 : nLine > 0 ? (nLine - 1) * LINE_WIDTH + m_Lines[nLine - 1].Length : 0;
+                    SelectionStart = nCol > 0 ? nLine * LINE_WIDTH + nCol - 1 : nLine > 0 ? (nLine - 1) * LINE_WIDTH + m_Lines[nLine - 1].Length : 0;
                     break;
                 case Keys.Right:
-                    SelectionStart = nCol < m_Lines[nLine].Length ? m_nSelStart + 1 : (nLine + 1) * LINE_WIDTH;
+                    SelectionStart = nCol < m_Lines[nLine].Length ? nLine * LINE_WIDTH + nCol + 1 : (nLine + 1) * LINE_WIDTH;
                     break;
                 case Keys.Up:
                     SelectionStart = Math.Max(0, nLine - 1) * LINE_WIDTH + nCol;

@@ -79,19 +79,19 @@ namespace Calleno.Tests.Programs
             MainWindow.Press("GotoLine");
             Assert.AreEqual("MMI::Program::LineIncorrect", MainWindow.Messages[0]);
             Assert.AreEqual(2, text.LineNo);
-            MainWindow.Home();
 
             // lines 1-2 copied before line 4; the block keys are enabled as the block goes on
-            MainWindow.Press("Program", "MenuEdit", "Block");
+            Operator.EscTo("Program_Mill");
+            MainWindow.Press("MenuEdit", "Block");
             Assert.IsFalse(MainWindow.Bar.Button["BlockEdit.BlockCopy"].Enabled);
             MainWindow.Key(text, Keys.Up);
             MainWindow.Key(text, Keys.Up);
+            Assert.AreEqual(0, text.LineNo);
             MainWindow.Press("BlockStart");
             MainWindow.Key(text, Keys.Down);
             MainWindow.Key(text, Keys.Down);
             MainWindow.Press("BlockEnd", "BlockCopy");
-            MainWindow.Key(text, Keys.Down);
-            MainWindow.Key(text, Keys.Down);
+            Assert.AreEqual("N1 G0 X0\r\nN2 G1 X10\r\n", text.SelectionText);
             MainWindow.Key(text, Keys.Down);
             MainWindow.Press("BlockPaste");
 

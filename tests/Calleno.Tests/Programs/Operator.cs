@@ -23,17 +23,24 @@ namespace Calleno.Tests.Programs
     {
         public const string NC = "/DiskC/OpenCNC/NcFiles/";
 
-        /// <summary>The main window, on a machine whose external device is the USB disk (P3213 1), with nothing left on that disk.</summary>
+        /// <summary>
+        /// The main window, on a machine whose external device is the USB disk (P3213 1) and whose ladder puts
+        /// spindle 1 on group 1 (R791, read by the Run screen), with nothing left on that disk.
+        /// </summary>
         public static void Start()
         {
             Cnc.Param[3213] = 1;
+            Cnc.PLC.RRegister[791] = 1;
             Machine.Refresh();
             MainWindow.Start();
             foreach (string d in Directory.GetDirectories("/USBDisk"))
                 Directory.Delete(d, true);
             foreach (string f in Directory.GetFiles("/USBDisk"))
                 File.Delete(f);
+            // a box that the screen left shown opens (the Run screen: its program not found) is answered first
             MainWindow.Pump(200);
+            MainWindow.PumpUntil(delegate { return !System.Linq.Enumerable.Any(System.Linq.Enumerable.Cast<Form>(Application.OpenForms), delegate(Form f) { return f.Modal && f.Visible; }); }, 4000);
+            MainWindow.Home();
             MainWindow.Messages.Clear();
         }
 
@@ -61,20 +68,20 @@ namespace Calleno.Tests.Programs
             Assert.AreEqual(szName, list.FocusedItem.Text);
         }
 
-        /// <summary>The program manager's list, from the main menu: Program, Files.</summary>
+        /// <summary>The program manager's list, from the main menu: Program, Files (the editor's box for no program dropped).</summary>
         public static ListView Files()
         {
             MainWindow.Press("Program", "ProgramFileManager");
+            MainWindow.Messages.Clear();
             return MainWindow.Find<ListView>(MainWindow.Active);
         }
 
-        /// <summary>A program written to the NC folder and opened from the program manager (cursor on it, Open); the editor's first pane. The messages shown on the way (the editor with no program: not found) are dropped.</summary>
+        /// <summary>A program written to the NC folder and opened from the program manager (cursor on it, Open); the editor's first pane.</summary>
         public static OCText Open(string szName, string szText)
         {
             File.WriteAllText(NC + szName, szText);
             Select(Files(), szName);
             MainWindow.Press("Open");
-            MainWindow.Messages.Clear();
             Assert.IsInstanceOf<Scr_TxtEditor>(MainWindow.Active);
             return CustomApi.OCT_TxtEditor_First;
         }
