@@ -24,24 +24,35 @@ namespace Calleno.Tests.Programs
         public const string NC = "/DiskC/OpenCNC/NcFiles/";
 
         /// <summary>
-        /// The main window, on a machine whose external device is the USB disk (P3213 1) and whose ladder puts
-        /// spindle 1 on group 1 (R791, read by the Run screen), with nothing left on that disk.
+        /// The main window, on a machine whose external device is the USB disk (P3213 1), whose system menu is
+        /// shown (P3223 1; both set as the parameter screen does, the kernel telling of the change) and whose
+        /// ladder puts spindle 1 on group 1 (R791, read by the Run screen), with nothing left on that disk.
         /// </summary>
         public static void Start()
         {
-            Cnc.Param[3213] = 1;
-            Cnc.PLC.RRegister[791] = 1;
-            Machine.Refresh();
             MainWindow.Start();
+            Cnc.PLC.RRegister[791] = 1;
+            if (Cnc.Param[3213] != 1 || Cnc.Param[3223] != 1)
+            {
+                Cnc.Param[3213] = 1;
+                Cnc.Param[3223] = 1;
+                Cnc.Simulate.ParamChanged();
+            }
             foreach (string d in Directory.GetDirectories("/USBDisk"))
                 Directory.Delete(d, true);
             foreach (string f in Directory.GetFiles("/USBDisk"))
                 File.Delete(f);
             // a box that the screen left shown opens (the Run screen: its program not found) is answered first
             MainWindow.Pump(200);
-            MainWindow.PumpUntil(delegate { return !System.Linq.Enumerable.Any(System.Linq.Enumerable.Cast<Form>(Application.OpenForms), delegate(Form f) { return f.Modal && f.Visible; }); }, 4000);
+            Answered();
             MainWindow.Home();
             MainWindow.Messages.Clear();
+        }
+
+        /// <summary>Waits until no modal box is open (the ones opened are answered).</summary>
+        public static void Answered()
+        {
+            MainWindow.PumpUntil(delegate { return !System.Linq.Enumerable.Any(System.Linq.Enumerable.Cast<Form>(Application.OpenForms), delegate(Form f) { return f.Modal && f.Visible; }); }, 4000);
         }
 
         /// <summary>Esc until the bar shows the named menu (from a later page of it, or a menu under it).</summary>
