@@ -7,14 +7,49 @@ using NUnit.Framework;
 
 namespace Calleno.Tests.Programs
 {
-    /// <summary>CncMon's main window closed when the namespace's tests end.</summary>
+    /// <summary>
+    /// A machine maker's menus (its Cus file of either key count, read when the window is built): the maker's key
+    /// F3 on the main menu opens the maker's screens and tables. CncMon's main window closed when the namespace's
+    /// tests end.
+    /// </summary>
     [SetUpFixture]
-    public class ProgramsTearDown
+    public class ProgramsSetUp
     {
+        private const string MAKER = "/DiskC/OCRes/Common/";
+
+        [OneTimeSetUp]
+        public void MakersMenus()
+        {
+            Directory.CreateDirectory(MAKER + "AppData");
+            string szMenus = "<CncFenu>" +
+                "<fenu name=\"main\">" + Key("CusF3", 3, "Maker", "", "Jobs9") + "</fenu>" +
+                "<fenu name=\"Jobs9\">" + Key("Page", 1, "Page", "CUSTOMXML_JOBS9PAGE.XML", "") +
+                Key("Pop", 2, "Popup", "POPUPXML_JOBS9POP.XML_W=300_H=200_X=100_Y=50", "ExitPopup") +
+                Key("Panel", 3, "Panel", "POPUPPAN_JOBS9PAN.XML", "") + Key("ClosePanel", 4, "Close", "DOCLOSEPOPUP", "") +
+                Key("Next", 5, "Next", "", "Jobs9Table") + "</fenu>" +
+                "<fenu name=\"Jobs9Table\">" + Key("New", 1, "New", "CUSTOMTABLE_NEWFILE=DrillTable", "") +
+                Key("Append", 2, "Append", "CUSTOMTABLE_APPENDLINE", "") + Key("Delete", 3, "Delete", "CUSTOMTABLE_DELETELINE", "") +
+                Key("Save", 4, "Save", "CUSTOMTABLE_SAVEFILE", "") + Key("Next", 5, "Next", "", "Jobs9Table2") + "</fenu>" +
+                "<fenu name=\"Jobs9Table2\">" + Key("Files", 1, "Files", "CUSTOMXML_CUSTOMFILESYSTEM", "") +
+                Key("Load", 2, "Load", "CUSTOMTABLE_LOADFILE", "") + Key("Input", 3, "Input", "CUSTOMXML_JOBS9INPUT.XML", "") +
+                Key("Inc", 4, "Add", "DoIncrementalModifyValue", "") + Key("Abs", 5, "Set", "DoAbsoluteModifyValue", "") + "</fenu>" +
+                "</CncFenu>";
+            File.WriteAllText(MAKER + "CusCncFenu.xml", szMenus);
+            File.WriteAllText(MAKER + "CusCncFenu5.xml", szMenus);
+        }
+
+        private static string Key(string szName, int nPos, string szTitle, string szAction, string szLink)
+        {
+            return "<button name=\"" + szName + "\"><position>" + nPos + "</position><title>" + szTitle + "</title><action>" +
+                szAction + "</action><link>" + szLink + "</link></button>";
+        }
+
         [OneTimeTearDown]
         public void CloseTheWindow()
         {
             MainWindow.Close();
+            File.Delete(MAKER + "CusCncFenu.xml");
+            File.Delete(MAKER + "CusCncFenu5.xml");
         }
     }
 
