@@ -137,6 +137,14 @@ namespace Calleno.Tests.Programs
             MainWindow.Press("OK");
             Assert.AreEqual("Program_Mill", MainWindow.Bar.ActiveFenu);
 
+            // the cycle on the line opened again for editing, and left
+            MainWindow.Press("EditCycle");
+            Assert.AreEqual("CycleEditInputOk", MainWindow.Bar.ActiveFenu);
+            Assert.AreEqual("G81", MainWindow.Find<OCBrowser>(editor.ActivePanel).PageName);
+            MainWindow.Press("Exit");
+            Assert.IsNull(editor.ActivePanel);
+            Assert.AreNotEqual(0, MainWindow.Bar.Button[MainWindow.Bar.ActiveFenu + ".EditCycle"].Position, "back at the program menu's page");
+
             // G80 inserted as it is
             MainWindow.Press("InsertCycle");
             menu = MainWindow.Find<OBListView>(editor.ActivePanel);

@@ -103,6 +103,9 @@ namespace Calleno.Tests.Programs
             MainWindow.Key(programs, Keys.Enter);
             Assert.AreEqual("O9021", Cnc.State.CurrentExeProgram(1));
             Assert.AreEqual("Run_Mill", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("SelectMainProg", "Exit");
+            Assert.AreEqual("Run_Mill", MainWindow.Bar.ActiveFenu);
+            Assert.IsNotInstanceOf<Scr_FileSel>(MainWindow.Active);
             MainWindow.Home();
 
             Operator.Select(Operator.Files(), "O9022");
