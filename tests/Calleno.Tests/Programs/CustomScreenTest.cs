@@ -10,7 +10,7 @@ namespace Calleno.Tests.Programs
 {
     /// <summary>
     /// The maker's custom screens (Scr_CustomXml with its text, simulation and file-list windows, popups and
-    /// popup panels) and the cycle-table editor with its .cyc files.
+    /// popup panels) and the cycle-table editor with its .cyc files, through the maker's keys (ProgramsSetUp).
     /// </summary>
     [TestFixture]
     public class CustomScreenTest
@@ -18,12 +18,16 @@ namespace Calleno.Tests.Programs
         /// <summary>The maker's pages (the screens' actions name them in capitals).</summary>
         private const string PAGES = "/DiskC/OCRes/Common/AppData/";
 
-        [OneTimeSetUp]
-        public void Build()
+        [SetUp]
+        public void Start()
         {
-            Shell.Build();
-            Shell.EmptyUsbDisk();
-            Directory.CreateDirectory(PAGES);
+            Operator.Start();
+        }
+
+        [TearDown]
+        public void Home()
+        {
+            MainWindow.Home();
         }
 
         [OneTimeTearDown]
@@ -49,33 +53,29 @@ namespace Calleno.Tests.Programs
                 "<FileList><Name>Jobs9List</Name><Left>0</Left><Top>240</Top><Width>600</Width><Height>150</Height><Directory>\\USBDisk\\Jobs9Parts</Directory><Filter>*.*</Filter>" +
                 "<SelectedStorage>L3991</SelectedStorage><SelectedActions>CUSTOMATTR_Lab_Part.Caption=picked</SelectedActions></FileList>" +
                 "</Screen>");
-            File.WriteAllText("/DiskC/OpenCNC/NcFiles/O9501", "G0 X0 Y0\r\nG1 X20 Y10\r\nM30\r\n");
+            File.WriteAllText(Operator.NC + "O9501", "G0 X0 Y0\r\nG1 X20 Y10\r\nM30\r\n");
             Directory.CreateDirectory("/USBDisk/Jobs9Parts");
             File.WriteAllText("/USBDisk/Jobs9Parts/A1", "");
             File.WriteAllText("/USBDisk/Jobs9Parts/A2", "");
             Cnc.RegistryVar.PutString(3990, "O9501");
 
-            Shell.Do("CUSTOMXML_JOBS9PAGE.XML");
-            Scr_CustomXml screen = Shell.Screen<Scr_CustomXml>();
+            MainWindow.Press("CusF3", "Page");
+            Scr_CustomXml screen = (Scr_CustomXml)MainWindow.Active;
             Assert.AreEqual("G0 X0 Y0\r\nG1 X20 Y10\r\nM30", Window<OCText>("Jobs9Text").Text);
             OCSimuView simu = Window<OCSimuView>("Jobs9Simu");
             Assert.AreEqual(3, simu.LineNo);
             Assert.AreEqual(20, simu.ObjectMargin.Xmax);
 
-            OBFileList list = Window<OBFileList>("Jobs9List");
-            ListView files = Shell.Find<ListView>(list);
-            files.Focus();
-            Shell.Select(files, "A2");
-            Shell.Key(files, Keys.Enter);
+            ListView files = MainWindow.Find<ListView>(Window<OBFileList>("Jobs9List"));
+            Operator.Select(files, "A2");
+            MainWindow.Key(files, Keys.Enter);
             Assert.AreEqual("A2", Cnc.RegistryVar.GetString(3991));
-            OCBrowser page = Shell.Find<OCBrowser>(screen);
-            Assert.AreEqual("picked", page.ComponentProperty["Lab_Part.Caption"]);
+            Assert.AreEqual("picked", MainWindow.Find<OCBrowser>(screen).ComponentProperty["Lab_Part.Caption"]);
 
             // the program the register names is not there
-            Shell.Messages.Clear();
             Cnc.RegistryVar.PutString(3990, "O9599");
-            Shell.Do("CUSTOMXML_JOBS9PAGE.XML");
-            Assert.AreEqual("MMI::Setup::Msg_FileNotFound", Shell.Messages[0]);
+            MainWindow.Press("Page");
+            Assert.AreEqual("MMI::Setup::Msg_FileNotFound", MainWindow.Messages[0]);
         }
 
         [Test]
@@ -83,23 +83,24 @@ namespace Calleno.Tests.Programs
         {
             File.WriteAllText(PAGES + "JOBS9POP.XML", "<Screen Name=\"Jobs9Pop\"><Label><Name>Lab_Msg</Name><Caption>Tool change</Caption></Label></Screen>");
             File.WriteAllText(PAGES + "JOBS9PAN.XML", "<Screen Name=\"Jobs9Pan\"><Label><Name>Lab_Pan</Name><Caption>Panel</Caption></Label></Screen>");
-            Shell.Do("CUSTOMXML_JOBS9POP.XML");
-            Scr_CustomXml main = Shell.Screen<Scr_CustomXml>();
+            MainWindow.Press("CusF3", "Page");
+            Scr_CustomXml main = (Scr_CustomXml)MainWindow.Active;
 
-            Shell.Do("POPUPXML_JOBS9POP.XML_W=300_H=200_X=100_Y=50");
-            Scr_CustomXml popup = Shell.Screen<Scr_CustomXml>();
-            Assert.AreNotSame(main, popup);
+            MainWindow.Press("Pop");
+            Scr_CustomXml popup = (Scr_CustomXml)MainWindow.Active;
             Assert.AreSame(ScreenManager.Screen_PopupCustomXML, popup);
-            Assert.AreEqual("Tool change", Shell.Find<OCBrowser>(popup).ComponentProperty["Lab_Msg.Caption"]);
+            Assert.AreEqual("Tool change", MainWindow.Find<OCBrowser>(popup).ComponentProperty["Lab_Msg.Caption"]);
             Assert.AreEqual(Calleno.MMICommon.Tools.ReLayout.Size(300, 200), popup.Size);
-            Shell.Do("DOEXITPOPUP");
-            Assert.AreSame(main, ScreenManager.ActiveScreen);
+            Assert.AreEqual("ExitPopup", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("Exit");
+            Assert.AreSame(main, MainWindow.Active);
+            Assert.AreEqual("Jobs9", MainWindow.Bar.ActiveFenu);
 
-            Shell.Do("POPUPPAN_JOBS9PAN.XML");
-            Scr_PopupCustomPanel panel = Shell.Find<Scr_PopupCustomPanel>(main);
+            MainWindow.Press("Panel");
+            Scr_PopupCustomPanel panel = MainWindow.Find<Scr_PopupCustomPanel>(main);
             Assert.IsTrue(panel.Visible);
-            Assert.AreEqual("Panel", Shell.Find<OCBrowser>(panel).ComponentProperty["Lab_Pan.Caption"]);
-            Shell.Do("DOCLOSEPOPUP");
+            Assert.AreEqual("Panel", MainWindow.Find<OCBrowser>(panel).ComponentProperty["Lab_Pan.Caption"]);
+            MainWindow.Press("ClosePanel");
             Assert.IsFalse(panel.Visible);
         }
 
@@ -112,45 +113,43 @@ namespace Calleno.Tests.Programs
             string szFile = CustomApi.m_XMLDB_DataBaseDir.Replace('\\', '/') + "/Part9.cyc";
             File.Delete(szFile);
 
-            Shell.Answers.Enqueue("Part9");
-            Shell.Do("CUSTOMTABLE_NEWFILE=DrillTable");
+            MainWindow.Answers.Enqueue("Part9");
+            MainWindow.Press("CusF3", "New");
             Assert.IsTrue(File.Exists(szFile));
             OCCycleEdit table = CustomApi.OCC_Custom;
             Assert.AreEqual(1, table.Length);
 
             // line 1: depth 5, feed 100; a line appended: depth 8
-            table.SetFocusTo("Inp_Depth");
-            Shell.Key(table, Keys.Enter);
-            Shell.Type(table, "5");
-            Shell.Key(table, Keys.Enter);
-            table.SetFocusTo("Inp_Feed");
-            Shell.Key(table, Keys.Enter);
-            Shell.Type(table, "100");
-            Shell.Key(table, Keys.Enter);
-            Shell.Do("CUSTOMTABLE_APPENDLINE");
-            Shell.Key(table, Keys.PageDown);
+            foreach (string[] field in new[] { new[] { "Inp_Depth", "5" }, new[] { "Inp_Feed", "100" } })
+            {
+                table.SetFocusTo(field[0]);
+                MainWindow.Key(table, Keys.Enter);
+                MainWindow.Type(table, field[1]);
+                MainWindow.Key(table, Keys.Enter);
+            }
+            MainWindow.Press("Append");
+            MainWindow.Key(table, Keys.PageDown);
             Assert.AreEqual("", table.ComponentProperty["Inp_Depth.Value"]);
             table.SetFocusTo("Inp_Depth");
-            Shell.Key(table, Keys.Enter);
-            Shell.Type(table, "8");
-            Shell.Key(table, Keys.Enter);
-            Shell.Do("CUSTOMTABLE_SAVEFILE");
+            MainWindow.Key(table, Keys.Enter);
+            MainWindow.Type(table, "8");
+            MainWindow.Key(table, Keys.Enter);
+            MainWindow.Press("Save");
 
             // the open table is not made anew over itself, even when the operator agrees to overwrite it
-            Shell.Messages.Clear();
-            Shell.Answers.Enqueue("Part9");
-            Shell.Answers.Enqueue("Yes");
-            Shell.Do("CUSTOMTABLE_NEWFILE=DrillTable");
-            Assert.AreEqual("Part9MMI::Program::OverWrite", Shell.Messages[0]);
+            MainWindow.Answers.Enqueue("Part9");
+            MainWindow.Answers.Enqueue("Yes");
+            MainWindow.Press("New");
+            Assert.AreEqual("Part9MMI::Program::OverWrite", MainWindow.Messages[0]);
             Assert.AreEqual(2, table.Length);
 
             // loaded again from the list of .cyc files
-            Shell.Do("CUSTOMTABLE_DELETELINE");
+            MainWindow.Press("Delete");
             Assert.AreEqual(1, table.Length);
-            Shell.Do("CUSTOMXML_CUSTOMFILESYSTEM");
-            ListView files = Shell.Find<ListView>(Shell.Find<OBFileList>(Shell.Screen<Scr_CustomXml>()));
-            Shell.Select(files, "Part9");
-            Shell.Do("CUSTOMTABLE_LOADFILE");
+            MainWindow.Press("Files");
+            ListView files = MainWindow.Find<ListView>(MainWindow.Find<OBFileList>(MainWindow.Active));
+            Operator.Select(files, "Part9");
+            MainWindow.Press("Load");
             Assert.AreEqual(2, table.Length);
             StringAssert.Contains("Depth=\"5\" Feed=\"100\"", table.LineXml[0]);
             StringAssert.Contains("Depth=\"8\"", table.LineXml[1]);

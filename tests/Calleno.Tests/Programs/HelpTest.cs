@@ -11,37 +11,43 @@ namespace Calleno.Tests.Programs
     [TestFixture]
     public class HelpTest
     {
-        [OneTimeSetUp]
-        public void Build()
+        [SetUp]
+        public void Start()
         {
-            Shell.Build();
+            Operator.Start();
         }
 
-        /// <summary>F9 on the screen shown; the help window's title, read before Esc closes it.</summary>
-        private static string Help(Control screen)
+        [TearDown]
+        public void Home()
+        {
+            MainWindow.Home();
+        }
+
+        /// <summary>F9 on the control; the help window's title, read before Esc closes it.</summary>
+        private static string Help(Control at)
         {
             string szTitle = null;
-            Shell.Operator.Enqueue(delegate(Form help)
+            MainWindow.Operator.Enqueue(delegate(Form help)
             {
                 szTitle = help.Text;
-                Shell.Key(Shell.Find<WebBrowser>(help), Keys.Escape);
+                MainWindow.Key(MainWindow.Find<WebBrowser>(help), Keys.Escape);
             });
-            Shell.Key(screen, Keys.F9);
+            MainWindow.Key(at, Keys.F9);
             return szTitle;
         }
 
         [Test]
         public void F9_OpensTheScreensHelpPage_AndEscClosesIt()
         {
-            Shell.Do("ShowProgramFileMang");
-            string szTitle = Help(Shell.Find<ListView>(Shell.Screen<Scr_FileMgr>()));
-            StringAssert.EndsWith("\\Common\\Help\\HelpFileMgr.htm", szTitle);
-            Assert.IsInstanceOf<Scr_FileMgr>(ScreenManager.ActiveScreen);
-            Assert.AreEqual("Empty", Shell.Fenu.ActiveFenu);
+            ListView files = Operator.Files();
+            StringAssert.EndsWith("\\Common\\Help\\HelpFileMgr.htm", Help(files));
+            Assert.IsInstanceOf<Scr_FileMgr>(MainWindow.Active);
+            Assert.AreEqual("Empty", MainWindow.Bar.ActiveFenu);
 
             // a screen whose page is not there: the window names none
-            Shell.Do("ShowMenuSimulation");
-            Assert.AreEqual("Cnc Help ", Help(ScreenManager.ActiveScreen));
+            MainWindow.Home();
+            MainWindow.Press("Machine", "Simulation");
+            Assert.AreEqual("Cnc Help ", Help(MainWindow.Find<Calleno.OpenCNC.Forms.OCSimuView>(MainWindow.Active)));
         }
     }
 }

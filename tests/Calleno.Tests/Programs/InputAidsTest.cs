@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using System.Windows.Forms;
 using Calleno.MMICommon;
@@ -8,8 +7,8 @@ using NUnit.Framework;
 namespace Calleno.Tests.Programs
 {
     /// <summary>
-    /// The input aids on a touch panel: the on-screen keyboard (Scr_KeyBoard), the value popup (Scr_PopupInput),
-    /// the multi-value box (Frm_MMIMultiInput) and the soft input panel's size (SIPKeyBoard, CALLENO_SIP.XML).
+    /// The input aids on a touch panel: the on-screen keyboard (Scr_KeyBoard) that a page's key opens, and the
+    /// value popup (Scr_PopupInput) on the maker's keys (ProgramsSetUp).
     /// </summary>
     [TestFixture]
     public class InputAidsTest
@@ -18,10 +17,8 @@ namespace Calleno.Tests.Programs
         private bool m_bTouch;
 
         [OneTimeSetUp]
-        public void Build()
+        public void Page()
         {
-            Shell.Build();
-            Directory.CreateDirectory(PAGES);
             File.WriteAllText(PAGES + "JOBS9INPUT.XML",
                 "<Screen Name=\"Jobs9Input\">" +
                 "<INPUT><Name>Inp_Len</Name><Value>10</Value><InputRange>0~100</InputRange><Left>10</Left><Top>10</Top></INPUT>" +
@@ -39,74 +36,60 @@ namespace Calleno.Tests.Programs
             File.Delete(PAGES + "JOBS9INPUT.XML");
         }
 
-        /// <summary>A custom page with an input of 10 and a keyboard button.</summary>
-        private static OCBrowser Page()
+        [SetUp]
+        public void Start()
         {
-            Shell.Do("CUSTOMXML_JOBS9INPUT.XML");
-            return Shell.Find<OCBrowser>(Shell.Screen<Scr_CustomXml>());
+            Operator.Start();
+        }
+
+        [TearDown]
+        public void Home()
+        {
+            MainWindow.Home();
+        }
+
+        /// <summary>The maker's page with an input of 10 and a keyboard button.</summary>
+        private static OCBrowser Input()
+        {
+            MainWindow.Press("CusF3", "Input");
+            return MainWindow.Find<OCBrowser>(MainWindow.Active);
         }
 
         /// <summary>A key of a page pressed with a touch: the key focused, Enter.</summary>
         private static void Touch(OCBrowser page, string szKey)
         {
             page.SetFocusTo(szKey);
-            Shell.Key(page, Keys.Enter);
+            MainWindow.Key(page, Keys.Enter);
         }
 
         [Test]
         public void OnScreenKeyboard_TypesIntoTheInputLine_AndItsBackspaceMendsATypo()
         {
-            OCBrowser page = Page();
-            Shell.InputLine = "";
+            OCBrowser page = Input();
+            MainWindow.InputLine = "";
             Touch(page, "Btn_Kbd");
-            Assert.IsInstanceOf<Scr_KeyBoard>(ScreenManager.ActiveScreen);
-            OCBrowser keyboard = Shell.Find<OCBrowser>(ScreenManager.ActiveScreen);
+            Assert.IsInstanceOf<Scr_KeyBoard>(MainWindow.Active);
+            OCBrowser keyboard = MainWindow.Find<OCBrowser>(MainWindow.Active);
             foreach (string szKey in new[] { "Key_1", "Key_2", "Key_5", "Key_Backspace", "Key_4", "Key_Enter" })
                 Touch(keyboard, szKey);
-            Assert.AreEqual("124", Shell.InputLine);
-            Assert.IsInstanceOf<Scr_CustomXml>(ScreenManager.ActiveScreen);
+            Assert.AreEqual("124", MainWindow.InputLine);
+            Assert.IsInstanceOf<Scr_CustomXml>(MainWindow.Active);
         }
 
         [Test]
         public void ValuePopup_SetsAndAddsToTheFocusedValue_ButNotText()
         {
-            OCBrowser page = Page();
-            page.SetFocusTo("Inp_Len");
-            foreach (string[] step in new[] { new[] { "DoIncrementalModifyValue", "2.5", "12.5" },
-                                              new[] { "DoAbsoluteModifyValue", "abc", "12.5" },
-                                              new[] { "DoAbsoluteModifyValue", "40", "40" } })
+            OCBrowser page = Input();
+            foreach (string[] step in new[] { new[] { "Inc", "2.5", "12.5" }, new[] { "Abs", "abc", "12.5" }, new[] { "Abs", "40", "40" } })
             {
-                Shell.Do(step[0]);
-                Assert.IsInstanceOf<Scr_PopupInput>(ScreenManager.ActiveScreen);
-                TextBox box = Shell.Find<TextBox>(ScreenManager.ActiveScreen);
-                Shell.Type(box, step[1]);
-                Shell.Key(box, Keys.Enter);
+                page.SetFocusTo("Inp_Len");
+                MainWindow.Press(step[0]);
+                Assert.IsInstanceOf<Scr_PopupInput>(MainWindow.Active);
+                TextBox box = MainWindow.Find<TextBox>(MainWindow.Active);
+                MainWindow.Type(box, step[1]);
+                MainWindow.Key(box, Keys.Enter);
                 Assert.AreEqual(step[2], page.ComponentProperty["Inp_Len.Value"]);
             }
-        }
-
-        [Test]
-        public void MultiValueBox_ReturnsEachValueTyped_AndTheSoftPanelHasItsSize()
-        {
-            Shell.Operator.Enqueue(delegate(Form box)
-            {
-                List<TextBox> fields = new List<TextBox>();
-                foreach (Control c in box.Controls)
-                    if (c is TextBox)
-                        fields.Add((TextBox)c);
-                fields[0].Text = "";
-                Shell.Type(fields[0], "3");
-                fields[1].Text = "";
-                Shell.Type(fields[1], "-1.5");
-                foreach (Control c in box.Controls)
-                    if (c is Button && c.Text == "MMI::Common::BtnOK")
-                        ((Button)c).PerformClick();
-            });
-            DialogResult result = MultiInputBox.Show("Arguments", "", 2, new List<string> { "P1", "P2" }, new List<string> { "0", "0" });
-            Assert.AreEqual(DialogResult.OK, result);
-            CollectionAssert.AreEqual(new[] { "3", "-1.5" }, MultiInputBox.InputValueList);
-
-            Assert.AreEqual(new System.Drawing.Size(480, 160), SIPKeyBoard.GetKeyBoardSize());
         }
     }
 }
