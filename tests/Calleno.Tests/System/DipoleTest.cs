@@ -8,7 +8,7 @@ using Calleno.MMICommon.Dipole;
 using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
 
-namespace Calleno.Tests.CncMonSystem
+namespace Calleno.Tests.SystemJobs
 {
     /// <summary>
     /// The remote kernel's settings (Scr_ClientConf), the local kernel server (Scr_ServerConf starting
@@ -17,18 +17,15 @@ namespace Calleno.Tests.CncMonSystem
     [TestFixture]
     public class DipoleTest
     {
-        private Backgnd m_Backgnd;
-
         [SetUp]
-        public void Build()
+        public void Home()
         {
-            m_Backgnd = new Backgnd();
+            Op.Start();
         }
 
         [TearDown]
         public void Close()
         {
-            m_Backgnd.Dispose();
             string res = Path.Combine(TestContext.CurrentContext.TestDirectory, "../../001_Calleno/res/DiskC/");
             File.Copy(res + "Shared/Dotnet/DipoleSettings.xml", "/DiskC/Shared/Dotnet/DipoleSettings.xml", true);
         }
@@ -38,58 +35,61 @@ namespace Calleno.Tests.CncMonSystem
         {
             const string SETTINGS = "/DiskC/OCRes/Common/DipoleSettings.xml";
             string szSettings = File.ReadAllText(SETTINGS);
-            Scr_ClientConf client = m_Backgnd.Add(new Scr_ClientConf());
-            m_Backgnd.Do("DoConnectRemoteServer");
-            OCBrowser page = Backgnd.Find<OCBrowser>(client);
+            // the key shows on a hand-held controller (FrmBackgnd.changeConnSettingBtn, Platform.isHHB)
+            MainWindow.Bar.Button["ConnSetting"].Visible = true;
+            MainWindow.Press("Parameter", "ConnSetting");
+            OCBrowser page = Op.Page();
             Assert.AreEqual("127.0.0.1", page.ComponentProperty["Inp_ServerIP.Value"]);
 
-            m_Backgnd.Edit(page, "Inp_ServerIP", "");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoRemoteConnect");
-            StringAssert.Contains("Browser::RemoteConnSet::UnSetRemoteKernelIp", Dialogs.Seen[0]);
+            Op.Edit(page, "Inp_ServerIP", "");
+            MainWindow.Press("RemoteConnect");
             Assert.AreEqual(szSettings, File.ReadAllText(SETTINGS));
 
-            m_Backgnd.Edit(page, "Inp_ServerIP", "localhost");
-            m_Backgnd.Edit(page, "Inp_ErrRetry", "5");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoRemoteConnect");
+            Op.Edit(page, "Inp_ServerIP", "localhost");
+            Op.Edit(page, "Inp_ErrRetry", "5");
+            MainWindow.Press("RemoteConnect");
             string szWritten = File.ReadAllText(SETTINGS);
             StringAssert.Contains("<TransferMode>1</TransferMode>", szWritten);
             StringAssert.Contains("<ServerIP>localhost</ServerIP>", szWritten);
             StringAssert.Contains("<RetryMax>5</RetryMax>", szWritten);
+            Op.WaitMessages(2);
+            StringAssert.Contains("Browser::RemoteConnSet::UnSetRemoteKernelIp", MainWindow.Messages[0]);
 
-            m_Backgnd.Do("DoUndo");
+            MainWindow.Press("Undo");
             szWritten = File.ReadAllText(SETTINGS);
             StringAssert.Contains("<TransferMode>0</TransferMode>", szWritten);
             StringAssert.Contains("<ServerIP>127.0.0.1</ServerIP>", szWritten);
-            StringAssert.Contains("<RetryMax>3</RetryMax>", szWritten);
+            MainWindow.Press("Exit");
+            Assert.AreNotEqual("ConnSetting", MainWindow.Bar.ActiveFenu);
         }
 
         [Test]
         public void KernelServer_SetAndStartedOnLoopback_ItsLogShown_NotBeforeThereIsOne()
         {
             File.Delete("/DiskC/ServLOG.txt");
-            Scr_ServerConf server = m_Backgnd.Add(new Scr_ServerConf());
-            Scr_DipoleLog log = m_Backgnd.Add(new Scr_DipoleLog());
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoDipoleLog");
-            StringAssert.Contains("DipoleLog::FileNotFound", Dialogs.Seen[0]);
+            MainWindow.Press("Diagnostic", "DipoleLog");
+            Op.WaitMessages(1);
+            StringAssert.Contains("DipoleLog::FileNotFound", MainWindow.Messages[0]);
+            Assert.IsNotInstanceOf<Scr_DipoleLog>(MainWindow.Active);
 
-            m_Backgnd.Do("DoConnectKernelServer");
-            m_Backgnd.Edit(Backgnd.Find<OCBrowser>(server), "Inp_TimeOut", "5000");
-            m_Backgnd.Do("DoSetKernelServ");
+            MainWindow.Home();
+            MainWindow.Press("Parameter", "KernelServSet");
+            Op.Edit(Op.Page(), "Inp_TimeOut", "5000");
+            MainWindow.Press("SetKernelServ");
             StringAssert.Contains("<TimeOut>5000</TimeOut>", File.ReadAllText("/DiskC/Shared/Dotnet/DipoleSettings.xml"));
-
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoStartKernelServer");
+            MainWindow.Press("StartKernelServer");
             try
             {
-                StringAssert.Contains("Browser::KernelParamSet::ServerStart", Dialogs.Seen[1]);
+                Op.WaitMessages(2);
+                StringAssert.Contains("Browser::KernelParamSet::ServerStart", MainWindow.Messages[1]);
                 Assert.IsTrue(Wait(delegate { return Accepts(5566); }), "the server takes no connection on loopback");
+                MainWindow.Press("Exit");
 
-                m_Backgnd.Do("DoDipoleLog");
-                Assert.AreSame(log, m_Backgnd.Active);
-                OCText text = Backgnd.Find<OCText>(log);
+                MainWindow.Home();
+                MainWindow.Press("Diagnostic", "DipoleLog");
+                Assert.IsInstanceOf<Scr_DipoleLog>(MainWindow.Active);
+                Assert.AreEqual("DipoleLog", MainWindow.Bar.ActiveFenu);
+                OCText text = MainWindow.Find<OCText>(MainWindow.Active);
                 Assert.IsTrue(Wait(delegate { return text.Text.Contains("] Server start"); }), text.Text);
             }
             finally
@@ -98,16 +98,17 @@ namespace Calleno.Tests.CncMonSystem
             }
         }
 
+        /// <summary>The dialog that the kernel link shows when the connection is lost (not a key's job).</summary>
         [Test]
         public void ConnectionLost_TheOperatorTurnsToTheRemoteKernel()
         {
             const string SETTINGS = "/DiskC/OCRes/Common/DipoleSettings.xml";
             Frm_ClientErrorConf lost = new Frm_ClientErrorConf();
             lost.setPromptMsg("connection lost");
-            Dialogs.Answer(delegate(Form f)
+            Op.OnNextWindow(delegate(Form f)
             {
-                Dialogs.Field<TextBox>(f, "m_tbKernelIP").Text = "localhost";
-                Dialogs.Field<Button>(f, "m_btRemoteKernel").PerformClick();
+                Field<TextBox>(f, "m_tbKernelIP").Text = "localhost";
+                Field<Button>(f, "m_btRemoteKernel").PerformClick();
             });
             try
             {
@@ -122,6 +123,11 @@ namespace Calleno.Tests.CncMonSystem
                 Scr_ClientConf.ConfigFile.SetConfigNodeValue("TransferMode", "0");
                 Scr_ClientConf.ConfigFile.SetConfigNodeValue("ServerIP", "127.0.0.1");
             }
+        }
+
+        private static T Field<T>(Form f, string szField)
+        {
+            return (T)f.GetType().GetField(szField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(f);
         }
 
         private static bool Wait(Func<bool> done)

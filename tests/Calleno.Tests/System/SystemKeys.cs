@@ -1,0 +1,72 @@
+using System;
+using System.Windows.Forms;
+using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
+using NUnit.Framework;
+
+namespace Calleno.Tests.SystemJobs
+{
+    /// <summary>The main window closed at the end of the System area's test process.</summary>
+    [SetUpFixture]
+    public class SystemWindow
+    {
+        [OneTimeTearDown]
+        public void Close()
+        {
+            MainWindow.Close();
+        }
+    }
+
+    /// <summary>What the operator does on the System area's pages, through the main window's keys.</summary>
+    internal static class Op
+    {
+        /// <summary>The main window at its main menu, with the System key on (parameter 3223, the maker's).</summary>
+        public static void Start()
+        {
+            MainWindow.Start();
+            if (Cnc.Param[3223] != 1)
+            {
+                Cnc.Param[3223] = 1;
+                Cnc.Simulate.ParamChanged();
+                Assert.IsTrue(MainWindow.PumpUntil(delegate { return MainWindow.Bar.Button["SystemManager"].Enabled; }, 3000));
+            }
+            MainWindow.Messages.Clear();
+            MainWindow.Answers.Clear();
+        }
+
+        /// <summary>The first page of the active screen (or of the control given).</summary>
+        public static OCBrowser Page(Control c = null)
+        {
+            return MainWindow.Find<OCBrowser>(c ?? MainWindow.Active);
+        }
+
+        /// <summary>
+        /// A value entered into a page's input: the field focused, the value typed on the input line and
+        /// Enter on the field; a field that opens its own editor takes the value typed into it.
+        /// </summary>
+        public static void Edit(OCBrowser page, string szComponent, string szValue)
+        {
+            page.SetFocusTo(szComponent);
+            MainWindow.InputLine = szValue;
+            MainWindow.Key(page, Keys.Enter);
+            if (MainWindow.InputLine == szValue)
+            {
+                MainWindow.InputLine = "";
+                MainWindow.Type(page, szValue);
+            }
+            MainWindow.Key(page, Keys.Enter);
+        }
+
+        /// <summary>What the operator does on the next modal window (a file dialog, a form).</summary>
+        public static void OnNextWindow(Action<Form> step)
+        {
+            MainWindow.Operator.Enqueue(step);
+        }
+
+        /// <summary>Pumps until the message boxes seen number n (the dialogs are answered from the loop).</summary>
+        public static void WaitMessages(int n)
+        {
+            MainWindow.PumpUntil(delegate { return MainWindow.Messages.Count >= n; }, 3000);
+        }
+    }
+}
