@@ -28,8 +28,8 @@ namespace Calleno.Tests
         public static readonly List<string> Messages = new List<string>();
         /// <summary>
         /// Answers for the next modal dialogs: text for an input box (OK), "Cancel" cancels it; "Yes",
-        /// "No", "OK" press that button of a message box. A message box with no answer queued gets Yes
-        /// (or OK); an input box with none is cancelled.
+        /// "No", "OK" press that button of a message box (F1 on a box with no buttons). A message box
+        /// with no answer queued gets Yes (or OK), or is closed; an input box with none is cancelled.
         /// </summary>
         public static readonly Queue<string> Answers = new Queue<string>();
         /// <summary>What the operator does on the next other modal windows (file dialogs, forms), in order.</summary>
@@ -246,7 +246,13 @@ namespace Calleno.Tests
                 act = delegate
                 {
                     if (!Click(box, szAnswer == "Yes" || szAnswer == "No" || szAnswer == "OK" ? szAnswer : "Yes") && !Click(box, "OK"))
-                        box.Close();
+                    {
+                        // a box with no buttons: F1 (the bar's OK) when the answer asks for it
+                        if (szAnswer == "OK" || szAnswer == "Yes")
+                            Key(box, Keys.F1);
+                        else
+                            box.Close();
+                    }
                 };
             }
             else if (box is Frm_MMIInput)

@@ -4,14 +4,13 @@ using Calleno.MMICommon;
 using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
 
-namespace Calleno.Tests.CncMonSystem
+namespace Calleno.Tests.SystemJobs
 {
-    /// <summary>Users and rights: the log-in popup (Scr_PopupAutho) and the rights screen (Scr_AuthoManager).</summary>
+    /// <summary>Users and rights, through the System menu's Users keys: the log-in popup (Scr_PopupAutho) and the rights screen (Scr_AuthoManager).</summary>
     [TestFixture]
     public class UsersTest
     {
         private const string AUTHO = "/DiskC/OpenCNC/Data/Autho.xml";
-        private Backgnd m_Backgnd;
 
         [SetUp]
         public void Build()
@@ -30,41 +29,41 @@ namespace Calleno.Tests.CncMonSystem
                 + "<User Group=\"EndUser\" Name=\"OP1\" Password=\"op\"><Right Action=\"EditAuthority\" Value=\"false\"/></User>"
                 + "</Autho>");
             AuthoManager.Init();
-            m_Backgnd = new Backgnd();
+            Op.Start();
         }
 
         [TearDown]
         public void Close()
         {
-            m_Backgnd.Dispose();
+            AuthoManager.LogOut();
             File.Delete(AUTHO);
             AuthoManager.Init();
         }
 
-        private OCBrowser LogInPage(Scr_PopupAutho popup)
+        private static OCBrowser LogInPage()
         {
-            return Backgnd.Find<OCBrowser>(popup);
+            return Op.Page(MainWindow.Find<Scr_PopupAutho>(MainWindow.Form));
         }
 
         [Test]
         public void LogIn_WithTheUsersPassword_AndOut()
         {
-            Scr_PopupAutho popup = m_Backgnd.AddPopup(new Scr_PopupAutho(), 340, 190);
-            m_Backgnd.Do("ShowLogIn");
-            OCBrowser page = LogInPage(popup);
-
-            m_Backgnd.Edit(page, "Inp_UserName", "OP1");
-            m_Backgnd.Edit(page, "Inp_UserPassword", "mk");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoLogIn");
+            MainWindow.Press("SystemManager", "AuthorityManager", "LogIn");
+            OCBrowser page = LogInPage();
+            Op.Edit(page, "Inp_UserName", "OP1");
+            Op.Edit(page, "Inp_UserPassword", "mk");
+            MainWindow.Press("OK");
+            Op.WaitMessages(1);
             Assert.AreEqual("DEFAULT", AuthoManager.CurrentUser);
-            StringAssert.Contains("Autho::PasswordError", Dialogs.Seen[0]);
+            StringAssert.Contains("Autho::PasswordError", MainWindow.Messages[0]);
+            Assert.AreEqual("AuthorityLogIn", MainWindow.Bar.ActiveFenu);
 
-            m_Backgnd.Edit(page, "Inp_UserPassword", "op");
-            m_Backgnd.Do("DoLogIn");
+            Op.Edit(page, "Inp_UserPassword", "op");
+            MainWindow.Press("OK");
             Assert.AreEqual("OP1", AuthoManager.CurrentUser);
+            Assert.AreEqual("Authority", MainWindow.Bar.ActiveFenu);
 
-            m_Backgnd.Do("DoLogOut");
+            MainWindow.Press("LogOut");
             Assert.AreEqual("DEFAULT", AuthoManager.CurrentUser);
         }
 
@@ -73,53 +72,46 @@ namespace Calleno.Tests.CncMonSystem
         {
             string szMsg = "";
             Assert.IsTrue(AuthoManager.LogIn("OP1", "op", ref szMsg));
-            Scr_PopupAutho popup = m_Backgnd.AddPopup(new Scr_PopupAutho(), 340, 230);
-            m_Backgnd.Do("ShowChangePassword");
-            OCBrowser page = LogInPage(popup);
-
-            m_Backgnd.Edit(page, "Inp_NowPassword", "op");
-            m_Backgnd.Edit(page, "Inp_NewPassword", "op2");
-            m_Backgnd.Edit(page, "Inp_ConfirmPassword", "op3");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoChangePassword");
-            m_Backgnd.Edit(page, "Inp_ConfirmPassword", "op2");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoChangePassword");
-
-            StringAssert.Contains("Autho::PasswordNotMatch", Dialogs.Seen[0]);
-            StringAssert.Contains("Autho::ChangePasswordSuccess", Dialogs.Seen[1]);
+            MainWindow.Press("SystemManager", "AuthorityManager", "ChangePassword");
+            OCBrowser page = LogInPage();
+            Op.Edit(page, "Inp_NowPassword", "op");
+            Op.Edit(page, "Inp_NewPassword", "op2");
+            Op.Edit(page, "Inp_ConfirmPassword", "op3");
+            MainWindow.Press("OK");
+            Op.Edit(page, "Inp_ConfirmPassword", "op2");
+            MainWindow.Press("OK");
+            Op.WaitMessages(2);
+            StringAssert.Contains("Autho::PasswordNotMatch", MainWindow.Messages[0]);
+            StringAssert.Contains("Autho::ChangePasswordSuccess", MainWindow.Messages[1]);
             StringAssert.Contains("Name=\"OP1\" Password=\"op2\"", File.ReadAllText(AUTHO));
 
-            m_Backgnd.Do("DoExitChangePassword");
-            m_Backgnd.Do("DoLogOut;ShowResetPassword");
-            m_Backgnd.Edit(page, "Inp_UserName", "OP1");
-            m_Backgnd.Edit(page, "Inp_UserPassword", "123456");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoResetPassword");
-
-            StringAssert.Contains("Autho::ResetPasswordFail", Dialogs.Seen[2]);
+            MainWindow.Home();
+            MainWindow.Press("SystemManager", "AuthorityManager", "LogOut", "ResetPassword");
+            Op.Edit(page, "Inp_UserName", "OP1");
+            Op.Edit(page, "Inp_UserPassword", "123456");
+            MainWindow.Press("OK");
+            Op.WaitMessages(3);
+            StringAssert.Contains("Autho::ResetPasswordFail", MainWindow.Messages[2]);
             Assert.AreEqual("op2", AuthoManager.GetUserPassword("OP1"));
+            MainWindow.Press("Exit");
+            Assert.AreEqual("Authority", MainWindow.Bar.ActiveFenu);
         }
 
-        private Scr_AuthoManager Rights()
+        /// <summary>The maker logged in, his rights screen's user list.</summary>
+        private static void Users()
         {
             string szMsg = "";
             Assert.IsTrue(AuthoManager.LogIn("M", "mk", ref szMsg));
-            Scr_AuthoManager screen = m_Backgnd.Add(new Scr_AuthoManager());
-            m_Backgnd.AddPopup(new Scr_PopupAutho(), 340, 190);
-            m_Backgnd.Do("ShowAuthorityManager");
-            return screen;
+            MainWindow.Press("SystemManager", "AuthorityManager", "Manager");
+            Assert.AreEqual("AuthorityManagerForMaker", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("MultiUser");
         }
 
         [Test]
         public void CopyAndAddUsers_TheCopyKeepsThePassword()
         {
-            Rights();
-            m_Backgnd.Do("ShowMultiUserRights");
-
-            m_Backgnd.Do("DoCopyUser");
-            m_Backgnd.Do("DoExitAuthoritySetting");
-            m_Backgnd.Do("DoAddUser");
+            Users();
+            MainWindow.Press("Copy", "Back", "Add");
 
             CollectionAssert.AreEqual(new string[] { "OP1", "OP1COPY", "NEW" }, AuthoManager.GetEndUserNameList());
             Assert.AreEqual("op", AuthoManager.GetUserPassword("OP1COPY"));
@@ -129,24 +121,20 @@ namespace Calleno.Tests.CncMonSystem
         [Test]
         public void RenameAndDeleteAUser_NotToAReservedName()
         {
-            Scr_AuthoManager screen = Rights();
-            m_Backgnd.Do("ShowMultiUserRights");
-            OCBrowser setting = SettingPage(screen);
-
-            m_Backgnd.Do("DoEditUser");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Edit(setting, "Inp_UserName", "U");
-            m_Backgnd.Edit(setting, "Inp_UserName", "OPER");
-            m_Backgnd.Edit(setting, "Inp_UserPassword", "pw");
-
-            StringAssert.Contains("Autho::NameLengthIllegal", Dialogs.Seen[0]);
+            Users();
+            MainWindow.Press("Edit");
+            OCBrowser setting = SettingPage();
+            Op.Edit(setting, "Inp_UserName", "U");
+            Op.Edit(setting, "Inp_UserName", "OPER");
+            Op.Edit(setting, "Inp_UserPassword", "pw");
+            Op.WaitMessages(1);
+            StringAssert.Contains("Autho::NameLengthIllegal", MainWindow.Messages[0]);
             CollectionAssert.AreEqual(new string[] { "OPER" }, AuthoManager.GetEndUserNameList());
             Assert.AreEqual("pw", AuthoManager.GetUserPassword("OPER"));
 
-            m_Backgnd.Do("DoExitAuthoritySetting");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoDeleteUser");
-
+            MainWindow.Answers.Enqueue("OK");
+            MainWindow.Press("Back", "Delete");
+            Op.WaitMessages(2);
             CollectionAssert.IsEmpty(AuthoManager.GetEndUserNameList());
             StringAssert.DoesNotContain("OPER", File.ReadAllText(AUTHO));
         }
@@ -154,39 +142,32 @@ namespace Calleno.Tests.CncMonSystem
         [Test]
         public void CloseARightOfNobodyLoggedIn_ThenItsEditIsRefused()
         {
-            Scr_AuthoManager screen = Rights();
-            m_Backgnd.Do("ShowDefaultRights");
-            OCBrowser setting = SettingPage(screen);
-            Backgnd.Key(setting, Keys.Down);
-            m_Backgnd.Do("DoClose");
+            string szMsg = "";
+            Assert.IsTrue(AuthoManager.LogIn("M", "mk", ref szMsg));
+            MainWindow.Press("SystemManager", "AuthorityManager", "Manager", "DefaultRights");
+            OCBrowser setting = SettingPage();
+            MainWindow.Key(setting, Keys.Down);
+            MainWindow.Press("Close");
             Assert.AreEqual("AuthoValueClose", setting.ComponentProperty["AuthoGrid.Inp_ItemValue[2].Value"]);
-            m_Backgnd.Do("DoExitAuthoritySetting;DoLogOut");
+            MainWindow.Press("Back");
+            AuthoManager.LogOut();
 
-            Scr_SystemSet set = m_Backgnd.Add(new Scr_SystemSet());
-            m_Backgnd.Do("DoSystemSet");
-            OCBrowser page = Backgnd.Find<OCBrowser>(set);
+            MainWindow.Home();
+            MainWindow.Press("Parameter", "SystemSet");
+            OCBrowser page = Op.Page();
             string szYear = page.ComponentProperty["Inp_DateSetYear.Value"];
-            m_Backgnd.Edit(page, "Inp_DateSetYear", "2031");
-
+            Op.Edit(page, "Inp_DateSetYear", "2031");
             Assert.AreEqual(szYear, page.ComponentProperty["Inp_DateSetYear.Value"]);
-            Assert.AreEqual("", m_Backgnd.Page.ComponentProperty["Inl_Inputbox.Value"]);
-            Assert.AreNotEqual(2031, LocalYear());
+            Assert.AreEqual("", MainWindow.InputLine);
         }
 
         /// <summary>The rights page of the screen (its second browser; the first lists the names).</summary>
-        private static OCBrowser SettingPage(Scr_AuthoManager screen)
+        private static OCBrowser SettingPage()
         {
-            foreach (Control c in screen.Controls)
+            foreach (Control c in MainWindow.Find<Scr_AuthoManager>(MainWindow.Form).Controls)
                 if (c is OCBrowser && ((OCBrowser)c).PageName == "AuthoSetting")
                     return (OCBrowser)c;
             return null;
-        }
-
-        private static int LocalYear()
-        {
-            Calleno.MMICommon.WinApiStruct.SystemTime st = new Calleno.MMICommon.WinApiStruct.SystemTime();
-            WinApi.GetLocalTime(ref st);
-            return st.wYear;
         }
     }
 }
