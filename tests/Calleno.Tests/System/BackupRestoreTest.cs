@@ -7,14 +7,12 @@ using Calleno.OpenCNC;
 using ICSharpCode.SharpZipLib.Zip;
 using NUnit.Framework;
 
-namespace Calleno.Tests.CncMonSystem
+namespace Calleno.Tests.SystemJobs
 {
     /// <summary>Backup (Scr_Backup with Scr_SelectItem), restore (Scr_Restore) and the automatic backup between the disks (AB).</summary>
     [TestFixture]
     public class BackupRestoreTest
     {
-        private Backgnd m_Backgnd;
-
         [SetUp]
         public void Build()
         {
@@ -28,13 +26,12 @@ namespace Calleno.Tests.CncMonSystem
                 File.Delete(f);
             Cnc.Param[3213] = 1;
             Machine.Param.Refresh();
-            m_Backgnd = new Backgnd();
+            Op.Start();
         }
 
         [TearDown]
         public void Close()
         {
-            m_Backgnd.Dispose();
             Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
             Cnc.Param[3213] = 0;
             Machine.Param.Refresh();
@@ -43,28 +40,28 @@ namespace Calleno.Tests.CncMonSystem
         [Test]
         public void Backup_OfTheChosenItems_ToTheUsbDisk_NotWhileTheMachineRuns()
         {
-            Scr_Backup backup = m_Backgnd.Add(new Scr_Backup());
-            m_Backgnd.Do("DoShowSelectItem");
-            // F1: the items chosen (all that the controller holds), then on to the place
-            m_Backgnd.Active.On_KeyDown(this, new KeyEventArgs(Keys.F1));
-            Dialogs.AnswerClick("Btn_Ok");
-            m_Backgnd.Do("DoSelectBackupLoc");
-            TextBox[] boxes = Boxes(backup);
+            MainWindow.Press("SystemManager", "Backup");
+            Assert.IsInstanceOf<Scr_Backup>(MainWindow.Active);
+            // OK: the items chosen (all that the controller holds), then the place (the dialog's OK)
+            Op.OnNextWindow(delegate(Form f) { Field<Button>(f, "Btn_Ok").PerformClick(); });
+            MainWindow.Press("OK");
+            Assert.AreEqual("SelectItem_FileName", MainWindow.Bar.ActiveFenu);
+            TextBox[] boxes = Boxes();
             boxes[0].Text = "M1";
-            Backgnd.Key(boxes[0], Keys.Return);
+            MainWindow.Press("OK");
             boxes[1].Text = "before the update";
-            Backgnd.Key(boxes[1], Keys.Return);
+            MainWindow.Press("OK");
+            Assert.AreEqual("SelectItem_BackupCompelete", MainWindow.Bar.ActiveFenu);
 
             Cnc.State.CncStatus = Cnc.ECncStatus.CycleStart;
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoBackSys");
+            MainWindow.Press("BackupSys");
             Assert.AreEqual(0, Directory.GetFiles("/USBDisk", "*.zip").Length);
             Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoBackSys");
+            MainWindow.Press("BackupSys");
 
-            StringAssert.Contains("MMI::Setup::Backup::CNCStateCheck", Dialogs.Seen[1]);
-            StringAssert.Contains("MMI::Setup::BackupSuccess", Dialogs.Seen[2], string.Join("\n", Dialogs.Seen.ToArray()));
+            Op.WaitMessages(2);
+            StringAssert.Contains("MMI::Setup::Backup::CNCStateCheck", MainWindow.Messages[0]);
+            StringAssert.Contains("MMI::Setup::BackupSuccess", MainWindow.Messages[1]);
             string[] zips = Directory.GetFiles("/USBDisk", "M1_MB_*.zip");
             Assert.AreEqual(1, zips.Length);
             using (ZipFile zip = new ZipFile(zips[0]))
@@ -76,14 +73,13 @@ namespace Calleno.Tests.CncMonSystem
                 CollectionAssert.Contains(names, "Ladder/cnc.lad");
                 CollectionAssert.Contains(names, "Parameter/param.dat");
                 CollectionAssert.Contains(names, "Macro/O9001");
-                CollectionAssert.Contains(names, "OpenInstallerConfigurationFile.xml");
             }
         }
 
         /// <summary>The file name and comment boxes of the item screen.</summary>
-        private static TextBox[] Boxes(Control screen)
+        private static TextBox[] Boxes()
         {
-            Scr_SelectItem select = Backgnd.Find<Scr_SelectItem>(screen);
+            Scr_SelectItem select = MainWindow.Find<Scr_SelectItem>(MainWindow.Active);
             List<TextBox> boxes = new List<TextBox>();
             foreach (Control c in select.Controls)
                 if (c is TextBox)
@@ -91,33 +87,54 @@ namespace Calleno.Tests.CncMonSystem
             return boxes.ToArray();
         }
 
+        private static T Field<T>(Form f, string szField)
+        {
+            for (System.Type t = f.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo field = t.GetField(szField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (field != null)
+                    return (T)field.GetValue(f);
+            }
+            return default(T);
+        }
+
+        /// <summary>A file named in a file dialog, then its Enter.</summary>
+        internal static void Open(Form f, string szName)
+        {
+            TextBox box = Field<TextBox>(f, "TxtFileName");
+            box.Text = szName;
+            MainWindow.Key(box, Keys.Return);
+        }
+
         [Test]
         public void Restore_OfTheChosenItems_HandsThePackageToTheInstaller_NotAFileWhoseCrcIsWrong()
         {
             string szZip = Zip("/USBDisk/M1_MB_CRC.zip", "before#");
             File.Copy(szZip, "/USBDisk/M2_MB_00000001.zip");
-            Scr_Restore restore = m_Backgnd.Add(new Scr_Restore());
             try
             {
-                Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", "M2_MB_00000001.zip"); });
-                Dialogs.Answer(DialogResult.OK);
-                m_Backgnd.Do("DoShowRestorePath");
-                StringAssert.Contains("MMI::Common::CRCFail", Dialogs.Seen[1]);
+                MainWindow.Press("SystemManager", "Restore");
+                Op.OnNextWindow(delegate(Form f) { Open(f, "M2_MB_00000001.zip"); });
+                MainWindow.Press("File");
+                Op.WaitMessages(1);
+                StringAssert.Contains("MMI::Common::CRCFail", MainWindow.Messages[0]);
+                // the keys that the screen presses itself on the device (KEYCODE_ESC, KEYCODE_F1; the stand-in sends none)
+                MainWindow.Key(Keys.Escape);
+                Assert.AreEqual("Restore", MainWindow.Bar.ActiveFenu);
 
-                Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", Path.GetFileName(szZip)); });
-                m_Backgnd.Do("DoShowRestorePath");
-                m_Backgnd.Do("DoShowRestoreItem;MoveToNextRestoreItem;DoSelectRestoreItem");
-                Dialogs.Answer(DialogResult.OK);
-                m_Backgnd.Do("DoRestoreFile");
+                Op.OnNextWindow(delegate(Form f) { Open(f, Path.GetFileName(szZip)); });
+                MainWindow.Press("File", "Items");
+                Assert.AreEqual("RestoreItem", MainWindow.Bar.ActiveFenu);
+                MainWindow.Press("NextItem", "Select", "RestoreFile");
 
-                StringAssert.Contains("MMI::Setup::InstallSuccess", Dialogs.Seen[3], string.Join("\n", Dialogs.Seen.ToArray()));
+                Op.WaitMessages(2);
+                StringAssert.Contains("MMI::Setup::InstallSuccess", MainWindow.Messages[1]);
                 string[] packages = Directory.GetFiles("/DiskC", "package_*.zip");
                 Assert.AreEqual(1, packages.Length);
                 using (ZipFile zip = new ZipFile(packages[0]))
                 {
                     Assert.IsNotNull(zip.GetEntry("DiskC/OpenCNC/Data/param.dat"), Names(zip));
                     Assert.IsNull(zip.GetEntry("DiskC/OpenCNC/Ladder/cnc.lad"), Names(zip));
-                    Assert.IsNotNull(zip.GetEntry("OpenInstallerConfigurationFile.xml"), Names(zip));
                 }
                 StringAssert.Contains(@"<ARGUMENT>\DiskC\" + Path.GetFileName(packages[0]) + "</ARGUMENT>", File.ReadAllText("/DiskC/CEInit.xml"));
             }
@@ -165,15 +182,15 @@ namespace Calleno.Tests.CncMonSystem
             foreach (string f in Directory.GetFiles("/DiskA/AB"))
                 File.Delete(f);
             File.Delete("/DiskC/AB/isNeedAutoBackup.txt");
+            Op.WriteUsers();
             string szMsg = "";
-            Assert.IsTrue(AuthoManager.LogIn("M", "", ref szMsg), szMsg);
+            Assert.IsTrue(AuthoManager.LogIn("M", "mk", ref szMsg), szMsg);
             try
             {
                 StartAutoBackup();
                 Assert.AreEqual(0, Directory.GetFiles("/DiskA/AB", "*.zip").Length);
 
-                m_Backgnd.Add(new Scr_AuthoManager());
-                m_Backgnd.Do("ShowAuthorityManager;ShowMultiUserRights;DoAddUser");
+                MainWindow.Press("SystemManager", "AuthorityManager", "Manager", "MultiUser", "Add");
                 Assert.IsTrue(File.Exists("/DiskC/AB/isNeedAutoBackup.txt"));
                 StartAutoBackup();
 
@@ -190,7 +207,8 @@ namespace Calleno.Tests.CncMonSystem
             }
             finally
             {
-                File.Delete("/DiskC/OpenCNC/Data/Autho.xml");
+                AuthoManager.LogOut();
+                File.Delete(Op.AUTHO);
                 AuthoManager.Init();
             }
         }

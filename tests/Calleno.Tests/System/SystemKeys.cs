@@ -1,5 +1,6 @@
 using System;
 using System.Windows.Forms;
+using Calleno.MMICommon;
 using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
@@ -20,6 +21,29 @@ namespace Calleno.Tests.SystemJobs
     /// <summary>What the operator does on the System area's pages, through the main window's keys.</summary>
     internal static class Op
     {
+        public const string AUTHO = "/DiskC/OpenCNC/Data/Autho.xml";
+
+        /// <summary>
+        /// The users: the maker M (password "mk"), the machine's administrator U, nobody logged in (DEFAULT),
+        /// one end user OP1 (password "op"); DEFAULT may not edit the rights. (The rights screen reads the
+        /// actions once a process: every test that shows it writes these.)
+        /// </summary>
+        public static void WriteUsers()
+        {
+            System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(AUTHO));
+            System.IO.File.WriteAllText(AUTHO, "<Autho>"
+                + "<Action Name=\"EditAuthority\" Index=\"1\" Children=\"\"/>"
+                + "<Action Name=\"EditSystemSet\" Index=\"2\" Children=\"\"/>"
+                + "<Action Name=\"EditNetworkSet\" Index=\"3\" Children=\"\"/>"
+                + "<User Group=\"Calleno\" Name=\"CALLENO\" Password=\"\"/>"
+                + "<User Group=\"Maker\" Name=\"M\" Password=\"mk\"/>"
+                + "<User Group=\"Admin\" Name=\"U\" Password=\"\"/>"
+                + "<User Group=\"Default\" Name=\"DEFAULT\" Password=\"\"><Right Action=\"EditAuthority\" Value=\"false\"/></User>"
+                + "<User Group=\"EndUser\" Name=\"OP1\" Password=\"op\"><Right Action=\"EditAuthority\" Value=\"false\"/></User>"
+                + "</Autho>");
+            AuthoManager.Init();
+        }
+
         /// <summary>The main window at its main menu, with the System key on (parameter 3223, the maker's).</summary>
         public static void Start()
         {
@@ -32,6 +56,7 @@ namespace Calleno.Tests.SystemJobs
             }
             MainWindow.Messages.Clear();
             MainWindow.Answers.Clear();
+            MainWindow.Operator.Clear();
         }
 
         /// <summary>The first page of the active screen (or of the control given).</summary>

@@ -10,24 +10,12 @@ namespace Calleno.Tests.SystemJobs
     [TestFixture]
     public class UsersTest
     {
-        private const string AUTHO = "/DiskC/OpenCNC/Data/Autho.xml";
+        private const string AUTHO = Op.AUTHO;
 
         [SetUp]
         public void Build()
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(AUTHO));
-            // the maker M (password "mk"), the machine's administrator U, nobody logged in (DEFAULT), one
-            // end user OP1 (password "op"); DEFAULT may not edit the rights
-            File.WriteAllText(AUTHO, "<Autho>"
-                + "<Action Name=\"EditAuthority\" Index=\"1\" Children=\"\"/>"
-                + "<Action Name=\"EditSystemSet\" Index=\"2\" Children=\"\"/>"
-                + "<Action Name=\"EditNetworkSet\" Index=\"3\" Children=\"\"/>"
-                + "<User Group=\"Calleno\" Name=\"CALLENO\" Password=\"\"/>"
-                + "<User Group=\"Maker\" Name=\"M\" Password=\"mk\"/>"
-                + "<User Group=\"Admin\" Name=\"U\" Password=\"\"/>"
-                + "<User Group=\"Default\" Name=\"DEFAULT\" Password=\"\"><Right Action=\"EditAuthority\" Value=\"false\"/></User>"
-                + "<User Group=\"EndUser\" Name=\"OP1\" Password=\"op\"><Right Action=\"EditAuthority\" Value=\"false\"/></User>"
-                + "</Autho>");
+            Op.WriteUsers();
             AuthoManager.Init();
             Op.Start();
         }
