@@ -7,7 +7,7 @@ using Calleno.OpenCNC.Forms;
 using ICSharpCode.SharpZipLib.Zip;
 using NUnit.Framework;
 
-namespace Calleno.Tests.CncMonSystem
+namespace Calleno.Tests.SystemJobs
 {
     /// <summary>The device manager (Scr_DeviceManager): the stations of drive modules and their firmware.</summary>
     [TestFixture]
@@ -34,35 +34,33 @@ namespace Calleno.Tests.CncMonSystem
             string szPackage = Package("/USBDisk/CallenoDriver_CRC.zip");
             Cnc.Param[3213] = 1;
             Machine.Param.Refresh();
-            Backgnd backgnd = new Backgnd();
+            Op.Start();
             try
             {
-                Scr_DeviceManager devices = backgnd.Add(new Scr_DeviceManager());
-                backgnd.Do("ShowDeviceManager");
-                OCBrowser page = Backgnd.Find<OCBrowser>(devices);
+                MainWindow.Press("SystemManager", "DeviceManager");
+                Assert.AreEqual("DeviceManager", MainWindow.Bar.ActiveFenu);
+                OCBrowser page = Op.Page();
                 Assert.AreEqual("Browser::DeviceManager::Station3", page.ComponentProperty["btn_Device1.Caption"]);
                 Assert.AreEqual("False", page.ComponentProperty["btn_Device2.Visible"]);
                 page.SetFocusTo("btn_Device1");
                 Assert.AreEqual("SN-0042", page.ComponentProperty["lbl_0X0001_ModSN.Caption"]);
                 Assert.AreEqual("1.1.0", page.ComponentProperty["lbl_0X0001_FirmVer.Caption"]);
 
-                Dialogs.Answer(DialogResult.OK);
-                backgnd.Do("SelectDeviceInstallPackage");
-                StringAssert.Contains("MMI::Setup::Software::mustBeNotReady", Dialogs.Seen[0]);
+                MainWindow.Press("DeviceInstall");
+                Op.WaitMessages(1);
+                StringAssert.Contains("MMI::Setup::Software::mustBeNotReady", MainWindow.Messages[0]);
 
                 Cnc.State.CncStatus = Cnc.ECncStatus.Off;
-                Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", Path.GetFileName(szPackage)); });
-                Dialogs.Answer(DialogResult.OK);
-                Dialogs.Answer(DialogResult.OK);
-                backgnd.Do("SelectDeviceInstallPackage");
+                Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, Path.GetFileName(szPackage)); });
+                MainWindow.Press("DeviceInstall");
+                Op.WaitMessages(3);
 
-                StringAssert.Contains("MMI::Setup::Software::BurninSuccess", Dialogs.Seen[3]);
+                StringAssert.Contains("MMI::Setup::Software::BurninSuccess", MainWindow.Messages[2]);
                 Assert.AreEqual(0x1200, Cnc.CallenoDevice.GetModuleInfo(3, 0).nVer);
                 CollectionAssert.AreEqual(new string[] { "fpga.bin" }, station.Burnt);
             }
             finally
             {
-                backgnd.Dispose();
                 Cnc.CallenoDevice.Stations.Clear();
                 Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
                 Cnc.Param[3213] = 0;

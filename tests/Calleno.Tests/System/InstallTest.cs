@@ -5,7 +5,7 @@ using Calleno.OpenCNC;
 using ICSharpCode.SharpZipLib.Zip;
 using NUnit.Framework;
 
-namespace Calleno.Tests.CncMonSystem
+namespace Calleno.Tests.SystemJobs
 {
     /// <summary>
     /// Installing a software package (Scr_InstallSW), an OS image (Scr_InstallImg) and a boot picture
@@ -14,8 +14,6 @@ namespace Calleno.Tests.CncMonSystem
     [TestFixture]
     public class InstallTest
     {
-        private Backgnd m_Backgnd;
-
         [SetUp]
         public void Build()
         {
@@ -23,13 +21,12 @@ namespace Calleno.Tests.CncMonSystem
                 File.Delete(f);
             Cnc.Param[3213] = 1;
             Machine.Param.Refresh();
-            m_Backgnd = new Backgnd();
+            Op.Start();
         }
 
         [TearDown]
         public void Close()
         {
-            m_Backgnd.Dispose();
             Cnc.Param[3213] = 0;
             Machine.Param.Refresh();
             foreach (string f in Directory.GetFiles("/DiskC", "*.zip"))
@@ -43,21 +40,22 @@ namespace Calleno.Tests.CncMonSystem
         {
             string szX86 = Package("/USBDisk/SW_X86_CRC.zip", "X86");
             string szArm = Package("/USBDisk/SW_ARM_CRC.zip", "ARM");
-            m_Backgnd.Add(new Scr_InstallSW());
-
-            Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", Path.GetFileName(szX86)); });
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoInstallSoftware");
+            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, Path.GetFileName(szX86)); });
+            MainWindow.Press("SystemManager", "InstallSW");
+            Op.WaitMessages(1);
             Assert.IsFalse(File.Exists("/DiskC/" + Path.GetFileName(szX86)));
 
-            Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", Path.GetFileName(szArm)); });
-            Dialogs.Answer(DialogResult.Yes);
-            m_Backgnd.Do("DoInstallSoftware");
+            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, Path.GetFileName(szArm)); });
+            MainWindow.Press("InstallSW");
+            Op.WaitMessages(2);
 
-            StringAssert.Contains("MMI::Setup::Software::IncorrectCPU", Dialogs.Seen[1]);
-            StringAssert.Contains("MMI::Setup::InstallFileFound", Dialogs.Seen[3]);
+            StringAssert.Contains("MMI::Setup::Software::IncorrectCPU", MainWindow.Messages[0]);
+            StringAssert.Contains("MMI::Setup::InstallFileFound", MainWindow.Messages[1]);
             Assert.IsTrue(File.Exists("/DiskC/" + Path.GetFileName(szArm)));
             StringAssert.Contains(@"<ARGUMENT>\DiskC\" + Path.GetFileName(szArm) + "</ARGUMENT>", File.ReadAllText("/DiskC/CEInit.xml"));
+            // one package at a time: the system keys that install are off until the restart
+            Assert.IsFalse(MainWindow.Bar.Button["DisagnosticSysAdmin.InstallSoftware"].Enabled);
+            Assert.IsFalse(MainWindow.Bar.Button["SysFileManager.importSysFile"].Enabled);
         }
 
         [Test]
@@ -67,19 +65,16 @@ namespace Calleno.Tests.CncMonSystem
             File.WriteAllText("/DiskC/Shared/Windows/startup.txt", "x");
             File.WriteAllText("/USBDisk/NK_X_1.bin", "no image");
             File.WriteAllText("/USBDisk/RD_AM335x_1.bin", "image");
-            m_Backgnd.Add(new Scr_InstallImg());
 
-            Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", "NK_X_1.bin"); });
-            Dialogs.Answer(DialogResult.OK);
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoInstallImage");
-            StringAssert.Contains("MMI::Setup::FileError", Dialogs.Seen[2]);
+            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, "NK_X_1.bin"); });
+            MainWindow.Press("SystemManager", "InstallImage");
+            Op.WaitMessages(2);
+            StringAssert.Contains("MMI::Setup::FileError", MainWindow.Messages[1]);
             Assert.IsFalse(File.Exists("/DiskC/Reboot.img"));
 
-            Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", "RD_AM335x_1.bin"); });
-            Dialogs.Answer(DialogResult.OK);
-            Dialogs.Answer(DialogResult.Yes);
-            m_Backgnd.Do("DoInstallImage");
+            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, "RD_AM335x_1.bin"); });
+            MainWindow.Press("InstallImage");
+            Op.WaitMessages(4);
 
             Assert.IsTrue(File.Exists("/DiskC/Reboot.img"));
             string[] packages = Directory.GetFiles("/DiskC", "package_*.zip");
@@ -97,23 +92,28 @@ namespace Calleno.Tests.CncMonSystem
         public void BootPicture_IsCheckedShownAndWritten_NotAFileThatIsNoBitmap()
         {
             File.WriteAllText("/USBDisk/Bootcepc.bmp", "no bitmap");
-            Scr_SelBootPic boot = m_Backgnd.Add(new Scr_SelBootPic());
             File.Delete("/DiskC/Bootcepc.bmp");
 
-            Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", "Bootcepc.bmp"); });
-            m_Backgnd.Do("DoSelectBootPicture");
-            Scr_SimpleTips tips = Backgnd.Find<Scr_SimpleTips>(boot);
-            Assert.AreEqual("MMI::UpdateBootPic::BMPFormatError", Backgnd.Find<Calleno.OpenCNC.Forms.OCBrowser>(tips).ComponentProperty["Lab_FirstRow.Caption"]);
+            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, "Bootcepc.bmp"); });
+            MainWindow.Press("SystemManager", "BootPicture");
+            Scr_SelBootPic boot = MainWindow.Find<Scr_SelBootPic>(MainWindow.Form);
+            Scr_SimpleTips tips = MainWindow.Find<Scr_SimpleTips>(boot);
+            Assert.AreEqual("MMI::UpdateBootPic::BMPFormatError", Op.Page(tips).ComponentProperty["Lab_FirstRow.Caption"]);
+            Assert.AreEqual("ExitBootPic", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("Exit");
+            StringAssert.StartsWith("DisagnosticSysAdmin", MainWindow.Bar.ActiveFenu);
 
             using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(8, 6))
                 bmp.Save("/USBDisk/Bootcepc.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
-            Dialogs.Answer(delegate(Form f) { Dialogs.Type(f, "TxtFileName", "Bootcepc.bmp"); });
-            m_Backgnd.Do("DoSelectBootPicture");
-            Assert.AreEqual(8, Backgnd.Find<PictureBox>(boot).Image.Width);
-            m_Backgnd.Do("DoUpdateBootPicture");
+            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, "Bootcepc.bmp"); });
+            MainWindow.Press("BootPicture");
+            Assert.AreEqual(8, MainWindow.Find<PictureBox>(boot).Image.Width);
+            Assert.AreEqual("BootPicSuccess", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("Update");
 
-            Assert.AreEqual("MMI::UpdateBootPic::UpdateSuccess", Backgnd.Find<Calleno.OpenCNC.Forms.OCBrowser>(tips).ComponentProperty["Lab_FirstRow.Caption"]);
+            Assert.AreEqual("MMI::UpdateBootPic::UpdateSuccess", Op.Page(tips).ComponentProperty["Lab_FirstRow.Caption"]);
             CollectionAssert.AreEqual(File.ReadAllBytes("/USBDisk/Bootcepc.bmp"), File.ReadAllBytes("/DiskC/Bootcepc.bmp"));
+            MainWindow.Press("Exit");
         }
 
         /// <summary>A software package for that CPU, named with its CRC.</summary>

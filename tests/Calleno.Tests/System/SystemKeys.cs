@@ -57,6 +57,10 @@ namespace Calleno.Tests.SystemJobs
             MainWindow.Messages.Clear();
             MainWindow.Answers.Clear();
             MainWindow.Operator.Clear();
+            // the install keys that an install or a restore turns off until the restart, on as at power-on
+            foreach (string szKey in new string[] { "DisagnosticSysAdmin.InstallSoftware", "DisagnosticSysAdmin.InstallImage",
+                "DisagnosticSysAdmin.RestoreSys", "SysFileManager.importSysFile", "DeviceManager.DeviceInstall" })
+                MainWindow.Bar.Button[szKey].Enabled = true;
         }
 
         /// <summary>The first page of the active screen (or of the control given).</summary>
