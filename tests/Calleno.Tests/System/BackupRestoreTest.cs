@@ -43,7 +43,7 @@ namespace Calleno.Tests.SystemJobs
             MainWindow.Press("SystemManager", "Backup");
             Assert.IsInstanceOf<Scr_Backup>(MainWindow.Active);
             // OK: the items chosen (all that the controller holds), then the place (the dialog's OK)
-            Op.OnNextWindow(delegate(Form f) { Field<Button>(f, "Btn_Ok").PerformClick(); });
+            Op.OnNextWindow(Op.Ok);
             MainWindow.Press("OK");
             Assert.AreEqual("SelectItem_FileName", MainWindow.Bar.ActiveFenu);
             TextBox[] boxes = Boxes();
@@ -87,25 +87,6 @@ namespace Calleno.Tests.SystemJobs
             return boxes.ToArray();
         }
 
-        private static T Field<T>(Form f, string szField)
-        {
-            for (System.Type t = f.GetType(); t != null; t = t.BaseType)
-            {
-                System.Reflection.FieldInfo field = t.GetField(szField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                if (field != null)
-                    return (T)field.GetValue(f);
-            }
-            return default(T);
-        }
-
-        /// <summary>A file named in a file dialog, then its Enter.</summary>
-        internal static void Open(Form f, string szName)
-        {
-            TextBox box = Field<TextBox>(f, "TxtFileName");
-            box.Text = szName;
-            MainWindow.Key(box, Keys.Return);
-        }
-
         [Test]
         public void Restore_OfTheChosenItems_HandsThePackageToTheInstaller_NotAFileWhoseCrcIsWrong()
         {
@@ -114,7 +95,7 @@ namespace Calleno.Tests.SystemJobs
             try
             {
                 MainWindow.Press("SystemManager", "Restore");
-                Op.OnNextWindow(delegate(Form f) { Open(f, "M2_MB_00000001.zip"); });
+                Op.OnNextWindow(delegate(Form f) { Op.Open(f, "M2_MB_00000001.zip"); });
                 MainWindow.Press("File");
                 Op.WaitMessages(1);
                 StringAssert.Contains("MMI::Common::CRCFail", MainWindow.Messages[0]);
@@ -122,7 +103,7 @@ namespace Calleno.Tests.SystemJobs
                 MainWindow.Key(Keys.Escape);
                 Assert.AreEqual("Restore", MainWindow.Bar.ActiveFenu);
 
-                Op.OnNextWindow(delegate(Form f) { Open(f, Path.GetFileName(szZip)); });
+                Op.OnNextWindow(delegate(Form f) { Op.Open(f, Path.GetFileName(szZip)); });
                 MainWindow.Press("File", "Items");
                 Assert.AreEqual("RestoreItem", MainWindow.Bar.ActiveFenu);
                 MainWindow.Press("NextItem", "Select", "RestoreFile");

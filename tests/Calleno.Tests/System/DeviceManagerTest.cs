@@ -51,7 +51,7 @@ namespace Calleno.Tests.SystemJobs
                 StringAssert.Contains("MMI::Setup::Software::mustBeNotReady", MainWindow.Messages[0]);
 
                 Cnc.State.CncStatus = Cnc.ECncStatus.Off;
-                Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, Path.GetFileName(szPackage)); });
+                Op.OnNextWindow(delegate(Form f) { Op.Open(f, Path.GetFileName(szPackage)); });
                 MainWindow.Press("DeviceInstall");
                 Op.WaitMessages(3);
 

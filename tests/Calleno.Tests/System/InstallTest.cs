@@ -40,12 +40,12 @@ namespace Calleno.Tests.SystemJobs
         {
             string szX86 = Package("/USBDisk/SW_X86_CRC.zip", "X86");
             string szArm = Package("/USBDisk/SW_ARM_CRC.zip", "ARM");
-            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, Path.GetFileName(szX86)); });
+            Op.OnNextWindow(delegate(Form f) { Op.Open(f, Path.GetFileName(szX86)); });
             MainWindow.Press("SystemManager", "InstallSW");
             Op.WaitMessages(1);
             Assert.IsFalse(File.Exists("/DiskC/" + Path.GetFileName(szX86)));
 
-            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, Path.GetFileName(szArm)); });
+            Op.OnNextWindow(delegate(Form f) { Op.Open(f, Path.GetFileName(szArm)); });
             MainWindow.Press("InstallSW");
             Op.WaitMessages(2);
 
@@ -66,13 +66,13 @@ namespace Calleno.Tests.SystemJobs
             File.WriteAllText("/USBDisk/NK_X_1.bin", "no image");
             File.WriteAllText("/USBDisk/RD_AM335x_1.bin", "image");
 
-            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, "NK_X_1.bin"); });
+            Op.OnNextWindow(delegate(Form f) { Op.Open(f, "NK_X_1.bin"); });
             MainWindow.Press("SystemManager", "InstallImage");
             Op.WaitMessages(2);
             StringAssert.Contains("MMI::Setup::FileError", MainWindow.Messages[1]);
             Assert.IsFalse(File.Exists("/DiskC/Reboot.img"));
 
-            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, "RD_AM335x_1.bin"); });
+            Op.OnNextWindow(delegate(Form f) { Op.Open(f, "RD_AM335x_1.bin"); });
             MainWindow.Press("InstallImage");
             Op.WaitMessages(4);
 
@@ -94,7 +94,7 @@ namespace Calleno.Tests.SystemJobs
             File.WriteAllText("/USBDisk/Bootcepc.bmp", "no bitmap");
             File.Delete("/DiskC/Bootcepc.bmp");
 
-            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, "Bootcepc.bmp"); });
+            Op.OnNextWindow(delegate(Form f) { Op.Open(f, "Bootcepc.bmp"); });
             MainWindow.Press("SystemManager", "BootPicture");
             Scr_SelBootPic boot = MainWindow.Find<Scr_SelBootPic>(MainWindow.Form);
             Scr_SimpleTips tips = MainWindow.Find<Scr_SimpleTips>(boot);
@@ -105,7 +105,7 @@ namespace Calleno.Tests.SystemJobs
 
             using (System.Drawing.Bitmap bmp = new System.Drawing.Bitmap(8, 6))
                 bmp.Save("/USBDisk/Bootcepc.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
-            Op.OnNextWindow(delegate(Form f) { BackupRestoreTest.Open(f, "Bootcepc.bmp"); });
+            Op.OnNextWindow(delegate(Form f) { Op.Open(f, "Bootcepc.bmp"); });
             MainWindow.Press("BootPicture");
             Assert.AreEqual(8, MainWindow.Find<PictureBox>(boot).Image.Width);
             Assert.AreEqual("BootPicSuccess", MainWindow.Bar.ActiveFenu);

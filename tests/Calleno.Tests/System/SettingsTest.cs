@@ -83,9 +83,9 @@ namespace Calleno.Tests.SystemJobs
             {
                 Op.Edit(page, "Inp_DateSetYear", "2031");
                 Op.Edit(page, "Inp_TimeSetMinute", "7");
+                Assert.That(LocalTime().wMinute, Is.InRange(7, 8));     // the clock runs on
                 Op.Edit(page, "Inp_DateSetMonth", "13");
                 Assert.AreEqual(2031, LocalTime().wYear);
-                Assert.AreEqual(7, LocalTime().wMinute);
 
                 Cnc.State.CncStatus = Cnc.ECncStatus.CycleStart;
                 Op.Edit(page, "Inp_OpMode", "1");

@@ -6,14 +6,12 @@ using Calleno.OpenCNC.Forms;
 using ICSharpCode.SharpZipLib.Zip;
 using NUnit.Framework;
 
-namespace Calleno.Tests.CncMonSystem
+namespace Calleno.Tests.SystemJobs
 {
     /// <summary>System files exported to (Scr_ExportItem) and imported from (Scr_SysFileMgr, Scr_FileI_E) the USB disk.</summary>
     [TestFixture]
     public class SysFilesTest
     {
-        private Backgnd m_Backgnd;
-
         [SetUp]
         public void Build()
         {
@@ -25,13 +23,12 @@ namespace Calleno.Tests.CncMonSystem
             File.WriteAllText("/DiskC/OpenCNC/Data/param.dat", "P1=5\n");
             Cnc.Param[3213] = 1;
             Machine.Param.Refresh();
-            m_Backgnd = new Backgnd();
+            Op.Start();
         }
 
         [TearDown]
         public void Close()
         {
-            m_Backgnd.Dispose();
             Cnc.Param[3213] = 0;
             Machine.Param.Refresh();
             foreach (string f in Directory.GetFiles("/DiskC", "package_*.zip"))
@@ -42,24 +39,23 @@ namespace Calleno.Tests.CncMonSystem
         [Test]
         public void Export_CopiesTheChosenGroupsToTheUsbDisk_NotWithNoneChosen()
         {
-            Scr_ExportItem export = m_Backgnd.Add(new Scr_ExportItem());
-            m_Backgnd.Do("DoSysFileExportSelect");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoSelectESysFileLoc");
-            StringAssert.Contains("MMI::SysFile::Export::EmptyItem", Dialogs.Seen[0]);
+            MainWindow.Press("SystemManager", "SysFile", "Export", "OK");
+            Op.WaitMessages(1);
+            StringAssert.Contains("MMI::SysFile::Export::EmptyItem", MainWindow.Messages[0]);
 
-            OCBrowser page = Backgnd.Find<OCBrowser>(export);
+            OCBrowser page = Op.Page();
             foreach (string item in new string[] { "ExportGroup.Cbx_PLC", "ExportGroup.Cbx_Parameter" })
             {
                 page.SetFocusTo(item);
-                m_Backgnd.Active.On_KeyDown(this, new KeyEventArgs(Keys.Space));
+                MainWindow.Press("Select");
             }
-            Dialogs.AnswerClick("Btn_Ok");
-            m_Backgnd.Do("DoSelectESysFileLoc");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoExportSysFile");
+            Op.OnNextWindow(Op.Ok);
+            MainWindow.Press("OK");
+            Assert.AreEqual("SysFileE_Item_Compelete", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("Export");
 
-            StringAssert.Contains("MMI::SysFile::Export::Success", Dialogs.Seen[2]);
+            Op.WaitMessages(2);
+            StringAssert.Contains("MMI::SysFile::Export::Success", MainWindow.Messages[1]);
             Assert.AreEqual(File.ReadAllText("/DiskC/OpenCNC/Ladder/cnc.lad"), File.ReadAllText("/USBDisk/cnc.lad"));
             Assert.AreEqual(File.ReadAllText("/DiskC/OpenCNC/Data/param.dat"), File.ReadAllText("/USBDisk/param.dat"));
             Assert.IsFalse(File.Exists("/USBDisk/Registry.dat"));
@@ -71,18 +67,17 @@ namespace Calleno.Tests.CncMonSystem
             File.WriteAllText("/USBDisk/cnc.lad", "C0N01:I007|-|C1N05:O012\n");
             File.WriteAllText("/USBDisk/param.dat", "P1=9\n");
             File.WriteAllText("/USBDisk/notes.txt", "not a system file");
-            m_Backgnd.Add(new Scr_SysFileMgr());
-            m_Backgnd.Do("DoSysFileImport");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoImportSysFile");
-            StringAssert.Contains("MMI::SysFile::Import::EmptyItem", Dialogs.Seen[0]);
+            MainWindow.Press("SystemManager", "SysFile", "Import", "OK");
+            Op.WaitMessages(1);
+            StringAssert.Contains("MMI::SysFile::Import::EmptyItem", MainWindow.Messages[0]);
+            Assert.AreEqual("SysFileImport", MainWindow.Bar.ActiveFenu);
 
-            m_Backgnd.Do("DoI_E_SelectAll");
-            m_Backgnd.Do("DoQueryImportTips");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoImportSysFile");
+            MainWindow.Press("SelectAll", "OK");
+            Assert.AreEqual("SysFileManager", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("importSysFile");
 
-            StringAssert.Contains("MMI::SysFile::Import::RebootSuccess", Dialogs.Seen[1]);
+            Op.WaitMessages(2);
+            StringAssert.Contains("MMI::SysFile::Import::RebootSuccess", MainWindow.Messages[1]);
             string[] packages = Directory.GetFiles("/DiskC", "package_*.zip");
             Assert.AreEqual(1, packages.Length);
             StringAssert.Contains(@"<ARGUMENT>\DiskC\" + Path.GetFileName(packages[0]) + "</ARGUMENT>", File.ReadAllText("/DiskC/CEInit.xml"));

@@ -92,6 +92,32 @@ namespace Calleno.Tests.SystemJobs
             MainWindow.Operator.Enqueue(step);
         }
 
+        /// <summary>A control of a window by its field's name.</summary>
+        public static T Field<T>(Form f, string szField)
+        {
+            for (Type t = f.GetType(); t != null; t = t.BaseType)
+            {
+                System.Reflection.FieldInfo field = t.GetField(szField, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                if (field != null)
+                    return (T)field.GetValue(f);
+            }
+            return default(T);
+        }
+
+        /// <summary>A file named in a file dialog, then its Enter.</summary>
+        public static void Open(Form f, string szName)
+        {
+            TextBox box = Field<TextBox>(f, "TxtFileName");
+            box.Text = szName;
+            MainWindow.Key(box, Keys.Return);
+        }
+
+        /// <summary>A dialog's OK button (a file dialog's Btn_Ok) clicked.</summary>
+        public static void Ok(Form f)
+        {
+            Field<Button>(f, "Btn_Ok").PerformClick();
+        }
+
         /// <summary>Pumps until the message boxes seen number n (the dialogs are answered from the loop).</summary>
         public static void WaitMessages(int n)
         {
