@@ -5,7 +5,7 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
 
-namespace Calleno.Tests.CncMonSystem
+namespace Calleno.Tests.SystemJobs
 {
     /// <summary>The PLC ladder (Scr_Ladder) on the kernel's ladder file \DiskC\OpenCNC\Ladder\cnc.lad.</summary>
     [TestFixture]
@@ -13,56 +13,56 @@ namespace Calleno.Tests.CncMonSystem
     {
         private const string LADDER = "/DiskC/OpenCNC/Ladder/";
         private const string CNC_LAD = ";Spindle\n@I005 Start button\nC0N01:I005|-|C1N05:O010\nC0N03:I006|-|C1N05:O011\n";
-        private Backgnd m_Backgnd;
         private OCLadder m_Ladder;
 
         [SetUp]
         public void Build()
         {
+            // the ladder is read when the screen is first shown (once a process): the tests that change it come last
             Directory.CreateDirectory(LADDER);
-            File.WriteAllText(LADDER + "cnc.lad", CNC_LAD);
-            File.Delete(LADDER + "cnc_bak.lad");
-            m_Backgnd = new Backgnd();
-            Scr_Ladder screen = m_Backgnd.Add(new Scr_Ladder());
-            m_Backgnd.Do("DoShowLadder");
-            m_Ladder = Backgnd.Find<OCLadder>(screen);
+            if (!File.Exists(LADDER + "cnc_bak.lad"))
+                File.WriteAllText(LADDER + "cnc.lad", CNC_LAD);
+            Op.Start();
+            MainWindow.Press("Diagnostic", "Ladder");
+            Assert.AreEqual("DiagnosticLadderMode", MainWindow.Bar.ActiveFenu);
+            m_Ladder = MainWindow.Find<OCLadder>(MainWindow.Active);
         }
 
         [TearDown]
         public void Close()
         {
-            m_Backgnd.Dispose();
             Cnc.PLC.ReleaseHoldBits();
             Cnc.PLC.IBit[5] = 0;
             Cnc.PLC.RRegister[10] = 0;
         }
 
-        [Test]
+        [Test, Order(1)]
         public void View_ShowsTheLadderAndFindsADevice_NotOneItDoesNotHold()
         {
-            Backgnd.Key(m_Ladder, Keys.Down);
-            Assert.AreEqual("Start button", m_Backgnd.Page.ComponentProperty["Lab_Hint.Caption"]);
+            MainWindow.Key(m_Ladder, Keys.Down);
+            Assert.AreEqual("Start button", CustomApi.OCB_Backgnd.ComponentProperty["Lab_Hint.Caption"]);
             Assert.AreEqual(3, m_Ladder.GetTotalRows());
 
-            Dialogs.AnswerText("O011");
-            m_Backgnd.Do("DoLadderFind");
+            MainWindow.Answers.Enqueue("O011");
+            MainWindow.Press("Find");
             Assert.AreEqual(2, m_Ladder.GetCurrentRow());
             Assert.AreEqual(2, m_Ladder.GetCurrentCol());
 
-            Dialogs.AnswerText("O099");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoLadderFind");
-            StringAssert.Contains("O099 CncLadder::Hint::AddressNotFound", Dialogs.Seen[2]);
+            MainWindow.Answers.Enqueue("O099");
+            MainWindow.Press("Find");
+            Op.WaitMessages(1);
+            StringAssert.Contains("O099 CncLadder::Hint::AddressNotFound", MainWindow.Messages[0]);
             Assert.AreEqual(2, m_Ladder.GetCurrentRow());
         }
 
-        [Test]
+        [Test, Order(2)]
         public void Monitor_HoldsAnInputOnAndWatchesARegister_NoOneShotOnAHeldBit()
         {
             Cnc.PLC.RRegister[10] = 1234;
-            Backgnd.Key(m_Ladder, Keys.Down);
-            m_Backgnd.Do("DoSwitchLadderDebugMode");
-            m_Backgnd.Do("DoHoldForceOn");
+            Top();
+            MainWindow.Key(m_Ladder, Keys.Down);
+            Assert.AreEqual("Start button", CustomApi.OCB_Backgnd.ComponentProperty["Lab_Hint.Caption"]);
+            MainWindow.Press("Debug", "HoldOn");
 
             Assert.AreEqual(0xFF, Cnc.PLC.IBit[5]);
             CollectionAssert.AreEqual(new int[] { 5 }, Cnc.PLC.IBit.GetHoldArray(512));
@@ -70,38 +70,54 @@ namespace Calleno.Tests.CncMonSystem
             Assert.AreEqual("I005", lists[0].Items[0].Text);
             Assert.AreEqual("0xFF", lists[0].Items[0].SubItems[1].Text);
 
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("DoOneShotForceOn");
-            StringAssert.Contains("CncLadder::Hint::ReleaseHoldStateFirst", Dialogs.Seen[0]);
+            MainWindow.Press("OneShotOn");
+            Op.WaitMessages(1);
+            StringAssert.Contains("CncLadder::Hint::ReleaseHoldStateFirst", MainWindow.Messages[0]);
 
-            Dialogs.AnswerText("r10");
-            m_Backgnd.Do("DoLadderAddWatch");
+            MainWindow.Answers.Enqueue("r10");
+            MainWindow.Press("Watch");
             Assert.AreEqual("R00010", lists[1].Items[0].Text);
             Assert.AreEqual("1234", lists[1].Items[0].SubItems[1].Text);
+
+            // leaving the monitor asks first (Yes), and lets the inputs go
+            MainWindow.Press("Exit");
+            Assert.AreEqual("DiagnosticLadderMode", MainWindow.Bar.ActiveFenu);
+            Assert.IsFalse(Cnc.PLC.bForceIOEnable);
         }
 
-        [Test]
+        [Test, Order(3)]
         public void EditAndStore_AddsARowOfAContactAndACoil_NotAnIllegalDevice()
         {
-            m_Backgnd.Do("DoSwitchLadderEditMode");
-            Backgnd.Key(m_Ladder, Keys.Down);
-            Backgnd.Key(m_Ladder, Keys.Down);
-            m_Backgnd.Do("FireInsrtEmptyLine");
-            Dialogs.AnswerText("X7");
-            Dialogs.Answer(DialogResult.OK);
-            Dialogs.AnswerText("I007");
-            m_Backgnd.Do("FireInsrtNormOpenContact");
-            Backgnd.Key(m_Ladder, Keys.Right);
-            Dialogs.AnswerText("O012");
-            m_Backgnd.Do("FireInsrtNormOpenCoil");
-            Dialogs.Answer(DialogResult.OK);
-            m_Backgnd.Do("FireStoreLadderFile");
+            MainWindow.Press("Edit");
+            Assert.AreEqual("LadderEdit", MainWindow.Bar.ActiveFenu);
+            Top();
+            MainWindow.Key(m_Ladder, Keys.Down);
+            MainWindow.Key(m_Ladder, Keys.Down);
+            MainWindow.Press("EmptyLine");
+            Op.OnNextWindow(Op.Typed("X7"));
+            Op.OnNextWindow(Op.Typed("I007"));
+            MainWindow.Press("OpenContact");
+            MainWindow.Key(m_Ladder, Keys.Right);
+            Op.OnNextWindow(Op.Typed("O012"));
+            MainWindow.Press("Coil", "Store");
 
-            StringAssert.Contains("X7 CncLadder::AddressExpressionIllegal", Dialogs.Seen[1]);
-            StringAssert.Contains("CncLadder::Hint::StoreOrNot", Dialogs.Seen[4]);
+            Op.WaitMessages(2);
+            StringAssert.Contains("X7 CncLadder::AddressExpressionIllegal", MainWindow.Messages[0]);
+            StringAssert.Contains("CncLadder::Hint::StoreOrNot", MainWindow.Messages[1]);
             CollectionAssert.AreEqual(new string[] { "@I005 Start button", ";Spindle", "C0N01:I005|-|C1N05:O010",
                 "C0N01:I007|C1N05:O012", "C0N03:I006|-|C1N05:O011" }, File.ReadAllLines(LADDER + "cnc.lad"));
             Assert.AreEqual(CNC_LAD, File.ReadAllText(LADDER + "cnc_bak.lad"));
+            MainWindow.Press("Exit");
+            Assert.AreEqual("DiagnosticLadderMode", MainWindow.Bar.ActiveFenu);
+        }
+
+        /// <summary>The ladder's first cell (the keys up and to the left).</summary>
+        private void Top()
+        {
+            for (int i = 0; i < 4; i++)
+                MainWindow.Key(m_Ladder, Keys.Up);
+            for (int i = 0; i < 4; i++)
+                MainWindow.Key(m_Ladder, Keys.Left);
         }
 
         /// <summary>The held bits' list and the watch list.</summary>

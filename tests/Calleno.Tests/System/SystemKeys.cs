@@ -112,6 +112,18 @@ namespace Calleno.Tests.SystemJobs
             MainWindow.Key(box, Keys.Return);
         }
 
+        /// <summary>A value typed into the first box of a dialog (a multiple input), then its OK key (F1).</summary>
+        public static Action<Form> Typed(string szValue)
+        {
+            return delegate(Form f)
+            {
+                System.Threading.Thread.Sleep(550);     // the dialog takes no key in its first half second
+                TextBox box = MainWindow.Find<TextBox>(f);
+                box.Text = szValue;
+                MainWindow.Key(box, Keys.F1);
+            };
+        }
+
         /// <summary>A dialog's OK button (a file dialog's Btn_Ok) clicked.</summary>
         public static void Ok(Form f)
         {
