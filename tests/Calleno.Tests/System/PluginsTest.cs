@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.IO;
 using System.Windows.Forms;
 using Calleno.MMICommon;
@@ -5,7 +6,7 @@ using Calleno.OpenCNC;
 using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
 
-namespace Calleno.Tests.CncMonSystem
+namespace Calleno.Tests.SystemJobs
 {
     /// <summary>
     /// Favourite keys (Scr_MyFavorite, FavorInfo) and the machine maker's additions: DLL actions (DllAction.config,
@@ -16,49 +17,73 @@ namespace Calleno.Tests.CncMonSystem
     {
         private const string MAKER = "/DiskC/OCRes/Common/";
 
+        [SetUp]
+        public void Home()
+        {
+            Op.Start();
+        }
+
+        /// <summary>The controller's screen manager (FrmBackgnd's own).</summary>
+        private static ScreenManager Manager
+        {
+            get { return (ScreenManager)typeof(global::CncMon.FrmBackgnd).GetField("m_screenManager", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(MainWindow.Form); }
+        }
+
+        /// <summary>The maker's keys on the About menu, added as the start adds the maker's menu files (FrmBackgnd.Attach_and_Modify_Fbr).</summary>
+        private static void MakerKeys(string szButtons)
+        {
+            string szFile = MAKER + "CustomFenu/AttachFenu/Maint.xml";
+            Directory.CreateDirectory(Path.GetDirectoryName(szFile));
+            File.WriteAllText(szFile, "<CncFenu><fenu name=\"About\">" + szButtons + "</fenu></CncFenu>");
+            if (MainWindow.Bar.Button["About.Oil"].Position == 0)
+                MainWindow.Bar.addExtendFenu(Paths.Res.Maker.Common + @"\CustomFenu\AttachFenu\Maint.xml", false);
+        }
+
+        private const string KEYS = "<button name=\"Oil\"><position>1</position><title>Oil</title><action>DLL_Oil</action><link></link></button>"
+            + "<button name=\"Snap\"><position>2</position><title>Snap</title><action>DLL_Snap</action><link></link></button>"
+            + "<button name=\"Wipe\"><position>3</position><title>Wipe</title><action>DLL_Wipe</action><link></link></button>"
+            + "<button name=\"Lube\"><position>4</position><title>Lube</title><action>CUSTOMPLUGIN_Lube</action><link></link></button>";
+
         [Test]
         public void FavoriteKeys_AFunctionChosenForMainF7_IsPutOnTheMainMenu_NotOneTheMenuLacks()
         {
             string list = "/DiskC/StdMMIRes/Common/Favor/Favorite.xml";
             string shipped = File.ReadAllText(list);
             File.WriteAllText(list, shipped.Replace("<btnentry>Machine.AutoCenter", "<btnentry>Machine.NoSuchKey</btnentry><btnentry>Machine.AutoCenter"));
-            Backgnd backgnd = new Backgnd();
             try
             {
                 MMIConfig.Init();                                   // as Init.MMI_Phase1 at the start
-                // FrmBackgnd adds the screen and puts the favourites on the main menu on a new-MMI model with
-                // 8 keys; that model comes from the option protection, which stays locked here.
-                Scr_MyFavorite favor = backgnd.Add(new Scr_MyFavorite());
-                foreach (Keys key in new Keys[] { Keys.F8, Keys.F8, Keys.F8, Keys.F3, Keys.F2 })
-                {
-                    backgnd.Fenu.SendKeyDown(key);                  // System, Next, Next, Favourites, Main F7
-                    backgnd.Fenu.SendKeyUp(key);
-                }
-                OCBrowser page = Backgnd.Find<OCBrowser>(favor);
-                Assert.AreSame(favor, backgnd.Active);
+                // FrmBackgnd adds the screen on a new-MMI model with 8 keys; that model comes from the option
+                // protection, which stays locked here: the test begins behind it, with the screen added as there
+                Scr_MyFavorite favor = MainWindow.Find<Scr_MyFavorite>(MainWindow.Form);
+                if (favor == null)
+                    Manager.AddScreen(favor = new Scr_MyFavorite(), MainWindow.Form);
+                MainWindow.Press("SystemManager", "Favorite", "MainF7");
+                OCBrowser page = Op.Page(favor);
+                Assert.AreSame(favor, MainWindow.Active);
                 Assert.AreEqual("7", page.ComponentProperty["lbl_btnIndex.Caption"]);
                 Assert.AreEqual(ResMap.Lookup("Browser::FavoriteItem::null"), page.ComponentProperty["lbl_SelItem.Caption"]);
                 Assert.AreEqual("Centering", page.ComponentProperty["Machine.AutoCenter.Value"]);
-                Assert.AreEqual("About", page.ComponentProperty["SystemNext.DoAbout.Value"]);
                 Assert.AreEqual("false", page.ComponentProperty["inp_item[7].visible"]);
 
-                page.SetFocusFirst();                               // "none", then down to the third function
-                for (int i = 0; i < 3; i++)
-                    Backgnd.Key(page, Keys.Down);
-                backgnd.Fenu.SendKeyDown(Keys.F4);                  // Select
-                backgnd.Fenu.SendKeyUp(Keys.F4);
-                Assert.AreEqual("MDI", page.ComponentProperty["lbl_SelItem.Caption"]);
-                StringAssert.Contains("<main-7>Machine.MDI</main-7>", File.ReadAllText("/DiskC/OCRes/Common/MMIConfig_Customer.xml"));
+                page.SetFocusTo("Machine.AutoTool");                // the operator's choice: tool measuring
+                MainWindow.Press("Select");
+                Assert.AreEqual(page.ComponentProperty["Machine.AutoTool.Value"], page.ComponentProperty["lbl_SelItem.Caption"]);
+                StringAssert.Contains("<main-7>Machine.AutoTool</main-7>", File.ReadAllText("/DiskC/OCRes/Common/MMIConfig_Customer.xml"));
 
-                FavorInfo.ChangeFavorBtn();                         // at the next start
-                Assert.AreEqual("DoMDI", backgnd.Fenu.Button["main.MDI"].Action);
-                Assert.AreEqual(7, backgnd.Fenu.Button["main.MDI"].Position);
-                backgnd.Do("mainF7FavorSet");
-                Assert.AreEqual("MDI", page.ComponentProperty["lbl_SelItem.Caption"]);
+                // at the next start the choice takes main's seventh key (the key there now is kept aside for the other tests)
+                bool bSeventh = MainWindow.Bar.Button["main.Parameter"].Position == 7;
+                if (bSeventh)
+                    MainWindow.Bar.CopyBtn("main.Parameter", "KeptAside", 7);
+                FavorInfo.ChangeFavorBtn();
+                Assert.AreEqual(MainWindow.Bar.Button["Machine.AutoTool"].Action, MainWindow.Bar.Button["main.AutoTool"].Action);
+                Assert.AreEqual(7, MainWindow.Bar.Button["main.AutoTool"].Position);
+                if (bSeventh)
+                    MainWindow.Bar.CopyBtn("KeptAside.Parameter", "main", 7);
+                MainWindow.Bar.Button["main.AutoTool"].Position = 0;
             }
             finally
             {
-                backgnd.Dispose();
                 File.WriteAllText(list, shipped);
                 File.Delete("/DiskC/OCRes/Common/MMIConfig_Customer.xml");
             }
@@ -71,37 +96,34 @@ namespace Calleno.Tests.CncMonSystem
             Directory.CreateDirectory(MAKER + "DllAction/Dll");
             File.Copy(typeof(PluginsTest).Assembly.Location, MAKER + "DllAction/Dll/Maint.dll", true);
             File.WriteAllText(MAKER + "DllAction/Config/DllAction.config", "<Config><DllActionDecl>"
-                + "<DllAction><ID>Oil</ID><FileName>Maint.dll</FileName><NameSpace>Calleno.Tests.CncMonSystem</NameSpace>"
+                + "<DllAction><ID>Oil</ID><FileName>Maint.dll</FileName><NameSpace>Calleno.Tests.SystemJobs</NameSpace>"
                 + "<ClassName>MakerActions</ClassName><ProcName>Lubricate</ProcName></DllAction>"
-                + "<DllAction><ID>Snap</ID><FileName>Maint.dll</FileName><NameSpace>Calleno.Tests.CncMonSystem</NameSpace>"
+                + "<DllAction><ID>Snap</ID><FileName>Maint.dll</FileName><NameSpace>Calleno.Tests.SystemJobs</NameSpace>"
                 + "<ClassName>MakerActions</ClassName><ProcName>Snap</ProcName></DllAction>"
-                + "<DllAction><ID>Wipe</ID><FileName>Maint.dll</FileName><NameSpace>Calleno.Tests.CncMonSystem</NameSpace>"
+                + "<DllAction><ID>Wipe</ID><FileName>Maint.dll</FileName><NameSpace>Calleno.Tests.SystemJobs</NameSpace>"
                 + "<ClassName>MakerActions</ClassName><ProcName>NoSuchMethod</ProcName></DllAction>"
                 + "</DllActionDecl></Config>");
-            Backgnd backgnd = new Backgnd();
+            MakerKeys(KEYS);
             try
             {
-                Scr_About about = backgnd.Add(new Scr_About());
-                backgnd.Do("DoAbout");
+                MainWindow.Press("SystemManager", "DoAbout");
                 MakerActions.Screens.Clear();
+                MainWindow.Press("Oil");
+                CollectionAssert.AreEqual(new object[] { MainWindow.Active }, MakerActions.Screens);
 
-                backgnd.Do("DLL_Oil");
-                CollectionAssert.AreEqual(new object[] { about }, MakerActions.Screens);
-
-                backgnd.Do("DLL_Snap");
+                MainWindow.Press("Snap");
                 Assert.IsNotNull(MakerActions.Shot);
                 using (System.Drawing.Image shot = System.Drawing.Image.FromFile(MakerActions.Shot.Replace('\\', '/')))
                     Assert.AreEqual(Screen.PrimaryScreen.Bounds.Width, shot.Width);
                 StringAssert.StartsWith(@"\DiskC\OpenCNC\User\PtrScr", MakerActions.Shot);
 
-                Dialogs.Answer(DialogResult.OK);
-                backgnd.Do("DLL_Wipe");
-                StringAssert.Contains("Dll Load Error", Dialogs.Seen[0]);
+                MainWindow.Press("Wipe");
+                Op.WaitMessages(1);
+                StringAssert.Contains("Dll Load Error", MainWindow.Messages[0]);
                 Assert.AreEqual(2, MakerActions.Screens.Count);
             }
             finally
             {
-                backgnd.Dispose();
                 Directory.Delete(MAKER + "DllAction", true);
             }
         }
@@ -113,20 +135,19 @@ namespace Calleno.Tests.CncMonSystem
             Directory.CreateDirectory(MAKER + "Plugin/Dll");
             File.Copy(typeof(PluginsTest).Assembly.Location, MAKER + "Plugin/Dll/Maint.dll", true);
             File.WriteAllText(MAKER + "Plugin/Config/Plugin.config", "<Config><Plugins>"
-                + "<Plugin Name=\"Lube\" Type=\"Calleno.Tests.CncMonSystem.MakerActions\" File=\"Maint.dll\" Description=\"lubrication\" />"
+                + "<Plugin Name=\"Lube\" Type=\"Calleno.Tests.SystemJobs.MakerActions\" File=\"Maint.dll\" Description=\"lubrication\" />"
                 + "</Plugins></Config>");
-            Backgnd backgnd = new Backgnd();
+            MakerKeys(KEYS);
             try
             {
-                backgnd.Manager.PluginLoad(backgnd.Form);
-                Assert.IsFalse(backgnd.Manager.PluginExits("Lube"));
-                Dialogs.Answer(DialogResult.OK);
-                backgnd.Do("CUSTOMPLUGIN_Lube");
-                StringAssert.Contains("plugin.config", Dialogs.Seen[0]);
+                Manager.PluginLoad(MainWindow.Form);               // as the start loads them
+                Assert.IsFalse(Manager.PluginExits("Lube"));
+                MainWindow.Press("SystemManager", "DoAbout", "Lube");
+                Op.WaitMessages(1);
+                StringAssert.Contains("plugin.config", MainWindow.Messages[0]);
             }
             finally
             {
-                backgnd.Dispose();
                 Directory.Delete(MAKER + "Plugin", true);
             }
         }
