@@ -106,7 +106,9 @@ namespace Calleno.Tests.SystemJobs
                 Op.OnNextWindow(delegate(Form f) { Op.Open(f, Path.GetFileName(szZip)); });
                 MainWindow.Press("File", "Items");
                 Assert.AreEqual("RestoreItem", MainWindow.Bar.ActiveFenu);
-                MainWindow.Press("NextItem", "Select", "RestoreFile");
+                MainWindow.Press("NextItem", "Select", "Time");
+                Assert.AreEqual("True", Op.Page().ComponentProperty["Lab_TotalTimeHint.Visible"]);
+                MainWindow.Press("RestoreFile");
 
                 Op.WaitMessages(2);
                 StringAssert.Contains("MMI::Setup::InstallSuccess", MainWindow.Messages[1]);

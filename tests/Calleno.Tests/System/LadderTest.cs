@@ -79,7 +79,13 @@ namespace Calleno.Tests.SystemJobs
             Assert.AreEqual("R00010", lists[1].Items[0].Text);
             Assert.AreEqual("1234", lists[1].Items[0].SubItems[1].Text);
 
-            // leaving the monitor asks first (Yes), and lets the inputs go
+            // the lists' keys: the held bits cleared from their list are let go
+            MainWindow.Press("List", "DeleteAll");
+            Assert.AreEqual(0, lists[0].Items.Count);
+            CollectionAssert.IsEmpty(Cnc.PLC.IBit.GetHoldArray(512));
+            MainWindow.Press("Back");
+
+            // leaving the monitor asks first (Yes)
             MainWindow.Press("Exit");
             Assert.AreEqual("DiagnosticLadderMode", MainWindow.Bar.ActiveFenu);
             Assert.IsFalse(Cnc.PLC.bForceIOEnable);
