@@ -29,4 +29,6 @@ struct stand_part {
     const char *name, *volume;
     int dismounted, dropped;
 };
+/* the X keysym of a CE virtual key, 0 for one without (coredll_sb.c) */
+unsigned long vk_keysym(int vk);
 #endif

@@ -1,8 +1,106 @@
-/* Stand-in: keybd_event, which CncMon's KEYCODE_ actions call (OPLogKeysConverter.ScriptToSendVKCode) to
- * press a key as the keyboard would (issue 16). No keyboard driver stands behind the stand-in: the key is
- * not sent, so the operator presses it (a restore goes on with its Items key after the file is chosen). */
+/* Stand-in: keybd_event, which CncMon's KEYCODE_ actions (OPLogKeysConverter.ScriptToSendVKCode), the
+ * editor and the log-in box call to press a key as the keyboard would. The key goes to the X window that
+ * has the input focus (else the topmost shown window that takes keys), as the X server hands a key of the
+ * keyboard on: a key press, or with KEYEVENTF_KEYUP a key release. */
+#include <dlfcn.h>
+#include <pthread.h>
+#include <string.h>
 #include "ce.h"
+
+typedef unsigned long XID;
+/* XKeyEvent, in the room of an XEvent */
+typedef union {
+    struct {
+        int type;
+        unsigned long serial;
+        int send_event;
+        void *display;
+        XID window, root, subwindow;
+        unsigned long time;
+        int x, y, x_root, y_root;
+        unsigned int state, keycode;
+        int same_screen;
+    } k;
+    long pad[24];
+} key_event;
+
+/* XWindowAttributes */
+typedef struct {
+    int x, y, width, height, border_width, depth;
+    void *visual;
+    XID root;
+    int c_class, bit_gravity, win_gravity, backing_store;
+    unsigned long backing_planes, backing_pixel;
+    int save_under;
+    XID colormap;
+    int map_installed, map_state;
+    long all_event_masks, your_event_mask, do_not_propagate_mask;
+    int override_redirect;
+    void *screen;
+} window_attributes;
+
+static struct {
+    void *dpy;
+    XID (*root)(void *);
+    int (*focus)(void *, XID *, int *);
+    int (*query)(void *, XID, XID *, XID *, XID **, unsigned int *);
+    int (*attributes)(void *, XID, window_attributes *);
+    unsigned char (*keycode)(void *, unsigned long);
+    int (*send)(void *, XID, int, long, void *);
+    int (*flush)(void *);
+    int (*free)(void *);
+} x;
+static pthread_once_t x_once = PTHREAD_ONCE_INIT;
+static pthread_mutex_t x_lock = PTHREAD_MUTEX_INITIALIZER;
+
+static void x_init(void)
+{
+    void *lib = dlopen("libX11.so.6", RTLD_NOW | RTLD_GLOBAL);
+    void *(*open_display)(const char *);
+    if (!lib)
+        return;
+    open_display = dlsym(lib, "XOpenDisplay");
+    x.root = dlsym(lib, "XDefaultRootWindow");
+    x.focus = dlsym(lib, "XGetInputFocus");
+    x.query = dlsym(lib, "XQueryTree");
+    x.attributes = dlsym(lib, "XGetWindowAttributes");
+    x.keycode = dlsym(lib, "XKeysymToKeycode");
+    x.send = dlsym(lib, "XSendEvent");
+    x.flush = dlsym(lib, "XFlush");
+    x.free = dlsym(lib, "XFree");
+    if (open_display)
+        x.dpy = open_display(NULL);
+}
 
 CE_API void keybd_event(unsigned char bVk, unsigned char bScan, unsigned int dwFlags, unsigned int dwExtraInfo)
 {
+    unsigned long sym = vk_keysym(bVk);
+    key_event ev;
+    XID to = 0, root, parent, *children = NULL;
+    unsigned int n;
+    int revert;
+
+    pthread_once(&x_once, x_init);
+    if (!x.dpy || !sym)
+        return;
+    pthread_mutex_lock(&x_lock);
+    root = x.root(x.dpy);
+    x.focus(x.dpy, &to, &revert);
+    if (to <= 1 && x.query(x.dpy, root, &root, &parent, &children, &n)) /* None, PointerRoot */
+        for (to = 0; n > 0 && !to; n--) {
+            window_attributes a;
+            if (x.attributes(x.dpy, children[n - 1], &a) && a.map_state == 2 && (a.all_event_masks & 1))
+                to = children[n - 1]; /* IsViewable, KeyPressMask */
+        }
+    if (children)
+        x.free(children);
+    memset(&ev, 0, sizeof ev);
+    ev.k.type = (dwFlags & 2) ? 3 : 2; /* KeyRelease : KeyPress */
+    ev.k.window = to;
+    ev.k.root = root;
+    ev.k.keycode = x.keycode(x.dpy, sym);
+    ev.k.same_screen = 1;
+    x.send(x.dpy, to, 1, (dwFlags & 2) ? 2 : 1, &ev); /* KeyReleaseMask : KeyPressMask */
+    x.flush(x.dpy);
+    pthread_mutex_unlock(&x_lock);
 }

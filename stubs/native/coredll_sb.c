@@ -143,8 +143,8 @@ static void x_init(void)
         x_display = open_display(NULL);
 }
 
-/* the X keysym of a CE virtual key, 0 for one without */
-static unsigned long vk_keysym(int vk)
+/* the X keysym of a CE virtual key, 0 for one without (keybd_event, coredll_jobs16.c, sends them too) */
+unsigned long vk_keysym(int vk)
 {
     if (vk >= '0' && vk <= '9') return (unsigned long)vk;
     if (vk >= 'A' && vk <= 'Z') return (unsigned long)(vk - 'A' + 'a');
@@ -158,6 +158,11 @@ static unsigned long vk_keysym(int vk)
     case 0x12: return 0xFFE9; /* Menu (Alt) */
     case 0x1B: return 0xFF1B; /* Escape */
     case 0x20: return 0x20;   /* Space */
+    case 0x21: return 0xFF55; /* Prior (page up) */
+    case 0x22: return 0xFF56; /* Next (page down) */
+    case 0x23: return 0xFF57; /* End */
+    case 0x24: return 0xFF50; /* Home */
+    case 0x2E: return 0xFFFF; /* Delete */
     case 0x25: return 0xFF51; /* Left */
     case 0x26: return 0xFF52; /* Up */
     case 0x27: return 0xFF53; /* Right */

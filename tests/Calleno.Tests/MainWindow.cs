@@ -36,6 +36,7 @@ namespace Calleno.Tests
         public static readonly Queue<Action<Form>> Operator = new Queue<Action<Form>>();
         private static Timer s_Answerer;
         private static Form s_Answering;
+        private static readonly HashSet<Form> s_Dialogs = new HashSet<Form>();
 
         public static OCFenuBar Bar
         {
@@ -61,6 +62,7 @@ namespace Calleno.Tests
                 Scr_PassAP lockScreen = Find<Scr_PassAP>(Form);
                 ((Timer)typeof(Scr_PassAP).GetField("m_tmrTime", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(lockScreen)).Enabled = false;
                 Form.Show();
+                Form.Activate();
                 Pump(300);
             }
             Home();
@@ -235,6 +237,8 @@ namespace Calleno.Tests
                     box = f;
             if (box == null || box == s_Answering)
                 return;
+            if (s_Dialogs.Add(box))
+                box.FormClosed += GiveFocusBack;
             MethodInvoker act = null;
             string szAnswer = Answers.Count > 0 ? Answers.Peek() : null;
             if (box is Frm_MMIMessageBox)
@@ -302,6 +306,21 @@ namespace Calleno.Tests
                     box.Close();
                 }
             });
+        }
+
+        /// <summary>
+        /// The window under a dialog gets the keyboard back when the dialog closes, as the device's window
+        /// manager gives it (none runs here): the active screen takes the focus once the dialog is gone.
+        /// </summary>
+        private static void GiveFocusBack(object sender, FormClosedEventArgs e)
+        {
+            s_Dialogs.Remove((Form)sender);
+            if (Form != null)
+                Form.BeginInvoke((MethodInvoker)delegate
+                {
+                    if (!Form.ContainsFocus && Active != null)
+                        Active.Focus();
+                });
         }
 
         /// <summary>Clicks the button whose caption is the resource text of that answer.</summary>

@@ -99,13 +99,12 @@ namespace Calleno.Tests.SystemJobs
                 MainWindow.Press("File");
                 Op.WaitMessages(1);
                 StringAssert.Contains("MMI::Common::CRCFail", MainWindow.Messages[0]);
-                // the keys that the screen presses itself on the device (KEYCODE_ESC, KEYCODE_F1; the stand-in sends none)
-                MainWindow.Key(Keys.Escape);
-                Assert.AreEqual("Restore", MainWindow.Bar.ActiveFenu);
+                // the screen presses Esc itself (KEYCODE_ESC), and F1 (Items) once a file is taken
+                Assert.IsTrue(MainWindow.PumpUntil(delegate { return MainWindow.Bar.ActiveFenu == "Restore"; }, 3000), MainWindow.Bar.ActiveFenu);
 
                 Op.OnNextWindow(delegate(Form f) { Op.Open(f, Path.GetFileName(szZip)); });
-                MainWindow.Press("File", "Items");
-                Assert.AreEqual("RestoreItem", MainWindow.Bar.ActiveFenu);
+                MainWindow.Press("File");
+                Assert.IsTrue(MainWindow.PumpUntil(delegate { return MainWindow.Bar.ActiveFenu == "RestoreItem"; }, 3000), MainWindow.Bar.ActiveFenu);
                 MainWindow.Press("NextItem", "Select", "Time");
                 Assert.AreEqual("True", Op.Page().ComponentProperty["Lab_TotalTimeHint.Visible"]);
                 MainWindow.Press("RestoreFile");
