@@ -273,6 +273,7 @@ namespace Calleno.MMICommon
                 return;
             }
             RaiseBrowserAction(this, new ActionEventArgs("DoShowAdjustTuning"));
+            RaiseChangeFenu(this, new HintEventArgs("AdjustTuningMenu"));
         }
 
 

@@ -9,45 +9,22 @@ namespace Calleno.Tests.Parameters
     /// <summary>
     /// The adjust and tuning menu (Scr_AdjustTuningMenu) and the spindle's acceleration/deceleration
     /// test (Scr_AdjustApplication, SpindleAccDecAdjustDisplay/API, RecordPool, AdjustTemplate.xml): the
-    /// test's program, run by the kernel, whose records the kernel's listener catches. The kernel's
-    /// events reach the screens through CncEvent, as CncMon's start hooks them.
+    /// test's program, run by the kernel, whose records the kernel's listener catches.
     /// </summary>
     [TestFixture, Apartment(ApartmentState.STA)]
     public class AdjustTest
     {
-        private CncMonShell m_Shell;
-
-        [OneTimeSetUp]
-        public void HookTheKernelsEvents()
-        {
-            CncEvent.Init();
-            CncEvent.Enable();
-        }
-
         [SetUp]
-        public void Open()
+        public void Home()
         {
-            m_Shell = new CncMonShell();
+            Screen.Home();
         }
 
         [TearDown]
-        public void Close()
+        public void Ready()
         {
-            m_Shell.Dispose();
             Cnc.State.CncMode = Cnc.ECncMode.ProgramEdit;
             Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
-        }
-
-        [Test]
-        public void Menu_OffersNeitherTuningNorAdjustOnAnM2Network()
-        {
-            m_Shell.Add(new Scr_AdjustTuningMenu());
-            m_Shell.Press("ParameterNext", "AdjustTuningApplication");
-
-            Assert.AreEqual("AdjustTuningMenu", m_Shell.Page.PageName);
-            Assert.AreEqual("AdjustTuningMenu", m_Shell.Fenu.ActiveFenu);
-            Assert.IsFalse(m_Shell.Fenu.Button["AdjustTuningMenu.AutoTuning"].Enabled);
-            Assert.IsFalse(m_Shell.Fenu.Button["AdjustTuningMenu.AdjustApplication"].Enabled);
         }
 
         private static void Catch(ushort nEvent, uint nDataType, ushort nDataArg, ulong nTime, int nData)
@@ -61,26 +38,33 @@ namespace Calleno.Tests.Parameters
             Cnc.Simulate.Catch(record);
         }
 
+        /// <summary>
+        /// The menu offers neither on this M2 (SoftMotion) network: both are for M3 only. The
+        /// acc/dec test begins behind that check: its key is enabled as on an M3 network.
+        /// </summary>
         [Test]
-        public void SpindleAccDec_RunsItsProgram_AndShowsTheTimesFromTheKernelsRecords()
+        public void SpindleAccDec_OnlyOnM3_InAdjustMode_RunsItsProgram_AndShowsTheTimesFromTheKernelsRecords()
         {
-            Scr_AdjustApplication adjust = m_Shell.Add(new Scr_AdjustApplication());
+            MainWindow.Press("Parameter", "AdjustTuningApplication");
+            Assert.IsInstanceOf<Scr_AdjustTuningMenu>(MainWindow.Active);
+            Assert.AreEqual("AdjustTuningMenu", MainWindow.Bar.ActiveFenu);
+            Assert.IsFalse(MainWindow.Bar.Button["AdjustTuningMenu.AutoTuning"].Enabled);
+            Assert.IsFalse(MainWindow.Bar.Button["AdjustTuningMenu.AdjustApplication"].Enabled);
+
+            MainWindow.Bar.Button["AdjustTuningMenu.AdjustApplication"].Enabled = true;
             Cnc.Param[1701] = 250;
             Cnc.State.CncMode = Cnc.ECncMode.MDI;
-            m_Shell.Press("Adjust", "AccDecleration");
-            StringAssert.Contains("ModeNotSupport", m_Shell.Dialogs[0]);
-            Assert.AreNotSame(adjust, m_Shell.Active);
+            MainWindow.Press("AdjustApplication", "AccDecleration");
+            StringAssert.Contains("ModeNotSupport", Screen.LastMessage);
+            Assert.IsInstanceOf<Scr_AdjustTuningMenu>(MainWindow.Active);
 
             Cnc.State.CncMode = Cnc.ECncMode.MachineAdjust;
-            m_Shell.Press("Adjust", "AccDecleration");
-            Assert.AreSame(adjust, m_Shell.Active);
-            Assert.AreEqual("250", m_Shell.Page.ComponentProperty["Inp_Section2_1.Value"]);
-            m_Shell.FocusTo("Inp_Section3_2");
-            m_Shell.Key(Keys.Enter);
-            m_Shell.Type("3000");
-            m_Shell.Key(Keys.Enter);
-            m_Shell.Press("AdjustNext", "AdjustGenCode");
-            m_Shell.Press("AdjustNext", "Execute");
+            MainWindow.Press("AccDecleration");
+            Assert.IsInstanceOf<Scr_AdjustApplication>(MainWindow.Active);
+            Assert.AreEqual("AdjustNext", MainWindow.Bar.ActiveFenu);
+            Assert.AreEqual("250", Screen.Value("Inp_Section2_1"));
+            Screen.Edit("Inp_Section3_2", "3000");
+            MainWindow.Press("AdjustGenCode", "Execute");
             string[] blocks = Cnc.ExecutedBlocks;
             StringAssert.Contains("S3000 M03\r\nG04 X3\r\nM05", blocks[blocks.Length - 1]);
 
@@ -96,12 +80,15 @@ namespace Calleno.Tests.Parameters
             Catch(4, 23, 1, 4000000, 0);
             Catch(45, 6, 0, 4000000, 1);
             Cnc.Simulate.CncStatusChanged();
-            CncMonShell.WaitFor(delegate { return m_Shell.Page.ComponentProperty["Lab_Debug_3.Caption"].Length > 0; }, "the test's results");
-
-            Assert.AreEqual("0.8", m_Shell.Page.ComponentProperty["Lab_Debug_1.Caption"]);
-            Assert.AreEqual("1", m_Shell.Page.ComponentProperty["Lab_Debug_2.Caption"]);
-            Assert.AreEqual("2", m_Shell.Page.ComponentProperty["Lab_Debug_3.Caption"]);
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return Screen.Caption("Lab_Debug_3").Length > 0; }, 20000), "the test's results");
+            Assert.AreEqual("0.8", Screen.Caption("Lab_Debug_1"));
+            Assert.AreEqual("1", Screen.Caption("Lab_Debug_2"));
+            Assert.AreEqual("2", Screen.Caption("Lab_Debug_3"));
             Cnc.Param[1701] = 0;
+
+            MainWindow.Press("Exit");
+            Assert.IsInstanceOf<Scr_AdjustTuningMenu>(MainWindow.Active);
+            Assert.AreEqual("AdjustTuningMenu", MainWindow.Bar.ActiveFenu);
         }
     }
 }

@@ -10,54 +10,39 @@ namespace Calleno.Tests.Parameters
     /// <summary>
     /// The high-speed high-precision sets (Scr_HSHPParam, Scr_HSHPQuickParam), the M-code groups
     /// (Scr_MCodeGroupTable), the rotary turret's parameters (Scr_RotParam) and the MMI settings
-    /// (Scr_MMIConfig).
+    /// (Scr_MMIConfig), each through its show key and its own menu.
     /// </summary>
     [TestFixture, Apartment(ApartmentState.STA)]
     public class MachineSettingsTest
     {
-        private CncMonShell m_Shell;
-
         [SetUp]
-        public void Open()
+        public void Home()
         {
-            m_Shell = new CncMonShell();
-        }
-
-        [TearDown]
-        public void Close()
-        {
-            m_Shell.Dispose();
-        }
-
-        private void Edit(string szComponent, string szValue)
-        {
-            m_Shell.FocusTo(szComponent);
-            m_Shell.Key(Keys.Enter);
-            m_Shell.Type(szValue);
-            m_Shell.Key(Keys.Enter);
+            Screen.Home();
         }
 
         [Test]
-        public void HSHPSets_ShowTheSecondPage_AndStoreAValueInTheSchemaRange()
+        public void HSHPSets_ShowTheSecondPage_StoreAValueInTheSchemaRange_AndTakeTheDefaultsBack()
         {
-            Cnc.Param.Define(404, 0, 500, "");
             TPrecisionRecord record = new TPrecisionRecord();
             record.CuttingTA = 100;
             Cnc.PrecisionRecord[4] = record;
             try
             {
-                m_Shell.Add(new Scr_HSHPParam());
-                m_Shell.Press("Parameter", "HSHP");
-                m_Shell.Do("DoLoadHSHPDataNext");
-                Assert.AreEqual("P2Q1", m_Shell.Page.ComponentProperty["Lab_PQ1.Caption"]);
-                Assert.AreEqual("100", m_Shell.Page.ComponentProperty["ParamGrid.Inp_Param1[1].Value"]);
+                MainWindow.Press("Parameter", "HSHP", "NextPage");
+                Assert.AreEqual("HSHPParam", MainWindow.Bar.ActiveFenu);
+                Assert.AreEqual("P2Q1", Screen.Caption("Lab_PQ1"));
+                Assert.AreEqual("100", Screen.Value("ParamGrid.Inp_Param1[1]"));
 
-                Edit("ParamGrid.Inp_Param2[3]", "30");
+                Screen.Edit("ParamGrid.Inp_Param2[3]", "30");
                 Assert.AreEqual(30, Cnc.PrecisionRecord[5].PostTA);
+                Screen.Edit("ParamGrid.Inp_Param2[3]", "999");
+                Assert.AreEqual(30, Cnc.PrecisionRecord[5].PostTA);
+                StringAssert.Contains("ErrInvalidRange", Screen.LastMessage);
 
-                Edit("ParamGrid.Inp_Param2[3]", "999");
-                Assert.AreEqual(30, Cnc.PrecisionRecord[5].PostTA);
-                StringAssert.Contains("ErrInvalidRange", m_Shell.Dialogs[0]);
+                MainWindow.Press("Default");
+                Assert.AreNotEqual(30, Cnc.PrecisionRecord[5].PostTA);
+                Assert.AreEqual(Cnc.PrecisionRecord[5].PostTA.ToString(), Screen.Value("ParamGrid.Inp_Param2[3]"));
             }
             finally
             {
@@ -66,23 +51,25 @@ namespace Calleno.Tests.Parameters
         }
 
         [Test]
-        public void QuickHSHP_StoresLevel1_AndRefusesALevel1AboveLevel9()
+        public void QuickHSHP_StoresLevel1_RefusesALevel1AboveLevel9_AndTakesTheDefaultsBack()
         {
             TPrecisionRecord lv9 = new TPrecisionRecord();
             lv9.PostTA = 50;
             Cnc.PrecisionRecord.QuickLV9 = lv9;
             try
             {
-                m_Shell.Add(new Scr_HSHPQuickParam());
-                m_Shell.Press("Parameter", "QuickHSHP");
-                Assert.AreEqual("50", m_Shell.Page.ComponentProperty["SpeedParamGrid.Inp_ParamLv9[2].Value"]);
+                MainWindow.Press("Parameter", "QuickHSHP");
+                Assert.AreEqual("QuickHSHPParam", MainWindow.Bar.ActiveFenu);
+                Assert.AreEqual("50", Screen.Value("SpeedParamGrid.Inp_ParamLv9[2]"));
 
-                Edit("SpeedParamGrid.Inp_ParamLv1[2]", "40");
+                Screen.Edit("SpeedParamGrid.Inp_ParamLv1[2]", "40");
                 Assert.AreEqual(40, Cnc.PrecisionRecord.QuickLV1.PostTA);
+                Screen.Edit("SpeedParamGrid.Inp_ParamLv1[2]", "60");
+                Assert.AreEqual(40, Cnc.PrecisionRecord.QuickLV1.PostTA);
+                StringAssert.Contains("404Lv1.gt.lv9", Screen.LastMessage);
 
-                Edit("SpeedParamGrid.Inp_ParamLv1[2]", "60");
-                Assert.AreEqual(40, Cnc.PrecisionRecord.QuickLV1.PostTA);
-                StringAssert.Contains("404Lv1.gt.lv9", m_Shell.Dialogs[0]);
+                MainWindow.Press("Default");
+                Assert.AreNotEqual(40, Cnc.PrecisionRecord.QuickLV1.PostTA);
             }
             finally
             {
@@ -91,7 +78,7 @@ namespace Calleno.Tests.Parameters
         }
 
         [Test]
-        public void MCodeGroups_SaveAGroupEnteredFromTheInputLine_AndRefuseText()
+        public void MCodeGroups_SaveAGroupEnteredFromTheInputLine_RefuseText_AndClearAll()
         {
             Cnc.TMCodeGroupTableZone zone = new Cnc.TMCodeGroupTableZone();
             Cnc.TMCodeGroupTable table = zone.GetMCodeGroupTable();
@@ -102,17 +89,19 @@ namespace Calleno.Tests.Parameters
             zone.SetMCodeGroupTable(table);
             try
             {
-                m_Shell.Add(new Scr_MCodeGroupTable());
-                m_Shell.Press("DiagnosticNext", "MCodeGroup");
-                Assert.AreEqual("22", m_Shell.Page.ComponentProperty["MCodeGroup.Inp_MCodeNo_2[1].Value"]);
+                MainWindow.Press("Diagnostic", "MCodeGroup");
+                Assert.AreEqual("MCodeGroup", MainWindow.Bar.ActiveFenu);
+                Assert.AreEqual("22", Screen.Value("MCodeGroup.Inp_MCodeNo_2[1]"));
 
-                m_Shell.FocusTo("MCodeGroup.Inp_MCodeNo_3[2]");
-                m_Shell.Input("45");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Input("M8");
-                m_Shell.FocusTo("MCodeGroup.Inp_MCodeNo_4[2]");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Do("DoSaveMCodeGroupTable");
+                Screen.FocusTo("MCodeGroup.Inp_MCodeNo_3[2]");
+                MainWindow.InputLine = "45";
+                MainWindow.Key(Screen.Page, Keys.Enter);
+                MainWindow.InputLine = "M8";
+                Screen.FocusTo("MCodeGroup.Inp_MCodeNo_4[2]");
+                MainWindow.Key(Screen.Page, Keys.Enter);
+                StringAssert.Contains("ErrNumberOnly", Screen.LastMessage);
+                MainWindow.Press("Save");
+                StringAssert.Contains("SaveSuccess", Screen.LastMessage);
 
                 Cnc.TMCodeGroupTable saved = zone.GetMCodeGroupTable();
                 Assert.AreEqual(2, saved.nNum);
@@ -120,8 +109,13 @@ namespace Calleno.Tests.Parameters
                 CollectionAssert.AreEqual(new int[] { -1, -1, 45, 0 }, new int[] { saved.Table.MCodeGroup[1].nMCode[0],
                     saved.Table.MCodeGroup[1].nMCode[1], saved.Table.MCodeGroup[1].nMCode[2], saved.Table.MCodeGroup[1].nMCode[3] });
                 Assert.AreEqual(22, saved.Table.MCodeGroup[0].nMCode[1]);
-                StringAssert.Contains("ErrNumberOnly", m_Shell.Dialogs[0]);
-                StringAssert.Contains("SaveSuccess", m_Shell.Dialogs[1]);
+
+                MainWindow.Answers.Enqueue("No");
+                MainWindow.Press("ClearAll");
+                Assert.AreEqual("22", Screen.Value("MCodeGroup.Inp_MCodeNo_2[1]"));
+                MainWindow.Press("ClearAll", "Save");
+                Assert.AreEqual("", Screen.Value("MCodeGroup.Inp_MCodeNo_2[1]"));
+                Assert.AreEqual(0, zone.GetMCodeGroupTable().nNum);
             }
             finally
             {
@@ -132,50 +126,51 @@ namespace Calleno.Tests.Parameters
         [Test]
         public void RotaryTurret_ShowsItsParameters_AndStoresTheInputLineValue()
         {
-            Cnc.Simulate.ConnectRotAxes(1);
-            for (int no = 1; no <= 17; no += 4)
-                Rot.Param.Define(no, 0, 1000, "");
             Rot.Param[5] = 12;
             try
             {
-                m_Shell.Add(new Scr_RotParam());
-                m_Shell.Press("ParameterNext", "RotParameter");
-                Assert.AreEqual("12", m_Shell.Page.ComponentProperty["ParamGrid.Inp_AxisParam_1[2].Value"]);
-                Assert.AreEqual("Browser::RotParam::AxisTitle::1", m_Shell.Page.ComponentProperty["Lab_AxisHead_1.Caption"]);
+                MainWindow.Press("Parameter", "RotParameter");
+                Assert.IsInstanceOf<Scr_RotParam>(MainWindow.Active);
+                Assert.AreEqual("12", Screen.Value("ParamGrid.Inp_AxisParam_1[2]"));
+                Assert.AreEqual("Browser::RotParam::AxisTitle::1", Screen.Caption("Lab_AxisHead_1"));
 
-                m_Shell.FocusTo("ParamGrid.Inp_AxisParam_1[2]");
-                m_Shell.Key(Keys.Enter);
+                Screen.FocusTo("ParamGrid.Inp_AxisParam_1[2]");
+                MainWindow.Key(Screen.Page, Keys.Enter);
                 Assert.AreEqual(12, Rot.Param[5]);
-                m_Shell.Input("77");
-                m_Shell.Key(Keys.Enter);
+                MainWindow.InputLine = "77";
+                MainWindow.Key(Screen.Page, Keys.Enter);
                 Assert.AreEqual(77, Rot.Param[5]);
             }
             finally
             {
                 Rot.Param[5] = 0;
-                Cnc.Simulate.ConnectRotAxes(0);
             }
         }
 
         [Test]
-        public void MMISettings_WriteTheCustomerFile_AndTheMakersDefaultTakesTheSettingBack()
+        public void MMISettings_WriteTheCustomerFile_TheMakersDefaultTakesTheSettingBack_AndExitLeaves()
         {
             string szCustomer = MMIConfig.m_szCustomCfgFile;
             Directory.CreateDirectory(Paths.Res.Maker.Common);
-            m_Shell.Add(new Scr_MMIConfig());
-            m_Shell.Press("Parameter", "MMIConfig");
-            string szItem = m_Shell.Page.ComponentProperty["MMIGrid.Lab_Item[2].Caption"];
-            string szOld = m_Shell.Page.ComponentProperty["MMIGrid.Inp_Value[2].Value"];
+            MainWindow.Press("Parameter", "MMIConfig");
+            Assert.AreEqual("MMIConfig", MainWindow.Bar.ActiveFenu);
+            Screen.FocusTo("MMIGrid.Inp_Value[2]");
+            string szOld = Screen.Value("MMIGrid.Inp_Value[2]");
             try
             {
-                Edit("MMIGrid.Inp_Value[2]", "RefBackBone");
+                Assert.AreEqual("STR::Common/PopupScreenPosType", Screen.Caption("MMIGrid.Lab_Item[2]"));
+                MainWindow.Answers.Enqueue("RefBackBone");
+                MainWindow.Press("Modify");
                 StringAssert.Contains("RefBackBone", File.ReadAllText(szCustomer));
-                Assert.AreEqual("REFBACKBONE", m_Shell.Page.ComponentProperty["MMIGrid.Inp_Value[2].Value"]);
+                Assert.AreEqual("REFBACKBONE", Screen.Value("MMIGrid.Inp_Value[2]"));
 
-                m_Shell.Do("DoSetMakerDefault");
+                MainWindow.Press("MakerDefault");
                 StringAssert.DoesNotContain("RefBackBone", File.ReadAllText(szCustomer));
-                Assert.AreEqual(szOld, m_Shell.Page.ComponentProperty["MMIGrid.Inp_Value[2].Value"]);
-                Assert.AreEqual("STR::Common/PopupScreenPosType", szItem);
+                Assert.AreEqual(szOld, Screen.Value("MMIGrid.Inp_Value[2]"));
+
+                MainWindow.Press("Exit");
+                Assert.IsFalse(MainWindow.Active.Visible);
+                StringAssert.StartsWith("Parameter", MainWindow.Bar.ActiveFenu);
             }
             finally
             {

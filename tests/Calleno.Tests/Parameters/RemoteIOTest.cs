@@ -16,78 +16,78 @@ namespace Calleno.Tests.Parameters
     [TestFixture, Apartment(ApartmentState.STA)]
     public class RemoteIOTest
     {
-        private CncMonShell m_Shell;
-
         [SetUp]
-        public void Open()
+        public void Home()
         {
-            m_Shell = new CncMonShell();
-        }
-
-        [TearDown]
-        public void Close()
-        {
-            m_Shell.Dispose();
+            Screen.Home();
         }
 
         [Test]
         public void ComPorts_ShowTheKernelsSettings_AndSaveAnEditedPort()
         {
-            m_Shell.Add(new Scr_SRIComParam());
-            m_Shell.Press("ParameterNext2", "SriCom");
-            Assert.AreEqual("1", m_Shell.Page.ComponentProperty["Inp_COM1_Enabled.Value"]);
-            Assert.AreEqual("3", m_Shell.Page.ComponentProperty["Inp_COM1_Baudrate.Value"]);
-            Assert.AreEqual("0", m_Shell.Page.ComponentProperty["Inp_COM2_Enabled.Value"]);
+            MainWindow.Press("Parameter", "SriCom");
+            Assert.AreEqual("SriParam", MainWindow.Bar.ActiveFenu);
+            Assert.AreEqual("1", Screen.Value("Inp_COM1_Enabled"));
+            Assert.AreEqual("3", Screen.Value("Inp_COM1_Baudrate"));
+            Assert.AreEqual("0", Screen.Value("Inp_COM2_Enabled"));
 
-            m_Shell.FocusTo("Inp_COM2_Baudrate");
-            m_Shell.Input("fast");
-            m_Shell.Key(Keys.Enter);
-            Assert.AreEqual("0", m_Shell.Page.ComponentProperty["Inp_COM2_Baudrate.Value"]);
-            m_Shell.Input("4");
-            m_Shell.Key(Keys.Enter);
-            m_Shell.FocusTo("Inp_COM2_Enabled");
-            m_Shell.Input("1");
-            m_Shell.Key(Keys.Enter);
+            Screen.FocusTo("Inp_COM2_Baudrate");
+            MainWindow.InputLine = "fast";
+            MainWindow.Key(Screen.Page, Keys.Enter);
+            Assert.AreEqual("0", Screen.Value("Inp_COM2_Baudrate"));
+            MainWindow.InputLine = "4";
+            MainWindow.Key(Screen.Page, Keys.Enter);
+            Screen.FocusTo("Inp_COM2_Enabled", Keys.Up);
+            MainWindow.InputLine = "1";
+            MainWindow.Key(Screen.Page, Keys.Enter);
             CallenoRemoteInterfaceStruct.TComPortConfig com2 = new CallenoRemoteInterfaceStruct.TComPortConfig();
             CallenoRemoteInterfaceAPI.ReadComPortConfig(2, ref com2);
             Assert.IsFalse(com2.bEnabled);
 
-            m_Shell.Press("SriParam", "Save");
+            MainWindow.Press("Save");
             CallenoRemoteInterfaceAPI.ReadComPortConfig(2, ref com2);
             Assert.IsTrue(com2.bEnabled);
             Assert.AreEqual(4, com2.BaudrateType);
-            StringAssert.Contains("SettingSuccess", m_Shell.Dialogs[m_Shell.Dialogs.Count - 1]);
+            StringAssert.Contains("SettingSuccess", Screen.LastMessage);
             CallenoRemoteInterfaceAPI.WriteComPortConfig(2, new CallenoRemoteInterfaceStruct.TComPortConfig());
         }
+
         [Test]
-        public void StationModules_SaveANewRegisterArea_AndRefuseOneAlreadyInUse()
+        public void StationModules_SaveANewRegisterArea_RefuseOneAlreadyInUse_AndExitStepByStep()
         {
-            m_Shell.Add(new Scr_SRIDeviceParam());
-            m_Shell.Press("SriParam", "COM1");
-            ListView stations = CncMonShell.Find<ListView>(CncMonShell.Find<OBDriverList>(m_Shell.Active));
+            MainWindow.Press("Parameter", "SriCom", "COM1");
+            Assert.IsInstanceOf<Scr_SRIDeviceParam>(MainWindow.Active);
+            Assert.AreEqual("SRIDeviceInfo", MainWindow.Bar.ActiveFenu);
+            ListView stations = MainWindow.Find<ListView>(MainWindow.Find<OBDriverList>(MainWindow.Active));
             Assert.AreEqual(ResMap.Lookup("SRIParameter::Device::No") + "1", stations.Items[0].Text);
-            Assert.AreEqual("DI16", m_Shell.Page.ComponentProperty["ParamGrid.Lbl_ModuleType[1].Caption"]);
-            Assert.AreEqual("200", m_Shell.Page.ComponentProperty["ParamGrid.Inp_WriteStartAddress[2].Value"]);
+            Assert.AreEqual("DI16", Screen.Caption("ParamGrid.Lbl_ModuleType[1]"));
+            Assert.AreEqual("200", Screen.Value("ParamGrid.Inp_WriteStartAddress[2]"));
             try
             {
-                m_Shell.Press("SRIDeviceInfo", "EditDevice");
-                m_Shell.FocusTo("ParamGrid.Inp_WriteStartAddress[2]");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Type("102");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Press("SRIModuleInfo", "Save");
-                StringAssert.StartsWith("MessageBox|102 ", m_Shell.Dialogs[m_Shell.Dialogs.Count - 1]);
+                MainWindow.Press("EditDevice");
+                Assert.AreEqual("SRIModuleInfo", MainWindow.Bar.ActiveFenu);
+                Screen.Edit("ParamGrid.Inp_WriteStartAddress[2]", "102");
+                MainWindow.Press("Save");
+                StringAssert.StartsWith("102 ", Screen.LastMessage);
 
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Type("210");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Press("SRIModuleInfo", "Save");
-                StringAssert.Contains("SettingSuccess", m_Shell.Dialogs[m_Shell.Dialogs.Count - 1]);
+                Screen.Edit(null, "210");
+                MainWindow.Press("Save");
+                StringAssert.Contains("SettingSuccess", Screen.LastMessage);
                 CallenoRemoteInterfaceStruct.TStationInfo setting = new CallenoRemoteInterfaceStruct.TStationInfo();
                 CallenoRemoteInterfaceStruct.TStationInfo installed = new CallenoRemoteInterfaceStruct.TStationInfo();
                 CallenoRemoteInterfaceAPI.ReadStationInfo(1, 1, ref setting, ref installed);
                 Assert.AreEqual(210, setting.moduleInfoArray[1].nRValue_Write);
                 Assert.AreEqual(100, setting.moduleInfoArray[0].nRValue_Read);
+
+                MainWindow.Press("Firmware");
+                Assert.AreEqual("SRIFirmware", MainWindow.Bar.ActiveFenu);
+                MainWindow.Press("Exit");
+                Assert.AreEqual("SRIModuleInfo", MainWindow.Bar.ActiveFenu);
+                MainWindow.Press("Exit");
+                Assert.AreEqual("SRIDeviceInfo", MainWindow.Bar.ActiveFenu);
+                MainWindow.Press("Exit");
+                Assert.IsInstanceOf<Scr_SRIComParam>(MainWindow.Active);
+                Assert.AreEqual("SriParam", MainWindow.Bar.ActiveFenu);
             }
             finally
             {

@@ -19,7 +19,12 @@ namespace Calleno.Tests.Parameters
     [TestFixture, Apartment(ApartmentState.STA)]
     public class SerialDrivesTest
     {
-        private CncMonShell m_Shell;
+        [SetUp]
+        public void Home()
+        {
+            Screen.Home();
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return Machine.SerialServo.isServoDataReady; }, 20000), "the drives' parameters");
+        }
 
         /// <summary>Axis n's name as the screens show it.</summary>
         private static string Axis(int n)
@@ -34,69 +39,39 @@ namespace Calleno.Tests.Parameters
             return nValue;
         }
 
-        [OneTimeSetUp]
-        public void StartTheDrives()
-        {
-            Cnc.ServoNet.WriteData(1, 8393, 4, 400);
-            Cnc.ServoNet.WriteData(2, 8393, 4, 410);
-            Cnc.ServoNet.WriteData(3, 8450, 2, 300);
-            Cnc.ServoNet.WriteData(3, 8448, 2, 0x10);
-            Cnc.Simulate.DriveInfo(1, 17, "A02");
-            Cnc.Simulate.DriveInfo(3, 20, "SGM7J");
-            Machine.SerialServo.Initialize();
-            CncMonShell.WaitFor(delegate { return Machine.SerialServo.isServoDataReady; }, "the drives' parameters");
-        }
-
-        [SetUp]
-        public void Open()
-        {
-            m_Shell = new CncMonShell();
-        }
-
-        [TearDown]
-        public void Close()
-        {
-            m_Shell.Dispose();
-        }
-
         [Test]
         public void MakersMenu_ShowsTheChosenMakersTable_AndValuesGoToTheDrive()
         {
-            Scr_SerialTunning tuning = m_Shell.Add(new Scr_SerialTunning());
-            m_Shell.Add(new Scr_SerialParamMenu());
-            FieldInfo ready = typeof(Scr_SerialTunning).GetField("m_bTableReady", BindingFlags.NonPublic | BindingFlags.Instance);
-            CncMonShell.WaitFor(delegate { return (bool)ready.GetValue(tuning); }, "the drives' tables");
+            MainWindow.Press("Parameter", "SerialTunning");
+            Assert.AreEqual("Servo", MainWindow.Bar.ActiveFenu);
+            Assert.AreEqual("CALLENO", Screen.Caption("SerialServoType.RB_ServoType0"));
+            Assert.AreEqual(Axis(0) + ", " + Axis(1) + ", S1", Screen.Page.ComponentProperty["SerialServoType.RB_ServoType0.HintLabel"]);
+            Assert.AreEqual("YASKAWA_SIGMA_5", Screen.Caption("SerialServoType.RB_ServoType1"));
+            MainWindow.Key(Screen.Page, Keys.Down);
+            MainWindow.Key(Screen.Page, Keys.Enter);
 
-            m_Shell.Press("ParameterNext", "SerialTunning");
-            Assert.AreEqual("CALLENO", m_Shell.Page.ComponentProperty["SerialServoType.RB_ServoType0.Caption"]);
-            Assert.AreEqual(Axis(0) + ", " + Axis(1) + ", S1", m_Shell.Page.ComponentProperty["SerialServoType.RB_ServoType0.HintLabel"]);
-            Assert.AreEqual("YASKAWA_SIGMA_5", m_Shell.Page.ComponentProperty["SerialServoType.RB_ServoType1.Caption"]);
-            m_Shell.Key(Keys.Down);
-            m_Shell.Key(Keys.Enter);
-
-            Assert.AreSame(tuning, m_Shell.Active);
-            Assert.AreEqual(Axis(2), m_Shell.Page.ComponentProperty["Lab_AxisHead_1.Caption"]);
-            Assert.AreEqual("Pn1-02", m_Shell.Page.ComponentProperty["ParamGrid.Lab_ParamNo[2].Caption"]);
-            Assert.AreEqual("300", m_Shell.Page.ComponentProperty["ParamGrid.Inp_AxisParam_1[2].Value"]);
-
+            Assert.IsInstanceOf<Scr_SerialTunning>(MainWindow.Active);
+            Assert.AreEqual("SerialTunning", MainWindow.Bar.ActiveFenu);
+            Assert.AreEqual(Axis(2), Screen.Caption("Lab_AxisHead_1"));
+            Assert.AreEqual("Pn1-02", Screen.Caption("ParamGrid.Lab_ParamNo[2]"));
+            Assert.AreEqual("300", Screen.Value("ParamGrid.Inp_AxisParam_1[2]"));
             try
             {
-                m_Shell.FocusTo("ParamGrid.Inp_AxisParam_1[2]");
-                m_Shell.Input("450");
-                m_Shell.Key(Keys.Enter);
+                Screen.FocusTo("ParamGrid.Inp_AxisParam_1[2]");
+                MainWindow.InputLine = "450";
+                MainWindow.Key(Screen.Page, Keys.Enter);
                 Assert.AreEqual(450, Drive(3, 8450, 2));
-                Assert.AreEqual("450", m_Shell.Page.ComponentProperty["ParamGrid.Inp_AxisParam_1[2].Value"]);
-                CollectionAssert.Contains(m_Shell.DriveWrites, "3:8450:2=450");
+                Assert.AreEqual("450", Screen.Value("ParamGrid.Inp_AxisParam_1[2]"));
 
-                m_Shell.FocusTo("ParamGrid.Inp_AxisParam_1[1]");
-                m_Shell.Key(Keys.Enter);
-                Assert.AreEqual("0010", m_Shell.Page.ComponentProperty["Inp_Value.Value"]);
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Type("2A");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Press("SerialTunningInput", "OK");
+                Screen.FocusTo("ParamGrid.Inp_AxisParam_1[1]", Keys.Up);
+                MainWindow.Key(Screen.Page, Keys.Enter);
+                Assert.AreEqual("SerialTunningInput", MainWindow.Bar.ActiveFenu);
+                Assert.AreEqual("0010", Screen.Value("Inp_Value"));
+                Screen.Edit(null, "2A");
+                MainWindow.Press("OK");
                 Assert.AreEqual(0x2A, Drive(3, 8448, 2));
-                Assert.IsNull(tuning.ActivePanel);
+                Assert.IsNull(MainWindow.Active.ActivePanel);
+                Assert.AreEqual("SerialTunning", MainWindow.Bar.ActiveFenu);
             }
             finally
             {
@@ -109,43 +84,45 @@ namespace Calleno.Tests.Parameters
         public void AutoTuning_TunesACallenoAxis_StepByStep_AndRefusesEqualLimits()
         {
             Cnc.Simulate.DebugVariable((int)Cnc.EDebugVars.axLIU8_SEND_POSI_CMD_1, 0);
-            m_Shell.Add(new Scr_STAutoTune());
             try
             {
-                m_Shell.Press("Servo", "AutoTune");
-                string szList = m_Shell.Page.ComponentProperty["Param1.ListItems"];
+                MainWindow.Press("Parameter", "SerialTunning", "AutoTune");
+                Assert.IsInstanceOf<Scr_STAutoTune>(MainWindow.Active);
+                Assert.AreEqual("ST_AutoTuning_Home", MainWindow.Bar.ActiveFenu);
+                string szList = Screen.Page.ComponentProperty["Param1.ListItems"];
                 StringAssert.Contains("<ItemCaption>" + Axis(0) + "</ItemCaption><ItemValue>0</ItemValue>", szList);
                 StringAssert.Contains("<ItemCaption>" + Axis(2) + "</ItemCaption><ItemValue>2</ItemValue>", szList);
 
-                m_Shell.Press("ST_AutoTuning_Home", "Next");
-                Assert.AreEqual("AutoTuning_SetLimit_2000", m_Shell.Page.PageName);
-                Assert.AreEqual(Axis(0), m_Shell.Page.ComponentProperty["Result1.Caption"]);
-                m_Shell.Press("ST_AutoTuning_Limit", "Limit1");
-                m_Shell.Press("ST_AutoTuning_Limit", "Limit2");
-                m_Shell.Press("ST_AutoTuning_Limit", "Next");
-                StringAssert.Contains("LimitError", m_Shell.Dialogs[0]);
-                Assert.AreEqual("AutoTuning_SetLimit_2000", m_Shell.Page.PageName);
+                MainWindow.Press("Next");
+                Assert.AreEqual("AutoTuning_SetLimit_2000", Screen.Page.PageName);
+                Assert.AreEqual("ST_AutoTuning_Limit", MainWindow.Bar.ActiveFenu);
+                Assert.AreEqual(Axis(0), Screen.Caption("Result1"));
+                MainWindow.Press("Limit1", "Limit2", "Next");
+                StringAssert.Contains("LimitError", Screen.LastMessage);
+                Assert.AreEqual("AutoTuning_SetLimit_2000", Screen.Page.PageName);
 
                 Cnc.Simulate.DebugVariable((int)Cnc.EDebugVars.axLIU8_SEND_POSI_CMD_1, 50000);
-                m_Shell.Press("ST_AutoTuning_Limit", "Limit2");
-                m_Shell.Press("ST_AutoTuning_Limit", "Next");
-                Assert.AreEqual("AutoTuning_SetMode_2000", m_Shell.Page.PageName);
+                MainWindow.Press("Limit2", "Next");
+                Assert.AreEqual("AutoTuning_SetMode_2000", Screen.Page.PageName);
 
-                m_Shell.FocusTo("Param6");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Type("2");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Press("ST_AutoTuning_Mode", "Next");
+                Screen.Edit("Param6", "2");
+                MainWindow.Press("Next");
                 Assert.AreEqual(2, Drive(1, 8449, 4));
                 Assert.AreEqual(50000, Drive(1, 8453, 4));
                 Assert.AreEqual(1, Drive(1, 8450, 4));
                 Assert.AreEqual(2, Drive(1, 8448, 4));
-                Assert.AreEqual("AutoTuning_Result_2000", m_Shell.Page.PageName);
-                Assert.AreEqual("400 (0.1/s)", m_Shell.Page.ComponentProperty["P1-01.Value"]);
+                Assert.AreEqual("AutoTuning_Result_2000", Screen.Page.PageName);
+                Assert.AreEqual("400 (0.1/s)", Screen.Value("P1-01"));
 
                 Cnc.ServoNet.WriteData(1, 8451, 4, 1);
-                CncMonShell.WaitFor(delegate { return m_Shell.Fenu.ActiveFenu == "ST_AutoTuning_Calleno_Result"; }, "the tuning's end");
+                Assert.IsTrue(MainWindow.PumpUntil(delegate { return Screen.LastMessage.Contains("StopAutoTunning"); }, 20000), "the tuning's end");
+                MainWindow.Pump(300);
+                Assert.AreEqual("ST_AutoTuning_Calleno_Result", MainWindow.Bar.ActiveFenu);
                 Assert.AreEqual(0, Drive(1, 8448, 4));
+
+                MainWindow.Press("Exit");
+                StringAssert.Contains("EndTuning", Screen.LastMessage);
+                Assert.AreEqual("AdjustTuningMenu", MainWindow.Bar.ActiveFenu);
             }
             finally
             {
@@ -156,15 +133,15 @@ namespace Calleno.Tests.Parameters
         [Test]
         public void DriveInformation_ListsTheAxesWithWhatTheirDrivesTell()
         {
-            m_Shell.Add(new Scr_SerialServoInfo());
-            m_Shell.Press("Servo", "NormalAxisInfo");
-            m_Shell.Key(Keys.PageDown);
+            MainWindow.Press("Parameter", "SerialTunning", "NormalAxisInfo");
+            Assert.IsInstanceOf<Scr_SerialServoInfo>(MainWindow.Active);
+            MainWindow.Key(Screen.Page, Keys.PageDown);
 
-            Assert.AreEqual(Axis(0), m_Shell.Page.ComponentProperty["Lab_AxisName_1.Caption"]);
-            Assert.AreEqual(Axis(2), m_Shell.Page.ComponentProperty["Lab_AxisName_3.Caption"]);
-            Assert.AreEqual("MMI::CallenoServo::Caption::DriveModelA02", m_Shell.Page.ComponentProperty["ParamGrid.Lab_AxisInfo_1[1].Caption"]);
-            Assert.AreEqual("SGM7J", m_Shell.Page.ComponentProperty["ParamGrid.Lab_AxisInfo_3[4].Caption"]);
-            Assert.AreEqual("N/A", m_Shell.Page.ComponentProperty["ParamGrid.Lab_AxisInfo_3[1].Caption"]);
+            Assert.AreEqual(Axis(0), Screen.Caption("Lab_AxisName_1"));
+            Assert.AreEqual(Axis(2), Screen.Caption("Lab_AxisName_3"));
+            Assert.AreEqual("MMI::CallenoServo::Caption::DriveModelA02", Screen.Caption("ParamGrid.Lab_AxisInfo_1[1]"));
+            Assert.AreEqual("SGM7J", Screen.Caption("ParamGrid.Lab_AxisInfo_3[4]"));
+            Assert.AreEqual("N/A", Screen.Caption("ParamGrid.Lab_AxisInfo_3[1]"));
         }
 
         [Test]
@@ -182,23 +159,26 @@ namespace Calleno.Tests.Parameters
             Cnc.ServoNet.WriteData(1, 8393, 4, 550);
             try
             {
-                    m_Shell.Add(new Scr_SerialParam());
-                    m_Shell.Press("Servo", "Default");
-                    Assert.AreEqual(Axis(2), m_Shell.Page.ComponentProperty["AxesItem.Cbx_AxisItem3.Caption"]);
-                    m_Shell.FocusTo("AxesItem.Cbx_AxisItem3");
-                    m_Shell.Key(Keys.Enter);
+                MainWindow.Press("Parameter", "SerialTunning", "Default");
+                Assert.AreEqual("SerialDefault", MainWindow.Bar.ActiveFenu);
+                Assert.AreEqual(Axis(2), Screen.Caption("AxesItem.Cbx_AxisItem3"));
+                Screen.FocusTo("AxesItem.Cbx_AxisItem3");
+                MainWindow.Press("Select");
 
-                    Cnc.State.CncStatus = Cnc.ECncStatus.CycleStart;
-                    m_Shell.Press("SerialDefault", "Restore");
-                    Assert.AreEqual(990, Drive(3, 8450, 2));
-                    StringAssert.Contains("TransferNotReady", m_Shell.Dialogs[0]);
+                Cnc.State.CncStatus = Cnc.ECncStatus.CycleStart;
+                MainWindow.Press("Restore");
+                Assert.AreEqual(990, Drive(3, 8450, 2));
+                StringAssert.Contains("TransferNotReady", Screen.LastMessage);
 
-                    Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
-                    m_Shell.Press("SerialDefault", "Restore");
-                    Assert.AreEqual(nKp, Drive(3, 8450, 2));
-                    Assert.AreEqual(550, Drive(1, 8393, 4));
-                    Assert.AreEqual(1, Drive(3, 8960, 2));
-                    StringAssert.Contains("RestoreSerialSuccess", m_Shell.Dialogs[1]);
+                Cnc.State.CncStatus = Cnc.ECncStatus.Ready;
+                MainWindow.Press("Restore");
+                Assert.AreEqual(nKp, Drive(3, 8450, 2));
+                Assert.AreEqual(550, Drive(1, 8393, 4));
+                Assert.AreEqual(1, Drive(3, 8960, 2));
+                StringAssert.Contains("RestoreSerialSuccess", Screen.LastMessage);
+
+                MainWindow.Press("Exit");
+                Assert.IsInstanceOf<Scr_SerialParamMenu>(MainWindow.Active);
             }
             finally
             {

@@ -8,31 +8,24 @@ using NUnit.Framework;
 namespace Calleno.Tests.Parameters
 {
     /// <summary>
-    /// The parameter screen (Scr_Param) by group: the list shown, the value edited within its range and
-    /// the user's rights, the jump to a number, the R-bit page and the pitch error table.
+    /// The parameter screen (Scr_Param) by group, through the Parameter menus' keys: the list shown,
+    /// the value edited within its range and the user's rights, the jump to a number, the R-bit page,
+    /// the pitch error table and its keys, the error compensation page.
     /// </summary>
     [TestFixture, Apartment(ApartmentState.STA)]
     public class SystemParamTest
     {
-        private CncMonShell m_Shell;
-
         [SetUp]
-        public void Open()
+        public void Home()
         {
-            m_Shell = new CncMonShell();
-        }
-
-        [TearDown]
-        public void Close()
-        {
-            m_Shell.Dispose();
+            Screen.Home();
         }
 
         /// <summary>The grid row (from 1) that shows parameter no.</summary>
-        private int RowOf(int no)
+        private static int RowOf(int no)
         {
             for (int r = 1; r <= 16; r++)
-                if (m_Shell.Page.ComponentProperty["ParamGrid.Lab_ParamNo[" + r + "].Caption"] == no.ToString())
+                if (Screen.Caption("ParamGrid.Lab_ParamNo[" + r + "]") == no.ToString())
                     return r;
             return -1;
         }
@@ -40,29 +33,22 @@ namespace Calleno.Tests.Parameters
         [Test]
         public void EndUserGroup_ShowsItsParameters_AndStoresAValueInRange()
         {
-            Cnc.Param.Define(3231, 0, 100, "Backup days");
-            Cnc.Param.Define(3233, 0, 9999, "Counter");
             Cnc.Param[3233] = 5;
-            m_Shell.Add(new Scr_Param());
-
-            m_Shell.Press("main", "Parameter");
+            MainWindow.Press("Parameter", "EndUser");
+            Assert.IsInstanceOf<Scr_Param>(MainWindow.Active);
 
             int row = RowOf(3233);
             Assert.Greater(row, RowOf(3231));
-            Assert.AreEqual("5", m_Shell.Page.ComponentProperty["ParamGrid.Inp_Param[" + row + "].Value"]);
-            m_Shell.FocusTo("ParamGrid.Inp_Param[" + row + "]");
-            m_Shell.Key(Keys.Enter);
-            m_Shell.Type("42");
-            m_Shell.Key(Keys.Enter);
+            Assert.AreEqual("5", Screen.Value("ParamGrid.Inp_Param[" + row + "]"));
+            Screen.Edit("ParamGrid.Inp_Param[" + row + "]", "42");
             Assert.AreEqual(42, Cnc.Param[3233]);
 
-            m_Shell.Key(Keys.Enter);
-            m_Shell.Type("10000");
-            m_Shell.Key(Keys.Enter);
+            Screen.Edit(null, "10000");
             Assert.AreEqual(42, Cnc.Param[3233]);
-            StringAssert.Contains("ErrInvalidRange", m_Shell.Dialogs[0]);
+            StringAssert.Contains("ErrInvalidRange", Screen.LastMessage);
             Cnc.Param[3233] = 0;
         }
+
         [Test]
         public void MakerGroup_RefusesTheEdit_ToAUserWithoutTheRight()
         {
@@ -75,14 +61,8 @@ namespace Calleno.Tests.Parameters
             Cnc.Param[3270] = 3;
             try
             {
-                m_Shell.Add(new Scr_Param());
-                m_Shell.Press("main", "Parameter");
-                m_Shell.Press("ParameterNext2", "Maker");
-
-                m_Shell.FocusTo("ParamGrid.Inp_Param[" + RowOf(3270) + "]");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Type("9");
-                m_Shell.Key(Keys.Enter);
+                MainWindow.Press("Parameter", "Maker");
+                Screen.Edit("ParamGrid.Inp_Param[" + RowOf(3270) + "]", "9");
                 Assert.AreEqual(3, Cnc.Param[3270]);
             }
             finally
@@ -96,89 +76,91 @@ namespace Calleno.Tests.Parameters
         [Test]
         public void GoToNumber_ShowsThePageOfItsGroup_AndAnUnknownNumberIsReported()
         {
-            for (int no = 3261; no <= 3300; no++)
-                Cnc.Param.Define(no, 0, 10, "");
-            m_Shell.Add(new Scr_Param());
-            m_Shell.Press("main", "Parameter");
+            MainWindow.Answers.Enqueue("3290");
+            MainWindow.Press("Parameter", "GotoParameter");
 
-            m_Shell.Answers.Enqueue("3290");
-            m_Shell.Press("ParameterNext2", "GotoParameter");
-
-            string szFocus = m_Shell.Page.FocusName;
+            string szFocus = Screen.Page.FocusName;
             StringAssert.StartsWith("ParamGrid.Inp_Param[", szFocus);
-            Assert.AreEqual("3290", m_Shell.Page.ComponentProperty[szFocus.Replace("Inp_Param", "Lab_ParamNo") + ".Caption"]);
-            Assert.AreEqual("2", m_Shell.Page.ComponentProperty["Inp_ParamPageNo.Value"]);
+            Assert.AreEqual("3290", Screen.Caption(szFocus.Replace("Inp_Param", "Lab_ParamNo")));
+            Assert.AreEqual("2", Screen.Value("Inp_ParamPageNo"));
 
-            m_Shell.Answers.Enqueue("77777");
-            m_Shell.Press("ParameterNext2", "GotoParameter");
-            StringAssert.Contains("No.NotExist", m_Shell.Dialogs[m_Shell.Dialogs.Count - 1]);
+            MainWindow.Answers.Enqueue("77777");
+            MainWindow.Press("GotoParameter");
+            StringAssert.Contains("No.NotExist", Screen.LastMessage);
         }
 
         [Test]
         public void RBits_SetABitFromTheInputLine_AndRefuseAValueOtherThan0Or1()
         {
-            Cnc.Param.Define(3401, 0, 65535, "");
             Cnc.Param[3401] = 0x0005;
             try
             {
-                m_Shell.Add(new Scr_Param());
-                m_Shell.Press("Parameter", "RBit");
+                MainWindow.Press("Parameter", "RBit");
                 int row = RowOf(3401);
-                Assert.AreEqual("0x0005", m_Shell.Page.ComponentProperty["ParamGrid.Lab_ParamVal[" + row + "].Caption"]);
-                Assert.AreEqual("1", m_Shell.Page.ComponentProperty["ParamGrid.Inp_Param[" + row + "][14].Value"]);
+                Assert.AreEqual("0x0005", Screen.Caption("ParamGrid.Lab_ParamVal[" + row + "]"));
+                Assert.AreEqual("1", Screen.Value("ParamGrid.Inp_Param[" + row + "][14]"));
 
-                m_Shell.FocusTo("ParamGrid.Inp_Param[" + row + "][1]");
-                m_Shell.Input("1");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Key(Keys.Enter);
+                Screen.FocusTo("ParamGrid.Inp_Param[" + row + "][1]");
+                MainWindow.InputLine = "1";
+                MainWindow.Key(Screen.Page, Keys.Enter);
+                MainWindow.Key(Screen.Page, Keys.Enter);
                 Assert.AreEqual(0x8005, Cnc.Param[3401]);
-                Assert.AreEqual("0x8005", m_Shell.Page.ComponentProperty["ParamGrid.Lab_ParamVal[" + row + "].Caption"]);
+                Assert.AreEqual("0x8005", Screen.Caption("ParamGrid.Lab_ParamVal[" + row + "]"));
 
-                m_Shell.FocusTo("ParamGrid.Inp_Param[" + row + "][2]");
-                m_Shell.Input("2");
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Key(Keys.Enter);
+                Screen.FocusTo("ParamGrid.Inp_Param[" + row + "][2]");
+                MainWindow.InputLine = "2";
+                MainWindow.Key(Screen.Page, Keys.Enter);
+                MainWindow.Key(Screen.Page, Keys.Enter);
                 Assert.AreEqual(0x8005, Cnc.Param[3401]);
-                StringAssert.Contains("ErrInvalidRange", m_Shell.Dialogs[0]);
+                StringAssert.Contains("ErrInvalidRange", Screen.LastMessage);
             }
             finally
             {
                 Cnc.Param[3401] = 0;
             }
         }
+
         [Test]
-        public void PitchErrorTable_ShowsThePointsOfTheAxes_AndStoresAPointsError()
+        public void PitchErrorTable_ShowsThePointsOfTheAxes_StoresAPointsError_AndPagesByTen()
         {
-            for (int no = 8001; no <= 8600; no++)
-                Cnc.Param.Define(no, -999, 999, "");
             Cnc.Param[8002] = 5;
             try
             {
-                m_Shell.Add(new Scr_Param());
-                m_Shell.Press("main", "Parameter");
-                m_Shell.Press("ParameterNext2", "PitchTable");
-                Assert.AreEqual("X", m_Shell.Page.ComponentProperty["Lab_Axis1.Caption"]);
-                Assert.AreEqual("Z", m_Shell.Page.ComponentProperty["Lab_Axis3.Caption"]);
-                Assert.AreEqual("2", m_Shell.Page.ComponentProperty["LabNoGrid_Axis1.Lab[2][1].Caption"]);
-                Assert.AreEqual("5", m_Shell.Page.ComponentProperty["InpParamGrid_Axis1.Inp[2][1].Value"]);
+                MainWindow.Press("Parameter", "PitchTable");
+                Assert.AreEqual("PitchTable", MainWindow.Bar.ActiveFenu);
+                Assert.AreEqual("X", Screen.Caption("Lab_Axis1"));
+                Assert.AreEqual("Z", Screen.Caption("Lab_Axis3"));
+                Assert.AreEqual("2", Screen.Caption("LabNoGrid_Axis1.Lab[2][1]"));
+                Assert.AreEqual("5", Screen.Value("InpParamGrid_Axis1.Inp[2][1]"));
 
-                m_Shell.FocusTo("InpParamGrid_Axis1.Inp[3][1]", Keys.Right);
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Type("12");
-                m_Shell.Key(Keys.Enter);
+                Screen.FocusTo("InpParamGrid_Axis1.Inp[3][1]", Keys.Right);
+                Screen.Edit(null, "12");
                 Assert.AreEqual(12, Cnc.Param[8003]);
+                Screen.Edit(null, "5000");
+                Assert.AreEqual(12, Cnc.Param[8003]);
+                StringAssert.Contains("ErrInvalidRange", Screen.LastMessage);
 
-                m_Shell.Key(Keys.Enter);
-                m_Shell.Type("5000");
-                m_Shell.Key(Keys.Enter);
-                Assert.AreEqual(12, Cnc.Param[8003]);
-                StringAssert.Contains("ErrInvalidRange", m_Shell.Dialogs[0]);
+                MainWindow.Press("Next10");
+                Assert.AreEqual("12", Screen.Caption("LabNoGrid_Axis1.Lab[2][1]"));
+                MainWindow.Press("Prev10");
+                Assert.AreEqual("2", Screen.Caption("LabNoGrid_Axis1.Lab[2][1]"));
             }
             finally
             {
                 Cnc.Param[8002] = 0;
                 Cnc.Param[8003] = 0;
             }
+        }
+
+        [Test]
+        public void ErrorCompensationAndDriveGroups_HaveTheirKeys()
+        {
+            MainWindow.Press("Parameter", "ErrorCompensation");
+            Assert.AreEqual("ErrorCompensation", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("Exit");
+            Assert.AreEqual("Parameter", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("Electronic");
+            Assert.IsInstanceOf<Scr_Param>(MainWindow.Active);
         }
     }
 }
