@@ -43,6 +43,11 @@ namespace Calleno.Tests.Parameters
                 MainWindow.Press("Default");
                 Assert.AreNotEqual(30, Cnc.PrecisionRecord[5].PostTA);
                 Assert.AreEqual(Cnc.PrecisionRecord[5].PostTA.ToString(), Screen.Value("ParamGrid.Inp_Param2[3]"));
+
+                MainWindow.Press("NextPage");
+                Assert.AreEqual("P3Q1", Screen.Caption("Lab_PQ1"));
+                MainWindow.Press("NextPage");
+                Assert.AreEqual("P1Q1", Screen.Caption("Lab_PQ1"));
             }
             finally
             {
@@ -78,7 +83,7 @@ namespace Calleno.Tests.Parameters
         }
 
         [Test]
-        public void MCodeGroups_SaveAGroupEnteredFromTheInputLine_RefuseText_AndClearAll()
+        public void MCodeGroups_SaveAGroupEnteredFromTheInputLine_RefuseText_AndClearAGroupOrAll()
         {
             Cnc.TMCodeGroupTableZone zone = new Cnc.TMCodeGroupTableZone();
             Cnc.TMCodeGroupTable table = zone.GetMCodeGroupTable();
@@ -110,10 +115,15 @@ namespace Calleno.Tests.Parameters
                     saved.Table.MCodeGroup[1].nMCode[1], saved.Table.MCodeGroup[1].nMCode[2], saved.Table.MCodeGroup[1].nMCode[3] });
                 Assert.AreEqual(22, saved.Table.MCodeGroup[0].nMCode[1]);
 
+                Screen.FocusTo("MCodeGroup.Inp_MCodeNo_1[1]", Keys.Up);
                 MainWindow.Answers.Enqueue("No");
-                MainWindow.Press("ClearAll");
+                MainWindow.Press("ClearGroup");
                 Assert.AreEqual("22", Screen.Value("MCodeGroup.Inp_MCodeNo_2[1]"));
+                MainWindow.Press("ClearGroup");
+                Assert.AreEqual("", Screen.Value("MCodeGroup.Inp_MCodeNo_2[1]"));
+                Assert.AreEqual("45", Screen.Value("MCodeGroup.Inp_MCodeNo_3[2]"));
                 MainWindow.Press("ClearAll", "Save");
+                Assert.AreEqual("", Screen.Value("MCodeGroup.Inp_MCodeNo_3[2]"));
                 Assert.AreEqual("", Screen.Value("MCodeGroup.Inp_MCodeNo_2[1]"));
                 Assert.AreEqual(0, zone.GetMCodeGroupTable().nNum);
             }

@@ -95,5 +95,29 @@ namespace Calleno.Tests.Parameters
                 SRI.WriteStationSetting(1, 1);
             }
         }
+
+        [Test]
+        public void Stations_AreDisabledAfterAsking()
+        {
+            MainWindow.Press("Parameter", "SriCom", "COM1");
+            ListView stations = MainWindow.Find<ListView>(MainWindow.Find<OBDriverList>(MainWindow.Active));
+            string szStation = stations.Items[0].Text;
+            MainWindow.Answers.Enqueue("No");
+            MainWindow.Press("DisableDevice");
+            Assert.AreEqual(szStation, stations.Items[0].Text);
+            try
+            {
+                MainWindow.Press("DisableDevice");
+                StringAssert.Contains("DisableDeviceSuccess", Screen.LastMessage);
+                CallenoRemoteInterfaceStruct.TStationInfo setting = new CallenoRemoteInterfaceStruct.TStationInfo();
+                CallenoRemoteInterfaceStruct.TStationInfo installed = new CallenoRemoteInterfaceStruct.TStationInfo();
+                CallenoRemoteInterfaceAPI.ReadStationInfo(1, 1, ref setting, ref installed);
+                Assert.AreEqual(0, setting.nModuleCount);
+            }
+            finally
+            {
+                SerialMachine.SetStation1();
+            }
+        }
     }
 }

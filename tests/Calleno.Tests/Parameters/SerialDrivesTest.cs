@@ -23,7 +23,11 @@ namespace Calleno.Tests.Parameters
         public void Home()
         {
             Screen.Home();
-            Assert.IsTrue(MainWindow.PumpUntil(delegate { return Machine.SerialServo.isServoDataReady; }, 20000), "the drives' parameters");
+            // the operator waits for the drives' tables that CncMon loads once they answer (the
+            // load's progress window is not opened here)
+            Scr_SerialTunning tuning = MainWindow.Find<Scr_SerialTunning>(MainWindow.Form);
+            FieldInfo ready = typeof(Scr_SerialTunning).GetField("m_bTableReady", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return (bool)ready.GetValue(tuning); }, 20000), "the drives' tables");
         }
 
         /// <summary>Axis n's name as the screens show it.</summary>
@@ -72,6 +76,16 @@ namespace Calleno.Tests.Parameters
                 Assert.AreEqual(0x2A, Drive(3, 8448, 2));
                 Assert.IsNull(MainWindow.Active.ActivePanel);
                 Assert.AreEqual("SerialTunning", MainWindow.Bar.ActiveFenu);
+
+                MainWindow.Press("SerialParm_ALL");
+                Assert.AreEqual("Fn-30", Screen.Caption("ParamGrid.Lab_ParamNo[3]"));
+                MainWindow.Press("SerialParm_COM");
+                Assert.AreEqual("", Screen.Caption("ParamGrid.Lab_ParamNo[3]"));
+                MainWindow.Press("AutoTune");
+                Assert.IsInstanceOf<Scr_STAutoTune>(MainWindow.Active);
+                Assert.AreEqual("ST_AutoTuning_Home", MainWindow.Bar.ActiveFenu);
+                MainWindow.Press("Exit");
+                Assert.IsInstanceOf<Scr_SerialTunning>(MainWindow.Active);
             }
             finally
             {
@@ -120,6 +134,8 @@ namespace Calleno.Tests.Parameters
                 Assert.AreEqual("ST_AutoTuning_Calleno_Result", MainWindow.Bar.ActiveFenu);
                 Assert.AreEqual(0, Drive(1, 8448, 4));
 
+                MainWindow.Press("Save");
+                Assert.AreEqual(1, Drive(1, 0x27EE, 4));
                 MainWindow.Press("Exit");
                 StringAssert.Contains("EndTuning", Screen.LastMessage);
                 Assert.AreEqual("AdjustTuningMenu", MainWindow.Bar.ActiveFenu);

@@ -64,6 +64,12 @@ namespace Calleno.Tests.Parameters
             com1.nScanTime = 10;
             com1.nTimeout = 100;
             CallenoRemoteInterfaceAPI.WriteComPortConfig(1, com1);
+            SetStation1();
+        }
+
+        /// <summary>Station 1 of COM1 as the kernel has it: a module reading R100..103, one writing R200..203.</summary>
+        public static void SetStation1()
+        {
             CallenoRemoteInterfaceStruct.TStationInfo station = new CallenoRemoteInterfaceStruct.TStationInfo();
             station.nID = 1;
             station.nModuleCount = 2;
