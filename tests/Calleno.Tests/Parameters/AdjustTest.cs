@@ -67,6 +67,10 @@ namespace Calleno.Tests.Parameters
             MainWindow.Press("AdjustGenCode", "Execute");
             string[] blocks = Cnc.ExecutedBlocks;
             StringAssert.Contains("S3000 M03\r\nG04 X3\r\nM05", blocks[blocks.Length - 1]);
+            MainWindow.Press("Exit");
+            StringAssert.Contains("DisconnectBeforeESC", Screen.LastMessage);
+            Assert.IsInstanceOf<Scr_AdjustApplication>(MainWindow.Active);
+            Assert.AreEqual("AdjustNext", MainWindow.Bar.ActiveFenu);
 
             Catch(4, 22, 1, 0, 0);
             Catch(4, 23, 1, 0, 0);
@@ -86,6 +90,23 @@ namespace Calleno.Tests.Parameters
             Assert.AreEqual("2", Screen.Caption("Lab_Debug_3"));
             Cnc.Param[1701] = 0;
 
+            MainWindow.Press("Exit");
+            Assert.IsInstanceOf<Scr_AdjustTuningMenu>(MainWindow.Active);
+            Assert.AreEqual("AdjustTuningMenu", MainWindow.Bar.ActiveFenu);
+        }
+
+        [Test]
+        public void BallBar_HasItsOwnKeys_AndExitLeadsBackToTheMenu()
+        {
+            MainWindow.Press("Parameter", "AdjustTuningApplication");
+            MainWindow.Bar.Button["AdjustTuningMenu.AdjustApplication"].Enabled = true;
+            Cnc.State.CncMode = Cnc.ECncMode.MachineAdjust;
+            MainWindow.Press("AdjustApplication", "BallBar");
+            Assert.IsInstanceOf<Scr_AdjustApplication>(MainWindow.Active);
+            Assert.AreEqual("BallBarAdjustNext", MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("ZoomIn", "ZoomOut");
+            if (MainWindow.Bar.ActiveFenu != "BallBarAdjustNext")
+                MainWindow.Key(Keys.Escape);
             MainWindow.Press("Exit");
             Assert.IsInstanceOf<Scr_AdjustTuningMenu>(MainWindow.Active);
             Assert.AreEqual("AdjustTuningMenu", MainWindow.Bar.ActiveFenu);
