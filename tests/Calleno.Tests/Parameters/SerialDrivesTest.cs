@@ -136,6 +136,8 @@ namespace Calleno.Tests.Parameters
 
                 MainWindow.Press("Save");
                 Assert.AreEqual(1, Drive(1, 0x27EE, 4));
+                // this drive offers no advanced tuning: its key is hidden
+                Assert.IsFalse(MainWindow.Bar.Button["ST_AutoTuning_Calleno_Result.AdvancedMode"].Visible);
                 MainWindow.Press("Exit");
                 StringAssert.Contains("EndTuning", Screen.LastMessage);
                 Assert.AreEqual("AdjustTuningMenu", MainWindow.Bar.ActiveFenu);
