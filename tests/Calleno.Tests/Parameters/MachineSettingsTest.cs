@@ -177,6 +177,10 @@ namespace Calleno.Tests.Parameters
                 MainWindow.Press("MakerDefault");
                 StringAssert.DoesNotContain("RefBackBone", File.ReadAllText(szCustomer));
                 Assert.AreEqual(szOld, Screen.Value("MMIGrid.Inp_Value[2]"));
+                MainWindow.Answers.Enqueue("RefBackBone");
+                MainWindow.Press("Modify", "MakerDefaultAll");
+                StringAssert.DoesNotContain("RefBackBone", File.ReadAllText(szCustomer));
+                Assert.AreEqual(szOld, Screen.Value("MMIGrid.Inp_Value[2]"));
 
                 MainWindow.Press("Exit");
                 Assert.IsFalse(MainWindow.Active.Visible);

@@ -107,6 +107,8 @@ namespace Calleno.Tests.Parameters
                 StringAssert.Contains("<ItemCaption>" + Axis(0) + "</ItemCaption><ItemValue>0</ItemValue>", szList);
                 StringAssert.Contains("<ItemCaption>" + Axis(2) + "</ItemCaption><ItemValue>2</ItemValue>", szList);
 
+                MainWindow.Press("Next", "Prev");
+                Assert.AreEqual("ST_AutoTuning_Home", MainWindow.Bar.ActiveFenu);
                 MainWindow.Press("Next");
                 Assert.AreEqual("AutoTuning_SetLimit_2000", Screen.Page.PageName);
                 Assert.AreEqual("ST_AutoTuning_Limit", MainWindow.Bar.ActiveFenu);
