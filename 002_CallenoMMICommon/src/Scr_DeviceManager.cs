@@ -101,11 +101,10 @@ namespace Calleno.MMICommon
             if (!CallenoDevice.isReady)
             {
                 ShowMessageBox.Show(ResMap.Lookup("MMI::Setup::Software::SynDriverNotReady"), "");
+                CustomApi.Fbr_FunctionKey.LinkTo("..");
                 return;
             }
             RaiseSwitchScreen();
-            // The bar runs a key's action before its link: the screen's keys are linked once it is shown.
-            CustomApi.Fbr_FunctionKey.LinkTo("DeviceManager");
             ShowStationItems();
         }
 

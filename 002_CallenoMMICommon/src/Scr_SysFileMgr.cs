@@ -165,8 +165,6 @@ namespace Calleno.MMICommon
             }
 
             RaiseSwitchScreen();
-            // The bar runs a key's action before its link: the import key's page is linked here, once files are chosen.
-            CustomApi.Fbr_FunctionKey.LinkTo("SysFileManager");
             m_ocbSimpleTips.LoadPage(Paths.Res.RePath(@"\Common\AppData\SysFileImportTips.xml"), true);
             // Each GetSelectFiles call re-reads the panel's checked items and can set the
             // auto-backup flags that DoImportSysFile relies on. The seventh row holds the source
