@@ -52,6 +52,7 @@ static struct {
 } x;
 static pthread_once_t x_once = PTHREAD_ONCE_INIT;
 static pthread_mutex_t x_lock = PTHREAD_MUTEX_INITIALIZER;
+static unsigned int held; /* the modifier keys held down through keybd_event */
 
 static void x_init(void)
 {
@@ -94,11 +95,20 @@ CE_API void keybd_event(unsigned char bVk, unsigned char bScan, unsigned int dwF
         }
     if (children)
         x.free(children);
+    if (!to) { /* no window takes keys */
+        pthread_mutex_unlock(&x_lock);
+        return;
+    }
     memset(&ev, 0, sizeof ev);
     ev.k.type = (dwFlags & 2) ? 3 : 2; /* KeyRelease : KeyPress */
     ev.k.window = to;
     ev.k.root = root;
     ev.k.keycode = x.keycode(x.dpy, sym);
+    ev.k.state = held;
+    if (bVk >= 0x10 && bVk <= 0x12) { /* Shift, Control, Alt: ShiftMask, ControlMask, Mod1Mask on the keys after */
+        unsigned int mask = bVk == 0x10 ? 1 : bVk == 0x11 ? 4 : 8;
+        held = (dwFlags & 2) ? held & ~mask : held | mask;
+    }
     ev.k.same_screen = 1;
     x.send(x.dpy, to, 1, (dwFlags & 2) ? 2 : 1, &ev); /* KeyReleaseMask : KeyPressMask */
     x.flush(x.dpy);
