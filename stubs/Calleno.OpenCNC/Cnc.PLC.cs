@@ -19,6 +19,12 @@ namespace Calleno.OpenCNC
             public static readonly TimerTable Timer = new TimerTable(256);
             public static readonly CounterTable Counter = new CounterTable(256);
 
+            static PLC()
+            {
+                // a controller whose PLC has chosen its first spindle for axes group 1 (R791 holds 1..6)
+                RRegister[791] = 1;
+            }
+
             /// <summary>Whether the I/O bits may be forced.</summary>
             public static bool bForceIOEnable;
 

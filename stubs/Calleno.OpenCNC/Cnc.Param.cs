@@ -1,5 +1,6 @@
 // Stand-in: the kernel's parameters (Cnc.Param[no]), kept in memory; a parameter never written reads 0.
-// The schema lists the parameters that have been written or defined (Jobs11.cs), in number order.
+// The schema lists every parameter the kernel has (numbers 1 to 9999) and any other that has been written or
+// defined (Jobs11.cs), in number order.
 using System.Collections.Generic;
 
 namespace Calleno.OpenCNC
@@ -20,13 +21,25 @@ namespace Calleno.OpenCNC
             EMPM_CheckDegreeAndLocalSmooth = 1
         }
 
-        public static readonly ParamTable Param = new ParamTable();
+        public static readonly ParamTable Param = new ParamTable(9999);
 
         public sealed partial class ParamTable
         {
             private readonly SortedDictionary<int, int> m_Values = new SortedDictionary<int, int>();
             private int m_nSmoothLevel;
             private int m_nSpeedLevel;
+            private readonly int m_nCount;
+
+            /// <summary>A table whose schema holds the numbers written or defined.</summary>
+            public ParamTable()
+            {
+            }
+
+            /// <summary>A table whose schema holds the numbers 1 to nCount besides.</summary>
+            public ParamTable(int nCount)
+            {
+                m_nCount = nCount;
+            }
 
             public int this[int no]
             {

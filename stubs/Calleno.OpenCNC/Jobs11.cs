@@ -49,10 +49,11 @@ namespace Calleno.OpenCNC
                 lock (m_Values) { m_Specs[no] = spec; }
             }
 
-            /// <summary>The numbers defined or written, in order; the caller holds the lock.</summary>
+            /// <summary>The table's numbers and those defined or written, in order; the caller holds the lock.</summary>
             private IEnumerable<int> SchemaNumbers()
             {
                 SortedDictionary<int, bool> nos = new SortedDictionary<int, bool>();
+                for (int no = 1; no <= m_nCount; no++) nos[no] = true;
                 foreach (int no in m_Values.Keys) nos[no] = true;
                 foreach (int no in m_Specs.Keys) nos[no] = true;
                 return nos.Keys;

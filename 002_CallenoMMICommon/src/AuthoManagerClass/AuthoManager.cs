@@ -206,13 +206,28 @@ namespace Calleno.MMICommon
             return AddEndUser(szName, "", from == null ? null : from.AuthoDictionary);
         }
 
+        /// <summary>
+        /// Fails only where its caller (Scr_AuthoManager.DoCopyUser) tries the next name: szNewName is
+        /// taken. The copy keeps the source's password and rights (DEFAULT's if the source is gone); a
+        /// name over the length that a rename allows is kept too.
+        /// </summary>
         public static bool CopyUser(string szSourceName, string szNewName)
         {
             Load();
-            UserData source = FindUser(szSourceName);
-            if (source == null)
+            if (FindUser(szNewName) != null)
                 return false;
-            return AddEndUser(szNewName, source.Password, source.AuthoDictionary);
+            UserData source = FindUser(szSourceName);
+            UserData copy = new UserData(END_USER, szNewName);
+            copy.Password = source == null ? "" : source.Password;
+            UserData from = source != null ? source : FindUser(DEFAULT);
+            if (from != null)
+            {
+                foreach (KeyValuePair<string, bool> pair in from.AuthoDictionary)
+                    copy.AuthoDictionary[pair.Key] = pair.Value;
+            }
+            m_Users.Add(copy);
+            Save();
+            return true;
         }
 
         public static bool DeleteUser(string szName)

@@ -69,8 +69,8 @@ namespace Calleno.Tests.Operation
 
     /// <summary>
     /// The machine as the tests' power-on leaves it (three axes X, Y, Z in group 1), with what the
-    /// operation screens read besides: three decimals on each axis, spindle 1 on group 1 (R791), and
-    /// the USB disk as external device (P3213), which CncMon reads on the parameter change.
+    /// operation screens read besides: three decimals on each axis, and the USB disk as external device
+    /// (P3213), which CncMon reads on the parameter change.
     /// </summary>
     [SetUpFixture]
     public class OperationSetUp
@@ -80,7 +80,6 @@ namespace Calleno.Tests.Operation
         {
             for (int i = 0; i < 3; i++)
                 Calleno.OpenCNC.Cnc.State[261 + i] = 3;
-            Calleno.OpenCNC.Cnc.PLC.RRegister[791] = 1;
             Calleno.OpenCNC.Cnc.Param[3213] = 1;
             Calleno.MMICommon.Machine.Refresh();
         }

@@ -48,7 +48,6 @@ namespace Calleno.Tests.Parameters
             Cnc.Simulate.DriveInfo(3, 20, "SGM7J");
             Define(404, 404, 0, 500);
             Define(1701, 1736, 0, 99999);
-            Define(2501, 2512, 0, 99999);
             Define(3231, 3231, 0, 100);
             Define(3233, 3233, 0, 9999);
             Define(3261, 3300, 0, 10);

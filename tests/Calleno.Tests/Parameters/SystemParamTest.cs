@@ -36,9 +36,12 @@ namespace Calleno.Tests.Parameters
             Cnc.Param[3233] = 5;
             MainWindow.Press("Parameter", "EndUser");
             Assert.IsInstanceOf<Scr_Param>(MainWindow.Active);
+            Assert.AreEqual(1, RowOf(3201));
+            MainWindow.Answers.Enqueue("3233");
+            MainWindow.Press("GotoParameter");
 
             int row = RowOf(3233);
-            Assert.Greater(row, RowOf(3231));
+            Assert.AreEqual("ParamGrid.Inp_Param[" + row + "]", Screen.Page.FocusName);
             Assert.AreEqual("5", Screen.Value("ParamGrid.Inp_Param[" + row + "]"));
             Screen.Edit("ParamGrid.Inp_Param[" + row + "]", "42");
             Assert.AreEqual(42, Cnc.Param[3233]);

@@ -60,13 +60,12 @@ namespace Calleno.Tests.Programs
 
         /// <summary>
         /// The main window, on a machine whose external device is the USB disk (P3213 1), whose system menu is
-        /// shown (P3223 1; both set as the parameter screen does, the kernel telling of the change) and whose
-        /// ladder puts spindle 1 on group 1 (R791, read by the Run screen), with nothing left on that disk.
+        /// shown (P3223 1; both set as the parameter screen does, the kernel telling of the change), with
+        /// nothing left on that disk.
         /// </summary>
         public static void Start()
         {
             MainWindow.Start();
-            Cnc.PLC.RRegister[791] = 1;
             if (Cnc.Param[3213] != 1 || Cnc.Param[3223] != 1)
             {
                 Cnc.Param[3213] = 1;

@@ -96,13 +96,23 @@ namespace Calleno.Tests.SystemJobs
         }
 
         [Test]
-        public void CopyAndAddUsers_TheCopyKeepsThePassword()
+        public void CopyAndAddUsers_TheCopyKeepsThePassword_EvenOverTheNameLength()
         {
             Users();
-            MainWindow.Press("Copy", "Back", "Add");
+            MainWindow.Press("Copy", "Back");
+            // the copy of the copy is named OP1COPYCOPY, longer than a name may be: made all the same, and
+            // its setting is left only once it is renamed
+            MainWindow.Key(Keys.Down);
+            MainWindow.Press("Copy", "Back");
+            Op.WaitMessages(1);
+            StringAssert.Contains("Autho::NameLengthIllegal", MainWindow.Messages[0]);
+            Assert.AreEqual("SetValue", MainWindow.Bar.ActiveFenu);
+            Op.Edit(SettingPage(), "Inp_UserName", "OP1C2");
+            MainWindow.Press("Back", "Add");
 
-            CollectionAssert.AreEqual(new string[] { "OP1", "OP1COPY", "NEW" }, AuthoManager.GetEndUserNameList());
+            CollectionAssert.AreEqual(new string[] { "OP1", "OP1COPY", "OP1C2", "NEW" }, AuthoManager.GetEndUserNameList());
             Assert.AreEqual("op", AuthoManager.GetUserPassword("OP1COPY"));
+            Assert.AreEqual("op", AuthoManager.GetUserPassword("OP1C2"));
             StringAssert.Contains("Name=\"NEW\" Password=\"\"", File.ReadAllText(AUTHO));
         }
 
