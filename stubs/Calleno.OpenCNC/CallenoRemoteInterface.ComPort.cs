@@ -1,5 +1,5 @@
 // Stand-in: the COM ports of the kernel's remote I/O interface: each port's configuration is kept
-// in memory and read back as written; a port's debug state is the one the kernel last reported (Jobs8.cs).
+// in memory and read back as written; a port's debug state is the one the kernel last reported.
 using System.Collections.Generic;
 
 namespace Calleno.OpenCNC

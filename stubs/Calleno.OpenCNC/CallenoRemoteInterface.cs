@@ -1,6 +1,6 @@
 // Stand-in: the kernel's remote I/O interface: three COM ports of 16 stations each. No station is
 // attached: every station reads as installed with nothing (ID 0, no module), its module states read 0 and
-// its debug counters are those the kernel last reported (Jobs8.cs). The setting written to a station is
+// its debug counters are those the kernel last reported. The setting written to a station is
 // kept in memory and read back; saving checks that no R register is given to two module areas. With no
 // module installed there is no firmware to update: UpdateFirmware refuses and no update is in progress.
 using System.Collections.Generic;
@@ -202,6 +202,44 @@ namespace Calleno.OpenCNC
             if (info.moduleInfoArray != null)
                 for (int i = 0; i < MODULES && i < info.moduleInfoArray.Length; i++) copy.moduleInfoArray[i] = info.moduleInfoArray[i];
             return copy;
+        }
+    }
+
+    public static partial class CallenoRemoteInterfaceAPI
+    {
+        internal static readonly Dictionary<int, CallenoRemoteInterfaceStruct.TComPortDbState> m_ComPortStates = new Dictionary<int, CallenoRemoteInterfaceStruct.TComPortDbState>();
+        internal static readonly Dictionary<int, CallenoRemoteInterfaceStruct.TStationDbState> m_StationStates = new Dictionary<int, CallenoRemoteInterfaceStruct.TStationDbState>();
+
+        /// <summary>Port nComNo's debug state as last reported (idle before); false for no such port.</summary>
+        public static bool ReadComPortDbState(int nComNo, ref CallenoRemoteInterfaceStruct.TComPortDbState state)
+        {
+            if (nComNo < 1 || nComNo > ReadSupportComPortNum()) return false;
+            lock (m_ComPortStates) { m_ComPortStates.TryGetValue(nComNo, out state); }
+            return true;
+        }
+
+        /// <summary>A station's debug counters as last reported (all 0 before); false for no such station.</summary>
+        public static bool ReadStationDbState(int nComNo, int nStationNo, ref CallenoRemoteInterfaceStruct.TStationDbState stateData)
+        {
+            if (!IsValid(nComNo, nStationNo)) return false;
+            lock (m_StationStates) { m_StationStates.TryGetValue(nComNo * 100 + nStationNo, out stateData); }
+            return true;
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            public static void SriComPortState(int nComNo, CallenoRemoteInterfaceStruct.TComPortDbState state)
+            {
+                lock (CallenoRemoteInterfaceAPI.m_ComPortStates) { CallenoRemoteInterfaceAPI.m_ComPortStates[nComNo] = state; }
+            }
+
+            public static void SriStationState(int nComNo, int nStationNo, CallenoRemoteInterfaceStruct.TStationDbState state)
+            {
+                lock (CallenoRemoteInterfaceAPI.m_StationStates) { CallenoRemoteInterfaceAPI.m_StationStates[nComNo * 100 + nStationNo] = state; }
+            }
         }
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in: the kernel's device manager (stations of drive modules and their firmware units). The
-// stations attached are those in Stations (Jobs12.cs; none until one is added): the list is ready, a
+// stations attached are those in Stations (none until one is added): the list is ready, a
 // station that is not there has no module and its boot mode and burn-in fail at once; a burn-in in
 // boot mode gives the modules the version of the units burnt and finishes at once.
 using System.Collections.Generic;
@@ -132,6 +132,34 @@ namespace Calleno.OpenCNC
                 isFailed = Find(nStationID) == null;
                 isFinished = true;
                 return isFailed ? 0 : 100;
+            }
+        }
+    }
+
+    public static partial class Cnc
+    {
+        /// <summary>A station of drive modules: each module with its firmware units, the files burnt into it.</summary>
+        public class TDevStation
+        {
+            public int ID;
+            public int Type;
+            public readonly List<TDevModule> Modules = new List<TDevModule>();
+            public readonly List<List<TModuleUnit>> Units = new List<List<TModuleUnit>>();
+            public readonly List<string> Burnt = new List<string>();
+            public bool BootMode;
+        }
+
+        public static partial class CallenoDevice
+        {
+            /// <summary>The stations attached, in the order of the bus.</summary>
+            public static readonly List<TDevStation> Stations = new List<TDevStation>();
+
+            private static TDevStation Find(int nStationID)
+            {
+                foreach (TDevStation station in Stations)
+                    if (station.ID == nStationID)
+                        return station;
+                return null;
             }
         }
     }

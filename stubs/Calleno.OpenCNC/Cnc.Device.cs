@@ -44,4 +44,12 @@ namespace Calleno.OpenCNC
             lock (m_DeviceBuffers) { m_DeviceBuffers.Remove(hWnd); }
         }
     }
+
+    public partial class CncDeviceObject
+    {
+        public CncDeviceObject(Device_Type eType, int nAddress)
+            : this(eType == Device_Type.T_REG ? EDevice_Type.DEV_REGISTRY : EDevice_Type.DEV_STATE, nAddress)
+        {
+        }
+    }
 }

@@ -74,4 +74,15 @@ namespace Calleno.OpenCNC
             }
         }
     }
+
+    public static partial class Cnc
+    {
+        public partial class OPLogReader
+        {
+            public TOPLog[] ReadNext(uint nCount)
+            {
+                return ReadNext((int)nCount);
+            }
+        }
+    }
 }

@@ -1,6 +1,7 @@
 // Stand-in: the kernel's state (Cnc.State): state variables (Cnc.State[no], Polling(no)), mode, status,
 // the programs of each axis group and the relative positions, kept in memory; never written reads 0 or "".
 using System.Collections.Generic;
+using System;
 
 namespace Calleno.OpenCNC
 {
@@ -111,6 +112,31 @@ namespace Calleno.OpenCNC
             private string Get(Dictionary<int, string> table, int nGroup)
             {
                 lock (m_MainProgram) { string value; return table.TryGetValue(nGroup, out value) ? value : ""; }
+            }
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public sealed partial class StateTable
+        {
+            private static readonly DateTime m_PowerOn = DateTime.Now;
+
+            /// <summary>T_TIME: the seconds since power-on; the other device types read 0.</summary>
+            public int this[Device_Type eType]
+            {
+                get { return eType == Device_Type.T_TIME ? (int)(DateTime.Now - m_PowerOn).TotalSeconds : 0; }
+            }
+
+            public int Polling(Device_Type eType)
+            {
+                return this[eType];
+            }
+
+            /// <summary>T_MAIN: the program axes group 1 runs.</summary>
+            public string CurrentExeProgram(Device_Type eType)
+            {
+                return CurrentExeProgram(1);
             }
         }
     }

@@ -1,6 +1,8 @@
 // Stand-in: the kernel's rotary turret axes. No drive is connected unless Cnc.Simulate.ConnectRotAxes
-// connects some (Jobs11.cs); a monitor reads what the axis's drive last reported (Jobs8.cs); the
+// connects some (Jobs11.cs); a monitor reads what the axis's drive last reported; the
 // parameters (Rot.Param[no], GetSchema) are kept in memory as Cnc.Param's are.
+using System.Collections.Generic;
+
 namespace Calleno.OpenCNC
 {
     public struct TRotMonitor
@@ -28,6 +30,29 @@ namespace Calleno.OpenCNC
         public static int NumOfRotAxis
         {
             get { return m_nRotAxes; }
+        }
+    }
+
+    public static partial class Rot
+    {
+        internal static readonly Dictionary<int, TRotMonitor> m_Monitor = new Dictionary<int, TRotMonitor>();
+
+        /// <summary>The monitor of axis nAxis (from 0) as its drive last reported it; all 0 before.</summary>
+        public static TRotMonitor GetMonitorData(int nAxis)
+        {
+            lock (m_Monitor) { TRotMonitor m; m_Monitor.TryGetValue(nAxis, out m); return m; }
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            /// <summary>Turret axis nAxis (from 0) reports its monitor.</summary>
+            public static void RotMonitor(int nAxis, TRotMonitor monitor)
+            {
+                lock (Rot.m_Monitor) { Rot.m_Monitor[nAxis] = monitor; }
+            }
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in: the kernel's serial PLC axes: the axes whose drives report a monitor (Jobs8.cs), none until one
+// Stand-in: the kernel's serial PLC axes: the axes whose drives report a monitor, none until one
 // does; the axes' parameters (SerialPLCAxis.Param[axis, no], GetSchema) are kept in memory, a
 // parameter never written reads 0.
 using System.Collections.Generic;
@@ -56,6 +56,35 @@ namespace Calleno.OpenCNC
             private static long Key(int nAxis, int no)
             {
                 return ((long)nAxis << 32) | (uint)no;
+            }
+        }
+    }
+
+    public static partial class SerialPLCAxis
+    {
+        internal static readonly Dictionary<int, TSPLCAMonitor> m_Monitor = new Dictionary<int, TSPLCAMonitor>();
+
+        /// <summary>The axes up to the highest one whose drive has reported.</summary>
+        public static int NumOfAxis
+        {
+            get { lock (m_Monitor) { int n = 0; foreach (int nAxis in m_Monitor.Keys) n = System.Math.Max(n, nAxis); return n; } }
+        }
+
+        /// <summary>The monitor of axis nAxis (from 1) as its drive last reported it; all 0 before.</summary>
+        public static TSPLCAMonitor GetMonitorData(int nAxis)
+        {
+            lock (m_Monitor) { TSPLCAMonitor m; m_Monitor.TryGetValue(nAxis, out m); return m; }
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            /// <summary>Serial PLC axis nAxis (from 1) reports its monitor; the axes up to it are there.</summary>
+            public static void SerialPLCAxisMonitor(int nAxis, TSPLCAMonitor monitor)
+            {
+                lock (SerialPLCAxis.m_Monitor) { SerialPLCAxis.m_Monitor[nAxis] = monitor; }
             }
         }
     }

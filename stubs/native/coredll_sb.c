@@ -143,7 +143,7 @@ static void x_init(void)
         x_display = open_display(NULL);
 }
 
-/* the X keysym of a CE virtual key, 0 for one without (keybd_event, coredll_jobs16.c, sends them too) */
+/* the X keysym of a CE virtual key, 0 for one without (keybd_event, coredll_keyboard.c, sends them too) */
 unsigned long vk_keysym(int vk)
 {
     if (vk >= '0' && vk <= '9') return (unsigned long)vk;

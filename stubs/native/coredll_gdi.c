@@ -1,27 +1,9 @@
-/* Stand-in: the coredll calls of CncMon's system jobs (issue 12): the network redirector and the GDI calls of a screen capture (each part says more).
- * - WNetAddConnection3, WNetCancelConnection2 map a shared folder of a PC ("\\PC\share") to a local
- *   name (\Network\CNC). Here no network holds such a folder: a connection is refused as a network
- *   path that was not found, and there is none to cancel. */
-#include <string.h>
-#include "ce.h"
-
-#define ERROR_BAD_NETPATH 53
-#define ERROR_NOT_CONNECTED 2250
-
-CE_API DWORD WNetAddConnection3(HANDLE owner, void *netResource, const void *password, const void *userName, DWORD flags)
-{
-    return ERROR_BAD_NETPATH;
-}
-
-CE_API DWORD WNetCancelConnection2(const void *name, DWORD flags, BOOL force)
-{
-    return ERROR_NOT_CONNECTED;
-}
-
-/* The GDI calls of a screen capture (GetDC, CreateCompatibleDC, CreateDIBSection, SelectObject,
+/* Stand-in: the GDI calls of a screen capture (GetDC, CreateCompatibleDC, CreateDIBSection, SelectObject,
  * StretchBlt, BitBlt, DeleteObject, ReleaseDC, DeleteDC): the screen is the X display's root window,
  * read with XGetImage; a DIB section is a bottom-up bitmap in memory (16 bits a pixel as 5-5-5, or 24
  * or 32). libX11 is the one Mono's Windows Forms loads; it is opened when first used. */
+#include <string.h>
+#include "ce.h"
 #include <dlfcn.h>
 #include <stdlib.h>
 

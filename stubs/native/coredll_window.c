@@ -1,4 +1,4 @@
-/* Stand-in: the coredll functions that CncMon's screen saver calls (issue 8): GetForegroundWindow and
+/* Stand-in: the coredll functions that CncMon's screen saver calls: GetForegroundWindow and
  * SetForegroundWindow. The foreground window is the one last brought to the foreground (none, 0, until
  * one is); the windows' stacking and focus stay with Mono's Windows Forms. */
 #include "ce.h"

@@ -1,4 +1,4 @@
-// Stand-in: kernel members that the display, adjust and tuning classes call (helper C's part of issue 6).
+// Stand-in: the kernel's key codes that the display, adjust and tuning classes use.
 namespace Calleno.OpenCNC
 {
     /// <summary>
