@@ -121,4 +121,25 @@ namespace Calleno.OpenCNC
             }
         }
     }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            /// <summary>The kernel catches an event's record: every listener that registered the event gets it.</summary>
+            public static void Catch(EventTriggerStruct.DataRecord record)
+            {
+                lock (m_Listeners)
+                {
+                    foreach (int nID in m_Listeners.Keys)
+                        foreach (CEvt evt in m_Listeners[nID].Events)
+                            if (evt.nEvtID == record.tType.EventID)
+                            {
+                                Record(nID, record);
+                                break;
+                            }
+                }
+            }
+        }
+    }
 }

@@ -1,16 +1,23 @@
 // Stand-in: the kernel's parameters (Cnc.Param[no]), kept in memory; a parameter never written reads 0.
 // The schema lists every parameter the kernel has (numbers 1 to 9999) and any other that has been written or
-// defined (Jobs11.cs), in number order.
+// defined (Define: the kernel's range and title of a parameter, as it loads its definitions), in number
+// order; the specs compare by number, as the screens search them.
+using System;
 using System.Collections.Generic;
 
 namespace Calleno.OpenCNC
 {
-    public partial struct TParamSpec
+    public partial struct TParamSpec : IComparable
     {
         public int No;
         public int LBound;
         public int UBound;
         public string Title;
+
+        public int CompareTo(object obj)
+        {
+            return No.CompareTo(((TParamSpec)obj).No);
+        }
     }
 
     public static partial class Cnc
@@ -78,6 +85,48 @@ namespace Calleno.OpenCNC
             public EHSHPParamMode GetHSHPParamDisplayMode(int nGroup)
             {
                 return EHSHPParamMode.EMPM_PrecisionHighSpeed;
+            }
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public sealed partial class ParamTable
+        {
+            private readonly SortedDictionary<int, TParamSpec> m_Specs = new SortedDictionary<int, TParamSpec>();
+
+            /// <summary>Defines parameter no: its range and title in the schema.</summary>
+            public void Define(int no, int nLBound, int nUBound, string szTitle)
+            {
+                TParamSpec spec = new TParamSpec();
+                spec.No = no;
+                spec.LBound = nLBound;
+                spec.UBound = nUBound;
+                spec.Title = szTitle;
+                lock (m_Values) { m_Specs[no] = spec; }
+            }
+
+            /// <summary>The table's numbers and those defined or written, in order; the caller holds the lock.</summary>
+            private IEnumerable<int> SchemaNumbers()
+            {
+                SortedDictionary<int, bool> nos = new SortedDictionary<int, bool>();
+                for (int no = 1; no <= m_nCount; no++) nos[no] = true;
+                foreach (int no in m_Values.Keys) nos[no] = true;
+                foreach (int no in m_Specs.Keys) nos[no] = true;
+                return nos.Keys;
+            }
+
+            /// <summary>The spec of no; one never defined is unbounded and has no title.</summary>
+            private TParamSpec Spec(int no)
+            {
+                TParamSpec spec;
+                if (m_Specs.TryGetValue(no, out spec))
+                    return spec;
+                spec.No = no;
+                spec.LBound = int.MinValue;
+                spec.UBound = int.MaxValue;
+                spec.Title = "";
+                return spec;
             }
         }
     }

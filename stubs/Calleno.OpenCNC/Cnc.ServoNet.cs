@@ -29,7 +29,7 @@ namespace Calleno.OpenCNC
                 return 1;
             }
 
-            /// <summary>The drive's information (Cnc.Simulate.DriveInfo, Jobs11.cs); "" where the drive gave none.</summary>
+            /// <summary>The drive's information (Cnc.Simulate.DriveInfo); "" where the drive gave none.</summary>
             public static string GetDeviceInfo(int nAxisID, int nFunctionCode)
             {
                 return DeviceInfo(nAxisID, nFunctionCode);
@@ -83,6 +83,29 @@ namespace Calleno.OpenCNC
             public static void AxisLoad(int nAxisID, int nLoad)
             {
                 lock (m_AxisLoad) { m_AxisLoad[nAxisID] = nLoad; }
+            }
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            /// <summary>The information a drive gives (model, software, serial number ...) for a function code.</summary>
+            public static void DriveInfo(int nAxisID, int nFunctionCode, string szInfo)
+            {
+                lock (ServoNet.m_DeviceInfo) { ServoNet.m_DeviceInfo[nAxisID + ":" + nFunctionCode] = szInfo; }
+            }
+        }
+
+        public static partial class ServoNet
+        {
+            internal static readonly Dictionary<string, string> m_DeviceInfo = new Dictionary<string, string>();
+
+            private static string DeviceInfo(int nAxisID, int nFunctionCode)
+            {
+                string szInfo;
+                lock (m_DeviceInfo) { return m_DeviceInfo.TryGetValue(nAxisID + ":" + nFunctionCode, out szInfo) ? szInfo : ""; }
             }
         }
     }

@@ -114,4 +114,24 @@ namespace Calleno.OpenCNC
         /// <summary>The registry variable whose string is the name of the program open in the editor (a page's FileSource L4060).</summary>
         internal const int EditProgramNameNo = 4060;
     }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            /// <summary>A debug variable of the kernel as it changes (e.g. an axis's command position).</summary>
+            public static void DebugVariable(int nVar, int nValue)
+            {
+                DebugVar.Put(nVar, nValue);
+            }
+        }
+
+        public static partial class DebugVar
+        {
+            internal static void Put(int nVar, int nValue)
+            {
+                lock (m_Values) { m_Values[nVar] = nValue; }
+            }
+        }
+    }
 }

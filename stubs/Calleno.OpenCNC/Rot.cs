@@ -1,5 +1,5 @@
 // Stand-in: the kernel's rotary turret axes. No drive is connected unless Cnc.Simulate.ConnectRotAxes
-// connects some (Jobs11.cs); a monitor reads what the axis's drive last reported; the
+// connects some; a monitor reads what the axis's drive last reported; the
 // parameters (Rot.Param[no], GetSchema) are kept in memory as Cnc.Param's are.
 using System.Collections.Generic;
 
@@ -52,6 +52,28 @@ namespace Calleno.OpenCNC
             public static void RotMonitor(int nAxis, TRotMonitor monitor)
             {
                 lock (Rot.m_Monitor) { Rot.m_Monitor[nAxis] = monitor; }
+            }
+        }
+    }
+
+    public static partial class Rot
+    {
+        private static int m_nRotAxes;
+
+        internal static void Connect(int nAxes)
+        {
+            m_nRotAxes = nAxes;
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            /// <summary>Connects nAxes rotary turret axes (0 disconnects them), as the kernel finds them on its network.</summary>
+            public static void ConnectRotAxes(int nAxes)
+            {
+                Rot.Connect(nAxes);
             }
         }
     }

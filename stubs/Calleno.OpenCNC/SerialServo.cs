@@ -125,4 +125,34 @@ namespace Calleno.OpenCNC
         {
         }
     }
+
+    public static partial class SerialServo
+    {
+        private static readonly List<int> m_ChannelTypes = new List<int>();
+
+        internal static void Connect(int nAxisID, int nType)
+        {
+            lock (m_ChannelTypes)
+            {
+                while (m_ChannelTypes.Count <= nAxisID)
+                    m_ChannelTypes.Add(0);
+                m_ChannelTypes[nAxisID] = nType;
+                while (m_ChannelTypes.Count > 0 && m_ChannelTypes[m_ChannelTypes.Count - 1] == 0)
+                    m_ChannelTypes.RemoveAt(m_ChannelTypes.Count - 1);
+            }
+        }
+    }
+
+    public static partial class Cnc
+    {
+        public static partial class Simulate
+        {
+            /// <summary>A drive of type nType (SerialServoEnum.EVendorID) answers on channel nAxisID (from
+            /// 0); type 0 takes it off the network.</summary>
+            public static void DriveConnected(int nAxisID, int nType)
+            {
+                SerialServo.Connect(nAxisID, nType);
+            }
+        }
+    }
 }

@@ -576,7 +576,7 @@ namespace Calleno.OpenCNC.Forms
         }
 
         // The kernel refreshes the page's bound values while it is registered; this stand-in reads the
-        // inputs bound to a kernel store (InputStorage, Jobs11.cs) when the page registers.
+        // inputs bound to a kernel store (InputStorage, OCBrowser.Grid.cs) when the page registers.
         public void RegisterPageUpdateInfo()
         {
             LoadStorage();

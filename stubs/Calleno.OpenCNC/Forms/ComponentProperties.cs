@@ -1,49 +1,12 @@
-// Stand-in: the parts of the kernel (its page control, OCBrowser, and its serial drives) that the tool,
-// offset and measuring screens use.
-//
+// Stand-in: the properties of a page component of the kernel's page control (OCBrowser), by name.
 // InputStorage "R<no>": a page input bound to PLC register R<no> (<InputStorage>R103</InputStorage>, or
 // set by the screen) shows the register as its Value, and a Value put in it (by the screen or the
 // page's editor) is written to the register. "@<no>" binds global variable no the same way, shown as
 // its InputFormat says ("Long" a whole number, "Double:5F" five decimals).
-// Serial drives (CiA402): Cnc.Simulate.DriveConnected puts a drive of a type on an axis channel, as the
-// kernel finds the drives on the network; SerialServo.AxisParamGetTypeOfChArray reports them.
 using System;
 using System.Collections;
-using System.Collections.Generic;
 using System.Globalization;
 
-namespace Calleno.OpenCNC
-{
-    public static partial class SerialServo
-    {
-        private static readonly List<int> m_ChannelTypes = new List<int>();
-
-        internal static void Connect(int nAxisID, int nType)
-        {
-            lock (m_ChannelTypes)
-            {
-                while (m_ChannelTypes.Count <= nAxisID)
-                    m_ChannelTypes.Add(0);
-                m_ChannelTypes[nAxisID] = nType;
-                while (m_ChannelTypes.Count > 0 && m_ChannelTypes[m_ChannelTypes.Count - 1] == 0)
-                    m_ChannelTypes.RemoveAt(m_ChannelTypes.Count - 1);
-            }
-        }
-    }
-
-    public static partial class Cnc
-    {
-        public static partial class Simulate
-        {
-            /// <summary>A drive of type nType (SerialServoEnum.EVendorID) answers on channel nAxisID (from
-            /// 0); type 0 takes it off the network.</summary>
-            public static void DriveConnected(int nAxisID, int nType)
-            {
-                SerialServo.Connect(nAxisID, nType);
-            }
-        }
-    }
-}
 
 namespace Calleno.OpenCNC.Forms
 {

@@ -1,6 +1,5 @@
-// Stand-in: the parts of the kernel's page control (OCBrowser) and kernel that the parameter, drive and
-// tuning screens use.
-//
+// Stand-in: the kernel's page control (OCBrowser): the grids of a page, the inputs bound to a kernel store,
+// and the radio and check buttons of a page, as the parameter, drive and tuning screens use them.
 // Grid: a page element <Grid Name="G" Repeat="N"> (or with Name and Repeat as elements) is the
 // component G, its attributes and elements its properties (G.Repeat); with a Left, Top and RowHeight
 // (default 24) it holds the components of one row: row i (from 1) gets each of them as "G.Name[i]",
@@ -15,136 +14,10 @@
 // A RadioButton or CheckBox with an Action takes the focus and raises it on Enter, as Buttons do; a RadioButton
 // whose Select becomes True clears Select on the other RadioButtons of its group (the name up to its
 // last '.').
-// Parameter schema: the kernel's definition of a parameter (range and title), as it loads its parameter
-// definitions, is given by Define; the specs compare by number, as the screens search them.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Xml;
-
-namespace Calleno.OpenCNC
-{
-    public partial struct TParamSpec : IComparable
-    {
-        public int CompareTo(object obj)
-        {
-            return No.CompareTo(((TParamSpec)obj).No);
-        }
-    }
-
-    public static partial class Cnc
-    {
-        public sealed partial class ParamTable
-        {
-            private readonly SortedDictionary<int, TParamSpec> m_Specs = new SortedDictionary<int, TParamSpec>();
-
-            /// <summary>Defines parameter no: its range and title in the schema.</summary>
-            public void Define(int no, int nLBound, int nUBound, string szTitle)
-            {
-                TParamSpec spec = new TParamSpec();
-                spec.No = no;
-                spec.LBound = nLBound;
-                spec.UBound = nUBound;
-                spec.Title = szTitle;
-                lock (m_Values) { m_Specs[no] = spec; }
-            }
-
-            /// <summary>The table's numbers and those defined or written, in order; the caller holds the lock.</summary>
-            private IEnumerable<int> SchemaNumbers()
-            {
-                SortedDictionary<int, bool> nos = new SortedDictionary<int, bool>();
-                for (int no = 1; no <= m_nCount; no++) nos[no] = true;
-                foreach (int no in m_Values.Keys) nos[no] = true;
-                foreach (int no in m_Specs.Keys) nos[no] = true;
-                return nos.Keys;
-            }
-
-            /// <summary>The spec of no; one never defined is unbounded and has no title.</summary>
-            private TParamSpec Spec(int no)
-            {
-                TParamSpec spec;
-                if (m_Specs.TryGetValue(no, out spec))
-                    return spec;
-                spec.No = no;
-                spec.LBound = int.MinValue;
-                spec.UBound = int.MaxValue;
-                spec.Title = "";
-                return spec;
-            }
-        }
-    }
-}
-
-namespace Calleno.OpenCNC
-{
-    public static partial class Rot
-    {
-        private static int m_nRotAxes;
-
-        internal static void Connect(int nAxes)
-        {
-            m_nRotAxes = nAxes;
-        }
-    }
-
-    public static partial class Cnc
-    {
-        public static partial class Simulate
-        {
-            /// <summary>Connects nAxes rotary turret axes (0 disconnects them), as the kernel finds them on its network.</summary>
-            public static void ConnectRotAxes(int nAxes)
-            {
-                Rot.Connect(nAxes);
-            }
-
-            /// <summary>The information a drive gives (model, software, serial number ...) for a function code.</summary>
-            public static void DriveInfo(int nAxisID, int nFunctionCode, string szInfo)
-            {
-                lock (ServoNet.m_DeviceInfo) { ServoNet.m_DeviceInfo[nAxisID + ":" + nFunctionCode] = szInfo; }
-            }
-
-            /// <summary>The kernel catches an event's record: every listener that registered the event gets it.</summary>
-            public static void Catch(EventTriggerStruct.DataRecord record)
-            {
-                lock (m_Listeners)
-                {
-                    foreach (int nID in m_Listeners.Keys)
-                        foreach (CEvt evt in m_Listeners[nID].Events)
-                            if (evt.nEvtID == record.tType.EventID)
-                            {
-                                Record(nID, record);
-                                break;
-                            }
-                }
-            }
-
-            /// <summary>A debug variable of the kernel as it changes (e.g. an axis's command position).</summary>
-            public static void DebugVariable(int nVar, int nValue)
-            {
-                DebugVar.Put(nVar, nValue);
-            }
-        }
-
-        public static partial class ServoNet
-        {
-            internal static readonly Dictionary<string, string> m_DeviceInfo = new Dictionary<string, string>();
-
-            private static string DeviceInfo(int nAxisID, int nFunctionCode)
-            {
-                string szInfo;
-                lock (m_DeviceInfo) { return m_DeviceInfo.TryGetValue(nAxisID + ":" + nFunctionCode, out szInfo) ? szInfo : ""; }
-            }
-        }
-
-        public static partial class DebugVar
-        {
-            internal static void Put(int nVar, int nValue)
-            {
-                lock (m_Values) { m_Values[nVar] = nValue; }
-            }
-        }
-    }
-}
 
 namespace Calleno.OpenCNC.Forms
 {
