@@ -207,8 +207,8 @@ namespace Calleno.Tests.Tools
 
         private static void ToolMeasuringValues(OB_Extension page)
         {
-            At.Enter(page, "Inp_RefZ", "-120.5");
-            At.Enter(page, "Inp_MinZCoord", "-200");
+            At.Enter(page, "Inp_RefZ", "-120500");
+            At.Enter(page, "Inp_MinZCoord", "-200000");
             At.Enter(page, "Inp_Feedrate", "500");
             At.Enter(page, "Inp_AirBlowOn", "1");
             At.Enter(page, "Inp_AirBlowOff", "2");
@@ -239,7 +239,7 @@ namespace Calleno.Tests.Tools
             Assert.AreEqual(new int[] { 150000, -30000 }, new int[] { Cnc.Param[4053], Cnc.Param[4054] });
             Assert.AreEqual(2, Cnc.RegistryVar[4016]);
             Assert.AreEqual("G55", page.ComponentProperty["Lab_WorkPieceG.Caption"]);
-            Assert.AreEqual("G999001 Q1 X150.000 Y-30.000 P2 R7 Z-120.5 F500 H-200 D1 I1 J2 K-50;", LastBlock());
+            Assert.AreEqual("G999001 Q1 X150.000 Y-30.000 P2 R7 Z-120500 F500 H-200000 D1 I1 J2 K-50;", LastBlock());
 
             MainWindow.Press("ZDeltaSet");
             Assert.AreEqual("G999002 D1;", LastBlock());
@@ -252,15 +252,17 @@ namespace Calleno.Tests.Tools
             MainWindow.Press("GaugeZTeach");
             Assert.AreEqual(-120250, Cnc.RegistryVar[4028]);
             Assert.AreEqual(ResMap.Lookup("MMI::AutoTool::DoCoordSet"), MainWindow.Messages[MainWindow.Messages.Count - 1]);
+            MainWindow.Press("Start");
+            Assert.AreEqual("G999001 Q1 X150.000 Y-30.000 P2 R7 Z-120250 F500 H-200000 D1 I1 J2 K-50;", LastBlock());
         }
 
         [Test]
-        public void ToolLengthMeasuring_ByToolNumber_GaugesTheTool_OnlyWithZHomed()
+        public void ToolLengthMeasuring_ByToolNumber_KeepsTheCycleValuesThroughTheModeChange_AndGaugesOnlyWithZHomed()
         {
             OB_Extension page = ToolMeasuring();
+            ToolMeasuringValues(page);
             At.Enter(page, "Inp_Mode1", "3");
             At.Enter(page, "Inp_ToolNo", "12");
-            ToolMeasuringValues(page);
             Cnc.PLC.SBit[18] = 0;
             MainWindow.Press("GaugeSet");
             MainWindow.Press("ZDeltaSet");
@@ -270,7 +272,9 @@ namespace Calleno.Tests.Tools
             MainWindow.Press("GaugeSet");
             Assert.AreEqual(3, Cnc.RegistryVar[4024]);
             Assert.AreNotEqual(before, LastBlock());
-            Assert.AreEqual("G999001 Q0 T12 Z-120.5 F500 H-200 D3 I1 J2 K-50;", LastBlock());
+            Assert.AreEqual("G999001 Q0 T12 Z-120500 F500 H-200000 D3 I1 J2 K-50;", LastBlock());
+            Assert.AreEqual(new int[] { -120500, -200000, 500, -50 }, new int[] { Cnc.RegistryVar[4028], Cnc.RegistryVar[4029],
+                Cnc.RegistryVar[4017], Cnc.RegistryVar[4020] });
             Assert.AreEqual(new string[] { "X or Y or Z " + ResMap.Lookup("MMI::Axis::Not_Home"), "Z " + ResMap.Lookup("MMI::Axis::Not_Home") },
                 MainWindow.Messages.ToArray());
         }
