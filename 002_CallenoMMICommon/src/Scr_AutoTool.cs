@@ -335,8 +335,7 @@ namespace Calleno.MMICommon
             }
 
             // The Z teach target is picked from the last focused field. With any other field
-            // focused nothing is written. The field shows register R of the same number, which the
-            // page keeps in the registry variable; both take the taught Z.
+            // focused nothing is written.
             if (m_szFocusField != "Inp_RefZ" && m_szFocusField != "Inp_MinZCoord")
             {
                 ShowMessageBox.Show(ResMap.Lookup("MMI::AutoTool::CannotSetCoord"), ResMap.Lookup("MMI::AutoTool::Title"));
@@ -350,11 +349,11 @@ namespace Calleno.MMICommon
             {
                 if (m_szFocusField == "Inp_RefZ")
                 {
-                    Cnc.PLC.RRegister[4028] = Cnc.RegistryVar[4028] = Cnc.State[103];
+                    Cnc.RegistryVar[4028] = Cnc.State[103];
                 }
                 if (m_szFocusField == "Inp_MinZCoord")
                 {
-                    Cnc.PLC.RRegister[4029] = Cnc.RegistryVar[4029] = Cnc.State[103];
+                    Cnc.RegistryVar[4029] = Cnc.State[103];
                 }
             }
         }
