@@ -346,6 +346,7 @@ namespace SYMERIX.OpenInstaller
                     switch (Environment.OSVersion.Platform)
                     {
                         case PlatformID.WinCE:
+                        case PlatformID.Unix: // this machine stands in for the CE device
                             platform = "WINDOWSCE_" + Environment.OSVersion.Version.Major.ToString();
                             break;
                         case PlatformID.Win32S:
@@ -358,7 +359,7 @@ namespace SYMERIX.OpenInstaller
                             break;
                     }
                     // With a platform ID outside the listed cases, platform stays null and ToUpper
-                    // throws here, so only CE and Win32 systems get this check.
+                    // throws here, so only CE (Unix taken as CE) and Win32 systems get this check.
                     if (packageInfo.Platform.ToUpper().IndexOf(platform.ToUpper()) == -1)
                     {
                         RestoreRamdisk();
