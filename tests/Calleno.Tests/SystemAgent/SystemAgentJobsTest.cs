@@ -322,11 +322,12 @@ namespace Calleno.Tests.SystemAgent
         }
 
         [Test]
-        public void Automation_SbBackupToTheUsbDisk_ThenSbRestoreOfThatFile()
+        public void Automation_SbBackupToTheUsbDisk_ThenSbRestoreOfThatFile_WhichOpenInstallerInstalls()
         {
             string day = "M1_" + DateTime.Today.ToString("yyyyMMdd") + "_SB_";
             foreach (string f in Directory.GetFiles("/USBDisk", day + "*.zip"))
                 File.Delete(f);
+            File.WriteAllText("/DiskC/OpenCNC/User/Before.ini", "kept");
 
             new frmSA(new string[] { "SB_BACKUP" }).Dispose();
             string[] backup = Directory.GetFiles("/USBDisk", day + "????????.zip");
@@ -334,6 +335,19 @@ namespace Calleno.Tests.SystemAgent
 
             new frmSA(new string[] { "SB_RESTORE", Path.GetFileName(backup[0]) }).Dispose();
             Assert.AreEqual(@"\DiskC\package_" + Path.GetFileName(backup[0]).Substring(day.Length), QueuedPackage());
+
+            // CEInit.xml's command line, with a stand-in for CncMon as the application it starts
+            File.Delete("/DiskC/OpenCNC/User/Before.ini");
+            Registry.LocalMachine.CreateSubKey(@"Software\Calleno").SetValue("ImageWatchDog", 0);
+            File.Delete("/DiskC/launched");
+            SYMERIX.OpenInstaller.OpenInstaller installer = new SYMERIX.OpenInstaller.OpenInstaller();
+            Assert.IsTrue(installer.ProcessOption(new string[] { QueuedPackage(), "/bin/touch", "/DiskC/launched" }));
+            installer.StartInstall();
+
+            Assert.AreEqual("kept", File.ReadAllText("/DiskC/OpenCNC/User/Before.ini"));
+            Assert.AreEqual(1u, Registry.LocalMachine.OpenSubKey(@"Software\Calleno").GetValue("ImageWatchDog"));
+            Assert.IsFalse(File.Exists(QueuedPackage().Replace('\\', '/')));
+            Assert.That("/DiskC/launched", Does.Exist.After(5000, 100));
         }
 
         [Test]
