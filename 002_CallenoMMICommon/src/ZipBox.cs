@@ -245,7 +245,8 @@ namespace Calleno.MMICommon
 						bool isInArray = false;
 
 						// This is the length of the top-level folder name. An entry with no
-						// separator gives -1, Substring throws and the whole result is null.
+						// separator (the installer's configuration file) is in no folder: skipped.
+						if (zipEntry.Name.IndexOf("\\") < 0 && zipEntry.Name.IndexOf("/") < 0) continue;
 						findPoint = zipEntry.Name.IndexOf("\\") > -1 ? zipEntry.Name.IndexOf("\\") : zipEntry.Name.IndexOf("/");
 
 						for (int j = folderInZip.Count - 1; j >= 0; j--)

@@ -128,13 +128,14 @@ namespace Calleno.Tests.SystemJobs
             }
         }
 
-        /// <summary>A backup zip as Scr_Backup writes it (the items' folders, a comment), named with its CRC.</summary>
+        /// <summary>A backup zip as Scr_Backup writes it (the installer's configuration, the items' folders, a comment), named with its CRC.</summary>
         private static string Zip(string szPath, string szComment)
         {
             using (ZipOutputStream zip = new ZipOutputStream(File.Create(szPath)))
             {
                 zip.SetComment(szComment);
-                foreach (string[] entry in new string[][] { new string[] { @"Ladder\cnc.lad", "C0N01:I009|-|C1N05:O019\n" },
+                foreach (string[] entry in new string[][] { new string[] { "OpenInstallerConfigurationFile.xml", "<OpenInstaller />" },
+                    new string[] { @"Ladder\cnc.lad", "C0N01:I009|-|C1N05:O019\n" },
                     new string[] { @"Parameter\param.dat", "P1=7\n" } })
                 {
                     zip.PutNextEntry(new ZipEntry(entry[0]));
