@@ -246,8 +246,8 @@ namespace Calleno.MMICommon
 
 						// This is the length of the top-level folder name. An entry with no
 						// separator (the installer's configuration file) is in no folder: skipped.
-						if (zipEntry.Name.IndexOf("\\") < 0 && zipEntry.Name.IndexOf("/") < 0) continue;
 						findPoint = zipEntry.Name.IndexOf("\\") > -1 ? zipEntry.Name.IndexOf("\\") : zipEntry.Name.IndexOf("/");
+						if (findPoint < 0) continue;
 
 						for (int j = folderInZip.Count - 1; j >= 0; j--)
 						{

@@ -31,4 +31,25 @@ struct stand_part {
 };
 /* the X keysym of a CE virtual key, 0 for one without (coredll_sb.c) */
 unsigned long vk_keysym(int vk);
+/* the libX11 calls the coredll stand-ins make, loaded when first used (coredll_cncmon.c) */
+typedef unsigned long XID;
+typedef struct {
+    void *lib;
+    void *(*open)(const char *);
+    int (*close)(void *);
+    XID (*root)(void *);
+    int (*query)(void *, XID, XID *, XID *, XID **, unsigned int *);
+    int (*fetch)(void *, XID, char **);
+    int (*prop)(void *, XID, XID, long, long, int, XID, XID *, int *, unsigned long *, unsigned long *, unsigned char **);
+    XID (*atom)(void *, const char *, int);
+    int (*send)(void *, XID, int, long, void *);
+    int (*flush)(void *);
+    int (*free)(void *);
+    int (*focus)(void *, XID *, int *);
+    int (*attributes)(void *, XID, void *);
+    unsigned char (*keycode)(void *, unsigned long);
+    int (*warp)(void *, XID, XID, int, int, unsigned int, unsigned int, int, int);
+    void *(*image)(void *, XID, int, int, unsigned int, unsigned int, unsigned long, int);
+} xlib;
+xlib *x11(void);
 #endif

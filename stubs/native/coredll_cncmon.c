@@ -86,22 +86,8 @@ CE_API int RemoveFontResource(const WCHAR *file)
 
 /* ---- windows ---- */
 
-typedef unsigned long XID;
-typedef struct {
-    void *lib;
-    void *(*open)(const char *);
-    int (*close)(void *);
-    XID (*root)(void *);
-    int (*query)(void *, XID, XID *, XID *, XID **, unsigned int *);
-    int (*fetch)(void *, XID, char **);
-    int (*prop)(void *, XID, XID, long, long, int, XID, XID *, int *, unsigned long *, unsigned long *, unsigned char **);
-    XID (*atom)(void *, const char *, int);
-    int (*send)(void *, XID, int, long, void *);
-    int (*flush)(void *);
-    int (*free)(void *);
-} xlib;
-
-static xlib *x11(void)
+/* libX11 (ce.h), opened when first used */
+xlib *x11(void)
 {
     static xlib x;
     if (!x.lib) {
@@ -117,6 +103,11 @@ static xlib *x11(void)
         x.send = dlsym(lib, "XSendEvent");
         x.flush = dlsym(lib, "XFlush");
         x.free = dlsym(lib, "XFree");
+        x.focus = dlsym(lib, "XGetInputFocus");
+        x.attributes = dlsym(lib, "XGetWindowAttributes");
+        x.keycode = dlsym(lib, "XKeysymToKeycode");
+        x.warp = dlsym(lib, "XWarpPointer");
+        x.image = dlsym(lib, "XGetImage");
         x.lib = lib;
     }
     return &x;

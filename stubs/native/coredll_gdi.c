@@ -4,7 +4,6 @@
  * or 32). libX11 is the one Mono's Windows Forms loads; it is opened when first used. */
 #include <string.h>
 #include "ce.h"
-#include <dlfcn.h>
 #include <stdlib.h>
 
 typedef struct ximage {
@@ -104,19 +103,16 @@ static int mask_shift(unsigned long mask)
 CE_API BOOL StretchBlt(HANDLE hdcDest, int x, int y, int width, int height, HANDLE hdcSrc, int xSrc, int ySrc,
                        int widthSrc, int heightSrc, DWORD rop)
 {
-    static void *lib;
+    xlib *xl = x11();
     gdi_dc *dst = hdcDest, *src = hdcSrc;
     void *dpy;
     ximage *image;
     int i, j, stride;
     if (!dst || dst->magic != DC_MAGIC || !dst->bitmap || !src || src->magic != DC_MAGIC || !src->screen || width <= 0 || height <= 0)
         return FALSE;
-    if (!lib && !(lib = dlopen("libX11.so.6", RTLD_NOW | RTLD_GLOBAL)))
+    if (!xl || !(dpy = xl->open(NULL)))
         return FALSE;
-    if (!(dpy = ((void *(*)(const char *))dlsym(lib, "XOpenDisplay"))(NULL)))
-        return FALSE;
-    image = ((ximage *(*)(void *, unsigned long, int, int, unsigned, unsigned, unsigned long, int))dlsym(lib, "XGetImage"))(
-        dpy, ((unsigned long (*)(void *))dlsym(lib, "XDefaultRootWindow"))(dpy), xSrc, ySrc, widthSrc, heightSrc, ~0UL, 2 /* ZPixmap */);
+    image = xl->image(dpy, xl->root(dpy), xSrc, ySrc, widthSrc, heightSrc, ~0UL, 2 /* ZPixmap */);
     if (image) {
         gdi_bitmap *bm = dst->bitmap;
         int rs = mask_shift(image->red_mask), gs = mask_shift(image->green_mask), bs = mask_shift(image->blue_mask);
@@ -138,7 +134,7 @@ CE_API BOOL StretchBlt(HANDLE hdcDest, int x, int y, int width, int height, HAND
             }
         image->f.destroy_image(image);
     }
-    ((int (*)(void *))dlsym(lib, "XCloseDisplay"))(dpy);
+    xl->close(dpy);
     return image != NULL;
 }
 

@@ -2,12 +2,10 @@
  * editor and the log-in box call to press a key as the keyboard would. The key goes to the X window that
  * has the input focus (else the topmost shown window that takes keys), as the X server hands a key of the
  * keyboard on: a key press, or with KEYEVENTF_KEYUP a key release. */
-#include <dlfcn.h>
 #include <pthread.h>
 #include <string.h>
 #include "ce.h"
 
-typedef unsigned long XID;
 /* XKeyEvent, in the room of an XEvent */
 typedef union {
     struct {
@@ -39,38 +37,16 @@ typedef struct {
     void *screen;
 } window_attributes;
 
-static struct {
-    void *dpy;
-    XID (*root)(void *);
-    int (*focus)(void *, XID *, int *);
-    int (*query)(void *, XID, XID *, XID *, XID **, unsigned int *);
-    int (*attributes)(void *, XID, window_attributes *);
-    unsigned char (*keycode)(void *, unsigned long);
-    int (*send)(void *, XID, int, long, void *);
-    int (*flush)(void *);
-    int (*free)(void *);
-} x;
+static void *x_display; /* a connection of the stand-in's own, kept open */
 static pthread_once_t x_once = PTHREAD_ONCE_INIT;
 static pthread_mutex_t x_lock = PTHREAD_MUTEX_INITIALIZER;
 static unsigned int held; /* the modifier keys held down through keybd_event */
 
 static void x_init(void)
 {
-    void *lib = dlopen("libX11.so.6", RTLD_NOW | RTLD_GLOBAL);
-    void *(*open_display)(const char *);
-    if (!lib)
-        return;
-    open_display = dlsym(lib, "XOpenDisplay");
-    x.root = dlsym(lib, "XDefaultRootWindow");
-    x.focus = dlsym(lib, "XGetInputFocus");
-    x.query = dlsym(lib, "XQueryTree");
-    x.attributes = dlsym(lib, "XGetWindowAttributes");
-    x.keycode = dlsym(lib, "XKeysymToKeycode");
-    x.send = dlsym(lib, "XSendEvent");
-    x.flush = dlsym(lib, "XFlush");
-    x.free = dlsym(lib, "XFree");
-    if (open_display)
-        x.dpy = open_display(NULL);
+    xlib *x = x11();
+    if (x && x->open)
+        x_display = x->open(NULL);
 }
 
 CE_API void keybd_event(unsigned char bVk, unsigned char bScan, unsigned int dwFlags, unsigned int dwExtraInfo)
@@ -81,20 +57,22 @@ CE_API void keybd_event(unsigned char bVk, unsigned char bScan, unsigned int dwF
     unsigned int n;
     int revert;
 
+    xlib *x = x11();
+
     pthread_once(&x_once, x_init);
-    if (!x.dpy || !sym)
+    if (!x_display || !sym)
         return;
     pthread_mutex_lock(&x_lock);
-    root = x.root(x.dpy);
-    x.focus(x.dpy, &to, &revert);
-    if (to <= 1 && x.query(x.dpy, root, &root, &parent, &children, &n)) /* None, PointerRoot */
+    root = x->root(x_display);
+    x->focus(x_display, &to, &revert);
+    if (to <= 1 && x->query(x_display, root, &root, &parent, &children, &n)) /* None, PointerRoot */
         for (to = 0; n > 0 && !to; n--) {
             window_attributes a;
-            if (x.attributes(x.dpy, children[n - 1], &a) && a.map_state == 2 && (a.all_event_masks & 1))
+            if (x->attributes(x_display, children[n - 1], &a) && a.map_state == 2 && (a.all_event_masks & 1))
                 to = children[n - 1]; /* IsViewable, KeyPressMask */
         }
     if (children)
-        x.free(children);
+        x->free(children);
     if (!to) { /* no window takes keys */
         pthread_mutex_unlock(&x_lock);
         return;
@@ -103,14 +81,14 @@ CE_API void keybd_event(unsigned char bVk, unsigned char bScan, unsigned int dwF
     ev.k.type = (dwFlags & 2) ? 3 : 2; /* KeyRelease : KeyPress */
     ev.k.window = to;
     ev.k.root = root;
-    ev.k.keycode = x.keycode(x.dpy, sym);
+    ev.k.keycode = x->keycode(x_display, sym);
     ev.k.state = held;
     if (bVk >= 0x10 && bVk <= 0x12) { /* Shift, Control, Alt: ShiftMask, ControlMask, Mod1Mask on the keys after */
         unsigned int mask = bVk == 0x10 ? 1 : bVk == 0x11 ? 4 : 8;
         held = (dwFlags & 2) ? held & ~mask : held | mask;
     }
     ev.k.same_screen = 1;
-    x.send(x.dpy, to, 1, (dwFlags & 2) ? 2 : 1, &ev); /* KeyReleaseMask : KeyPressMask */
-    x.flush(x.dpy);
+    x->send(x_display, to, 1, (dwFlags & 2) ? 2 : 1, &ev); /* KeyReleaseMask : KeyPressMask */
+    x->flush(x_display);
     pthread_mutex_unlock(&x_lock);
 }

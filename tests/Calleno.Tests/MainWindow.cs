@@ -152,9 +152,7 @@ namespace Calleno.Tests
                     break;
                 c = inner;
             }
-            Send(c, 0x100, (int)key);
-            Send(c, 0x101, (int)key);
-            Pump(30);
+            Stroke(c, key);
         }
 
         /// <summary>A key pressed and released on a control, which takes the focus first.</summary>
@@ -162,6 +160,11 @@ namespace Calleno.Tests
         {
             if (!c.Focused)
                 c.Focus();
+            Stroke(c, key);
+        }
+
+        private static void Stroke(Control c, Keys key)
+        {
             Send(c, 0x100, (int)key);
             Send(c, 0x101, (int)key);
             Pump(30);

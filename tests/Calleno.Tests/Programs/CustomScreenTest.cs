@@ -13,22 +13,11 @@ namespace Calleno.Tests.Programs
     /// popup panels) and the cycle-table editor with its .cyc files, through the maker's keys (ProgramsSetUp).
     /// </summary>
     [TestFixture]
-    public class CustomScreenTest
+    public class CustomScreenTest : ProgramJob
     {
         /// <summary>The maker's pages (the screens' actions name them in capitals).</summary>
         private const string PAGES = "/DiskC/OCRes/Common/AppData/";
 
-        [SetUp]
-        public void Start()
-        {
-            Operator.Start();
-        }
-
-        [TearDown]
-        public void Home()
-        {
-            MainWindow.Home();
-        }
 
         [OneTimeTearDown]
         public void RemovePages()

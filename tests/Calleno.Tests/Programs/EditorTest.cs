@@ -10,22 +10,10 @@ namespace Calleno.Tests.Programs
 {
     /// <summary>The program editor (Scr_TxtEditor) through its keys: save, find/replace, go to line, block copy, cycles, teach.</summary>
     [TestFixture]
-    public class EditorTest
+    public class EditorTest : ProgramJob
     {
         private const string NC = Operator.NC;
 
-        [SetUp]
-        public void Start()
-        {
-            Operator.Start();
-        }
-
-        [TearDown]
-        public void CloseThePrograms()
-        {
-            MainWindow.Home();
-            Cnc.EditProgramName = "";
-        }
 
         [Test]
         public void OpenedProgram_IsEditedAndSaved_FromTheProgramMenu()

@@ -8,22 +8,10 @@ namespace Calleno.Tests.Programs
 {
     /// <summary>The NC program manager (Scr_FileMgr), its delete menu, and the main-program popup (Scr_FileSel).</summary>
     [TestFixture]
-    public class FileMgrTest
+    public class FileMgrTest : ProgramJob
     {
         private const string NC = Operator.NC;
 
-        [SetUp]
-        public void Start()
-        {
-            Operator.Start();
-        }
-
-        [TearDown]
-        public void CloseThePrograms()
-        {
-            MainWindow.Home();
-            Cnc.EditProgramName = "";
-        }
 
         [Test]
         public void ProgramManager_NewCopyRenameDelete()

@@ -9,20 +9,8 @@ namespace Calleno.Tests.Programs
     /// draw with: its area stays blank, whatever it is given to show.
     /// </summary>
     [TestFixture]
-    public class HelpTest
+    public class HelpTest : ProgramJob
     {
-        [SetUp]
-        public void Start()
-        {
-            Operator.Start();
-        }
-
-        [TearDown]
-        public void Home()
-        {
-            MainWindow.Home();
-        }
-
         /// <summary>F9 on the control; the help window's title, read before Esc closes it.</summary>
         private static string Help(Control at)
         {

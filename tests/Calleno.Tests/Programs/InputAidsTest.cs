@@ -11,7 +11,7 @@ namespace Calleno.Tests.Programs
     /// value popup (Scr_PopupInput) on the maker's keys (ProgramsSetUp).
     /// </summary>
     [TestFixture]
-    public class InputAidsTest
+    public class InputAidsTest : ProgramJob
     {
         private const string PAGES = "/DiskC/OCRes/Common/AppData/";
         private bool m_bTouch;
@@ -36,17 +36,6 @@ namespace Calleno.Tests.Programs
             File.Delete(PAGES + "JOBS9INPUT.XML");
         }
 
-        [SetUp]
-        public void Start()
-        {
-            Operator.Start();
-        }
-
-        [TearDown]
-        public void Home()
-        {
-            MainWindow.Home();
-        }
 
         /// <summary>The maker's page with an input of 10 and a keyboard button.</summary>
         private static OCBrowser Input()

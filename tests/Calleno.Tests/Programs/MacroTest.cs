@@ -8,21 +8,10 @@ namespace Calleno.Tests.Programs
 {
     /// <summary>Macro import and export between the USB disk and the controller's macro folder (Scr_MacroMgr), and the macros' delete menu.</summary>
     [TestFixture]
-    public class MacroTest
+    public class MacroTest : ProgramJob
     {
         private const string MACRO = "/DiskC/OpenCNC/Macro/";
 
-        [SetUp]
-        public void Start()
-        {
-            Operator.Start();
-        }
-
-        [TearDown]
-        public void Home()
-        {
-            MainWindow.Home();
-        }
 
         private static ListView Files()
         {

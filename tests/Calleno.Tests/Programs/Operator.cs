@@ -53,6 +53,23 @@ namespace Calleno.Tests.Programs
         }
     }
 
+    /// <summary>A fixture of program jobs: each test starts on the main menu and ends back there, no program open in the editor.</summary>
+    public abstract class ProgramJob
+    {
+        [SetUp]
+        public void Start()
+        {
+            Operator.Start();
+        }
+
+        [TearDown]
+        public void CloseThePrograms()
+        {
+            MainWindow.Home();
+            Cnc.EditProgramName = "";
+        }
+    }
+
     /// <summary>What the program jobs' operator does besides the function keys: the cursor on a list, a program opened.</summary>
     internal static class Operator
     {

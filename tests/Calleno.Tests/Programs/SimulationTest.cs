@@ -8,22 +8,14 @@ namespace Calleno.Tests.Programs
 {
     /// <summary>The path simulation of the edited program (Scr_Simu) and its settings (Scr_SimuParam).</summary>
     [TestFixture]
-    public class SimulationTest
+    public class SimulationTest : ProgramJob
     {
-        [SetUp]
-        public void Start()
-        {
-            Operator.Start();
-        }
-
         [TearDown]
         public void ResetSettings()
         {
-            MainWindow.Home();
             Cnc.RegistryVar.PutString(4004, "");
             Cnc.RegistryVar.PutString(4006, "");
             Cnc.RegistryVar[4036] = 0;
-            Cnc.EditProgramName = "";
         }
 
         [Test]

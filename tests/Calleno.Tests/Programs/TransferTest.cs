@@ -12,23 +12,11 @@ namespace Calleno.Tests.Programs
     /// (Scr_CallenoFileSystem) and the DNC program chosen in the file dialog (FrmBackgnd, FileDialogBox).
     /// </summary>
     [TestFixture]
-    public class TransferTest
+    public class TransferTest : ProgramJob
     {
         private const string NC = Operator.NC;
         private const string USB = "/USBDisk/";
 
-        [SetUp]
-        public void Start()
-        {
-            Operator.Start();
-        }
-
-        [TearDown]
-        public void CloseTheProgram()
-        {
-            MainWindow.Home();
-            Cnc.EditProgramName = "";
-        }
 
         /// <summary>Picks a device in a device list: the cursor to it, Enter.</summary>
         private static void PickDevice(Control within, string szDevice)
