@@ -1,7 +1,9 @@
 // Stand-in: the kernel's option protection. It stays locked: every function and option reports
 // disabled, the option status reports no option time (status 1, no hours left), and putPassKey refuses
 // every key (1, wrong password). The serial number is that of a controller whose serial was never
-// programmed, with no pass seed and no machine type or model.
+// programmed, with no pass seed. Machine type and model start "", as on a controller its maker has not
+// programmed; only a test's own call (Cnc.Simulate.ProgramMachine, before the window is built) programs
+// them, as the maker does. Options, use time and pass keys stay locked whatever they are.
 namespace Calleno.OpenCNC
 {
     public static partial class Cnc
@@ -9,6 +11,8 @@ namespace Calleno.OpenCNC
         public static class OptionProtect
         {
             private static readonly string m_szSerialNo = "00000000";
+            internal static string m_szMachine = "";
+            internal static string m_szModel = "";
 
             public static string SerialNo
             {
@@ -22,12 +26,12 @@ namespace Calleno.OpenCNC
 
             public static string Machine
             {
-                get { return ""; }
+                get { return m_szMachine; }
             }
 
             public static string Model
             {
-                get { return ""; }
+                get { return m_szModel; }
             }
 
             public static int Status
@@ -65,6 +69,16 @@ namespace Calleno.OpenCNC
             public static int putPassKey(string szKey)
             {
                 return 1;
+            }
+        }
+
+        public static partial class Simulate
+        {
+            /// <summary>Programs the controller's machine type (Mill, Lathe ...) and model (6A ...), as its maker does.</summary>
+            public static void ProgramMachine(string szMachine, string szModel)
+            {
+                OptionProtect.m_szMachine = szMachine;
+                OptionProtect.m_szModel = szModel;
             }
         }
     }

@@ -263,7 +263,7 @@ namespace Calleno.MMICommon.Install_Backup
 
         public static void ShowRestartDialog()
         {
-            new frmReboot() { Visible = true, TopMost = true }.ShowDialog();
+            new frmReboot() { TopMost = true }.ShowDialog();
         }
         #endregion
 
