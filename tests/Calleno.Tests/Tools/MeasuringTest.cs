@@ -48,8 +48,8 @@ namespace Calleno.Tests.Tools
         {
             MainWindow.Bar.Button["FiveAxes"].Visible = false;
             MainWindow.Bar.Button["FeatureCoord"].Enabled = false;
-            MainWindow.Bar.Button["AutoTool"].Visible = false;
             MainWindow.Bar.Button["SerialTunning"].Visible = false;
+            MainWindow.Bar.Button["GaugeZTeach"].Visible = false;
             Cnc.ToolTable.Mill[5] = new Cnc.TMillTool();
         }
 
@@ -185,15 +185,11 @@ namespace Calleno.Tests.Tools
             Cnc.RegistryVar[4022] = 0;
         }
 
-        /// <summary>
-        /// The tool-measuring key shows on the mill types only; the controller names none (locked), so
-        /// the test begins behind that check: it shows the key, then presses it.
-        /// </summary>
+        /// <summary>The tool-measuring key, which shows on the mill types (the controller is a Mill).</summary>
         private static OB_Extension ToolMeasuring()
         {
             At.Start();
-            Assert.IsFalse(MainWindow.Bar.Button["AutoTool"].Visible);
-            MainWindow.Bar.Button["AutoTool"].Visible = true;
+            Assert.IsTrue(MainWindow.Bar.Button["AutoTool"].Visible);
             Cnc.Param[4053] = 0;
             Cnc.Param[4054] = 0;
             Cnc.RegistryVar[4024] = 1;
@@ -216,8 +212,8 @@ namespace Calleno.Tests.Tools
         }
 
         /// <summary>
-        /// Five-axis control (functions 41, 42) stays locked: the gauge's Z teach key is off and the
-        /// Z delta key on, as the screen sets them for the pages without five axes.
+        /// Five-axis control (functions 41, 42) stays locked: the gauge's Z teach key is hidden (a Mill) and off,
+        /// the Z delta key on, as the screen sets them for the pages without five axes.
         /// </summary>
         [Test]
         public void ToolLengthMeasuring_TeachesTheReferences_AndRunsTheCycleForTheWorkpieceFrame()
@@ -227,7 +223,7 @@ namespace Calleno.Tests.Tools
             Cnc.State[102] = -30000;
             Cnc.SystemVar[1, 2099] = 7.0;
             OB_Extension page = ToolMeasuring();
-            Assert.IsFalse(MainWindow.Bar.Button["AutoTool.GaugeZTeach"].Enabled);
+            Assert.IsFalse(MainWindow.Bar.Button["AutoTool.GaugeZTeach"].Visible || MainWindow.Bar.Button["AutoTool.GaugeZTeach"].Enabled);
             Assert.IsTrue(MainWindow.Bar.Button["AutoTool.ZDeltaSet"].Enabled);
             At.Enter(page, "Inp_Mode1", "1");
             ToolMeasuringValues(page);
@@ -245,7 +241,8 @@ namespace Calleno.Tests.Tools
             Assert.AreEqual("G999002 D1;", LastBlock());
             Cnc.SystemVar[1, 2099] = 0.0;
 
-            // the gauge's Z teach, behind the five-axis check: its key enabled by hand
+            // the gauge's Z teach, behind the five-axis check: its key shown and enabled by hand
+            MainWindow.Bar.Button["AutoTool.GaugeZTeach"].Visible = true;
             MainWindow.Bar.Button["AutoTool.GaugeZTeach"].Enabled = true;
             Cnc.State[103] = -120250;
             page.SetFocusTo("Inp_RefZ");

@@ -8,10 +8,16 @@ using NUnit.Framework;
 
 namespace Calleno.Tests.Tools
 {
-    /// <summary>The work-frame and tool jobs at CncMon's main window: closed when the namespace ends.</summary>
+    /// <summary>The work-frame and tool jobs at CncMon's main window, on a controller its maker programmed as a Mill: closed when the namespace ends.</summary>
     [SetUpFixture]
     public class ToolsMainWindow
     {
+        [OneTimeSetUp]
+        public void ProgramMill()
+        {
+            Cnc.Simulate.ProgramMachine("Mill", "");
+        }
+
         [OneTimeTearDown]
         public void Close()
         {

@@ -20,17 +20,14 @@ namespace Calleno.Tests.Tools
             Cnc.RegistryVar[4013] = 0;
         }
 
-        /// <summary>
-        /// The offset key pressed on the work frames of a machine whose type the controller does not
-        /// name (the stand-in's): the tool table, on its own menu.
-        /// </summary>
+        /// <summary>The offset key pressed on the work frames of the Mill: the tool table, on the Mill's tool menu.</summary>
         private static OB_Extension MillTools()
         {
             At.Start();
             MainWindow.Press("Machine", "WorkPiece");
             MainWindow.Home();
             MainWindow.Press("Offset");
-            At.Menu("MenuToolSet_");
+            At.Menu("MenuToolSet_Mill");
             Assert.IsInstanceOf<Scr_ToolMill>(MainWindow.Active);
             return At.Page<OB_Extension>();
         }
@@ -54,7 +51,7 @@ namespace Calleno.Tests.Tools
             MainWindow.Press("SetToolRelCoord");
             MainWindow.Press("ClearZRelPos", "WorkPieceCoord");
             Assert.IsInstanceOf<Scr_WorkPiece>(MainWindow.Active);
-            At.Menu("Offset_");
+            At.Menu("Offset_Mill");
 
             Assert.AreEqual(5.0, Cnc.ToolTable.Mill[2].RadiusGeometry);
             Assert.AreEqual(0.02, Cnc.ToolTable.Mill[3].LengthWear);
@@ -84,7 +81,7 @@ namespace Calleno.Tests.Tools
             MainWindow.Press("Offset");
             MainWindow.Key(System.Windows.Forms.Keys.Escape);
             MainWindow.Press("ToolWear");
-            At.Menu("MenuToolSet_");
+            At.Menu("MenuToolSet_Mill");
             Assert.IsInstanceOf<Scr_ToolMill>(MainWindow.Active);
             OB_Extension page = At.Page<OB_Extension>();
 

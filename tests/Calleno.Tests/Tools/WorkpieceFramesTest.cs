@@ -29,12 +29,12 @@ namespace Calleno.Tests.Tools
             Assert.IsInstanceOf<Scr_WorkPiece>(MainWindow.Active);
             At.Menu("MenuWorkPieceCord");
             MainWindow.Key(Keys.Escape);
-            At.Menu("Offset_");
+            At.Menu("Offset_Mill");
             MainWindow.Press("WorkPieceCoord");
-            At.Menu("MenuWorkPieceCord");
+            At.Menu("MenuWorkPieceCord_Mill");
             OB_Extension page = At.Page<OB_Extension>();
             // three axes fill one axis page: the axis-page key stays off
-            Assert.IsFalse(MainWindow.Bar.Button["MenuWorkPieceCord.WorkpieceNextPage"].Enabled);
+            Assert.IsFalse(MainWindow.Bar.Button["MenuWorkPieceCord_Mill.WorkpieceNextPage"].Enabled);
 
             At.Enter(page, "TableTop.Inp_Axis_1[1]", "10.5");
             At.Enter(page, "TableTop.Inp_Axis_1[2]", "Y5");
@@ -45,7 +45,8 @@ namespace Calleno.Tests.Tools
 
             Assert.AreEqual(new double[] { 10.5, 0 }, new double[] { Cnc.WorkpieceFrame[1].Origin[0], Cnc.WorkpieceFrame[1].Origin[1] });
             Assert.AreEqual(-75.25, Cnc.WorkpieceFrame[2].Origin[1]);
-            Assert.AreEqual(-4, Cnc.WorkpieceFrame[7].Origin[2]);
+            // on the Mill the fourth row is the handwheel shift: the rows after it are one frame lower
+            Assert.AreEqual(-4, Cnc.WorkpieceFrame[6].Origin[2]);
             Assert.AreEqual("-4.00000", page.ComponentProperty["TableTop.Inp_Axis_1[3].Value"]);
             Assert.AreEqual(Machine.Axis.GetName(2), page.ComponentProperty["TableTop.lbl_Axis_1[3].Caption"]);
             Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Machine::SetMachCoord") }, MainWindow.Messages.ToArray());
@@ -68,7 +69,7 @@ namespace Calleno.Tests.Tools
             MainWindow.Press("Machine", "WorkPiece");
             OB_Extension page = At.Page<OB_Extension>();
 
-            page.SetFocusTo("TableBottom.Inp_Axis_3[3]");
+            page.SetFocusTo("TableBottom.Inp_Axis_4[3]");
             MainWindow.Press("ClearTable");
             page.SetFocusTo("TableTop.Inp_Axis_1[1]");
             MainWindow.Press("LatchRel");
@@ -101,7 +102,7 @@ namespace Calleno.Tests.Tools
             ScreenBase screen = MainWindow.Active;
             OB_Extension page = At.Page<OB_Extension>();
 
-            page.SetFocusTo("TableBottom.Inp_Axis_3[2]");
+            page.SetFocusTo("TableBottom.Inp_Axis_4[2]");
             MainWindow.Press("MassModify");
             At.Menu("PopupInput");
             Scr_PopupInput popup = (Scr_PopupInput)MainWindow.Active;
