@@ -51,16 +51,6 @@ namespace Calleno.Tests.Tools
             Part<ScreenManager>(MainWindow.Form, "m_screenManager").AddScreen(screen, MainWindow.Form);
         }
 
-        /// <summary>
-        /// The controller names no machine type (it stays locked), so CncMon builds no lathe screens:
-        /// the lathe's tool table and work shift.
-        /// </summary>
-        public static void LatheScreens()
-        {
-            Build(new Scr_ToolLathe());
-            Build(new Scr_LatheWorkpieceShift());
-        }
-
         /// <summary>The page of the active screen.</summary>
         public static T Page<T>() where T : OCBrowser
         {

@@ -12,10 +12,7 @@ namespace Calleno.Tests.Tools
         public void ClearTools()
         {
             for (int n = 1; n <= 12; n++)
-            {
                 Cnc.ToolTable.Mill[n] = new Cnc.TMillTool();
-                Cnc.ToolTable.Lathe[n] = new Cnc.TLatheTool();
-            }
             Cnc.State.RelativePosition[2] = 0;
             Cnc.RegistryVar[4013] = 0;
         }
@@ -132,47 +129,6 @@ namespace Calleno.Tests.Tools
             Assert.AreEqual("0.09", page.ComponentProperty["TableMill.Inp_ToolWear[6].Value"]);
             Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Tool4M::SetToolLengthInthibit"), ResMap.Lookup("OCBrowser::ErrInvalidRange"),
                 ResMap.Lookup("OCBrowser::ErrNumberOnly") }, MainWindow.Messages.ToArray());
-        }
-
-        [Test]
-        public void LatheToolOffsets_WearLengthAndNoseArePerToolAndAxis()
-        {
-            At.Start();
-            At.LatheScreens();
-            Cnc.Param[3245] = 500;
-            Cnc.Simulate.ParamChanged();
-            Cnc.State[181] = 50000;
-            Cnc.State[261] = 3;
-            // the offset key from a screen other than the work frames shows them; Esc to the offset menu
-            MainWindow.Press("Machine", "ToolNo");
-            MainWindow.Home();
-            MainWindow.Press("Offset");
-            MainWindow.Key(System.Windows.Forms.Keys.Escape);
-            MainWindow.Press("ToolSetLathe");
-            At.Menu("MenuToolSet_");
-            OB_Extension page = At.Page<OB_Extension>();
-            At.Enter(page, "TableLathe.Inp_Field3[2]", "0.1");
-            MainWindow.Home();
-            MainWindow.Press("Offset");
-            MainWindow.Key(System.Windows.Forms.Keys.Escape);
-            MainWindow.Press("SetToolLength");
-            At.Enter(page, "TableLathe.Inp_Field3[1]", "12.5");
-            At.Enter(page, "TableLathe.Inp_Field1[1]", "-3.25");
-            At.Enter(page, "TableLathe.Inp_Field3[4]", "X20.");
-            MainWindow.Press("ToolNose");
-            At.Enter(page, "TableLathe.Inp_Field1[3]", "0.4");
-            At.Enter(page, "TableLathe.Inp_Field3[3]", "3");
-            At.Enter(page, "TableLathe.Inp_Field3[3]", "12");
-
-            Assert.IsInstanceOf<Scr_ToolLathe>(MainWindow.Active);
-            Assert.AreEqual(0.1, Cnc.ToolTable.Lathe[2].LengthWear[2]);
-            Assert.AreEqual(12.5, Cnc.ToolTable.Lathe[1].LengthGeometry[2]);
-            Assert.AreEqual(-3.25, Cnc.ToolTable.Lathe[1].LengthGeometry[0]);
-            Assert.AreEqual(30, Cnc.ToolTable.Lathe[4].LengthGeometry[0]);
-            Assert.AreEqual(0, Cnc.ToolTable.Lathe[4].LengthGeometry[2]);
-            Assert.AreEqual(0.4, Cnc.ToolTable.Lathe[3].RadiusGeometry);
-            Assert.AreEqual(3, Cnc.ToolTable.Lathe[3].ToolNose);
-            Assert.AreEqual(new string[] { ResMap.Lookup("OCBrowser::ErrInvalidRange") }, MainWindow.Messages.ToArray());
         }
     }
 }

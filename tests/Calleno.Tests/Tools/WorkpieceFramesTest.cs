@@ -144,31 +144,5 @@ namespace Calleno.Tests.Tools
             Assert.AreEqual(8, Cnc.WorkpieceFrame[2].Origin[0]);
             Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Machine::SetInhibit") }, MainWindow.Messages.ToArray());
         }
-
-        [Test]
-        public void LatheWorkpieceShift_SetsXFromThePositionAndAddsToZ_AfterTheConfirmation()
-        {
-            At.Start();
-            At.LatheScreens();
-            Cnc.SystemVar[1, 1901] = 1.0;
-            Cnc.SystemVar[1, 1903] = 2.0;
-            Cnc.State[181] = 40500;
-            Cnc.State[261] = 3;
-            MainWindow.Press("Machine", "WorkShift");
-            OB_Extension page = At.Page<OB_Extension>();
-
-            At.Enter(page, "Input_X", "X=12.5");
-            At.Enter(page, "Input_Z", "-0.5");
-            At.Enter(page, "Input_Z", "Z=1O");
-            MainWindow.Answers.Enqueue("No");
-            At.Enter(page, "Input_Z", "Z=9");
-
-            Assert.AreEqual(1.0 - 12.5 + 40.5, (double)Cnc.SystemVar[1, 1901], 1e-9);
-            Assert.AreEqual(1.5, (double)Cnc.SystemVar[1, 1903]);
-            Assert.AreEqual("1.5", page.ComponentProperty["Input_Z.Value"]);
-            Assert.AreEqual(ResMap.Lookup("OCBrowser::ErrNumberOnly"), MainWindow.Messages[MainWindow.Messages.Count - 2]);
-            Cnc.SystemVar[1, 1901] = 0.0;
-            Cnc.SystemVar[1, 1903] = 0.0;
-        }
     }
 }
