@@ -1,5 +1,7 @@
 // Stand-in: the kernel's servo network. No drive is connected: the objects written to a node are kept
-// in memory and read back; an object never written is not answered (0 values read).
+// in memory and read back; an object never written is not answered (0 values read). A save (0x27EE) or
+// reset (0x27F1) command word (sub-index 4) is carried out at once, the memory being the drive's only
+// store, and reads back 0, as a drive's does once it has finished.
 using System.Collections.Generic;
 using System.IO;
 
@@ -25,6 +27,8 @@ namespace Calleno.OpenCNC
 
             public static int WriteData(int nNodeID, int nIndex, int nSubIndex, int nValue)
             {
+                if ((nIndex == 0x27EE || nIndex == 0x27F1) && nSubIndex == 4)
+                    nValue = 0;
                 lock (m_Objects) { m_Objects[Key(nNodeID, nIndex, nSubIndex)] = nValue; }
                 return 1;
             }

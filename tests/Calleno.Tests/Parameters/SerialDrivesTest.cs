@@ -137,7 +137,9 @@ namespace Calleno.Tests.Parameters
                 Assert.AreEqual(0, Drive(1, 8448, 4));
 
                 MainWindow.Press("Save");
-                Assert.AreEqual(1, Drive(1, 0x27EE, 4));
+                // the drive took the save command and has finished it: no failure follows the question
+                Assert.AreEqual(0, Drive(1, 0x27EE, 4));
+                StringAssert.Contains("ShowPermaStorage", Screen.LastMessage);
                 // this drive offers no advanced tuning: its key is hidden
                 Assert.IsFalse(MainWindow.Bar.Button["ST_AutoTuning_Calleno_Result.AdvancedMode"].Visible);
                 MainWindow.Press("Exit");
