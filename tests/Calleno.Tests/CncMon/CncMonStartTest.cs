@@ -16,7 +16,8 @@ namespace Calleno.Tests.CncMon
     /// <summary>
     /// CncMon's main window as Main builds it (its constructor, then Load when it is shown), on the
     /// tests' device layout: the data files that ship in 001_Calleno/res, the OS image's registry
-    /// and the kernel stand-in. Message boxes are read and closed as the operator would.
+    /// and the kernel stand-in, after an OS image was installed (its flag \DiskC\Reboot.img). Message
+    /// boxes and the restart dialog are read and closed as the operator would.
     /// </summary>
     [TestFixture]
     public class CncMonStartTest
@@ -34,6 +35,7 @@ namespace Calleno.Tests.CncMon
             m_closer.Tick += CloseMessageBoxes;
             m_closer.Start();
             Cnc.AssignMainProgram(1, "O0001", 0, 1);
+            File.WriteAllText("/DiskC/Reboot.img", "");
             m_form = new FrmBackgnd();
             m_form.Show();
         }
@@ -45,12 +47,12 @@ namespace Calleno.Tests.CncMon
             m_form.Dispose();
         }
 
-        /// <summary>Reads the prompt of every message box open and closes it.</summary>
+        /// <summary>Reads the prompt of every message box (and the restart dialog) open and closes it.</summary>
         private void CloseMessageBoxes(object sender, EventArgs e)
         {
             List<Form> boxes = new List<Form>();
             foreach (Form f in Application.OpenForms)
-                if (f is Frm_MMIMessageBox) boxes.Add(f);
+                if (f is Frm_MMIMessageBox || f is frmReboot) boxes.Add(f);
             foreach (Form box in boxes)
             {
                 foreach (Control c in box.Controls)
@@ -79,6 +81,13 @@ namespace Calleno.Tests.CncMon
             Assert.AreEqual("main", CustomApi.Fbr_FunctionKey.ActiveFenu);
             Assert.AreEqual("ShowMenuMachine", CustomApi.Fbr_FunctionKey.Button["main.Machine"].Action);
             Assert.AreEqual(Cnc.ECncStatus.Ready, Cnc.State.CncStatus);
+        }
+
+        [Test, Order(1)]
+        public void AfterAnImageInstall_TheStartShowsTheRestartDialog_AndRemovesTheFlag()
+        {
+            Assert.AreEqual(ResMap.Lookup("MMI::Setup::ImgUpgrade::ShutDownRestart"), m_messages[0]);
+            Assert.IsFalse(File.Exists("/DiskC/Reboot.img"));
         }
 
         [Test, Order(2)]
