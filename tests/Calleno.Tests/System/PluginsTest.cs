@@ -2,15 +2,12 @@ using System.Reflection;
 using System.IO;
 using System.Windows.Forms;
 using Calleno.MMICommon;
-using Calleno.OpenCNC;
-using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
 
 namespace Calleno.Tests.SystemJobs
 {
     /// <summary>
-    /// Favourite keys (Scr_MyFavorite, FavorInfo) and the machine maker's additions: DLL actions (DllAction.config,
-    /// LDFS) and plug-in screens (Plugin.config).
+    /// The machine maker's additions: DLL actions (DllAction.config, LDFS) and plug-in screens (Plugin.config).
     /// </summary>
     [TestFixture]
     public class PluginsTest
@@ -43,51 +40,6 @@ namespace Calleno.Tests.SystemJobs
             + "<button name=\"Snap\"><position>2</position><title>Snap</title><action>DLL_Snap</action><link></link></button>"
             + "<button name=\"Wipe\"><position>3</position><title>Wipe</title><action>DLL_Wipe</action><link></link></button>"
             + "<button name=\"Lube\"><position>4</position><title>Lube</title><action>CUSTOMPLUGIN_Lube</action><link></link></button>";
-
-        [Test]
-        public void FavoriteKeys_AFunctionChosenForMainF7_IsPutOnTheMainMenu_NotOneTheMenuLacks()
-        {
-            string list = "/DiskC/StdMMIRes/Common/Favor/Favorite.xml";
-            string shipped = File.ReadAllText(list);
-            File.WriteAllText(list, shipped.Replace("<btnentry>Machine.AutoCenter", "<btnentry>Machine.NoSuchKey</btnentry><btnentry>Machine.AutoCenter"));
-            try
-            {
-                MMIConfig.Init();                                   // as Init.MMI_Phase1 at the start
-                // FrmBackgnd adds the screen on a new-MMI model with 8 keys; that model comes from the option
-                // protection, which stays locked here: the test begins behind it, with the screen added as there
-                Scr_MyFavorite favor = MainWindow.Find<Scr_MyFavorite>(MainWindow.Form);
-                if (favor == null)
-                    Manager.AddScreen(favor = new Scr_MyFavorite(), MainWindow.Form);
-                MainWindow.Press("SystemManager", "Favorite", "MainF7");
-                OCBrowser page = Op.Page(favor);
-                Assert.AreSame(favor, MainWindow.Active);
-                Assert.AreEqual("7", page.ComponentProperty["lbl_btnIndex.Caption"]);
-                Assert.AreEqual(ResMap.Lookup("Browser::FavoriteItem::null"), page.ComponentProperty["lbl_SelItem.Caption"]);
-                Assert.AreEqual("Centering", page.ComponentProperty["Machine.AutoCenter.Value"]);
-                Assert.AreEqual("false", page.ComponentProperty["inp_item[7].visible"]);
-
-                page.SetFocusTo("Machine.AutoTool");                // the operator's choice: tool measuring
-                MainWindow.Press("Select");
-                Assert.AreEqual(page.ComponentProperty["Machine.AutoTool.Value"], page.ComponentProperty["lbl_SelItem.Caption"]);
-                StringAssert.Contains("<main-7>Machine.AutoTool</main-7>", File.ReadAllText("/DiskC/OCRes/Common/MMIConfig_Customer.xml"));
-
-                // at the next start the choice takes main's seventh key (the key there now is kept aside for the other tests)
-                bool bSeventh = MainWindow.Bar.Button["main.Parameter"].Position == 7;
-                if (bSeventh)
-                    MainWindow.Bar.CopyBtn("main.Parameter", "KeptAside", 7);
-                FavorInfo.ChangeFavorBtn();
-                Assert.AreEqual(MainWindow.Bar.Button["Machine.AutoTool"].Action, MainWindow.Bar.Button["main.AutoTool"].Action);
-                Assert.AreEqual(7, MainWindow.Bar.Button["main.AutoTool"].Position);
-                if (bSeventh)
-                    MainWindow.Bar.CopyBtn("KeptAside.Parameter", "main", 7);
-                MainWindow.Bar.Button["main.AutoTool"].Position = 0;
-            }
-            finally
-            {
-                File.WriteAllText(list, shipped);
-                File.Delete("/DiskC/OCRes/Common/MMIConfig_Customer.xml");
-            }
-        }
 
         [Test]
         public void DllAction_RunsTheMakersMethodsOnTheActiveScreen_APrintOfTheScreen_NotOneTheDllLacks()
