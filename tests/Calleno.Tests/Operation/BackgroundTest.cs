@@ -136,6 +136,7 @@ namespace Calleno.Tests.Operation
             Cnc.Param[3225] = 1;                                         // the screen saver after 1 minute idle
             Cnc.Simulate.ParamChanged();
             MainWindow.Start();
+            MainWindow.Pump(300);                                        // the pointer's events of the last windows closed arrive (a move wakes the saver)
             Window.Tick("m_tmrTime", 60);
             Assert.AreEqual(0, Cnc.PLC.SBit[88]);
             Window.Tick("m_tmrTime", 1);                                 // the 61st idle second
