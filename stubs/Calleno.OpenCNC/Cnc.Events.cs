@@ -44,6 +44,7 @@ namespace Calleno.OpenCNC
             public static void ResetHappen() { Raise(OnResetHappen); }
             public static void CncModeChanged() { Raise(OnCncModeChanged); }
             public static void CncStatusChanged() { Raise(OnCncStatusChanged); }
+            public static void SvoPowerOff() { Raise(Cnc.SvoPowerOff); }
 
             public static void SriEventHappen(int nSubEventID)
             {

@@ -1737,7 +1737,6 @@ namespace CncMon
         private void Cnc_SvoPowerOff(object sender, EventArgs e)
         {
             frmReboot frmPowerOff = new frmReboot(ResMap.Lookup("MMI::Common::PowerOffShutDown"));
-            frmPowerOff.Visible = true;
             frmPowerOff.TopMost = true;
             frmPowerOff.ShowDialog();
         }

@@ -17,6 +17,9 @@
 // Setting a component's Name property renames it.
 // A component that the page does not hold is made (as a Label) when the code first names it; one with no
 // Left/Top is placed below the others. Label/Display/Panel show Caption, others show Value (or Caption).
+// A Display whose DisplaySource is "K<n>" shows the kernel's state value n (Cnc.State[n]) as its Value, in the
+// DisplayFormat: "Coordinate" a position in the axis's decimals (K101.., K141.., K181.., K221..: axis 1 on,
+// decimals Cnc.State[261..]), "Long:3F" three decimals; refreshed while RefreshEnabled is true.
 // INPUT components and Buttons take the focus, in page order. Component["Marq_Alarm"].AddItem(i, "Caption", text)
 // gives a component items (a marquee's lines), shown one after another; ClearItems drops them.
 //
@@ -268,6 +271,8 @@ namespace Calleno.OpenCNC.Forms
                         m_Owner.Rename(c, value);
                     c.Property[szProp] = value == null ? "" : value;
                     m_Owner.Selected(c, szProp);
+                    if (szProp.StartsWith("Display", StringComparison.OrdinalIgnoreCase))
+                        m_Owner.RefreshDisplay(c);
                     if (string.Compare(szProp, "Value", StringComparison.OrdinalIgnoreCase) == 0)
                         c.Value = null;
                     m_Owner.Invalidate();
@@ -332,6 +337,7 @@ namespace Calleno.OpenCNC.Forms
         private double m_dVStretch = 1.0;
         private bool m_bRefreshEnabled = true;
         private Parm_RequestEditMode m_RequestEditMode = Parm_RequestEditMode.REMODE_ENTER;
+        private readonly Timer m_tmrRefresh = new Timer();
 
         public event BrowserEventHandler OnFocusChanged;
         public event BrowserEventHandler OnValueChanged;
@@ -354,6 +360,21 @@ namespace Calleno.OpenCNC.Forms
             SetStyle(ControlStyles.UserPaint | ControlStyles.AllPaintingInWmPaint | ControlStyles.OptimizedDoubleBuffer | ControlStyles.Selectable, true);
             BackColor = SystemColors.Window;
             TabStop = true;
+            m_tmrRefresh.Interval = 200;
+            m_tmrRefresh.Tick += delegate
+            {
+                if (Visible)
+                    foreach (PageComponent c in m_Components)
+                        RefreshDisplay(c);
+            };
+            m_tmrRefresh.Enabled = true;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+                m_tmrRefresh.Dispose();
+            base.Dispose(disposing);
         }
 
         #region Properties
@@ -414,15 +435,15 @@ namespace Calleno.OpenCNC.Forms
             set { m_dVStretch = value; Invalidate(); }
         }
 
-        /// <summary>While false the page is not redrawn.</summary>
+        /// <summary>While false the values bound to the kernel (a Display's DisplaySource) are not refreshed; the page is drawn.</summary>
         public bool RefreshEnabled
         {
             get { return m_bRefreshEnabled; }
             set
             {
                 m_bRefreshEnabled = value;
-                if (value)
-                    Invalidate();
+                m_tmrRefresh.Enabled = value;
+                Invalidate();
             }
         }
 
@@ -517,6 +538,7 @@ namespace Calleno.OpenCNC.Forms
                         if (p.NodeType == XmlNodeType.Element)
                             c.Property[p.Name] = p.InnerText;
                     AddComponent(c);
+                    RefreshDisplay(c);
                 }
             }
             SetFocusFirst();
@@ -584,6 +606,28 @@ namespace Calleno.OpenCNC.Forms
 
         public void UnRegisterPageUpdateInfo()
         {
+        }
+
+        /// <summary>A Display bound to a kernel state value (DisplaySource "K<n>") gets the value as its text.</summary>
+        private void RefreshDisplay(PageComponent c)
+        {
+            string szSource = c.Get("DisplaySource");
+            int no, nDecimals;
+            if (szSource.Length < 2 || char.ToUpper(szSource[0]) != 'K'
+                || !int.TryParse(szSource.Substring(1), NumberStyles.None, CultureInfo.InvariantCulture, out no))
+                return;
+            string szFormat = c.Get("DisplayFormat");
+            if (string.Compare(szFormat, "Coordinate", StringComparison.OrdinalIgnoreCase) == 0)
+                nDecimals = no > 100 && no <= 260 ? Cnc.State[261 + (no - 101) % 40] : 0;
+            else if (!szFormat.StartsWith("Long:", StringComparison.OrdinalIgnoreCase)
+                || !int.TryParse(szFormat.Substring(5).TrimEnd('F', 'f'), NumberStyles.None, CultureInfo.InvariantCulture, out nDecimals))
+                return;
+            string szText = (Cnc.State[no] / Math.Pow(10, nDecimals)).ToString("F" + nDecimals, CultureInfo.InvariantCulture);
+            if (szText == c.Get("Value"))
+                return;
+            c.Property["Value"] = szText;
+            c.Value = null;
+            Invalidate();
         }
         #endregion
 
@@ -851,8 +895,6 @@ namespace Calleno.OpenCNC.Forms
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            if (!m_bRefreshEnabled)
-                return;
             Graphics g = e.Graphics;
             foreach (PageComponent c in m_Components)
             {
@@ -892,7 +934,7 @@ namespace Calleno.OpenCNC.Forms
                         lines[i] = c.Items[i]["Caption"] as string;
                     szText = string.Join("   ", lines);
                 }
-                else if (c.ShowsCaption || c.Get("Value").Length == 0)
+                else if ((c.ShowsCaption && c.Get("DisplaySource").Length == 0) || c.Get("Value").Length == 0)
                     szText = c.Get("Caption");
                 else
                     szText = c.Get("Value");

@@ -3,12 +3,16 @@
 // The page's inputs that name a Field show that attribute of the current line; a value keyed into one
 // (in EDIT mode) is stored in the line.
 // Cycle file (LoadCycleFile/SaveCycleFile), plain XML: <CycleFile><Header>xml</Header><Line>cycle xml</Line>...</CycleFile>.
+// Below the page the lines are shown as a table of cells, one row a line from TopLine, one column a field
+// (a line's <Field Name="F" Value="v"/> elements, else its attributes but Name): the cell of visible row r
+// and field F is the page's Label "L<r>_F", which the screen may colour. A new current line raises
+// OnFocusChanged (for the focused component, "" when none).
 // Keys: PageUp/PageDown move the current line (LineNo); the page's own keys work as in OCBrowser.
 using System;
 using System.Collections.Generic;
-using System.Drawing;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using System.Xml;
 
@@ -51,6 +55,7 @@ namespace Calleno.OpenCNC.Forms
         private readonly LineCollection m_LineXml;
         private int m_nLineNo;
         private int m_nTopLine;
+        private int m_nRows;
         private bool m_bModify;
         public string Header = "";
         public string CycleSchema = "";
@@ -191,6 +196,8 @@ namespace Calleno.OpenCNC.Forms
                     m_nLineNo = n;
                     if (m_nLineNo < m_nTopLine)
                         m_nTopLine = m_nLineNo;
+                    else if (m_nRows > 0 && m_nLineNo >= m_nTopLine + m_nRows)
+                        m_nTopLine = m_nLineNo - m_nRows + 1;
                     ShowLine();
                 }
                 e.Handled = true;
@@ -206,7 +213,7 @@ namespace Calleno.OpenCNC.Forms
             foreach (PageComponent c in Components)
                 if (c.Get("Field").Length != 0)
                     ComponentProperty[c.Name + ".Value"] = line == null ? "" : line.GetAttribute(c.Get("Field"));
-            Invalidate();
+            SetFocusTo(FocusName);
         }
 
         private XmlElement CurrentLine()
@@ -233,16 +240,68 @@ namespace Calleno.OpenCNC.Forms
             LineXml[m_nLineNo] = line.OuterXml;
         }
 
+        /// <summary>A line's fields: its Field elements' names and values, else its attributes but Name.</summary>
+        private static List<KeyValuePair<string, string>> Fields(string szLineXml)
+        {
+            List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
+            XmlDocument doc = new XmlDocument();
+            try
+            {
+                doc.LoadXml(szLineXml);
+            }
+            catch (XmlException)
+            {
+                return fields;
+            }
+            foreach (XmlNode n in doc.DocumentElement.ChildNodes)
+                if (n is XmlElement && n.Name == "Field")
+                    fields.Add(new KeyValuePair<string, string>(((XmlElement)n).GetAttribute("Name"), ((XmlElement)n).GetAttribute("Value")));
+            if (fields.Count == 0)
+                foreach (XmlAttribute a in doc.DocumentElement.Attributes)
+                    if (a.Name != "Name")
+                        fields.Add(new KeyValuePair<string, string>(a.Name, a.Value));
+            return fields;
+        }
+
+        /// <summary>The cells of the visible lines, below the page's own components.</summary>
+        private void LayoutCells()
+        {
+            Regex cell = new Regex(@"^L(\d+)_");
+            int nTop = 0;
+            foreach (PageComponent c in Components)
+                if (!cell.IsMatch(c.Name))
+                    nTop = Math.Max(nTop, c.Number("Top") + c.Number("Height"));
+            nTop += 8;
+            const int ROW = 22;
+            int nRows = m_nRows = Math.Max(0, ((int)(Height / VStretch) - nTop) / ROW);
+            foreach (PageComponent c in Components)
+            {
+                Match m = cell.Match(c.Name);
+                if (m.Success && int.Parse(m.Groups[1].Value) >= Math.Min(nRows, m_Lines.Count - m_nTopLine))
+                    c.Property["Visible"] = "False";
+            }
+            for (int r = 0; r < nRows && m_nTopLine + r < m_Lines.Count; r++)
+            {
+                List<KeyValuePair<string, string>> fields = Fields(m_Lines[m_nTopLine + r]);
+                int nWidth = fields.Count == 0 ? 0 : ((int)(Width / HStretch) - 8) / fields.Count;
+                for (int f = 0; f < fields.Count; f++)
+                {
+                    PageComponent c = GetComponent("L" + r + "_" + fields[f].Key);
+                    c.Property["Caption"] = fields[f].Value;
+                    c.Property["Left"] = (4 + f * nWidth).ToString();
+                    c.Property["Top"] = (nTop + r * ROW).ToString();
+                    c.Property["Width"] = nWidth.ToString();
+                    c.Property["Height"] = ROW.ToString();
+                    c.Property["BorderStyle"] = "1";
+                    c.Property["Visible"] = "True";
+                }
+            }
+        }
+
         protected override void OnPaint(PaintEventArgs e)
         {
+            LayoutCells();
             base.OnPaint(e);
-            int y = PageHeight + 4;
-            for (int i = m_nTopLine; i < m_Lines.Count && y < Height; i++, y += Font.Height + 2)
-            {
-                bool bCur = i == m_nLineNo;
-                TextRenderer.DrawText(e.Graphics, i.ToString() + " " + m_Lines[i], Font, new Point(4, y),
-                    bCur ? SystemColors.HighlightText : ForeColor, bCur ? SystemColors.Highlight : BackColor);
-            }
         }
     }
 }

@@ -231,6 +231,7 @@ namespace Calleno.OpenCNC.Forms
             SetStyle(ControlStyles.Selectable | ControlStyles.UserPaint | ControlStyles.OptimizedDoubleBuffer, true);
         }
 
+        /// <summary>The kernel's own refresh of the devices' states; the ladder is drawn whatever it says.</summary>
         public bool RefreshEnabled
         {
             get { return m_bRefreshEnabled; }
@@ -723,8 +724,6 @@ namespace Calleno.OpenCNC.Forms
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            if (!m_bRefreshEnabled)
-                return;
             Graphics g = e.Graphics;
             int w = CellWidth, h = CellHeight;
             using (Pen pen = new Pen(ForeColor))

@@ -29,6 +29,25 @@ namespace Calleno.Tests.Programs
         }
 
         [Test]
+        public void ServoPowerOff_SavesTheOpenProgram_AndShowsThePowerOffNotice()
+        {
+            OCText text = Operator.Open("O9109", "G0 X0\r\nM30\r\n");
+            MainWindow.Key(text, Keys.End);
+            MainWindow.Type(text, " Y5");
+            string szNotice = null, szSaved = null;
+            MainWindow.Operator.Enqueue(delegate(Form f)
+            {
+                szNotice = f is frmReboot ? MainWindow.Find<Label>(f).Text : f.GetType().Name;
+                szSaved = File.ReadAllText(NC + "O9109");
+                f.Close();
+            });
+            Cnc.Simulate.SvoPowerOff();
+            Assert.IsTrue(MainWindow.PumpUntil(() => szNotice != null, 3000), "no power-off notice");
+            Assert.AreEqual(ResMap.Lookup("MMI::Common::PowerOffShutDown"), szNotice);
+            StringAssert.StartsWith("G0 X0 Y5", szSaved);
+        }
+
+        [Test]
         public void FindAndReplace_ReplacesEveryMatch_AndAMissingTextIsReported()
         {
             OCText text = Operator.Open("O9102", "G0 X0\r\nG1 X10\r\nG1 X20 X10\r\nM30\r\n");
