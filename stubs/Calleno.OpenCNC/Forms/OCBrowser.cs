@@ -16,7 +16,8 @@
 // Every child element of a component is one of its properties: ComponentProperty["Inp_Length.Value"].
 // Setting a component's Name property renames it.
 // A component that the page does not hold is made (as a Label) when the code first names it; one with no
-// Left/Top is placed below the others. Label/Display/Panel show Caption, others show Value (or Caption).
+// Left/Top is placed below the others. Label/Display/Panel show Caption, others show Value (or Caption); a CheckBox or
+// RadioButton shows its box, marked while its Select is True.
 // A Display whose DisplaySource is "K<n>" shows the kernel's state value n (Cnc.State[n]) as its Value, in the
 // DisplayFormat: "Coordinate" a position in the axis's decimals (K101.., K141.., K181.., K221..: axis 1 on,
 // decimals Cnc.State[261..]), "Long:3F" three decimals; refreshed while RefreshEnabled is true.
@@ -924,6 +925,18 @@ namespace Calleno.OpenCNC.Forms
                         p.DashStyle = System.Drawing.Drawing2D.DashStyle.Dot;
                         g.DrawRectangle(p, r.X + 1, r.Y + 1, r.Width - 3, r.Height - 3);
                     }
+                if (c.Is("CheckBox") || c.Is("RadioButton"))
+                {
+                    // its box, marked while Select is True; the caption beside it
+                    Rectangle box = new Rectangle(r.X + 3, r.Y + (r.Height - 13) / 2, 13, 13);
+                    ButtonState state = (c.Flag("Select", false) ? ButtonState.Checked : ButtonState.Normal) | ButtonState.Flat
+                        | (c.Flag("Enabled", true) ? ButtonState.Normal : ButtonState.Inactive);
+                    if (c.Is("CheckBox"))
+                        ControlPaint.DrawCheckBox(g, box, state);
+                    else
+                        ControlPaint.DrawRadioButton(g, box, state);
+                    r = new Rectangle(r.X + 19, r.Y, Math.Max(r.Width - 19, 0), r.Height);
+                }
                 string szText;
                 if (bFocus && m_szEditText != null)
                     szText = m_szEditText + "_";

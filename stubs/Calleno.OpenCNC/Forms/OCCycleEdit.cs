@@ -155,7 +155,7 @@ namespace Calleno.OpenCNC.Forms
             }
             catch (Exception)
             {
-                Invalidate();
+                ShowLine();
                 return;
             }
             foreach (XmlNode n in doc.DocumentElement.ChildNodes)
