@@ -138,6 +138,9 @@ namespace Calleno.Tests.Operation
             MainWindow.Pump(700);
             Assert.AreEqual(3, table.Length);
             StringAssert.Contains("Value=\"O0202\"", table.LineXml[0]);
+            MainWindow.Pump(100);                                        // shown as the table's first row, in the current line's colours
+            Assert.AreEqual("O0202", table.ComponentProperty["L0_Col_ProgName.Caption"]);
+            Assert.AreEqual("255,255,0", table.ComponentProperty["L0_Col_ProgName.BackColor"]);
             Cnc.PLC.SBit[34] = 0;
 
             MainWindow.Operator.Enqueue(Window.DialogKey(Keys.F1));

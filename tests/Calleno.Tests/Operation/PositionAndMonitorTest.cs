@@ -37,7 +37,9 @@ namespace Calleno.Tests.Operation
             Assert.AreEqual("K101", page.ComponentProperty["Dsp_1Axis_Cord1.DisplaySource"]);
             Assert.AreEqual("K142", page.ComponentProperty["Dsp_2Axis_Cord2.DisplaySource"]);
             Assert.AreEqual("K221", page.ComponentProperty["Dsp_1Axis_Cord4.DisplaySource"]);
+            Cnc.State[101] = 12345;                                      // X moves: its machine position shows, in its decimals
             MainWindow.Pump(400);
+            Assert.AreEqual("12.345", page.ComponentProperty["Dsp_1Axis_Cord1.Value"]);
             Assert.AreEqual("12.3", page.ComponentProperty["Dis_Feedrate.Caption"]);
             Assert.AreEqual("1200", page.ComponentProperty["Dis_Spindle.Caption"]);
 
@@ -63,7 +65,7 @@ namespace Calleno.Tests.Operation
             MainWindow.Press("ClearAllCoord");
             Assert.AreEqual(0, Cnc.State.RelativePosition[0]);
             Assert.AreEqual(0, Cnc.State.RelativePosition[2]);
-            Cnc.PLC.RRegister[5901] = Cnc.PLC.RRegister[771] = 0;
+            Cnc.PLC.RRegister[5901] = Cnc.PLC.RRegister[771] = Cnc.State[101] = 0;
         }
 
         [Test]
