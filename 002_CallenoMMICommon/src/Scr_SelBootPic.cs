@@ -225,7 +225,7 @@ namespace Calleno.MMICommon
             tips.strFirst = ResMap.Lookup("MMI::UpdateBootPic::ImageTooOld1");
             tips.strSecond = ResMap.Lookup("MMI::UpdateBootPic::ImageTooOld2");
             // Appends the running NK version to the second line.
-            tips.strSecond += Platform.NKVer;
+            tips.strSecond += Platform.NKVer.Text;
             tips.strThird = ResMap.Lookup("MMI::UpdateBootPic::ImageTooOld3");
             tips.strFourth = ResMap.Lookup("MMI::UpdateBootPic::ImageTooOld4");
             tips.strFifth = ResMap.Lookup("MMI::UpdateBootPic::ImageTooOld5");
