@@ -671,7 +671,7 @@ namespace Calleno.MMICommon
                                 }
                                 else
                                 {
-                                    m_ocbDiagTable.ComponentProperty["SystemDataTable.Dis_Col" + strCol + "[" + strRow + "].Caption"] = SystemData[((Row - 1) * 16) + Col - 1].ToString();
+                                    m_ocbDiagTable.ComponentProperty["SystemDataTable.Dis_Col" + strRow + "[" + strCol + "].Caption"] = SystemData[((Row - 1) * 16) + Col - 1].ToString();
                                 }
                             }
 
