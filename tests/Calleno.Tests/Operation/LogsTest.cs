@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Calleno.MMICommon;
 using Calleno.OpenCNC;
@@ -54,6 +55,8 @@ namespace Calleno.Tests.Operation
             int n = 1;
             while (n < 8 && table.ComponentProperty[Cell(n) + ".Caption"] != "SPD12 0")
                 n++;
+            // the keys' entries in the texts of LogTable.xml: the Diagnostic key's screen
+            Assert.That(Enumerable.Range(1, n - 1).Select(i => table.ComponentProperty[Cell(i) + ".Caption"]), Has.Member("Diagnostic screen"));
             Assert.AreEqual("09:05:00", table.ComponentProperty[Cell(n + 2) + ".Caption"]);
             Assert.AreEqual("24/07/22", table.ComponentProperty[Cell(n + 3) + ".Caption"]);
             string szIBit = table.ComponentProperty[Cell(n + 1) + ".Caption"];
