@@ -1,5 +1,9 @@
-// Stand-in: the kernel's hardware and firmware parts: a board with no name, temperatures read as 0,
-// the panel backlight state kept in memory; the I/O encoder supports no functions.
+// Stand-in: the kernel's hardware and firmware parts: the main board is the one the device's registry names
+// (HKLM\HARDWARE, CPU; "" when none), temperatures read as 0, the panel backlight state kept in memory; the
+// I/O encoder supports no functions.
+using System.Runtime.InteropServices;
+using System.Text;
+
 namespace Calleno.OpenCNC
 {
     public static partial class Cnc
@@ -8,9 +12,26 @@ namespace Calleno.OpenCNC
         {
             private static bool m_bPanelBacklight = true;
 
+            [DllImport("coredll.dll")]
+            private static extern int RegOpenKeyEx(uint hKey, string lpSubKey, int ulOptions, int samDesired, ref uint phkResult);
+            [DllImport("coredll.dll")]
+            private static extern int RegQueryValueEx(uint hKey, string lpValueName, int lpReserved, ref int lpType, byte[] lpData, ref int lpcbData);
+            [DllImport("coredll.dll")]
+            private static extern int RegCloseKey(uint hKey);
+
             public static string MainBoardPlatformName
             {
-                get { return ""; }
+                get
+                {
+                    uint key = 0;
+                    int type = 0, len = 128, rc;
+                    byte[] data = new byte[len];
+                    if (RegOpenKeyEx(0x80000002, "HARDWARE", 0, 0, ref key) != 0)
+                        return "";
+                    rc = RegQueryValueEx(key, "CPU", 0, ref type, data, ref len);
+                    RegCloseKey(key);
+                    return rc != 0 || type != 1 ? "" : Encoding.Unicode.GetString(data, 0, len).TrimEnd('\0');
+                }
             }
 
             public static int CPUTemperature
