@@ -273,14 +273,14 @@ namespace Calleno.OpenCNC.Forms
                     nTop = Math.Max(nTop, c.Number("Top") + c.Number("Height"));
             nTop += 8;
             const int ROW = 22;
-            int nRows = m_nRows = Math.Max(0, ((int)(Height / VStretch) - nTop) / ROW);
+            m_nRows = Math.Max(0, ((int)(Height / VStretch) - nTop) / ROW);
             foreach (PageComponent c in Components)
             {
                 Match m = cell.Match(c.Name);
-                if (m.Success && int.Parse(m.Groups[1].Value) >= Math.Min(nRows, m_Lines.Count - m_nTopLine))
+                if (m.Success && int.Parse(m.Groups[1].Value) >= Math.Min(m_nRows, m_Lines.Count - m_nTopLine))
                     c.Property["Visible"] = "False";
             }
-            for (int r = 0; r < nRows && m_nTopLine + r < m_Lines.Count; r++)
+            for (int r = 0; r < m_nRows && m_nTopLine + r < m_Lines.Count; r++)
             {
                 List<KeyValuePair<string, string>> fields = Fields(m_Lines[m_nTopLine + r]);
                 int nWidth = fields.Count == 0 ? 0 : ((int)(Width / HStretch) - 8) / fields.Count;
