@@ -2,8 +2,9 @@
 // disabled, the option status reports no option time (status 1, no hours left), and putPassKey refuses
 // every key (1, wrong password). The serial number is that of a controller whose serial was never
 // programmed, with no pass seed. Machine type and model start "", as on a controller its maker has not
-// programmed; only a test's own call (Cnc.Simulate.ProgramMachine, before the window is built) programs
-// them, as the maker does. Options, use time and pass keys stay locked whatever they are.
+// programmed, and so do the axes the options enable (none); only a test's own call (Cnc.Simulate.ProgramMachine
+// and ProgramAxes, before the window is built) programs them, as the maker does. Options, use time and pass
+// keys stay locked whatever they are.
 namespace Calleno.OpenCNC
 {
     public static partial class Cnc
@@ -13,6 +14,7 @@ namespace Calleno.OpenCNC
             private static readonly string m_szSerialNo = "00000000";
             internal static string m_szMachine = "";
             internal static string m_szModel = "";
+            internal static int m_nEnabledAxes = 0;
 
             public static string SerialNo
             {
@@ -54,10 +56,10 @@ namespace Calleno.OpenCNC
                 return 0;
             }
 
-            /// <summary>The axes the options enable: none.</summary>
+            /// <summary>The axes the options enable: none until programmed.</summary>
             public static int getEnabledAxes()
             {
-                return 0;
+                return m_nEnabledAxes;
             }
 
             /// <summary>The number of axis groups the options allow: the one group every controller has.</summary>
@@ -79,6 +81,12 @@ namespace Calleno.OpenCNC
             {
                 OptionProtect.m_szMachine = szMachine;
                 OptionProtect.m_szModel = szModel;
+            }
+
+            /// <summary>Programs the number of axes the controller's options enable, as its maker does.</summary>
+            public static void ProgramAxes(int nAxes)
+            {
+                OptionProtect.m_nEnabledAxes = nAxes;
             }
         }
     }

@@ -10,7 +10,7 @@ namespace Calleno.Tests.Parameters
     /// <summary>
     /// The parameter screen (Scr_Param) by group, through the Parameter menus' keys: the list shown,
     /// the value edited within its range and the user's rights, the jump to a number, the R-bit page,
-    /// the pitch error table and its keys, the error compensation page.
+    /// the pitch error table and its keys, the error compensation page's per-axis values.
     /// </summary>
     [TestFixture, Apartment(ApartmentState.STA)]
     public class SystemParamTest
@@ -156,10 +156,15 @@ namespace Calleno.Tests.Parameters
         }
 
         [Test]
-        public void ErrorCompensationAndDriveGroups_HaveTheirKeys()
+        public void ErrorCompensation_StoresTheValueTypedForAnAxis_AndTheDriveGroupHasItsKey()
         {
             MainWindow.Press("Parameter", "ErrorCompensation");
             Assert.AreEqual("ErrorCompensation", MainWindow.Bar.ActiveFenu);
+            Assert.AreEqual("ParamGrid.Inp_AxisParam_1[1]", Screen.Page.FocusName);   // 1321, axis X
+            MainWindow.InputLine = "12";
+            MainWindow.Key(Screen.Page, Keys.Enter);
+            Assert.AreEqual(12, Cnc.Param[1321]);
+            Cnc.Param[1321] = 0;
             MainWindow.Press("Exit");
             Assert.AreEqual("Parameter", MainWindow.Bar.ActiveFenu);
             MainWindow.Press("Electronic");
