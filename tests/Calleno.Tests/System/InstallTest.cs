@@ -64,7 +64,8 @@ namespace Calleno.Tests.SystemJobs
             Directory.CreateDirectory("/DiskC/Shared/Windows");
             File.WriteAllText("/DiskC/Shared/Windows/startup.txt", "x");
             File.WriteAllText("/USBDisk/NK_X_1.bin", "no image");
-            File.WriteAllText("/USBDisk/RD_AM335x_1.bin", "image");
+            File.WriteAllText("/USBDisk/CE7_AM335x_201210150421.bin", "image");      // the board's images: AM335x, an NK 7.0
+            File.WriteAllText("/USBDisk/NK_AM335x_201301010101.bin", "image");
 
             Op.OnNextWindow(delegate(Form f) { Op.Open(f, "NK_X_1.bin"); });
             MainWindow.Press("SystemManager", "InstallImage");
@@ -72,9 +73,16 @@ namespace Calleno.Tests.SystemJobs
             StringAssert.Contains("MMI::Setup::FileError", MainWindow.Messages[1]);
             Assert.IsFalse(File.Exists("/DiskC/Reboot.img"));
 
-            Op.OnNextWindow(delegate(Form f) { Op.Open(f, "RD_AM335x_1.bin"); });
+            long nListed = 0;
+            Op.OnNextWindow(delegate(Form f)
+            {
+                nListed = Op.Field<Calleno.MMICommon.OBControl.OBFileList>(f, "FileListBox").FilesCount;
+                Op.Open(f, "CE7_AM335x_201210150421.bin");
+            });
             MainWindow.Press("InstallImage");
             Op.WaitMessages(4);
+
+            Assert.AreEqual(2, nListed);
 
             Assert.IsTrue(File.Exists("/DiskC/Reboot.img"));
             string[] packages = Directory.GetFiles("/DiskC", "package_*.zip");

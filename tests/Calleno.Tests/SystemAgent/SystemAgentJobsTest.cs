@@ -355,8 +355,8 @@ namespace Calleno.Tests.SystemAgent
         {
             string msg = "";
 
-            // Off Windows CE, NK.Filter offers no image name, so only the RD_ debug images pass.
-            Assert.IsFalse(SA.InstallImage(@"\USBDisk", "CE7_AM335x_20240101.bin", ref msg));
+            // NK.Filter offers the images of this board (AM335x) alone: another board's image does not pass.
+            Assert.IsFalse(SA.InstallImage(@"\USBDisk", "CE7_ATOM_20240101.bin", ref msg));
             Assert.AreEqual("Warning: Not support file.", msg);
         }
     }

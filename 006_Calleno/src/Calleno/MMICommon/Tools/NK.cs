@@ -14,7 +14,7 @@ namespace Calleno.MMICommon.Tools
         {
             get
             {
-                if (Environment.OSVersion.Platform != PlatformID.WinCE) return "";
+                if (Environment.OSVersion.Platform != PlatformID.WinCE && Environment.OSVersion.Platform != PlatformID.Unix) return ""; // Unix: this machine stands in for the CE device
                 //Generate CPU Platform string
                 string szCPUPlatform = "";
 
