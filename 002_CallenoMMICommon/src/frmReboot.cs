@@ -50,6 +50,7 @@ namespace Calleno.MMICommon
 
         private void InitializeComponent()
         {
+            StartPosition = FormStartPosition.Manual;
             Location = new Point(Screen.PrimaryScreen.Bounds.X, Screen.PrimaryScreen.Bounds.Y);
             Size = new Size(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
             BackColor = Color.FromArgb(0, 0, 0);

@@ -348,6 +348,7 @@ namespace CncMon
             // m_frmScreenSaver
             //
             m_frmScreenSaver.FormBorderStyle = FormBorderStyle.None;
+            m_frmScreenSaver.StartPosition = FormStartPosition.Manual;
             m_frmScreenSaver.Location = new Point(Screen.PrimaryScreen.Bounds.X, Screen.PrimaryScreen.Bounds.Y);
             m_frmScreenSaver.Size = new Size(Screen.PrimaryScreen.Bounds.Width, Screen.PrimaryScreen.Bounds.Height);
             m_frmScreenSaver.BackColor = Color.Black;
@@ -366,6 +367,7 @@ namespace CncMon
             Controls.Add(m_fbrFunctionKey);
 
             FormBorderStyle = FormBorderStyle.None;
+            StartPosition = FormStartPosition.Manual;
             Text = "CNC Monitor";
             this.Load += new System.EventHandler(this.FrmBackgnd_Load);
             Machine.Param.DoLanguageChange += new Machine.Param.LanguageChange(Param_DoLanguageChange);

@@ -35,9 +35,11 @@ namespace Calleno.Tests.Programs
             MainWindow.Key(text, Keys.End);
             MainWindow.Type(text, " Y5");
             string szNotice = null, szSaved = null;
+            System.Drawing.Rectangle place = System.Drawing.Rectangle.Empty;
             MainWindow.Operator.Enqueue(delegate(Form f)
             {
                 szNotice = f is frmReboot ? MainWindow.Find<Label>(f).Text : f.GetType().Name;
+                place = f.Bounds;
                 szSaved = File.ReadAllText(NC + "O9109");
                 f.Close();
             });
@@ -45,6 +47,9 @@ namespace Calleno.Tests.Programs
             Assert.IsTrue(MainWindow.PumpUntil(() => szNotice != null, 3000), "no power-off notice");
             Assert.AreEqual(ResMap.Lookup("MMI::Common::PowerOffShutDown"), szNotice);
             StringAssert.StartsWith("G0 X0 Y5", szSaved);
+            // both cover the screen from its corner, where they are placed
+            Assert.AreEqual(System.Windows.Forms.Screen.PrimaryScreen.Bounds, place);
+            Assert.AreEqual(System.Drawing.Point.Empty, MainWindow.Form.Location);
         }
 
         [Test]
