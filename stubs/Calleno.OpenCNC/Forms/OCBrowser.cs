@@ -20,7 +20,9 @@
 // RadioButton shows its box, marked while its Select is True.
 // A Display whose DisplaySource is "K<n>" shows the kernel's state value n (Cnc.State[n]) as its Value, in the
 // DisplayFormat: "Coordinate" a position in the axis's decimals (K101.., K141.., K181.., K221..: axis 1 on,
-// decimals Cnc.State[261..]), "Long:3F" three decimals; refreshed while RefreshEnabled is true.
+// decimals Cnc.State[261..]), "Long:3F" three decimals; refreshed while RefreshEnabled is true. An input bound to
+// a kernel store (InputStorage R<no> or @<no>, or its RegistryVar L<no>: ComponentProperties.cs) reads the store
+// when it is drawn; the same refresh draws it again when the store's value changed.
 // INPUT components and Buttons take the focus, in page order. Component["Marq_Alarm"].AddItem(i, "Caption", text)
 // gives a component items (a marquee's lines), shown one after another; ClearItems drops them.
 //
@@ -149,6 +151,8 @@ namespace Calleno.OpenCNC.Forms
             public string Type;
             public readonly Hashtable Property = new ComponentProperties();
             public object Value;
+            /// <summary>The value of its kernel store that the refresh last drew (null when not bound).</summary>
+            internal string Drawn;
 
             public PageComponent(string szName, string szType)
             {
@@ -436,7 +440,7 @@ namespace Calleno.OpenCNC.Forms
             set { m_dVStretch = value; Invalidate(); }
         }
 
-        /// <summary>While false the values bound to the kernel (a Display's DisplaySource) are not refreshed; the page is drawn.</summary>
+        /// <summary>While false the values bound to the kernel (a Display's DisplaySource, an input's InputStorage) are not refreshed; the page is drawn.</summary>
         public bool RefreshEnabled
         {
             get { return m_bRefreshEnabled; }
@@ -609,9 +613,18 @@ namespace Calleno.OpenCNC.Forms
         {
         }
 
-        /// <summary>A Display bound to a kernel state value (DisplaySource "K<n>") gets the value as its text.</summary>
+        /// <summary>
+        /// A Display bound to a kernel state value (DisplaySource "K<n>") gets the value as its text; an input
+        /// bound to a kernel store (InputStorage) is drawn again when the store's value changed.
+        /// </summary>
         private void RefreshDisplay(PageComponent c)
         {
+            string szStored = c.Get("InputStorage").Length == 0 ? null : c.Get("Value");
+            if (szStored != c.Drawn)
+            {
+                c.Drawn = szStored;
+                Invalidate(Bounds(c));
+            }
             string szSource = c.Get("DisplaySource");
             int no, nDecimals;
             if (szSource.Length < 2 || char.ToUpper(szSource[0]) != 'K'
@@ -901,8 +914,7 @@ namespace Calleno.OpenCNC.Forms
             {
                 if (!c.Flag("Visible", true))
                     continue;
-                Rectangle r = new Rectangle((int)(c.Number("Left") * m_dHStretch), (int)(c.Number("Top") * m_dVStretch),
-                    (int)(c.Number("Width") * m_dHStretch), (int)(c.Number("Height") * m_dVStretch));
+                Rectangle r = Bounds(c);
                 bool bFocus = string.Compare(c.Name, m_szFocusName, StringComparison.OrdinalIgnoreCase) == 0 && c.Name.Length != 0;
                 bool bFake = string.Compare(c.Name, m_szFakeFocusName, StringComparison.OrdinalIgnoreCase) == 0 && c.Name.Length != 0;
                 Color back = ParseColor(c.Get("BackColor"), Color.Empty);
@@ -961,6 +973,13 @@ namespace Calleno.OpenCNC.Forms
             }
             if (m_BorderStyle != BorderStyle.None)
                 ControlPaint.DrawBorder3D(g, ClientRectangle, m_BorderStyle == BorderStyle.Fixed3D ? Border3DStyle.Sunken : Border3DStyle.Flat);
+        }
+
+        /// <summary>The component's area on the page, stretched.</summary>
+        private Rectangle Bounds(PageComponent c)
+        {
+            return new Rectangle((int)(c.Number("Left") * m_dHStretch), (int)(c.Number("Top") * m_dVStretch),
+                (int)(c.Number("Width") * m_dHStretch), (int)(c.Number("Height") * m_dVStretch));
         }
 
         /// <summary>"r,g,b" or a colour name.</summary>

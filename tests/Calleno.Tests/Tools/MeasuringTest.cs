@@ -1,7 +1,12 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using Calleno.MMICommon;
 using Calleno.MMICommon.OBControl;
 using Calleno.OpenCNC;
+using Calleno.OpenCNC.Forms;
 using NUnit.Framework;
 
 namespace Calleno.Tests.Tools
@@ -120,14 +125,34 @@ namespace Calleno.Tests.Tools
             return At.Page<OB_Extension>();
         }
 
+        /// <summary>A field's pixels as the screen shows them (its area, stretched as the page draws it).</summary>
+        private static byte[] Shown(OCBrowser page, string field)
+        {
+            OCBrowser.PageComponent c = page.Component[field];
+            Rectangle r = page.RectangleToScreen(new Rectangle((int)(c.Number("Left") * page.HStretch), (int)(c.Number("Top") * page.VStretch),
+                (int)(c.Number("Width") * page.HStretch), (int)(c.Number("Height") * page.VStretch)));
+            using (Bitmap b = new Bitmap(r.Width, r.Height))
+            using (MemoryStream m = new MemoryStream())
+            {
+                using (Graphics g = Graphics.FromImage(b))
+                    g.CopyFromScreen(r.Location, Point.Empty, r.Size);
+                b.Save(m, ImageFormat.Bmp);
+                return m.ToArray();
+            }
+        }
+
         [Test]
         public void CentreFinding_ByTwoEdgesAnAxis_AndByThreePointsOfACircle()
         {
             OB_Extension page = CentreFinding(0, 0, "ManualCenter");
+            MainWindow.Pump(400);
+            byte[] zero = Shown(page, "Dsp_XCenter");
             Cnc.PLC.RRegister[31] = 100000;
             MainWindow.Press("TeachPx1");
             Cnc.PLC.RRegister[31] = 140000;
             MainWindow.Press("TeachPx2");
+            MainWindow.Pump(400);
+            Assert.IsFalse(zero.SequenceEqual(Shown(page, "Dsp_XCenter")), "the centre the teach keys wrote is drawn");
             Cnc.PLC.RRegister[32] = -20000;
             Cnc.PLC.SBit[17] = 0;
             MainWindow.Press("TeachPy1");
