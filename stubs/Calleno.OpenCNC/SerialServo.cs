@@ -1,7 +1,9 @@
 // Stand-in: the kernel's serial servo parameters (CiA402 axes). The channels report the drive types that
 // Cnc.Simulate.DriveConnected put on the network (none at first), the axes' parameters are ready at once,
 // and a parameter written to an axis is kept in memory and read back (status 1); one never written is not
-// answered (status 0, value untouched).
+// answered (status 0, value untouched). An axis's parameter dump describes the parameters it holds: on a
+// MECHATROLINK-III drive (types 31..37) numbered in hex and each defined a common one, which its tuning
+// screen lists; on other drives plain (NORMAL).
 // Status values are those of SerialServoEnum.EParamStatus, which the library declares: int here.
 using System.Collections.Generic;
 
@@ -44,6 +46,11 @@ namespace Calleno.OpenCNC
         private const int STATUS_READ = 1;
         /// <summary>AxisParamGetCapacity: the drive's parameters were never loaded.</summary>
         private const int CAPACITY_NOT_LOADED = 255;
+        /// <summary>SerialServoEnum.EVendorID's MECHATROLINK-III drives (YASKAWA_M3_SIGMA5 .. CALLENO_M3_3rd_PARTY).</summary>
+        private const int TYPE_M3_FIRST = 31;
+        private const int TYPE_M3_LAST = 37;
+        /// <summary>SerialServoEnum.EParamDef.COMMON (0 is NORMAL, listed by no tuning screen).</summary>
+        private const int PARAM_COMMON = 1;
 
         private static readonly Dictionary<int, SortedDictionary<int, int>> m_Params = new Dictionary<int, SortedDictionary<int, int>>();
 
@@ -64,10 +71,15 @@ namespace Calleno.OpenCNC
             return CAPACITY_NOT_LOADED;
         }
 
-        /// <summary>Adds the spec of each parameter held for the axis, in number order (decimal, 4-byte, writable).</summary>
+        /// <summary>
+        /// Adds the spec of each parameter held for the axis, in number order (decimal, 4-byte, writable); a
+        /// MECHATROLINK-III drive numbers its parameters in hex and defines each as a common one.
+        /// </summary>
         public static void AxisParamDump(int nAxisID, int nCapacity, ref List<SerialServoStruct.TSerialParamSpec> specs, ref int nHexFormat)
         {
-            nHexFormat = 0;
+            int[] types = AxisParamGetTypeOfChArray();
+            bool m3 = nAxisID < types.Length && types[nAxisID] >= TYPE_M3_FIRST && types[nAxisID] <= TYPE_M3_LAST;
+            nHexFormat = m3 ? 1 : 0;
             lock (m_Params)
             {
                 SortedDictionary<int, int> values;
@@ -78,6 +90,7 @@ namespace Calleno.OpenCNC
                     spec.nNo = no;
                     spec.ParamSchema.nSize = 4;
                     spec.ParamSchema.nCount = 1;
+                    spec.ParamSchema.nCommon = m3 ? PARAM_COMMON : 0;
                     spec.ParamSchema.nSigned = 1;
                     spec.ParamSchema.nPermission = 1;
                     spec.ParamSchema.nMin = int.MinValue;

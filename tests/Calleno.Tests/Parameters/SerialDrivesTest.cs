@@ -211,3 +211,59 @@ namespace Calleno.Tests.Parameters
         }
     }
 }
+
+namespace Calleno.Tests.SerialDrivesM3
+{
+    using Calleno.Tests.Parameters;
+
+    /// <summary>
+    /// The MECHATROLINK-III drives' tuning table (Scr_SerialTuningM3) on a machine of servo type 103; the
+    /// library reads the servo type once, at power-on, so this machine runs in a process of its own (its
+    /// namespace). A Yaskawa Sigma-7S drive answers on channel 0 (X) holding Pn100..Pn102; CncMon's start
+    /// has read its parameter dump.
+    /// </summary>
+    [TestFixture, Apartment(ApartmentState.STA)]
+    public class TuningM3Test
+    {
+        [OneTimeSetUp]
+        public void PowerOn()
+        {
+            Cnc.Param[9] = 103;
+            Cnc.Simulate.DriveConnected(0, (int)Calleno.OpenCNC.SerialServoEnum.EVendorID.Yaskawa_Sigma7S);
+            SerialServo.AxisParamPutValue(0, 0x100, 400);
+            SerialServo.AxisParamPutValue(0, 0x101, 2000);
+            SerialServo.AxisParamPutValue(0, 0x102, 40);
+        }
+
+        [OneTimeTearDown]
+        public void PowerOff()
+        {
+            MainWindow.Close();
+        }
+
+        [Test]
+        public void Tuning_ListsTheDrivesParameters_AndValuesGoToTheDrive()
+        {
+            Screen.Home();
+            MainWindow.Press("Parameter", "SerialTunning");
+            Assert.AreEqual("YASKAWA_SIGMA_7S", Screen.Caption("SerialServoType.RB_ServoType0"));
+            // the operator waits for the drives' table that CncMon builds from their dumps
+            Scr_SerialTuningM3 tuning = MainWindow.Find<Scr_SerialTuningM3>(MainWindow.Form);
+            FieldInfo ready = typeof(Scr_SerialTuningM3).GetField("m_bTableReady", BindingFlags.NonPublic | BindingFlags.Instance);
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return (bool)ready.GetValue(tuning); }, 20000), "the drive's table");
+            MainWindow.Key(Screen.Page, Keys.Enter);
+
+            Assert.IsInstanceOf<Scr_SerialTuningM3>(MainWindow.Active);
+            Assert.AreEqual("Pn100", Screen.Caption("ParamGrid.Lab_ParamNo[1]"));
+            Assert.AreEqual("400", Screen.Value("ParamGrid.Inp_AxisParam_1[1]"));
+            Assert.AreEqual("Pn102", Screen.Caption("ParamGrid.Lab_ParamNo[3]"));
+            Assert.AreEqual("40", Screen.Value("ParamGrid.Inp_AxisParam_1[3]"));
+            Screen.FocusTo("ParamGrid.Inp_AxisParam_1[2]");
+            MainWindow.InputLine = "2500";
+            MainWindow.Key(Screen.Page, Keys.Enter);
+            int nValue = 0;
+            SerialServo.AxisParamGetValue(0, 0x101, ref nValue);
+            Assert.AreEqual(2500, nValue);
+        }
+    }
+}
