@@ -137,11 +137,14 @@ namespace Calleno.Tests.Operation
             Cnc.Simulate.ParamChanged();
             MainWindow.Start();
             MainWindow.Pump(300);                                        // the pointer's events of the last windows closed arrive (a move wakes the saver)
+            Window.Tick("m_tmrTime", 0);                                 // the clock stopped (the test moves it) before a second passed idle,
+            MainWindow.Key(Keys.ShiftKey);                               // and the operator's last key
             Window.Tick("m_tmrTime", 60);
             Assert.AreEqual(0, Cnc.PLC.SBit[88]);
             Window.Tick("m_tmrTime", 1);                                 // the 61st idle second
             Assert.AreEqual(0xFF, Cnc.PLC.SBit[88]);
             Form saver = Application.OpenForms.Cast<Form>().First(f => f.Visible && f.BackColor == Color.Black && f.FormBorderStyle == FormBorderStyle.None);
+            Assert.AreEqual(Screen.PrimaryScreen.Bounds, saver.Bounds);     // over the whole screen, where it is placed
             MainWindow.Key(saver, Keys.Space);
             Window.Tick("m_tmrTime", 1);
             Assert.IsFalse(saver.Visible);
