@@ -15,8 +15,9 @@ namespace Calleno.Tests.Parameters
     /// reads the machine once, at power-on, and the screens read the parameters' schema when they
     /// are built): three axes enabled by the options, as the maker programs them; serial servos
     /// (SoftMotion, M2) whose drives answer on ports 1..4: X and Y on drives of vendor 2000, Z on
-    /// vendor 1000, spindle S1 (axis 4) on vendor 2000; the parameters the jobs show defined; a rotary turret; a remote I/O COM1 that is on with station 1 set to two
-    /// modules (one reading R100..103, one writing R200..203). CALLENO_FENU=8 gives the controller
+    /// vendor 1000, spindle S1 (axis 4) on vendor 2000; the parameters the jobs show defined; a rotary
+    /// turret; a remote I/O COM1 that is on with station 1 set to two modules (one reading R100..103,
+    /// one writing R200..203). CALLENO_FENU=8 gives the controller
     /// eight function keys (parameter 3205). The other jobs' machine has no serial servos, so these
     /// run in a process of their own (.ci/run). The
     /// window is built by the first test (MainWindow.Start) and closed at the end.
