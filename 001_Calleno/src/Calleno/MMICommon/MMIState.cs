@@ -341,7 +341,7 @@ namespace Calleno.MMICommon
             // below 75. Between 75 and 80 the flag keeps its state, which gives the hysteresis.
             if (m_nPreTemperature >= 75 && Temperature < 75 && (SRegisterStatus & 0x0000100) == 0x0000100) // 低於75度就可以清除
             {
-                SRegisterStatus = (SRegisterStatus & 0x11111011);
+                SRegisterStatus = (SRegisterStatus & ~0x0000100);
                 Cnc.PLC.RRegister[43] = SRegisterStatus;
             }
 
