@@ -189,9 +189,8 @@ namespace CncMon
 
             SB.DeinitMsgQueue();
 
-            // Clears bit 0 of R606 on shutdown; the mask is hex, so it also clears the other bits
-            // that are not set in 0x11111110.
-            Cnc.PLC.RRegister[606] &= 0x11111110;
+            // Clears bit 0 of R606 on shutdown and keeps the other bits.
+            Cnc.PLC.RRegister[606] &= ~0x1;
             base.Dispose(disposing);
         }
 
@@ -1122,9 +1121,8 @@ namespace CncMon
                 DirectoryInfo macroDirInfo = new DirectoryInfo(macroTempBackPath);
                 foreach (FileInfo fInfo in macroDirInfo.GetFiles("*"))
                 {
-                    // The file name is joined to the folder with no separator, so the path given
-                    // to the copy has no "\" between them.
-                    macroFilelist.Add(macroTempBackPath + fInfo.Name);
+                    // The file name is joined to the folder with a "\" between them.
+                    macroFilelist.Add(macroTempBackPath + "\\" + fInfo.Name);
                 }
                 requireSpace = Disk.GetSize(macroTempBackPath);
                 // A lack of space or a failed copy is kept as the error message; a later NC
@@ -1148,7 +1146,7 @@ namespace CncMon
                 DirectoryInfo ncDirInfo = new DirectoryInfo(ncTempBackPath);
                 foreach (FileInfo fInfo in ncDirInfo.GetFiles("*"))
                 {
-                    ncFilelist.Add(ncTempBackPath + fInfo.Name);
+                    ncFilelist.Add(ncTempBackPath + "\\" + fInfo.Name);
                 }
                 requireSpace = Disk.GetSize(ncTempBackPath);
                 if (requireSpace > Disk.GetFreeSpace(Paths.CncDir.NC))
@@ -1200,7 +1198,10 @@ namespace CncMon
             //
             // remove temp files in \diskc\user\tmp
             //          
-            Disk.Dir.CheckAndRemove(tempBakFolderPath);
+            if (opResult.Length == 0)
+            {
+                Disk.Dir.CheckAndRemove(tempBakFolderPath);
+            }
             
         }    
         #endregion
@@ -1620,8 +1621,8 @@ namespace CncMon
                 return;
             }
 
-            // Marquee items are added by index; old items are cleared only when no alarm is
-            // pending.
+            // Marquee items are added by index after the old items are cleared.
+            m_ocbBackgnd.Component["Marq_Alarm"].ClearItems();
             if (Cnc.Alarm.PendingCount > 0)
             {
                 for (int i = 0; i < pendingAlarms.Length; i++)
@@ -2462,6 +2463,10 @@ namespace CncMon
                 if (m_nRetryNO > m_nRetryMax)
                 {
                     bCancel = true;
+                    while (m_ErrorBox == null)
+                    {
+                        Thread.Sleep(100);
+                    }
                     m_ErrorBox.Cancel();
                     m_ErrorMsgThread.Join();
                     return;
