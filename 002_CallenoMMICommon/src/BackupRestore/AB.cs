@@ -188,8 +188,8 @@ namespace Calleno.MMICommon.BackupRestore
                     backuplist = new AB_BackupList("DiskC");
                     szZipName = ModelName + "_AB_CRC.zip";
                     // Old auto backups in the target folder are deleted before writing.
-                    // "*_AB_*.zip" also matches "_AB_OCRes_" zips in \DiskA\AB.
-                    Disk.File.DeletePattern(szWritePath, "*_AB_*.zip");
+                    // "_AB_OCRes_" zips in \DiskA\AB are left out.
+                    Disk.File.DeletePattern(szWritePath, "*_AB_*.zip", "_AB_OCRes_");
                     break;
                 case E_AB_Action.AB_DiskA:
                     szWritePath = @"\DiskC\AB";
