@@ -18,6 +18,7 @@ namespace Calleno.MMICommon.BackupRestore
         private Thread m_DownLoadThread;
         private Thread m_ProgressThread;
         private bool m_bStartDownLoadFiles;
+        private AutoResetEvent m_ProgressReadyEvent = new AutoResetEvent(false);
 
         private IntPtr m_pBackUpList = IntPtr.Zero;
         private IntPtr m_pFile = IntPtr.Zero;
@@ -87,12 +88,15 @@ namespace Calleno.MMICommon.BackupRestore
             m_ProgressBar.ControlBox = false;
             m_ProgressBar.Update(szTitle, 10);
             m_ProgressBar.Activate();
+            m_ProgressBar.Shown += (s, e) => m_ProgressReadyEvent.Set();
 
             Application.Run(m_ProgressBar);
         }
 
         private void GetRemoteBackUpFileList(Calleno.OpenCNC.OcApiTCP.TModifyMethods Type)
         {
+           m_ProgressReadyEvent.WaitOne();
+
            Disk.File.CheckAndRemove(m_szBackupFileList);
 
            m_pBackUpList = IntPtr.Zero;
