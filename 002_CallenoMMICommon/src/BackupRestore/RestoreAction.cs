@@ -32,6 +32,11 @@ namespace Calleno.MMICommon.BackupRestore
         private bool[] m_isRestoreList = null;
 
         /// <summary>
+        /// Whether the last extraction of the selected backup items succeeded.
+        /// </summary>
+        private bool m_isUnCompressOk = false;
+
+        /// <summary>
         /// Constructor of RestoreAction.
         /// </summary>
         Frm_ProgressBox m_SA_CopyProgressbar;
@@ -86,6 +91,10 @@ namespace Calleno.MMICommon.BackupRestore
             OpenInstallerXml OIXML = new OpenInstallerXml();
             CheckMachineStatus();
             UnCompressFile(m_isRestoreList);
+            if (!m_isUnCompressOk)
+            {
+                return;
+            }
             PrepareRestoreFile(m_isRestoreList, (Paths.Dir.UserTmp + "\\UnCompressDir"), (Paths.Dir.UserTmp + "\\PackageDir"));
             OIXML.Create(Paths.Dir.UserTmp + "\\PackageDir");
             PakingRestoreFile((Paths.Dir.UserTmp + "\\PackageDir"), Paths.Dir.UserTmp);
@@ -153,8 +162,12 @@ namespace Calleno.MMICommon.BackupRestore
             //Copy package from USB to DiskC for updating                   
             m_SA_CopyProgressbar = new Frm_ProgressBox();
             m_nByteAcc = 0;
-            Disk.CopyFile(szPackagePath, @"\DiskC\" + szPackageName,
-                    Tools.DiskEnum.CopyFileOptions.None, new CopyFileCallback(Callback), false, true);
+            if (!Disk.CopyFile(szPackagePath, @"\DiskC\" + szPackageName,
+                    Tools.DiskEnum.CopyFileOptions.None, new CopyFileCallback(Callback), false, true))
+            {
+                strMsg = "Copy package to DiskC fail.";
+                return;
+            }
 
             //Modify CE_HW_Init according to Package name
             ModifyCEInit(@"\DiskC\" + szPackageName);
@@ -207,8 +220,9 @@ namespace Calleno.MMICommon.BackupRestore
                                                   , (Paths.Dir.UserTmp + "\\UnCompressDir")
                                                   , m_BackupItemMgr.GetRestoreItemDirList(bList));
 
-            // An empty string means success. On error the message is shown and the restore still
-            // goes on with whatever was extracted.
+            // An empty string means success. On error the message is shown and the restore
+            // stops.
+            m_isUnCompressOk = (szErrorMessage.Length == 0);
             if (szErrorMessage.Length != 0)
             {
                 ShowMessageBox.Show(szErrorMessage, ResMap.Lookup("MMI::Restore::MsgTitle"));
@@ -431,7 +445,11 @@ namespace Calleno.MMICommon.BackupRestore
                         ShowMessageBox.Show(ResMap.Lookup("MMI::Common::LeakMemory"));
                         return;
                     }
-                    DiskUI.m_FileCopyBox.CopyTo(szPackagePath, ("\\DiskC\\" + szPackageName), true, true);
+                    if (!DiskUI.m_FileCopyBox.CopyTo(szPackagePath, ("\\DiskC\\" + szPackageName), true, true))
+                    {
+                        ShowMessageBox.Show(ResMap.Lookup("MMI::Setup::CopyFail"));
+                        return;
+                    }
                 }
 
                 // 修改 CeInit.ini的 InstallPackage=为解压后档名
