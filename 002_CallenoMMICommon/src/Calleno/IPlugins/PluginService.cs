@@ -123,10 +123,10 @@ namespace Calleno.IPlugins
                             XmlNodeList NodeList_Plugin = Node.ChildNodes;
                             if (NodeList_Plugin.Count > 0)
                             {
-                                for (int k = 0; k < NodeList_Plugin.Count; k++)
+                                for (int k = NodeList_Plugin.Count - 1; k >= 0; k--)
                                 {
-                                    XmlElement element_Plugin = (XmlElement)NodeList_Plugin[k];
-                                    if (element_Plugin.GetAttribute("Name") == szPluginname)
+                                    XmlElement element_Plugin = NodeList_Plugin[k] as XmlElement;
+                                    if (element_Plugin != null && element_Plugin.GetAttribute("Name") == szPluginname)
                                     {
                                         Node.RemoveChild(element_Plugin);
                                     }
@@ -326,7 +326,9 @@ namespace Calleno.IPlugins
                             {
                                 for (int x = 0; x < NodeList_nPlugin.Count; x++)
                                 {
-                                    XmlElement element = (XmlElement)NodeList_nPlugin[x];
+                                    XmlElement element = NodeList_nPlugin[x] as XmlElement;
+                                    if (element == null)
+                                        continue;
 
                                     PluginCollection pc = new PluginCollection();
 
