@@ -335,6 +335,7 @@ namespace Calleno.MMICommon
         {
             bool bOverWriteAllFiles = bForceOverWriteAll;
             bool bCheckOverWriteAllFilesWasFirstShowed = false;
+            bool bAllOk = true;
             int nSrcNum = szSrcList.Count;
             for (int i = 0; i < nSrcNum; i++)
             {
@@ -351,7 +352,7 @@ namespace Calleno.MMICommon
                 {
                     if (CopyType == ECopyType.Copy)
                     {
-                        Disk.CopyFile(
+                        bAllOk &= Disk.CopyFile(
                             szSrcPath,
                             szDstPath,
                             Calleno.MMICommon.Tools.DiskEnum.CopyFileOptions.None,
@@ -362,7 +363,7 @@ namespace Calleno.MMICommon
                     }
                     else if (CopyType == ECopyType.MergeHugeNc)
                     {
-                        NcFile.MergeHugeNc(
+                        bAllOk &= NcFile.MergeHugeNc(
                             szSrcPath,
                             szDstPath,
                             new CopyFileCallback(Callback)
@@ -393,7 +394,7 @@ namespace Calleno.MMICommon
                     {
                         if (CopyType == ECopyType.Copy)
                         {
-                            Disk.CopyFile(
+                            bAllOk &= Disk.CopyFile(
                                 szSrcPath,
                                 szDstPath,
                                 Calleno.MMICommon.Tools.DiskEnum.CopyFileOptions.None,
@@ -404,7 +405,7 @@ namespace Calleno.MMICommon
                         }
                         else if (CopyType == ECopyType.MergeHugeNc)
                         {
-                            NcFile.MergeHugeNc(
+                            bAllOk &= NcFile.MergeHugeNc(
                                 szSrcPath,
                                 szDstPath,
                                 new CopyFileCallback(Callback)
@@ -413,7 +414,7 @@ namespace Calleno.MMICommon
                     }
                 }
             }
-            return true;
+            return bAllOk;
         }
 
         /// <summary>
@@ -448,7 +449,7 @@ namespace Calleno.MMICommon
         }
 
         /// <summary>
-        /// A plain prefix test. For example, source folder D:\NC with destination D:\NC\sub returns
+        /// A prefix test on whole folder names. For example, source folder D:\NC with destination D:\NC\sub returns
         /// false. Only folder sources are checked.
         /// </summary>
         private bool CheckDstPath(List<string> szSrcList, string szDstDir)
@@ -460,7 +461,12 @@ namespace Calleno.MMICommon
                 {
                     if (szDstDir.Length >= szSrc.Length)
                     {
-                        if (szDstDir.Substring(0, szSrc.Length) == szSrc)
+                        if (szDstDir.Substring(0, szSrc.Length) == szSrc
+                            && (szDstDir.Length == szSrc.Length
+                                || szDstDir[szSrc.Length] == System.IO.Path.DirectorySeparatorChar
+                                || szDstDir[szSrc.Length] == System.IO.Path.AltDirectorySeparatorChar
+                                || szSrc[szSrc.Length - 1] == System.IO.Path.DirectorySeparatorChar
+                                || szSrc[szSrc.Length - 1] == System.IO.Path.AltDirectorySeparatorChar))
                         {
                             return false;
                         }
