@@ -25,9 +25,10 @@ namespace Calleno.MMICommon.Dialog
 
             if (SaveDefualtName.Length != 0)
             {
-                // A non-empty name must contain "_"; the part before the last one is kept, e.g.
-                // "abc_01" gives "abc".
-                TxtFileName.Text = SaveDefualtName.Substring(0, SaveDefualtName.LastIndexOf("_"));
+                // For a non-empty name the part before the last "_" is kept, e.g. "abc_01" gives
+                // "abc"; a name without "_" is kept whole.
+                int nUnderscore = SaveDefualtName.LastIndexOf("_");
+                TxtFileName.Text = nUnderscore < 0 ? SaveDefualtName : SaveDefualtName.Substring(0, nUnderscore);
             }
 
             // The name box is hidden, so only a device and folder are chosen.
