@@ -539,8 +539,8 @@ namespace Calleno.MMICommon.Dipole {
         }
 
         /// <summary>
-        /// Copies the per-port slots into m_NetValue. Only slot 0 is processed normally, and slots
-        /// 0 and 1 on ATOM. For a DHCP slot, only the DHCP flag changes and its addresses are kept.
+        /// Copies the per-port slots into m_NetValue. Only the slot selected by
+        /// m_nLocalPortIndexForRemote is processed. For a DHCP slot, only the DHCP flag changes and its addresses are kept.
         /// For a static slot, the flag is cleared and each address array is replaced by a new
         /// two-element array holding the edited string at index 0 and null at index 1.
         /// </summary>
@@ -562,6 +562,7 @@ namespace Calleno.MMICommon.Dipole {
                 szPriWINS[i] = new string[2];
             }
             for (int j = 0; j < num; j++) {
+                if (j != this.m_nLocalPortIndexForRemote) continue;
                 if (this.m_szIsEnableDHCP[j] == "1") {
                     if (j == 0) {
                         this.m_NetValue.EnableDHCP1 = 1;
