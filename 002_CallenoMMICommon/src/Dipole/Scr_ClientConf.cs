@@ -241,6 +241,10 @@ namespace Calleno.MMICommon.Dipole
             m_ocbNetworkConnect.ComponentValue["Inp_ErrRetry"] = m_szOrgErrRetry;
             m_ocbNetworkConnect.ComponentValue["Inp_RetryWait"] = m_szOrgErrWait;
             m_ocbNetworkConnect.ComponentValue["Inp_TimeOut"] = m_szOrgTimeOut;
+            m_szServerIP = m_szOrgServerIP;
+            m_szErrRetry = m_szOrgErrRetry;
+            m_szErrWait = m_szOrgErrWait;
+            m_szTimeOut = m_szOrgTimeOut;
 
         }
         private void CreateScreen()
