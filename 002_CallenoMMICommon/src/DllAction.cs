@@ -71,7 +71,7 @@ namespace Calleno.MMICommon
                 ConfigFLs.Add(path);
             for (int i = 0; i < ConfigFLs.Count; i++)
             {
-                XmlTextReader tr = new XmlTextReader(ConfigFLs[i]);
+                using (XmlTextReader tr = new XmlTextReader(ConfigFLs[i]))
                 while (tr.Read())
                 {
                     switch (tr.NodeType)
