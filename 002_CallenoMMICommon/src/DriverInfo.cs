@@ -52,6 +52,8 @@ namespace Calleno.MMICommon
             for (int j = 0; j < Paths.Res.Std.Roots.Count; j++)
             {
                 DirectoryInfo di = new DirectoryInfo(Paths.Res.Std.Roots[j] + @"\Common");
+                if (!di.Exists)
+                    continue;
                 foreach (FileInfo fi in di.GetFiles("Configuration_*.xml"))
                 {
                     try
@@ -66,7 +68,7 @@ namespace Calleno.MMICommon
                         XmlDocument InfoFile = new XmlDocument();
                         InfoFile.Load(szFilePath);
 
-                        XmlNode RootNode = InfoFile.ChildNodes[0];
+                        XmlNode RootNode = InfoFile.DocumentElement;
                         XmlAttributeCollection VendorInfo = RootNode.Attributes;
                         XmlAttribute VendorName = (XmlAttribute)VendorInfo.GetNamedItem("VendorName");
                         // VendorName is required: if it is missing this throws, and the whole file
