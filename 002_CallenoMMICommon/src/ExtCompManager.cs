@@ -233,6 +233,8 @@ namespace Calleno.MMICommon
 
                         try
                         {
+                            if (System.IO.File.Exists(szTargetName) && !Str.Equ(szSouceName, szTargetName, true))
+                                System.IO.File.Delete(szTargetName);
                             System.IO.File.Move(szSouceName, szTargetName);
                             ShowMessageBox.Show(ResMap.Lookup("MMI::Common::RenameOK"));
                             strFileName = InputBox.InputValue;
