@@ -649,8 +649,11 @@ namespace Calleno.MMICommon
             #region If Install successfully, call function install files.
             if (m_WaitMsgThread == null)
             {
+                m_tWaitingMsg = null;
                 m_WaitMsgThread = new System.Threading.Thread(WaitingMsg);
                 m_WaitMsgThread.Start();
+                while (m_tWaitingMsg == null || !m_tWaitingMsg.IsHandleCreated)
+                    System.Threading.Thread.Sleep(10);
             }
             // OcApiTCP.Install blocks, so the waiting box runs its own message loop on a separate
             // thread to keep it drawn meanwhile.
@@ -658,6 +661,7 @@ namespace Calleno.MMICommon
             if (m_WaitMsgThread != null)
             {
                 m_tWaitingMsg.CloseSafe();
+                m_WaitMsgThread = null;
             }
 
             switch (Result)
@@ -1030,6 +1034,8 @@ namespace Calleno.MMICommon
 
                                 case "ParameterExt":
                                     // ParamExt最終檔必定在OCRes内
+                                    szDestFolder = @"\DiskC\ServerTmp\Tmp\ParameterExt";
+                                    item.LocalFileName = szDestFolder + szLine.Substring(szLine.LastIndexOf(@"\"));
                                     break;
 
                                 case "Macro":
@@ -1294,6 +1300,7 @@ namespace Calleno.MMICommon
                     frmFileSendWindow.StoppedParameter = par;
                     frmFileSendWindow.Text = ResMap.Lookup("MMI::Setup::Frm_PSetup");
 
+                    m_szReturnErrMsg = "";
                     frmFileSendWindow.Start(FilestoInstall);
 
                     if (m_szReturnErrMsg.Length != 0)
@@ -1656,6 +1663,7 @@ namespace Calleno.MMICommon
         /// </summary>
         private bool RemoteSysDataInstall(Frm_TCPFileSend frmFileSendWindow, ref bool bServerReset, ref string szErrMsg)
         {
+            m_szReturnErrMsg = "";
             List<TFileTransferParameter> FilestoInstall = new List<TFileTransferParameter>();
 
             bool[] bSelectList = Scr_SelectItem.GetSelectItemList();
@@ -3641,8 +3649,10 @@ namespace Calleno.MMICommon
             PackingFiles.Add(szSrcPath + "\\SriParameter\\SriParam.dat");
             PackingFiles.Add(szSrcPath + "\\SriParameter\\SriReg.dat");
             
-            DisplayFiles.Add(Paths.Dir.Param + "\\SriParam.dat");
-            DisplayFiles.Add(Paths.Dir.Param + "\\SriReg.dat");
+            string szParamDir = Paths.Dir.Param;
+            RemoveHeadSlash(ref szParamDir);
+            DisplayFiles.Add(szParamDir + "\\SriParam.dat");
+            DisplayFiles.Add(szParamDir + "\\SriReg.dat");
             
             bReset = true;
             
