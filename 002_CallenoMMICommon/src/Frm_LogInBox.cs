@@ -182,7 +182,8 @@ namespace Calleno.MMICommon
             this.m_txtPassword.Focus();
             // The function bar shows the OK/Cancel set while the modal dialog is open. It is
             // linked back to ".." once ShowDialog returns.
-            CustomApi.Fbr_FunctionKey.LinkTo("OkCancel");
+            if (CustomApi.Fbr_FunctionKey != null)
+                CustomApi.Fbr_FunctionKey.LinkTo("OkCancel");
             DialogResult Result = this.ShowDialog();
 
             if (CustomApi.Fbr_FunctionKey != null)
@@ -298,11 +299,11 @@ namespace Calleno.MMICommon
 
         void SpecialLogInBox_KeyDown(object sender, KeyEventArgs e)
         {
-            // KeyData carries modifier bits. A letter or digit typed with Shift, Ctrl or Alt
-            // therefore lies outside these ranges and leaves the flag unset.
-            if ((int)e.KeyData >= (int)Keys.A && (int)e.KeyData <= (int)Keys.Z ||
-                (int)e.KeyData >= (int)Keys.D0 && (int)e.KeyData <= (int)Keys.D9 ||
-                (int)e.KeyData >= (int)Keys.NumPad0 && (int)e.KeyData <= (int)Keys.NumPad9)
+            // KeyCode excludes modifier bits, so a letter or digit typed with Shift, Ctrl or Alt
+            // also sets the flag.
+            if ((int)e.KeyCode >= (int)Keys.A && (int)e.KeyCode <= (int)Keys.Z ||
+                (int)e.KeyCode >= (int)Keys.D0 && (int)e.KeyCode <= (int)Keys.D9 ||
+                (int)e.KeyCode >= (int)Keys.NumPad0 && (int)e.KeyCode <= (int)Keys.NumPad9)
             {
                 MMIApi.bProtectOPLogPostKeydown = true;
             }
