@@ -27,7 +27,8 @@ namespace Calleno.MMICommon
                                          OcApiTCP.TErrorCode ErrorNO)
         {
             m_TimerMutex.WaitOne();
-            m_tmrProgressUpdate.Dispose();
+            if (m_tmrProgressUpdate != null)
+                m_tmrProgressUpdate.Dispose();
             m_tmrProgressUpdate = null;
             m_TimerMutex.ReleaseMutex();
             Finished(ErrorNO == OcApiTCP.TErrorCode.TEC_NoError);
@@ -39,17 +40,20 @@ namespace Calleno.MMICommon
             string szDir = Calleno.MMICommon.Tools.Disk.File.Path(File.LocalFileName);
             Calleno.MMICommon.Tools.Disk.Dir.CheckAndCreate(szDir);
 
+            m_TimerMutex.WaitOne();
             if (m_Fp.Start(File.LocalFileName, File.DestFileName))
             {
                 nItemSize = m_Fp.TotalProgress();
                 szItemName = File.LocalFileName;
                 m_tmrProgressUpdate = new Timer(new TimerCallback(ProgressUpdateTimer_Elapsed), null, 0, 1000);
+                m_TimerMutex.ReleaseMutex();
                 return true;
             }
             else
             {
                 nItemSize = 0;
                 szItemName = "";
+                m_TimerMutex.ReleaseMutex();
                 return false;
             }
         }
