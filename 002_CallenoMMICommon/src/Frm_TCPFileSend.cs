@@ -17,6 +17,7 @@ namespace Calleno.MMICommon
         /// </summary>
         System.Threading.Timer m_ProgressUpdateTimer;
         System.Threading.Mutex m_TimerMutex;
+        bool m_Stopped;
         public Frm_TCPFileSend()
         {
             this.m_Fp = new Calleno.OpenCNC.OcApiTCP.FileSend();
@@ -34,7 +35,9 @@ namespace Calleno.MMICommon
             // Nulling the timer under the mutex makes a tick already in flight skip the progress
             // read.
             this.m_TimerMutex.WaitOne();
-            this.m_ProgressUpdateTimer.Dispose();
+            this.m_Stopped = true;
+            if (this.m_ProgressUpdateTimer != null)
+                this.m_ProgressUpdateTimer.Dispose();
             this.m_ProgressUpdateTimer = null;
             this.m_TimerMutex.ReleaseMutex();
             // Only error code zero counts as success.
@@ -43,14 +46,20 @@ namespace Calleno.MMICommon
 
         protected override bool DoTransfer(TFileTransferParameter File, ref string szItemName, ref uint nItemSize)
         {
+            this.m_TimerMutex.WaitOne();
+            this.m_Stopped = false;
+            this.m_TimerMutex.ReleaseMutex();
             if (this.m_Fp.Start(File.LocalFileName, File.DestFileName))
             {
                 nItemSize = this.m_Fp.TotalProgress();
                 szItemName = File.LocalFileName;
                 // Due time 0 gives an immediate first update, then one every 1000 ms.
-                this.m_ProgressUpdateTimer = new System.Threading.Timer(
-                    ProgressUpdateTimer_Elapsed, null, 0, 1000
-                    );
+                this.m_TimerMutex.WaitOne();
+                if (!this.m_Stopped)
+                    this.m_ProgressUpdateTimer = new System.Threading.Timer(
+                        ProgressUpdateTimer_Elapsed, null, 0, 1000
+                        );
+                this.m_TimerMutex.ReleaseMutex();
                 return true;
             }
             else
