@@ -154,9 +154,9 @@ namespace Calleno.MMICommon
         {
             if (m_PasswordChar != Char.MinValue)
             {
-                // Comparing KeyData, not KeyCode, leaves a letter or digit pressed with Shift,
-                // Ctrl or Alt outside these ranges, so it passes through unchanged.
-                if ((e.KeyData >= Keys.A && e.KeyData <= Keys.Z) || (e.KeyData >= Keys.D0 && e.KeyData <= Keys.D9) || (e.KeyData >= Keys.NumPad0 && e.KeyData <= Keys.NumPad9))
+                // Comparing KeyCode, not KeyData, keeps a letter or digit pressed with Shift,
+                // Ctrl or Alt inside these ranges, so it is masked as well.
+                if ((e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z) || (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9) || (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9))
                 {
                     e = new KeyEventArgs(Keys.OemPeriod);
                 }
@@ -178,7 +178,7 @@ namespace Calleno.MMICommon
             // matching pairs.
             if (m_PasswordChar != Char.MinValue)
             {
-                if ((e.KeyData >= Keys.A && e.KeyData <= Keys.Z) || (e.KeyData >= Keys.D0 && e.KeyData <= Keys.D9) || (e.KeyData >= Keys.NumPad0 && e.KeyData <= Keys.NumPad9))
+                if ((e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z) || (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9) || (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9))
                 {
                     e = new KeyEventArgs(Keys.OemPeriod);
                 }
