@@ -63,7 +63,7 @@ namespace Calleno.MMICommon
                     }
                 }
             }
-            else if (GetKeyValue(m_szStdCfgFile, szXPath).bExist)
+            if (!attriinfo.bExist && GetKeyValue(m_szStdCfgFile, szXPath).bExist)
             {
                 attriinfo = GetKeyValue(m_szStdCfgFile, szXPath);
             }
