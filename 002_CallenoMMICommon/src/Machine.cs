@@ -2349,7 +2349,9 @@ namespace Calleno.MMICommon
 				{
 					return false;
 				}
-				SerialParamChange(node_id, index, sub_index, Value);
+				SerialServoEventHandler handler = SerialParamChange;
+				if (handler != null)
+					handler(node_id, index, sub_index, Value);
 				return true;
 			}
 			/// <summary>
