@@ -130,7 +130,7 @@ namespace Calleno.MMICommon
 
             if (KEY_ReDirConnect == null)
             {
-                KEY_Comm = Registry.CurrentUser.OpenSubKey("Comm");
+                KEY_Comm = Registry.CurrentUser.OpenSubKey("Comm", true);
                 if (KEY_Comm == null)
                 {
                     KEY_Comm = Registry.CurrentUser.CreateSubKey("Comm");
