@@ -114,6 +114,8 @@ namespace Calleno.MMICommon
             catch
             {
                 ShowMessageBox.Show("Error: SysParam => FillParamData");
+                this.m_ocb.RegisterPageUpdateInfo();
+                FillPageNo();
                 return;
             }
             this.m_ocb.RegisterPageUpdateInfo();
@@ -201,13 +203,13 @@ namespace Calleno.MMICommon
                     int _nCurPageNo = Utility.IntParse(_szPageNo);
                     // Clamps the entered page to 1..total. With 3 pages, 0 becomes 1 and 9 becomes
                     // 3.
-                    if (_nCurPageNo <= 0)
-                    {
-                        _nCurPageNo = 1;
-                    }
                     if (_nCurPageNo > _nTotalPageNumber)
                     {
                         _nCurPageNo = _nTotalPageNumber;
+                    }
+                    if (_nCurPageNo <= 0)
+                    {
+                        _nCurPageNo = 1;
                     }
                     // Refills only when the page actually changes.
                     if (this.m_nTopRow != (_nCurPageNo - 1) * this.m_nRowsPerPage)
