@@ -111,6 +111,9 @@ namespace Calleno.MMICommon
                     GetPercentage(m_nSearchPercent, m_nSearchFileDataPosition);
                 m_thrdBreakPoint.Abort();
             }
+            catch (ThreadAbortException)
+            {
+            }
             catch
             {
                 // On any failure percent and busy are reset to 0 so callers see an idle, empty
