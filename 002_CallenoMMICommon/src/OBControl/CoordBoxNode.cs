@@ -215,7 +215,7 @@ namespace Calleno.MMICommon.OBControl
                     // DetermineComponentName instead of a Display.
                     if (Utility.FastIntParse(szCoordBoxInfo[11]) > 10)
                     {
-                        m_szXMLDataOut += AddDefineCoord(szAxisInfo[i, 3], szAxisInfo[i, 4], "Coordinate", m_nDispLeft, m_nTop, m_nDispWidth, m_nDispHeight, szCoordBoxInfo[19], "1", szCoordBoxInfo[18], szCoordBoxInfo[21], szCoordBoxInfo[17], szCoordBoxInfo[26]) + "\r\n";
+                        m_szXMLDataOut += AddLabel(szAxisInfo[i, 3], "", m_nDispLeft, m_nTop, m_nDispWidth, m_nDispHeight, szCoordBoxInfo[19], "1", szCoordBoxInfo[18], szCoordBoxInfo[21], szCoordBoxInfo[17], bVisible, szCoordBoxInfo[26]) + "\r\n";
                     }
                     else if (!Machine.Axis.isSpindleAxis(Utility.FastIntParse(szAxisInfo[i, 0])))
                     {
