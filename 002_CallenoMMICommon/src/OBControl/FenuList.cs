@@ -207,8 +207,9 @@ namespace Calleno.MMICommon.OBControl
 
             // Runs after ResetFenuRoot, so it loads the CanCycle menu file of each button on the
             // root level only.
-            for (int i = 0; i < m_ActiveData.Count; i++)
+            for (int i = 0; m_ActiveData != null && i < m_ActiveData.Count; i++)
             {
+                if (m_ActiveData[i].szMenuFile == null) continue;
                 //2.1.讀取功能表迴路緩衝 Build Xml Access
                 Init.m_CanCycle.BuildCanCycleList(Paths.Res.RePath(@"Common\CanCycle\" + m_ActiveData[i].szMenuFile));
                 m_FenuData.AddFenuListData(Paths.Res.RePath(@"Common\CanCycle\" + m_ActiveData[i].szMenuFile));
@@ -230,6 +231,8 @@ namespace Calleno.MMICommon.OBControl
         {
             m_FenuView.Location = new Point(0, 0);
             m_FenuView.Size = new Size(this.Width, this.Height);
+            m_FenuView.DoItemSelect -= new OBListView.DoItemSelectEventHandler(m_FenuView_DoItemSelect);
+            m_FenuView.CursorChange -= new OBListView.CursorChangeEventHandler(m_FenuView_CursorChange);
             m_FenuView.DoItemSelect += new OBListView.DoItemSelectEventHandler(m_FenuView_DoItemSelect);
             m_FenuView.CursorChange += new OBListView.CursorChangeEventHandler(m_FenuView_CursorChange);
             m_FenuView.RenderType = m_nOutline;
@@ -299,7 +302,11 @@ namespace Calleno.MMICommon.OBControl
             {
                 // Only forward moves are pushed, because a back move has already dropped its
                 // entry.
-                if(e.m_SelectItem >= 0) m_szFenuStep.Add(szNewFenu);
+                if(e.m_SelectItem >= 0)
+                {
+                    if (m_szFenuStep.Count == 0) m_szFenuStep.Add(m_szRootName);
+                    m_szFenuStep.Add(szNewFenu);
+                }
                 RenderFenuData(szNewFenu);
             }
 
@@ -357,7 +364,7 @@ namespace Calleno.MMICommon.OBControl
                     }
 
                 //Active menu visible
-                if (ActiveButtonData.szVisible == "false")
+                if (ActiveButtonData.szVisible == "false" || ActiveButtonData.szTitle == null)
                     m_ActiveData.RemoveAt(j);
             }
 
