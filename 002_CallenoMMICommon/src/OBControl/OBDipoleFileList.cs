@@ -18,6 +18,7 @@ namespace Calleno.MMICommon.OBControl
     public class OBDipoleFileList : OBFileList
     {
         OBDipoleFileListData m_FileListArray = new OBDipoleFileListData();
+        bool m_bHideFileSkipped = false;
 
         public OBDipoleFileList()
             : base()
@@ -64,6 +65,7 @@ namespace Calleno.MMICommon.OBControl
             m_nFileIndex = 0;
             m_nSubDirsCount = 0;
             m_nFilesCount = 0;
+            m_bHideFileSkipped = false;
             m_FileListView.Items.Clear();
 
             // The network CNC directory needs a live connection first. If connecting fails, the
@@ -204,7 +206,7 @@ namespace Calleno.MMICommon.OBControl
             for (i = 0; i < count; i++)
             {
                 Item = m_FileListView.Items[i];
-                name = Item.Text;
+                name = (Item.Tag as string) ?? Item.Text;
                 if (!(Item.Checked))
                 {
                     continue;
@@ -238,20 +240,21 @@ namespace Calleno.MMICommon.OBControl
             string szFileSize = "";
             string szFileDate = "";
             string szFileComment = "";
+            string szFullName = "";
 
             try
             {
-                begin = m_FileListView.Items.Count;
+                begin = m_FileListView.Items.Count + (m_bHideFileSkipped ? 1 : 0);
                 if (m_FileListArray.FileList.Count == 0)
                 {
                     SetFocus();
                     return;
                 }
 
-                // Rows are added at most 200 per call, and each call resumes at the current row
-                // count. For example, 450 files and no subdirectories give 200, then 200, then 50
+                // Rows are added at most 200 per call, and each call resumes after the last index
+                // read. For example, 450 files and no subdirectories give 200, then 200, then 50
                 // rows.
-                count = m_FileListArray.FileList.Count - m_FileListView.Items.Count + m_nSubDirsCount;
+                count = m_FileListArray.FileList.Count - begin + m_nSubDirsCount;
                 if (count > 200)
                 {
                     count = 200;
@@ -270,8 +273,10 @@ namespace Calleno.MMICommon.OBControl
                     // row fewer than count.
                     if (szFileName == m_szHideFileName)
                     {
+                        m_bHideFileSkipped = true;
                         continue;
                     }
+                    szFullName = szFileName;
 
                     // hide extend name
                     if (!(m_bShowExtName))
@@ -289,6 +294,7 @@ namespace Calleno.MMICommon.OBControl
                     szFileComment = m_FileListArray.GetFileDescription(begin + i);  // 註解
 
                     AddFileListItem(m_FileListView, (int)INDEX.INDEX_FILE, szFileName, szFileSize, szFileDate, szFileComment, "");
+                    m_FileListView.Items[m_FileListView.Items.Count - 1].Tag = szFullName;
                 }
 
                 m_FileListView.EndUpdate();
