@@ -294,20 +294,26 @@ namespace Calleno.MMICommon.OBControl
                     }
                 }
             }
-            // Both directions of each pair run the same sort here.
+            // Both directions of each pair run the same sort; the opposite direction then reverses the list.
             switch (sortType)
             {
                     case MMIConfig.EFileListSortingType.ByName_AtoZ:
                     case MMIConfig.EFileListSortingType.ByName_ZtoA:
                         SortByName(m_FileList);
+                        if (sortType == MMIConfig.EFileListSortingType.ByName_ZtoA)
+                            m_FileList.Reverse();
                     break;
                     case MMIConfig.EFileListSortingType.ByDate_LateToEarly:
                     case MMIConfig.EFileListSortingType.ByDate_EarlyToLate:
                     SortByDate(m_FileList);
+                    if (sortType == MMIConfig.EFileListSortingType.ByDate_EarlyToLate)
+                        m_FileList.Reverse();
                     break;
                     case MMIConfig.EFileListSortingType.BySize_SmallToBig:
                     case MMIConfig.EFileListSortingType.BySize_BigToSmall:
                         SortBySize(m_FileList);
+                        if (sortType == MMIConfig.EFileListSortingType.BySize_BigToSmall)
+                            m_FileList.Reverse();
                     break;
             }
         }
