@@ -177,7 +177,7 @@ namespace Calleno.MMICommon.OBControl
         {
             myNameCompare nameComparer = new myNameCompare();
 
-            int nIndex = m_FenuArray.BinarySearch(0, m_FenuArray.Count, fenuAppend, nameComparer);
+            int nIndex = m_FenuArray.FindIndex(delegate(FenuType f) { return nameComparer.Compare(f, fenuAppend) == 0; });
             if (nIndex < 0)
                 return (false);
 
@@ -306,7 +306,7 @@ namespace Calleno.MMICommon.OBControl
                 //若已存在同名按鈕：則先刪除舊按鈕，以新按鈕取代
                 if (btn.szBtnName != null)
                 {
-                    int nIndex = m_ActiveFenu.BinarySearch(0, m_ActiveFenu.Count, btn, new btnCompare());
+                    int nIndex = m_ActiveFenu.FindIndex(delegate(ButtonType b) { return new btnCompare().Compare(b, btn) == 0; });
                     if (nIndex >= 0)
                     {
                         m_ActiveFenu.RemoveAt(nIndex);
