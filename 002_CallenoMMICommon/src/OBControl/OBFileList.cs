@@ -1133,7 +1133,7 @@ namespace Calleno.MMICommon.OBControl
             if (nIndex != -1)
             {
                 lvw_List.Items.RemoveAt(nIndex);
-                m_FileListArray.FileList.RemoveAt(nIndex);
+                m_FileListArray.FileList.RemoveAt(nIndex - m_FileListArray.SubDirList.Count);
             }
         }
         protected virtual void InsertFileListItem(ListView lvw_List, string szName)
@@ -1157,11 +1157,11 @@ namespace Calleno.MMICommon.OBControl
                 SizeItem.Text = fo.Length.ToString();
 
                 DateItem = new ListViewItem.ListViewSubItem();
-                DateItem.Text = fo.LastAccessTime.ToString();
+                DateItem.Text = fo.LastWriteTime.ToString();
                 
                 string szComment ="";
 
-                Titlestream = new StreamReader(DirPath + "\\" + fo.Name);
+                Titlestream = new StreamReader(InnerDirPath + "\\" + fo.Name);
                 if (Titlestream != null)
                 {
                     szComment = Titlestream.ReadLine();
@@ -1214,7 +1214,7 @@ namespace Calleno.MMICommon.OBControl
                 }
                 litem.ImageIndex = 0;
                 lvw_List.Items.Insert(nInsertIndex, litem);
-                m_FileListArray.FileList.Insert(nInsertIndex, fo);
+                m_FileListArray.FileList.Insert(nInsertIndex - m_FileListArray.SubDirList.Count, fo);
             }
             catch 
             {
@@ -1278,7 +1278,7 @@ namespace Calleno.MMICommon.OBControl
             int nSeek = (nUpper - nLower) / 2 + nLower;
             litem = new ListViewItem("");
 
-            if (nSeek == nLower)
+            if (nUpper < 0)
             {
                 return -1;
             }
@@ -1316,6 +1316,10 @@ namespace Calleno.MMICommon.OBControl
                         {
                             return nSeek;
                         }
+                    }
+                    if (Str.Equ(lvw_List.Items[nUpper].Text, szName))
+                    {
+                        return nUpper;
                     }
                     return -1;
                 }
@@ -1371,7 +1375,7 @@ namespace Calleno.MMICommon.OBControl
                 }
             }
             if (nSeek == -1)
-                nSeek = nLower + 1;
+                nSeek = Math.Min(nLower + 1, lvw_List.Items.Count);
             return nSeek;
         }
         #endregion
@@ -1382,6 +1386,8 @@ namespace Calleno.MMICommon.OBControl
         {
             // Stops the timer before disposal so no further tick reaches AddFileList.
             m_tmrFileListView.Enabled = false;
+            if (disposing)
+                Machine.Param.DoLanguageChange -= new Machine.Param.LanguageChange(Param_DoLanguageChange);
             base.Dispose(disposing);
         }
 
@@ -1614,11 +1620,11 @@ namespace Calleno.MMICommon.OBControl
                         args.bRestoreDiskC = false;
                         args.bRestoreDiskC = false;
                     }
-                    if (args.m_SelectItem == 1)
+                    if (args.m_SelectItem == 1 && SBUtility.bCanRestoreDiskC)
                     {
                         args.bRestoreDiskC = true;
                     }
-                    else if(args.m_SelectItem == 2)
+                    else if(args.m_SelectItem == 2 || args.m_SelectItem == 1)
                     {
                         args.bRestoreDiskA = true;
                     }
