@@ -331,25 +331,36 @@ namespace Calleno.MMICommon.OBControl
         #endregion
         /// <summary>
         /// True if "$1" appears in any of the first five lines. The file is read with
-        /// StreamReader's default encoding. An I/O error here reaches buildFileList, which drops
-        /// the whole file list.
+        /// StreamReader's default encoding. A file that cannot be opened or read counts as having
+        /// no multi mark.
         /// </summary>
         private bool hasMultiMark(string szFileName)
         {
-            using (StreamReader sr = new StreamReader(szFileName))
+            try
             {
-                if (sr == null)
-                    return false;
-                for (int i = 0; i < 5; i++)
+                using (StreamReader sr = new StreamReader(szFileName))
                 {
-                    if (sr.EndOfStream)
+                    if (sr == null)
                         return false;
-                    string szData = sr.ReadLine();
-                    if (szData.IndexOf("$1") >= 0)
+                    for (int i = 0; i < 5; i++)
                     {
-                        return true;
+                        if (sr.EndOfStream)
+                            return false;
+                        string szData = sr.ReadLine();
+                        if (szData.IndexOf("$1") >= 0)
+                        {
+                            return true;
+                        }
                     }
                 }
+            }
+            catch (IOException)
+            {
+                return false;
+            }
+            catch (UnauthorizedAccessException)
+            {
+                return false;
             }
             return false;
         }
