@@ -509,7 +509,20 @@ namespace Calleno.MMICommon.OBControl
             if (!Disk.Dir.Exist(m_szPath)) return FileInfo;
 
             System.IO.DirectoryInfo DirInfo = new DirectoryInfo(m_szPath);
-            System.IO.FileInfo[] Fileinfo = DirInfo.GetFiles("*");
+            List<System.IO.FileInfo> FileList = new List<System.IO.FileInfo>();
+            List<string> NameList = new List<string>();
+            foreach (string szFilter in m_szFilterList)
+            {
+                foreach (System.IO.FileInfo fi in DirInfo.GetFiles(szFilter))
+                {
+                    if (!NameList.Contains(fi.FullName))
+                    {
+                        NameList.Add(fi.FullName);
+                        FileList.Add(fi);
+                    }
+                }
+            }
+            System.IO.FileInfo[] Fileinfo = FileList.ToArray();
             FileInfo = new ICallenoFileInfo[Fileinfo.Length];
 
             for (int i = 0; i < Fileinfo.Length; i++)
