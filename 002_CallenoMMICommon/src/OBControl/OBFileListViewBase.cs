@@ -342,6 +342,8 @@ namespace Calleno.MMICommon.OBControl
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+                Machine.Param.DoLanguageChange -= new Machine.Param.LanguageChange(Param_DoLanguageChange);
             base.Dispose(disposing);
         }
 
