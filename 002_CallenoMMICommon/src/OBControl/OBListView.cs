@@ -120,12 +120,19 @@ namespace Calleno.MMICommon.OBControl
 			m_nRenderType = 2; //Render as IconView
 		}
 		/// <summary>
-		/// Draws first, then resets the index to 0 and reports that to CursorChange listeners.
+		/// Moves the cursor to the first item, draws, and reports index 0 to CursorChange listeners.
 		/// </summary>
 		public override void Refresh()
 		{
-			DrawScreen();
 			m_nIndex = 0;
+			m_nRow = 0;
+			m_nCol = 0;
+			m_nTopRow = 0;
+			m_VSBar.Value = 0;
+			m_nPreRow = 0;
+			m_nPreCol = 0;
+			m_nPreTopRow = 0;
+			DrawScreen();
 			if (CursorChange != null)
 				CursorChange (this, new SelectEventArgs(m_nIndex));
 			base.Refresh();
@@ -236,7 +243,7 @@ namespace Calleno.MMICommon.OBControl
 			if (SelectedRow < this.m_nTopRow)
 			{
 				// Moving one row above the view scrolls by one row. A larger jump scrolls up a
-				// full page, stopping at 0.
+				// full page, stopping at 0 and at the selected row.
 				if (m_nTopRow-SelectedRow==1)
 				{
 					this.m_nTopRow --;
@@ -246,6 +253,8 @@ namespace Calleno.MMICommon.OBControl
 					this.m_nTopRow -= this.m_nRows;
 					if (this.m_nTopRow<0)
 						this.m_nTopRow = 0;
+					if (this.m_nTopRow>SelectedRow)
+						this.m_nTopRow = SelectedRow;
 				}
 				m_nRow = SelectedRow - this.m_nTopRow;
 				m_nCol = m_nIndex - SelectedRow*m_nCols;
@@ -312,6 +321,7 @@ namespace Calleno.MMICommon.OBControl
 			//Setup Scroll bar
 			m_VSBar.Maximum = m_nTotalRows;
 			m_VSBar.Minimum = 0;
+			m_VSBar.LargeChange = m_nRows;
 			// This only ever shows the scroll bar; only Clear hides it again.
 			if (m_nRows < m_nTotalRows)
 				m_VSBar.Visible=true;
@@ -345,6 +355,14 @@ namespace Calleno.MMICommon.OBControl
 			}
 			// Height 300 with row height 50 gives 6 visible rows.
 			m_nRows = Height / m_nRowHeight;
+			if (m_nCols > 0)
+			{
+				m_nTotalRows = (int)Math.Ceiling ((double)m_RenderData.Count/(double)m_nCols);
+				m_VSBar.Maximum = m_nTotalRows;
+				m_VSBar.LargeChange = m_nRows;
+				if (m_nRows < m_nTotalRows)
+					m_VSBar.Visible=true;
+			}
 		}
 		
 		protected override void OnResize (EventArgs e)
@@ -642,11 +660,17 @@ namespace Calleno.MMICommon.OBControl
 		
 		private void m_VSBar_ValueChanged (object sender, EventArgs e)
 		{
-			// Scrolling with the bar moves the view but not the selected index. m_nPreTopRow is
-			// synced so that IndexControl does not redraw again.
+			// Scrolling with the bar moves the view, and the selected index follows the highlighted
+			// cell. m_nPreTopRow is synced so that IndexControl does not redraw again.
+			int nOldIndex = m_nIndex;
 			m_nTopRow = m_VSBar.Value;
 			this.DrawScreen();
+			m_nIndex = (m_nTopRow+m_nRow)*m_nCols+m_nCol;
 			m_nPreTopRow = m_nTopRow;
+			m_nPreRow = m_nRow;
+			m_nPreCol = m_nCol;
+			if (m_nIndex != nOldIndex && CursorChange != null)
+				CursorChange (this, new SelectEventArgs(m_nIndex));
 			this.Invalidate();
 		}
 	}	
