@@ -305,6 +305,7 @@ namespace Calleno.MMICommon.OBControl
                     case (XmlNodeType.Element):
                         {
                             nLevel++;
+                            bool bEmptyElement = xmlReader.IsEmptyElement;
                             // Elements below level 1 are written into their top-level parent's
                             // text rather than stored on their own.
                             if (nLevel > 0)
@@ -326,11 +327,21 @@ namespace Calleno.MMICommon.OBControl
                                 for (i = 0; i < xmlReader.AttributeCount; i++)
                                 {
                                     xmlReader.MoveToNextAttribute();
-                                    szNodeName = szNodeName + " " + xmlReader.Name + "=\"" + xmlReader.Value + "\"";
+                                    string szAttrValue = xmlReader.Value.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+                                    szNodeName = szNodeName + " " + xmlReader.Name + "=\"" + szAttrValue + "\"";
                                 }
                                 szNodeName = "<" + szNodeName + ">";
                                 szXMLData += szNodeName;
 
+                            }
+                            if (bEmptyElement)
+                            {
+                                xmlReader.MoveToElement();
+                                if (nLevel > 0)
+                                {
+                                    goto case XmlNodeType.EndElement;
+                                }
+                                nLevel--;
                             }
                             break;
                         }
@@ -529,11 +540,12 @@ namespace Calleno.MMICommon.OBControl
                         szDec += "0";
                     }
 
-                    if (!Machine.Param.isSpindlePosDisplay &&
+                    if (Machine.Axis.isSpindleAxis(nAxisID) &&
+                        !Machine.Param.isSpindlePosDisplay &&
                         !Machine.Spindle.Off_StatusInAxisID[nAxisID])
                     {
-                        // When spindle positions are hidden and the axis is not flagged in the
-                        // spindle status, zero is shown in the same format.
+                        // When spindle positions are hidden and a spindle axis is not flagged in
+                        // the spindle status, zero is shown in the same format.
                         ComponentProperty[CoordBox.szAxisInfo[j, 3] + ".Caption"] = 0.0.ToString(szDec);
                         continue;
                     }
