@@ -113,7 +113,7 @@ namespace OpenNETCF.Win32
                 RegValue_Node.SetAttribute("key", "HKEY_LOCAL_MACHINE");
                 RegValue_Node.SetAttribute("subkey", strKeyName);
                 RegValue_Node.SetAttribute("type", strType);
-                RegValue_Node.SetAttribute("value", strValue.ToString());
+                RegValue_Node.SetAttribute("value", ValueToString(strValue));
                 RegValue_Node.SetAttribute("action", "SetValue");
 
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
@@ -153,7 +153,7 @@ namespace OpenNETCF.Win32
                 RegValue_Node.SetAttribute("key", "HKEY_CLASSES_ROOT");
                 RegValue_Node.SetAttribute("subkey", strKeyName);
                 RegValue_Node.SetAttribute("type", strType);
-                RegValue_Node.SetAttribute("value", strValue.ToString());
+                RegValue_Node.SetAttribute("value", ValueToString(strValue));
                 RegValue_Node.SetAttribute("action", "SetValue");
 
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
@@ -192,7 +192,7 @@ namespace OpenNETCF.Win32
                 RegValue_Node.SetAttribute("key", "HKEY_CURRENT_USER");
                 RegValue_Node.SetAttribute("subkey", strKeyName);
                 RegValue_Node.SetAttribute("type", strType);
-                RegValue_Node.SetAttribute("value", strValue.ToString());
+                RegValue_Node.SetAttribute("value", ValueToString(strValue));
                 RegValue_Node.SetAttribute("action", "SetValue");
 
                 WindowsRegistry_Node.AppendChild(RegValue_Node);
@@ -206,6 +206,25 @@ namespace OpenNETCF.Win32
                 DumpCurrentUserKey(SubKey, TargetXML, WindowsRegistry_Node);
             }
 
+        }
+
+        /// <summary>
+        /// Binary data becomes hex bytes parted by spaces ("0A FF 10"), as the installer reads them
+        /// back, and multi-strings are joined by newlines; other values use their own text form.
+        /// </summary>
+        private static string ValueToString(object value)
+        {
+            byte[] bytes = value as byte[];
+            if (bytes != null)
+            {
+                return BitConverter.ToString(bytes).Replace("-", " ");
+            }
+            string[] strings = value as string[];
+            if (strings != null)
+            {
+                return string.Join("\n", strings);
+            }
+            return value.ToString();
         }
 
         /// <summary>
