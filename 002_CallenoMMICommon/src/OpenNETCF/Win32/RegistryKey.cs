@@ -519,6 +519,8 @@ namespace OpenNETCF.Win32
             if (registryKey == null)
                 return "Unknown";
 
+            try
+            {
             // Only "Shared" and "System" are accepted, and only when stored as a string or
             // expandable string.
             switch (valueName)
@@ -536,6 +538,11 @@ namespace OpenNETCF.Win32
             // The type was checked above, so GetValue returns a string here with its trailing NULs
             // removed.
             return registryKey.GetValue(valueName).ToString();
+            }
+            finally
+            {
+                registryKey.Close();
+            }
         }
 
 
@@ -562,6 +569,8 @@ namespace OpenNETCF.Win32
             if (registryKey == null)
                 return "Unknown";
 
+            try
+            {
             // A missing key, an unknown name and a wrong type all return "Unknown".
             switch (valueName)
             {
@@ -590,6 +599,11 @@ namespace OpenNETCF.Win32
                     return "Unknown"; ;
             }
             return registryKey.GetValue(valueName).ToString();
+            }
+            finally
+            {
+                registryKey.Close();
+            }
         }
 
 
