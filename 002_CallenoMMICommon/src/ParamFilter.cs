@@ -453,7 +453,7 @@ namespace Calleno.MMICommon
 
                 // Each entry covers 4 numbers, and only the first IOENC-count stay. With a count
                 // of 2, 2024 and 2025 stay, while 2026 and 2027 are disabled.
-                if (nNo >= m_nTwoIBitsMpgFilterTable[i] && nNo < (m_nTwoIBitsMpgFilterTable[i] + 4))
+                if (m_nTwoIBitsMpgFilterTable[i] != 2067 && nNo >= m_nTwoIBitsMpgFilterTable[i] && nNo < (m_nTwoIBitsMpgFilterTable[i] + 4))
                 {
                     if ((nNo >= (m_nTwoIBitsMpgFilterTable[i] + m_nIOENCSupportFuncNum)))
                     {
