@@ -462,7 +462,9 @@ namespace Calleno.MMICommon
 					if(m_NC != null)
 						return m_NC;
 					// "CncCurDir" is preferred; NcFiles is used only when it is blank.
-					string dir = Cnc.LookupCncDirs("CncCurDir").Trim();
+					string dir = Cnc.LookupCncDirs("CncCurDir");
+					if(dir != null)
+						dir = dir.Trim();
 					if(dir == null || dir == "")
 						dir = Cnc.LookupCncDirs("NcFiles").Trim();
 					// Strips trailing backslashes but keeps at least one character. "D:\\Nc\\\\"
