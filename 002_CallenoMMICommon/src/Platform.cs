@@ -667,6 +667,7 @@ namespace Calleno.MMICommon
 
                 m_Thread = new Thread(new ThreadStart(Task));
                 m_Thread.Priority = ThreadPriority.AboveNormal;
+                m_Thread.IsBackground = true;
 
                 m_Thread.Start();
             }
