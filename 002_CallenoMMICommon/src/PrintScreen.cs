@@ -62,7 +62,7 @@ namespace Calleno.MMICommon
         private static extern void DeleteObject(IntPtr hObj);
 
         [DllImport("coredll.dll")]
-        private static extern void ReleaseDC(IntPtr hDC);
+        private static extern Int32 ReleaseDC(IntPtr hWnd, IntPtr hDC);
 
         [DllImport("coredll.dll")]
         private static extern void DeleteDC(IntPtr hDC);
@@ -207,7 +207,7 @@ namespace Calleno.MMICommon
             // The DIB section is selected out again and then deleted, because a bitmap still
             // selected into a DC should not be deleted.
             DeleteDC(hdcCompatible);
-            ReleaseDC(hdcScreen);
+            ReleaseDC(IntPtr.Zero, hdcScreen);
             return returnPicData;
         }
 

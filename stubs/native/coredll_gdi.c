@@ -88,9 +88,10 @@ CE_API void DeleteDC(HANDLE hdc)
     }
 }
 
-CE_API void ReleaseDC(HANDLE hdc)
+CE_API int ReleaseDC(HANDLE hwnd, HANDLE hdc)
 {
     DeleteDC(hdc);
+    return 1;
 }
 
 static int mask_shift(unsigned long mask)
