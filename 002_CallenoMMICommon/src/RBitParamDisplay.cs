@@ -230,7 +230,7 @@ namespace Calleno.MMICommon
         {
             // Expects a name like "ParamGrid.Inp_Param[r][c]": the first brackets give the row and
             // the last brackets give the column.
-            if (m_szFocusComponent.Length > 0)
+            if (m_szFocusComponent.Length > 0 && m_szFocusComponent.IndexOf("[") >= 0)
             {
                 int sRow = Utility.FastIntParse(m_szFocusComponent.Substring(m_szFocusComponent.IndexOf("[") + 1,
                                                        m_szFocusComponent.IndexOf("]") - m_szFocusComponent.IndexOf("[") - 1));
