@@ -45,7 +45,7 @@ namespace Calleno.MMICommon
 
             m_ChannelIdMap.Add(tType, nChannelID);
             List<EventTriggerStruct.DataNode> tDataNodeList = new List<EventTriggerStruct.DataNode>();
-            m_NodeListMap.Add(nChannelID, tDataNodeList);
+            m_NodeListMap[nChannelID] = tDataNodeList;
         }
 
         public void SetData(List<EventTriggerStruct.DataRecord> tRecordList)
