@@ -204,7 +204,7 @@ namespace Calleno.MMICommon
                 m_nKeepCurrentPage--;
                 if (m_nKeepCurrentPage < 1)
                 {
-                    m_nKeepCurrentPage = m_nKeepTotalPage;
+                    m_nKeepCurrentPage = Math.Max(1, m_nKeepTotalPage);
                 }
             }
             else
