@@ -459,6 +459,7 @@ namespace Calleno.MMICommon
                 ShowMessageBox.Show(
                     ResMap.Lookup("Autho::Error"),
                     ResMap.Lookup("Autho::Error"));
+                return;
             }
 
             #endregion
