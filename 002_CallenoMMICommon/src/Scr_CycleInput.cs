@@ -168,7 +168,7 @@ namespace Calleno.MMICommon
                 return "";
 
             // Skips one optional "=" after the address, so "X10" and "X=10" both give "10".
-            if (arg.Substring(index + macroAddr.Length, 1) == "=")
+            if (index + macroAddr.Length < arg.Length && arg.Substring(index + macroAddr.Length, 1) == "=")
             {
                 result = arg.Substring(index + macroAddr.Length + 1);
             }
@@ -179,7 +179,7 @@ namespace Calleno.MMICommon
 
             char[] arr = result.Trim().ToCharArray();
            
-            for (int i = 0; i < result.Length; ++i)
+            for (int i = 0; i < arr.Length; ++i)
             {
                 // Keeps digits, '-' and '.' up to the first other character. For example, address
                 // "X" in "X-12.5Z3" gives "-12.5".
@@ -506,11 +506,8 @@ namespace Calleno.MMICommon
 
                 InputVal[i] = m_ocbCycleInput.ComponentProperty[IAddr.InputName + ".Value"];
 
-                // An empty field leaves the value already read from the block unchanged.
-                if (InputVal[i].Length > 0)
-                {
-                    m_ArguValue[i] = InputVal[i];
-                }
+                // An empty field clears the value already read from the block.
+                m_ArguValue[i] = InputVal[i];
             }
         }
 
