@@ -246,7 +246,7 @@ namespace Calleno.MMICommon
                 }
 
                 if (!MatchesCNCModule(allKey, allUnit))
-                    break;
+                    continue;
 
                 module.units = allUnit;
                 burnin_modules.Add(module);
