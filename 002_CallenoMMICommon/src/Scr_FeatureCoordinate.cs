@@ -371,9 +371,10 @@ namespace Calleno.MMICommon
                         vectorNew.Z = (Convert.ToDouble(Cnc.RegistryVar[4759] - Cnc.RegistryVar[4753])) / 1000;
                         vectorNew = vectorNew.Normalize();
 
-                        // Collinearity is judged by exact equality of the two normalized
-                        // directions.
-                        if ((m_FeatureAxisX.X == vectorNew.X) && (m_FeatureAxisX.Y == vectorNew.Y) && (m_FeatureAxisX.Z == vectorNew.Z))
+                        // Collinearity is judged by the cross product of the two normalized
+                        // directions being near zero, in either direction.
+                        Vector3D vectorCross = m_FeatureAxisX * vectorNew;
+                        if (vectorCross.dot(vectorCross) <= 0.0001 * 0.0001)
                         {
 
                             ShowMessageBox.Show(ResMap.Lookup("MMI::FeatureCoordinate::PointsCoLinear"));
@@ -507,6 +508,9 @@ namespace Calleno.MMICommon
                 m_Euler1 = (Convert.ToDouble(Cnc.RegistryVar[4760])) / 1000;
                 m_Euler2 = (Convert.ToDouble(Cnc.RegistryVar[4761])) / 1000;
                 m_Euler3 = (Convert.ToDouble(Cnc.RegistryVar[4762])) / 1000;
+                double dEuler1 = m_Euler1 / 180 * Math.PI;
+                double dEuler2 = m_Euler2 / 180 * Math.PI;
+                m_FeatureAxisZ = new Vector3D(Math.Sin(dEuler1) * Math.Sin(dEuler2), -Math.Cos(dEuler1) * Math.Sin(dEuler2), Math.Cos(dEuler2));
                 return;
             }
             else
