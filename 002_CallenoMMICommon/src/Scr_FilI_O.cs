@@ -412,6 +412,7 @@ namespace Calleno.MMICommon
                 // TCP import uses a local source list and a remote destination list.
                 m_DipoleFileSrc.Visible = false;
                 m_FileDes.Visible = false;
+                m_FileDes.Selected = false;
                 m_FileSrc.Visible = true;
                 m_FileSrc.DirPath = m_szSrcPath;
                 m_FileSrc.SetFocus();
@@ -567,10 +568,10 @@ namespace Calleno.MMICommon
 				else
 				{
 					transferParameter = new TFileTransferParameter();
-					// Paths are built from m_szSrcPath and m_szDesPath as set by Set_I_E_Path or a
-					// device pick, not from the directory the list is currently browsing.
+					// The local path comes from the directory the source list is browsing; the
+					// remote path is built from m_szDesPath as set by Set_I_E_Path.
 					transferParameter.LocalFileName = 
-						m_szSrcPath + "\\" + szFileName;
+						m_FileSrc.InnerDirPath + "\\" + szFileName;
 					transferParameter.DestFileName = 
 						m_szDesPath + "\\" + szFileName;
 					transferParameterList.Add(transferParameter);
@@ -649,12 +650,15 @@ namespace Calleno.MMICommon
                         }
                         else
                         {
-                            // The steps run in a fixed order: delete, copy from "_Temp", then
-                            // delete "_Temp". This keeps a complete copy of the new file present
-                            // until the target has been written.
+                            // The steps run in a fixed order: delete, then move "_Temp" onto
+                            // the target. If the move fails, "_Temp" is kept so a complete copy
+                            // of the new file stays present.
                             OcApiTCP.TCPFileDelete(szTargetFile);
-                            OcApiTCP.TCPFileCopy(szTargetFile + "_Temp", szTargetFile);
-                            OcApiTCP.TCPFileDelete(szTargetFile + "_Temp");
+                            if (!OcApiTCP.TCPFileMove(szTargetFile + "_Temp", szTargetFile))
+                            {
+                                ShowMessageBox.Show(m_uploadStoppedParam.FailMessage);
+                                return;
+                            }
                             continue;
                         }
                     }
@@ -686,8 +690,8 @@ namespace Calleno.MMICommon
                 TFileTransferParameter transferParameter = new TFileTransferParameter();
                 // DestFileName always names the remote-side file and LocalFileName the local one.
                 // For a download, the remote source path therefore goes into DestFileName.
-                transferParameter.DestFileName = m_szSrcPath + "\\" + szlInstallName[i];
-                transferParameter.LocalFileName = m_szDesPath + "\\" + szlInstallName[i];
+                transferParameter.DestFileName = m_DipoleFileSrc.InnerDirPath + "\\" + szlInstallName[i];
+                transferParameter.LocalFileName = m_FileDes.InnerDirPath + "\\" + szlInstallName[i];
                 transferParameterList.Add(transferParameter);
             }
 
