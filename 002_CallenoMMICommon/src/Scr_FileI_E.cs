@@ -591,6 +591,8 @@ namespace Calleno.MMICommon
             try
             {
                 m_ocbBackgnd.LoadPage(szOCBFile, true);
+                m_DipoleFileSrc.Visible = false;
+                m_FileSrc.Visible = true;
 
                 if (bExport)
                 {
