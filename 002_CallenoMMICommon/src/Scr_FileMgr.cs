@@ -236,7 +236,7 @@ namespace Calleno.MMICommon
             m_scrFileI_E.SetPopupbase(true);
             m_scrFileI_E.Location = ReLayout.Point(0, 5);
             m_scrFileI_E.Size = ReLayout.Size(730, 460);
-            m_scrFileI_E.DoExitScreen += new DoExitScreenEventHandler(PopupMessageClose);
+            m_scrFileI_E.DoExitScreen += new DoExitScreenEventHandler(m_FileI_E_DoExitScreen);
             m_scrFileI_E.DoBrowserAction += new DoBrowserActionEventHandler(RaiseBrowserAction);
             m_scrFileI_E.SendToBack();
             m_scrFileI_E.Visible = false;
@@ -321,6 +321,7 @@ namespace Calleno.MMICommon
             ActivePanel = null;
             m_scrFileI_E.Visible = false;
             m_scrFileI_E.SendToBack();
+            UpdateFileList();
             RaiseChangeFenu(this, new HintEventArgs(".."));
         }
         #endregion
@@ -783,6 +784,7 @@ namespace Calleno.MMICommon
                 if (MyReturn != DialogResult.OK) return;
                 // An empty new name cancels without a message.
                 if (InputBox.InputValue.Length == 0) return;
+                if (IsInputFilenameOK(InputBox.InputValue) == false) return;
                 if (Machine.isFileInUse(InputBox.InputValue))
                 {
                     ShowMessageBox.Show(InputBox.InputValue + ResMap.Lookup("MMI::Program::RenFileInhibit"));
