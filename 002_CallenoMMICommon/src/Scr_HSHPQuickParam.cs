@@ -256,7 +256,7 @@ namespace Calleno.MMICommon
 
       if (!m_isOnShow)
       {
-        ShowMessageBox.Show(e.ErrorMessageID, ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
+        ShowMessageBox.Show(ResMap.Lookup(e.ErrorMessageID), ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
       }
       m_ocbHSHPQuickParam.Focus();
     }
@@ -323,8 +323,8 @@ namespace Calleno.MMICommon
             //QuickSpeed input
             _TPrecisionRecord = Cnc.PrecisionRecord.QuickLV1;
             // Read, change one field, then assign the whole record back so its other fields keep
-            // their values. If parsing throws, the empty catch below skips the write and the field
-            // keeps the typed text.
+            // their values. If parsing throws, the catch below skips the write and restores the
+            // old text.
             _TPrecisionRecord.CuttingTA = Utility.IntParse(szInput);
             Cnc.PrecisionRecord.QuickLV1 = _TPrecisionRecord; 
             break;
@@ -433,6 +433,7 @@ namespace Calleno.MMICommon
       }
       catch
       {
+        m_ocbHSHPQuickParam.ComponentProperty[m_szFocusField + ".Value"] = m_szOldString;
       }
       // Reached after every outcome, including a caught exception, so focus always returns to the
       // browser.
@@ -492,13 +493,14 @@ namespace Calleno.MMICommon
       //Avoid exception when input Illegal character
       //If input Illegal character, o temporary value
       int nInputValue = nVaildcValue;
-      // Unparseable input keeps the counterpart value, so it compares equal and passes this check.
+      // Unparseable input fails this check.
       try
       {
         nInputValue = Utility.IntParse(szInputValue);
       }
       catch
       {
+        return false;
       }
       // Equal values pass in both directions, so Lv1 and Lv9 may hold the same setting.
       if (nInputValue == nVaildcValue)
