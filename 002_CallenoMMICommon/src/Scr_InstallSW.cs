@@ -28,6 +28,7 @@ namespace Calleno.MMICommon
         /// </summary>
         private static Frm_MMIMessageBox m_tWaitingMsg;
         private static Thread m_WaitMsgThread;
+        private static ManualResetEvent m_WaitMsgReady = new ManualResetEvent(false);
 
         public Scr_InstallSW()
         {
@@ -157,6 +158,7 @@ namespace Calleno.MMICommon
                     // TStoppedPara, so the type must stay the same.
                     selSendProccessBar.StoppedParameter = tInstallPara;
                     selSendProccessBar.Text = ResMap.Lookup("MMI::Setup::Frm_PSetup");
+                    m_szReturnErrMsg = "";
                     selSendProccessBar.Start(InstallList);
                     if (m_szReturnErrMsg.Length != 0)
                     {
@@ -276,6 +278,8 @@ namespace Calleno.MMICommon
             m_tWaitingMsg = new Frm_MMIMessageBox();
             m_tWaitingMsg.SetLayout(ResMap.Lookup("MMI::Setup::WaitUntilSuccess"), "", "");
             m_tWaitingMsg.Activate();
+            IntPtr hWnd = m_tWaitingMsg.Handle;
+            m_WaitMsgReady.Set();
             Application.Run(m_tWaitingMsg);
         }
 
@@ -290,14 +294,17 @@ namespace Calleno.MMICommon
             // A new thread is started only when the static field is still null.
             if (m_WaitMsgThread == null)
             {
+                m_WaitMsgReady.Reset();
                 m_WaitMsgThread = new Thread(new ThreadStart(WaitingMsg));
                 m_WaitMsgThread.Start();
+                m_WaitMsgReady.WaitOne();
             }
 
             OcApiTCP.TModifyError err = OcApiTCP.Install(((TStoppedPara)e.CallBackParameter).Method);
             if (m_WaitMsgThread != null)
             {
                 m_tWaitingMsg.CloseSafe();
+                m_WaitMsgThread = null;
             }
             switch (err)
             {
