@@ -244,20 +244,23 @@ namespace Calleno.MMICommon {
       }
 
       // Only edit keys are checked. C89 equal to 255 is tested before the busy state. Either
-      // refusal leaves the first pane read-only until a later edit key finds both conditions
+      // refusal leaves both panes read-only until a later edit key finds both conditions
       // clear.
       if (KeyBoard.CheckKeyEditProg(e.KeyValue)) {
         if (Cnc.PLC.CBit[89] == 255) {
           m_octMDI.isEditable = false;
+          m_octMDI2.isEditable = false;
           ShowMessageBox.Show(ResMap.Lookup("MMI::Program::C89EditProhibit"));
           return;
         }
         if (Machine.Status.isBusy) {
           m_octMDI.isEditable = false;
+          m_octMDI2.isEditable = false;
           ShowMessageBox.Show(ResMap.Lookup("MMI::Program::EditProhibit"));
           return;
         } else {
           m_octMDI.isEditable = true;
+          m_octMDI2.isEditable = true;
         }
       }
     }
