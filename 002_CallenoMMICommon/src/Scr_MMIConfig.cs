@@ -237,6 +237,10 @@ namespace Calleno.MMICommon
         private void OCB_MMIConfig_OnEditorClose(object sender, Calleno.OpenCNC.Forms.OCBrowser.EditorCloseEventArgs e)
         {
             string szNewValue = (m_ocbMMIConfig.ComponentValue["MMIGrid.Inp_Value[" + m_nFocusRow + "]"]).ToString().Trim();
+            if (MMIConfig.m_NodeInfo[m_nFocusedItemIndex].szValue == "" && szNewValue == ResMap.Lookup("Browser::SetMMIConfig::Caption::SystemDefault").Trim())
+            {
+                return;
+            }
             ModifyNodeValue(szNewValue);
         }
 
