@@ -388,6 +388,7 @@ namespace Calleno.MMICommon
             // checks inside find a change.
             LoadOCTextFile(Cnc.RegistryVar[4030] == (int)CncControl.CncMode.CNC_MODE_AUTO);
 
+            m_tmr100ms.Enabled = true;
             m_tmr300ms.Enabled = true;
 
             // The flag is cleared before the message, and the message is shown only when the
@@ -680,7 +681,7 @@ namespace Calleno.MMICommon
         }
 
         /// <summary>
-        /// Both timers stop here. On_Show turns only the 300 ms timer back on.
+        /// Both timers stop here. On_Show turns both timers back on.
         /// </summary>
         void Cnc_SvoPowerOff(object sender, EventArgs e)
         {
@@ -2195,8 +2196,8 @@ namespace Calleno.MMICommon
             // One file is split at "$2". Box 1 shows from the start up to "$2" and box 2 from "$2"
             // to the end, and the start line chosen above lets break lines in box 2 be mapped back
             // to file lines.
-            m_octMonProg.LoadFile(szDirectoryPath + "\\" + Cnc.State.CurrentExeProgram(1), @"BOF", @"$2");
-            m_octMonProg2.LoadFile(szDirectoryPath + "\\" + Cnc.State.CurrentExeProgram(2), @"$2", @"EOF");
+            m_octMonProg.LoadFile(szDirectoryPath + "\\" + szFileName, @"BOF", @"$2");
+            m_octMonProg2.LoadFile(szDirectoryPath + "\\" + szFileName, @"$2", @"EOF");
         }
 
         private void SimuErr(object sender, EventArgs e)
