@@ -614,6 +614,16 @@ namespace Calleno.MMICommon
                 // when the NetworkSet_2nd page loads.
                 m_szEnableDHCPArray[0] = m_NetValue.EnableDHCP1.ToString();
                 m_szEnableDHCPArray[1] = m_NetValue.EnableDHCP2.ToString();
+                // Port 2's cached values start from its stored static settings, so a save keeps
+                // them when its page is not opened.
+                if ( m_nPortCount == 2 )
+                {
+                    m_szIPAddressArray[1] = m_NetValue.IPAddress2[0];
+                    m_szSubnetMaskArray[1] = m_NetValue.SubnetMask2[0];
+                    m_szDefGatewayArray[1] = m_NetValue.DefaultGateway2[0];
+                    m_szPriDNSArray[1] = m_NetValue.DNS2[0];
+                    m_szPriWINSArray[1] = m_NetValue.WINS2[0];
+                }
                 
                 m_ocbNetSet.ComponentProperty["Inp_IsEnableDHCP.Value"] = m_NetValue.EnableDHCP1.ToString();
                 if ( m_szEnableDHCPArray[0] == "0")
