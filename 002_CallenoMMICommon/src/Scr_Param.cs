@@ -87,7 +87,8 @@ namespace Calleno.MMICommon
 
         public override void On_Hide(object sender, ActionEventArgs e)
         {
-            m_ActiveParamDisplay.Hide();
+            if (m_ActiveParamDisplay != null)
+                m_ActiveParamDisplay.Hide();
         }
 
         public override void On_KeyDown(object sender, KeyEventArgs e)
@@ -523,7 +524,7 @@ namespace Calleno.MMICommon
         private void OnErrorMessage(OCBrowser.ErrorMessageEventArgs e)
         {
             e.bHandled = true;
-            ShowMessageBox.Show(e.ErrorMessageID, ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
+            ShowMessageBox.Show(ResMap.Lookup(e.ErrorMessageID), ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
         }
 
         private void Param_DoLanguageChange()
