@@ -143,7 +143,7 @@ namespace Calleno.MMICommon
             if (Cnc.Alarm.PendingCount > 0 || MMIAlarmMsg.PendingCount > 0)
             {
                 RefreshPendingAlarm();
-                Cnc.PLC.RRegister[606] = Cnc.PLC.RRegister[606] & 0x11111110; //Clear alarm info
+                Cnc.PLC.RRegister[606] = Cnc.PLC.RRegister[606] & ~0x1; //Clear alarm info
                 //If alarm being send when user editing MPG offset value, show alarm and exit editing mode.
                 if (CustomApi.Fbr_FunctionKey.ActiveFenu == "MPGMessage")
                 {
