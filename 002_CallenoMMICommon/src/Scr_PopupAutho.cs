@@ -125,11 +125,11 @@ namespace Calleno.MMICommon
                 || m_szFocusComponent == "Inp_NewPassword"
                 || m_szFocusComponent == "Inp_ConfirmPassword")
             {
-                // KeyData includes modifier bits, so only unmodified letter, top-row digit and
-                // numeric-keypad digit keys fall inside these ranges.
-                if ((e.KeyData >= Keys.A && e.KeyData <= Keys.Z) // 0x41-0x5A
-                    || (e.KeyData >= Keys.D0 && e.KeyData <= Keys.D9)
-                    || (e.KeyData >= Keys.NumPad0 && e.KeyData <= Keys.NumPad9))
+                // KeyCode excludes modifier bits, so letter, top-row digit and numeric-keypad
+                // digit keys fall inside these ranges with or without modifiers.
+                if ((e.KeyCode >= Keys.A && e.KeyCode <= Keys.Z) // 0x41-0x5A
+                    || (e.KeyCode >= Keys.D0 && e.KeyCode <= Keys.D9)
+                    || (e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9))
                 {
                     MMIApi.bProtectOPLogPostKeydown = true;
                 }
@@ -361,9 +361,9 @@ namespace Calleno.MMICommon
                         string szValidatedNumber = AuthoManager.GetValidatedNumber(szName);
                         
                         // With no user name or no validated number there is nothing to show, so
-                        // the method returns and the current hint stays as it is.
+                        // the switch is left and the current hint stays as it is.
                         if (szName.Length == 0 || szValidatedNumber.Length == 0)
-                            return;
+                            break;
 
                         // 如果是Syntec@Root，就打出ValidateNumber
                         if (szName == "CALLENO")
@@ -379,7 +379,7 @@ namespace Calleno.MMICommon
                         string szValidatedNumber = AuthoManager.GetValidatedNumber(szName);
 
                         if (szName.Length == 0 || szValidatedNumber.Length == 0)
-                            return;
+                            break;
 
                         // 如果不是Syntec@Root，就打出ValidateNumber
                         if (szName != "CALLENO")
