@@ -107,16 +107,16 @@ namespace Calleno.MMICommon
                 }
                 else if (szTemp[nLength - 1].ToUpper().IndexOf(@"=") > -1)
                 {
-                    // Parts are read from the end back to the part holding ".XML". Only the first
-                    // two underscore parts make up the file name.
+                    // Parts are read from the end back to the part holding ".XML". All parts up to
+                    // and including that one make up the file name.
                     for (int i = (nLength - 1); i >= 0; i--)
                     {
                         if (szTemp[i].ToUpper().IndexOf(@".XML") > -1)
                         {
                             szFileName = szTemp[0];
-                            if (i >= 1)
+                            for (int j = 1; j <= i; j++)
                             {
-                                szFileName += @"_" + szTemp[1];
+                                szFileName += @"_" + szTemp[j];
                             }
                             return;
                         }
