@@ -222,14 +222,20 @@ namespace Calleno.MMICommon
                     // A value with a decimal point is scaled by 10 to the power Cnc.State[261 +
                     // axis ID]; with a power of 3, 12.5 becomes 12500. Without a point the number
                     // is stored unscaled, so "X=125" stores 125.
-                    if (szValue.IndexOf(".") != -1)
+                    try
                     {
-                        Cnc.State.RelativePosition[(int)nID] = Convert.ToInt32(lfValue * Math.Pow((double)10, Cnc.State[261 + nID]));
-                    }
+                        if (szValue.IndexOf(".") != -1)
+                        {
+                            Cnc.State.RelativePosition[(int)nID] = Convert.ToInt32(lfValue * Math.Pow((double)10, Cnc.State[261 + nID]));
+                        }
 
-                    else
+                        else
+                        {
+                            Cnc.State.RelativePosition[(int)nID] = Convert.ToInt32(lfValue);
+                        }
+                    }
+                    catch (OverflowException)
                     {
-                        Cnc.State.RelativePosition[(int)nID] = Convert.ToInt32(lfValue);
                     }
                 }
             }
