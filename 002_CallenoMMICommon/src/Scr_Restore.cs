@@ -294,12 +294,11 @@ namespace Calleno.MMICommon
         }
 
         /// <summary>
-        /// Shows the archive's comment, then later overwrites it with m_szFileComment, which is
-        /// empty unless set elsewhere.
+        /// Loads the archive's comment into m_szFileComment and shows it.
         /// </summary>
         private void DoShowRestoreNameAndComment(object sender, ActionEventArgs e)
         {
-            m_TextFileComment.Text = m_BackupItemMgr.GetZipFileComment(m_szFullFilePath);
+            m_szFileComment = m_BackupItemMgr.GetZipFileComment(m_szFullFilePath);
             m_ocRestore.ComponentProperty["Pan_SplitFilePathLine.Visible"] = "True";
             m_ocRestore.ComponentProperty["Pan_SplitFileNameLine.Visible"] = "True";
             m_ocRestore.ComponentProperty["Pan_SplitHLine.Visible"] = "True";
@@ -431,6 +430,9 @@ namespace Calleno.MMICommon
             }
             else // 一般 Backup 檔案
             {
+                if (bRestoreList == null)
+                    return;
+
                 bABC = CheckAutoBackup(E_AB_Action.AB_DiskC, bRestoreList);
                 bABA = CheckAutoBackup(E_AB_Action.AB_DiskA, bRestoreList);
                 bABV = CheckAutoBackup(E_AB_Action.AB_DiskC_OCRes, bRestoreList);
@@ -777,6 +779,10 @@ namespace Calleno.MMICommon
             if (m_CheckBoxMgr.isSBSelected(m_ocRestore))
                 return true;
 
+
+            // An unreadable list is reported by GetRestoreList.
+            if (bRestoreList == null)
+                return true;
 
             for (int nItemIndex = 0; nItemIndex < bRestoreList.Length; nItemIndex++)
             {
