@@ -40,8 +40,8 @@ namespace Calleno.MMICommon
         private FlowChart.AT_State m_State = FlowChart.AT_State.SetAxis;
         private SerialServoEnum.Vendor m_AxisVender = SerialServoEnum.Vendor.VENDOR_UNKNOWN;
         /// <summary>
-        /// Only the first entry into AdavncedMode reads the parameters from the servo. Nothing here
-        /// sets this back to true.
+        /// Only the first entry into AdavncedMode of a run reads the parameters from the servo.
+        /// Starting a new run at step 1 sets this back to true.
         /// </summary>
         private bool m_bInitAdvancedPar = true;
         /// <summary>
@@ -298,6 +298,7 @@ namespace Calleno.MMICommon
             if ((m_nLabStep == 1) && (Machine.SerialServo.NumOfConnectServo > (int)m_ocbAutoTune.ComponentValue["Param1"]))
             {
                 m_nAxisIndex = (int)m_ocbAutoTune.ComponentValue["Param1"];
+                m_bInitAdvancedPar = true;
                 m_tFlowManager.StartStep(m_nAxisIndex, new FlowChart.HandleStateCallback(AT_StateMachine));
                 Machine.SerialServo.AxisInfo AxisInfo = Machine.SerialServo.GetAxisInfo(m_nAxisIndex);
                 m_AxisVender = AxisInfo.VendorID;
@@ -536,7 +537,11 @@ namespace Calleno.MMICommon
                 if (!isCommand)
                     m_ocbAutoTune.ComponentProperty[ParamName + ".HintLabel"] += (":" + cmd.szDescription);
 
-                Machine.SerialServo.ReadData(nPortID, cmd.nIndex, cmd.nSubIndex, ref nData);
+                if (!Machine.SerialServo.ReadData(nPortID, cmd.nIndex, cmd.nSubIndex, ref nData))
+                {
+                    ShowMessageBox.Show("ERROR: Read ServoData\r\n" + "Item = " + szLabel);
+                    continue;
+                }
                 m_ocbAutoTune.ComponentValue[ParamName] = nData;
             }
         }
