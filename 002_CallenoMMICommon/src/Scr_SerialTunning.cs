@@ -41,15 +41,15 @@ namespace Calleno.MMICommon
         private System.Windows.Forms.Timer m_CTimeBackgnd;
         private AxesParamDisplay m_ServoDisplay;
         OCBrowser m_ocbServoParam;
-        private List<string> m_YAS_S5_ParamAll;
-        private List<string> m_YAS_S5_ParamCom;
-        private List<string> m_SYN_ParamAll;
-        private List<string> m_SYN_ParamCom;
-        private List<string> m_YAS_S7_ParamAll;
-        private List<string> m_YAS_S7_ParamCom;
-        private List<string> m_YAS_SM_ParamAll;
-        private List<string> m_YAS_SM_ParamCom;
-        private List<string> m_SYN_3rd_Party_Param;
+        private List<string> m_YAS_S5_ParamAll = new List<string>();
+        private List<string> m_YAS_S5_ParamCom = new List<string>();
+        private List<string> m_SYN_ParamAll = new List<string>();
+        private List<string> m_SYN_ParamCom = new List<string>();
+        private List<string> m_YAS_S7_ParamAll = new List<string>();
+        private List<string> m_YAS_S7_ParamCom = new List<string>();
+        private List<string> m_YAS_SM_ParamAll = new List<string>();
+        private List<string> m_YAS_SM_ParamCom = new List<string>();
+        private List<string> m_SYN_3rd_Party_Param = new List<string>();
         private Thread m_PreLoadThread;
         private Thread m_ProgressThread;
         private Frm_ProgressBox m_progressbar;
@@ -592,7 +592,7 @@ namespace Calleno.MMICommon
         {
             // The progress window gets its own thread only while the tables are still loading and
             // no progress thread exists yet.
-            if (!m_bTableReady && m_ProgressThread == null)
+            if (!m_bTableReady && m_ProgressThread == null && m_PreLoadThread != null && m_PreLoadThread.IsAlive)
             {
                 m_ProgressThread = new Thread(ShowLoadProgress);
                 m_ProgressThread.Start();
@@ -813,8 +813,8 @@ namespace Calleno.MMICommon
 
         /// <summary>
         /// The vendor IDs are matched as integers: 1000 is Sigma-5, 1100 is Sigma-7S, 1200 is
-        /// Sigma-M, 2000 is Calleno and 600 is third party. A list stays null when its ID is not in
-        /// the driver info, and PreLoadSchema calls ToArray on all of them.
+        /// Sigma-M, 2000 is Calleno and 600 is third party. A list stays empty when its ID is not in
+        /// the driver info, so PreLoadSchema still adds an empty zone for it.
         /// </summary>
         private void ConstructSerialParamList()
         {
@@ -1106,6 +1106,8 @@ namespace Calleno.MMICommon
 
         private void FillServoParam()
         {
+            if ((int)m_CurServoParamType >= m_ParamInfo.Count)
+                return;
             switch (m_CurServoParamType)
             {
                 case ServoParamType.YASKAWA_S5_COM:
