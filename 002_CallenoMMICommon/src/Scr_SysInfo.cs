@@ -331,7 +331,12 @@ namespace Calleno.MMICommon
                 if (mode == LogFindMode.IBit)
                 {
                     if (Condition.Length != 0)
-                        m_LogFinding = new TOPLog(0, ushort.Parse(Condition.Substring(1)));
+                    {
+                        ushort Bit;
+                        if (!ushort.TryParse(Condition.Substring(1), out Bit))
+                            return -1;
+                        m_LogFinding = new TOPLog(0, Bit);
+                    }
 
                     if (SearchDown)
                         LogDataIndex = MMIArray.FindIndex(tmp, LogDataIndex, FindIBit);
@@ -343,8 +348,11 @@ namespace Calleno.MMICommon
                     if (Condition.Length != 0)
                     {
                         var COND = Condition.Split('-');
+                        ushort AlarmNo;
+                        if (!ushort.TryParse(COND[1], out AlarmNo))
+                            return -1;
                         m_LogFinding.ID = (ushort) (0x0C00 | (ushort) Log.GetAlarmClassID(COND[0]));
-                        m_LogFinding.Data = ushort.Parse(COND[1]);
+                        m_LogFinding.Data = AlarmNo;
                     }
 
                     if (SearchDown)
