@@ -292,7 +292,7 @@ namespace Calleno.MMICommon
         {
             // Marks the error handled and shows it in a box under the browser's warning title.
             e.bHandled = true;
-            ShowMessageBox.Show(e.ErrorMessageID, ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
+            ShowMessageBox.Show(ResMap.Lookup(e.ErrorMessageID), ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
         }
     }
 }
