@@ -138,6 +138,7 @@ namespace Calleno.MMICommon
         private void OCB_ToolNo_OnRequestEdit(object sender, OCBrowser.RequestEditEventArgs e)
         {
             e.bHandled = true;
+            m_szInputLineValue = "";
             RaiseReadInputLine(this, this);
             m_szInputLineValue = m_szInputLineValue.Trim();
 
