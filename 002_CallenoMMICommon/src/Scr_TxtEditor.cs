@@ -234,11 +234,12 @@ namespace Calleno.MMICommon
                 RaiseShowHelp(this, new CncHelpEventArgs("HelpProgram.htm", ""));
             }
 
-            // With C bit 89 at 0xff, only the first pane is locked, and the listed key codes raise
-            // a warning.
+            // With C bit 89 at 0xff, both panes are locked, and the listed key codes raise a
+            // warning.
             if (Cnc.PLC.CBit[89] == 0xff)
             {
                 m_octProgEditor.isEditable = false;
+                m_octProgEditor2.isEditable = false;
                 if ((e.KeyValue >= 0x2e && e.KeyValue <= 0x6f)
                     || (e.KeyValue >= 0x7c && e.KeyValue <= 0xff)
                     || e.KeyValue == 0x20
@@ -402,13 +403,13 @@ namespace Calleno.MMICommon
                                               panelRect.Y + Utility.FastIntParse(Init.m_CanCycle.m_MenuY),
                                               Utility.FastIntParse(Init.m_CanCycle.m_MenuW),
                                               Utility.FastIntParse(Init.m_CanCycle.m_MenuH));
-                        m_scrMenu.RectangleToClient(rectNew);                        
+                        m_scrMenu.Bounds = rectNew;
                     }
                     else
                     {
                         Rectangle rectNew =
                             new Rectangle(panelRect.Width - 300, panelRect.Y + 40, 300, 360);
-                        m_scrMenu.RectangleToClient(rectNew);
+                        m_scrMenu.Bounds = rectNew;
                     }
                 }
                 base.OnResize(e);
