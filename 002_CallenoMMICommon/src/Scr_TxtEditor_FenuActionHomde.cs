@@ -1035,8 +1035,8 @@ namespace Calleno.MMICommon
 
         private bool ProgEditable(bool isPopupWarningRequired)
         {
-            // While the machine is busy, only the same-name check applies, so another program can
-            // be edited without the permission check. When idle, the EditProgram permission
+            // While the machine is busy, the running program is refused, and another program
+            // still needs the EditProgram permission. When idle, the EditProgram permission
             // decides, without a message.
             if (Machine.Status.isBusy)
             {
@@ -1052,7 +1052,7 @@ namespace Calleno.MMICommon
                     FocusToOCText();
                     return false;
                 }
-                return true;
+                return AuthoManager.CheckActionValid("EditProgram");
             }
             if (!AuthoManager.CheckActionValid("EditProgram"))
             {
