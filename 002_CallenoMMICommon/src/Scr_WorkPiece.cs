@@ -105,9 +105,10 @@ namespace Calleno.MMICommon
             }
 
             // Each page holds a top and a bottom table of m_nWorkPieceLineCount rows each.
-            // Example: 32 frames and 3 rows give 6 rows per page and Ceiling(32 / 6) = 6 pages.
+            // Example: 32 frames plus the external and handwheel shift rows with 3 rows give 6
+            // rows per page and Ceiling(34 / 6) = 6 pages.
             m_nWorkPiecePageCount = m_nWorkPieceLineCount * 2;
-            m_nWorkPiecePage = (int)Math.Ceiling(m_nMaxWorkPieceNum / (double)m_nWorkPiecePageCount);
+            m_nWorkPiecePage = (int)Math.Ceiling((m_nMaxWorkPieceNum + 1 + (Machine.MPGShiftUsable ? 1 : 0)) / (double)m_nWorkPiecePageCount);
 
             m_obeWorkPiece.LoadPage_OB_Extension(Paths.Res.RePath("\\Common\\AppData\\WorkPiece.xml"), true);
 
@@ -374,9 +375,8 @@ namespace Calleno.MMICommon
                 return;
             }
 
-            if (!isWritableWorkPiece(nPageNo))
+            if (!Checkauthority(nPageNo))
             {
-                ShowMessageBox.Show(ResMap.Lookup("MMI::Machine::SetInhibit"), ResMap.Lookup("MMI::Machine::Title"));
                 m_obeWorkPiece.Focus();
                 return;
             }
@@ -1292,7 +1292,7 @@ namespace Calleno.MMICommon
 
         private void ClearCurrentWorkPieceTable(object sender, EventArgs e)
         {
-            // Only an explicit No aborts.
+            // At the prompt, only an explicit No aborts.
             DialogResult isClear = ShowMessageBox.Show(ResMap.Lookup("MMI::Message::ClearCurrentWorkPieceTable"), "ClearCurrentWorkPieceTable", Frm_MMIMessageBox.InputButton.YesNo);
             if (isClear == DialogResult.No)
             {
@@ -1301,6 +1301,10 @@ namespace Calleno.MMICommon
 
             int nPageNo = 0, nOffset = 0;
             GetCurWorkPieceIndexAndOffset(ref nPageNo, ref nOffset);
+            if (!Checkauthority(nPageNo))
+            {
+                return;
+            }
             // A newly constructed frame replaces the current one. On the handwheel row, all 16
             // shift variables are written from it, whatever their axis group.
             TWorkpieceFrame workpieceFrame = new Calleno.OpenCNC.TWorkpieceFrame();
