@@ -822,7 +822,8 @@ namespace Calleno.MMICommon
                     AddControlsMouseMoveEvent(item.Controls);
                 }
             }
-            this.MouseMove += new MouseEventHandler(ChildControl_MouseMove);
+            if (controls == this.Controls)
+                this.MouseMove += new MouseEventHandler(ChildControl_MouseMove);
         }
         /// <summary>
         /// 給Screen 跟Screen 裡面每一個control 都加上Mouse 可移動event
