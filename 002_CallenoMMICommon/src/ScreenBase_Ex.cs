@@ -385,9 +385,9 @@ namespace Calleno.MMICommon
                 bPartOfNameIsDiff = true;
             }
 
-            // The write time is read for the currently loaded main program under the NC folder. It
+            // The write time is read for the file named by the storage. It
             // is compared with the time recorded at the last reload.
-            if (MMICommon.Tools.NcFile.LastWriteTime(Paths.CncDir.NC + "\\" + simu.MainProgram) != info.currentFileModifyTime)
+            if (MMICommon.Tools.NcFile.LastWriteTime(szFile) != info.currentFileModifyTime)
             {
                 bFileModifyTimeIsDiff = true;
             }
