@@ -355,7 +355,7 @@ namespace Calleno.MMICommon
             {
                 return;
             }
-            if (newActiveScreen.ScreenName == "ScrPopupAlarm" && m_ActiveScreen.isForbidPopUpAlarm())
+            if (newActiveScreen.ScreenName == "ScrPopupAlarm" && m_ActiveScreen != null && m_ActiveScreen.isForbidPopUpAlarm())
             {
                 return;
             }
