@@ -128,7 +128,7 @@ namespace Calleno.MMICommon.SerialParam
         {
             // Header layout: an 8-byte signature followed by four Int32 values, namely header
             // size, record size, axis count and record count.
-            m_InputStream = new FileStream(m_szSourceFilePath, FileMode.OpenOrCreate);
+            m_InputStream = new FileStream(m_szSourceFilePath, FileMode.Open, FileAccess.Read);
             m_BinReader = new BinaryReader(m_InputStream);
 
             m_BinReader.Read(m_SerialBackupHeader, 0, sizeof(Byte) * 8);
