@@ -32,7 +32,7 @@ namespace Calleno.MMICommon
             ISerialRestore iSerialRestore = SerialParamBackupInfo.GetSerialRestoreAction(szRestoreFilePath);
             // The axis list is updated before the legality and axis-count checks below.
             Machine.SerialServo.UpdateAllAxesList();
-            if (!iSerialRestore.isLegalFile())
+            if (iSerialRestore == null || !iSerialRestore.isLegalFile())
             {
                 szMessage = ResMap.Lookup("MMI::SerialParamRestore::IllegalFile");
                 return false;
