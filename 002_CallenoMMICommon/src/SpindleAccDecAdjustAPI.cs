@@ -104,6 +104,11 @@ namespace Calleno.MMICommon
                 ConfirmAdjustState(AdjustEnum.EAdjustState.AD_FAIL, RetData);
                 return;
             }
+            if (0 == GetAccelerateFinishTime())
+            {
+                ConfirmAdjustState(AdjustEnum.EAdjustState.AD_FAIL, RetData);
+                return;
+            }
 
             //calculate parameter 
             RetData.szParamList.Add(GetAccelerateTime().ToString());
