@@ -99,9 +99,12 @@ namespace Calleno.MMICommon.Tools
                 ShowMessageBox.Show("Error: PopupAlarm => CheckArgument, Can't find <Arguments> tag.");
                 return false;
             }
-            // Replaces the text of the first child of ARGUMENTS, so that element needs a child
-            // node. An empty <ARGUMENTS/> has none.
-            argNode.FirstChild.InnerText = szInstallFileName;   //修改
+            // Replaces the text of the first child of ARGUMENTS. An empty <ARGUMENTS/> has no
+            // child, so its text is set directly.
+            if (argNode.FirstChild == null)
+                argNode.InnerText = szInstallFileName;
+            else
+                argNode.FirstChild.InnerText = szInstallFileName;   //修改
             return true;
         }
         #endregion
