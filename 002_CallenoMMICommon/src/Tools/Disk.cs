@@ -292,7 +292,7 @@ namespace Calleno.MMICommon.Tools
                                         szMoveResFileName = szFileDir + @"\" + szFilename + "_" + index.ToString();
                                         if (szFileExt.Length != 0)
                                         {
-                                            szMoveResFileName += "." + szFileExt;
+                                            szMoveResFileName += szFileExt;
                                         }
                                         index++;
                                     }
@@ -481,7 +481,7 @@ namespace Calleno.MMICommon.Tools
                 {
                     return DateTime.Now;
                 }
-                return fileInfo.LastAccessTime;
+                return fileInfo.LastWriteTime;
             }
 
             [DllImport("Coredll.dll", SetLastError = true)]
@@ -508,14 +508,10 @@ namespace Calleno.MMICommon.Tools
                 DateTime time = DateTime.Now;
                 SYSTEMTIME sys;
                 sys = new SYSTEMTIME();
-                FileTimeToSystemTime(ref filetime, ref sys);
-
-                time.AddYears(sys.wYear);
-                time.AddMonths(sys.wMonth);
-                time.AddDays(sys.wDay);
-                time.AddHours(sys.wHour);
-                time.AddMinutes(sys.wMinute);
-                time.AddSeconds(sys.wSecond);
+                if (FileTimeToSystemTime(ref filetime, ref sys) != 0)
+                {
+                    time = new DateTime(sys.wYear, sys.wMonth, sys.wDay, sys.wHour, sys.wMinute, sys.wSecond);
+                }
 
                 return time;
             }
