@@ -80,6 +80,7 @@ namespace Calleno.MMICommon.Tools
             {
                 case CPUType.AM35x:
                 case CPUType.AM335x:
+                case CPUType.AM3354:
                     Result = Upgrade.ARMImage(szImageName);
                     break;
                 case CPUType.ATOM:
