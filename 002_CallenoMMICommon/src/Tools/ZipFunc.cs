@@ -83,6 +83,7 @@ namespace Calleno.MMICommon.Tools
                     ZipEntry theEntry;
                     while ((theEntry = zipInputStream.GetNextEntry()) != null)
                     {
+                        if (theEntry.IsDirectory) continue;
                         int nBufferSize = 2048;
                         byte[] bRead = new byte[nBufferSize];
 
@@ -101,8 +102,11 @@ namespace Calleno.MMICommon.Tools
                     zipInputStream.Close();
                 }   // using (ZipInputStream)
             }
-            catch (Exception)
-            { }
+            catch (Exception ex)
+            {
+                string szMsg = ResMap.Lookup("MMI::ZipFileFail") + "\n" + ex.Message;
+                ShowMessageBox.Show(szMsg);
+            }
         }   // Uncompress
 
         public static EStatus UnzipOneDirectory(string szZipFile, string szSearchDir,
@@ -123,6 +127,7 @@ namespace Calleno.MMICommon.Tools
             for (int i = 0; i < zeFoundFile.Count; i++)
             {
                 if (!IsRelativeEntryName(zeFoundFile[i].Name)) continue;
+                if (zeFoundFile[i].IsDirectory) continue;
                 string szDestFilePath = szDestDirPath + @"\" + zeFoundFile[i].Name;
                 bool isOK = StreamToFile(zip.GetInputStream(nFileList[i]),
                                     zeFoundFile[i], szDestFilePath);
@@ -186,14 +191,14 @@ namespace Calleno.MMICommon.Tools
 
             FileStream fsZipFile = new FileStream(szFullName, FileMode.Open);
             byte[] bFileTail = new byte[MAXCOMMENT];
-            fsZipFile.Seek((int)fsZipFile.Length - MAXCOMMENT, SeekOrigin.Begin);
+            fsZipFile.Seek(Math.Max(0L, fsZipFile.Length - MAXCOMMENT), SeekOrigin.Begin);
             int nReadBytes = fsZipFile.Read(bFileTail, 0, MAXCOMMENT);
             fsZipFile.Close();
 
-            if (nReadBytes == MAXCOMMENT)
+            if (nReadBytes > 0)
             {
                 int nIndexOfCommentStart = -1;
-                for (int i = MAXCOMMENT - 1; i >= 0; i--)
+                for (int i = nReadBytes - 1; i >= 0; i--)
                 {
                     if (bFileTail[i] == 0)
                     {
@@ -204,8 +209,8 @@ namespace Calleno.MMICommon.Tools
 
                 UTF8Encoding utf8 = new UTF8Encoding();
                 szComment = utf8.GetString(bFileTail, nIndexOfCommentStart + 1,
-                    MAXCOMMENT - 1 - nIndexOfCommentStart);
-            }   // if (nReadBytes == MAXCOMMENT)
+                    nReadBytes - 1 - nIndexOfCommentStart);
+            }   // if (nReadBytes > 0)
 
             return szComment;
         }   // GetComment
