@@ -468,7 +468,7 @@ namespace Calleno.MMICommon
         /// </summary>
         public static void UartWriteLine(string strFormat, params object[] objs)
         {
-            WinApi.NKDbgPrintfW(string.Format(strFormat + "\r\n", objs));
+            WinApi.NKDbgPrintfW(string.Format(strFormat + "\r\n", objs).Replace("%", "%%"));
         }
     }
 }
