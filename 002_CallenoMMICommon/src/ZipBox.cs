@@ -151,7 +151,7 @@ namespace Calleno.MMICommon
 							continue;
 						}
 
-						if (Disk.GetFreeSpace(zipFileName.Substring(0, zipFileName.LastIndexOf(@"\"))) < (ulong)zipEntry.Size)
+						if (zipEntry.Size > 0 && Disk.GetFreeSpace(strTargetDir) < (ulong)zipEntry.Size)
 						{
 							// if free space < entry size Cancel Operation and return
 							zipFileStream.Close();
