@@ -111,6 +111,7 @@ namespace SYMERIX.OpenInstaller.Dipole
                     }
                     break;
                 case EFunctionCode.Finish:
+                default:
                     m_Data = new byte[1];
                     break;
                 case EFunctionCode.HandlingFileName:
