@@ -61,10 +61,11 @@ namespace SYMERIX.OpenInstaller.Dipole
 
             }
 
-            m_ListenSocket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
+            IPAddress bindAddr = Array.Find(IpAddrs, delegate(IPAddress a) { return a.AddressFamily == AddressFamily.InterNetwork; }) ?? IpAddrs[0];
+            m_ListenSocket = new Socket(bindAddr.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             m_ListenSocket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
 
-            m_ListenSocket.Bind(new IPEndPoint(IpAddrs[0], m_nPort));
+            m_ListenSocket.Bind(new IPEndPoint(bindAddr, m_nPort));
             m_ListenSocket.Listen(10);
             m_ListenSocket.BeginAccept(new AsyncCallback(OnConnectRequest), m_ListenSocket);
 
