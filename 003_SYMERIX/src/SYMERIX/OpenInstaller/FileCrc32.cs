@@ -15,7 +15,7 @@ namespace SYMERIX.OpenInstaller{
 			ICSharpCode.SharpZipLib.Checksums.Crc32 hCrc = new ICSharpCode.SharpZipLib.Checksums.Crc32();
 			hCrc.Reset();
 
-			using( FileStream hFS = new FileStream( filename, FileMode.Open ) )
+			using( FileStream hFS = new FileStream( filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ) )
 			{
 				const int READ_BLOCK = 1024*4;	// 4K
 				Byte[] buffer = new Byte[READ_BLOCK];
