@@ -112,7 +112,10 @@ namespace SYMERIX.OpenInstaller
 
         public int CompareTo(VersionNumber other)
         {
-            return ((other._Version[0] - _Version[0] ) * 1000 + other._Version[1] - _Version[1] ) * 1000 + other._Version[2] - _Version[2];
+            for (int i = 0; i < 4; i++)
+                if (_Version[i] != other._Version[i])
+                    return _Version[i].CompareTo(other._Version[i]);
+            return 0;
         }
 
         #endregion
