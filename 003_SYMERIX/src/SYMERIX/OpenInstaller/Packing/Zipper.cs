@@ -132,7 +132,7 @@ namespace SYMERIX.OpenInstaller.Packing
 					if( zipEntry.IsDirectory )
 					{
 						// 如果是目录的话，则生成创建目标目录
-						string destPath = zipEntry.Name.Replace( sourceDirectory, destinationDirectory );
+						string destPath = ReplacePrefix( zipEntry.Name, sourceDirectory, destinationDirectory );
 						// An entry whose rewritten name resolves outside destinationDirectory, for
 						// example through ..\ segments, aborts the whole extraction with
 						// ZipException; entries already written stay on disk.
@@ -161,9 +161,9 @@ namespace SYMERIX.OpenInstaller.Packing
 						if( isRecursive )
 						{
 							// 递归解压目录下的所有项目
-							if( zipEntry.Name.IndexOf( sourceDirectory ) == 0 )
+							if( sourceDirectory == null || zipEntry.Name.IndexOf( sourceDirectory ) == 0 )
 							{
-								string destFile = zipEntry.Name.Replace( sourceDirectory, destinationDirectory );
+								string destFile = ReplacePrefix( zipEntry.Name, sourceDirectory, destinationDirectory );
 								if( !IsInsideDirectory( destFile, destinationDirectory ) )
 								{
 									throw new ZipException( "Entry is outside the destination directory ! ( " + zipEntry.Name + " )" );
@@ -176,7 +176,7 @@ namespace SYMERIX.OpenInstaller.Packing
 							// 只解压指定目录下的项目
 							if( Path.GetDirectoryName( zipEntry.Name ) == sourceDirectory )
 							{
-								string destFile = zipEntry.Name.Replace( sourceDirectory, destinationDirectory );
+								string destFile = ReplacePrefix( zipEntry.Name, sourceDirectory, destinationDirectory );
 								if( !IsInsideDirectory( destFile, destinationDirectory ) )
 								{
 									throw new ZipException( "Entry is outside the destination directory ! ( " + zipEntry.Name + " )" );
@@ -211,6 +211,26 @@ namespace SYMERIX.OpenInstaller.Packing
 		}
 		#endregion
 		#region 私有成员
+		/// <summary>
+		/// 将名称开头的源目录替换为目标目录
+		/// </summary>
+		/// <param name="name">条目名称</param>
+		/// <param name="prefix">源目录</param>
+		/// <param name="replacement">目标目录</param>
+		/// <returns>替换后的路径</returns>
+		private static string ReplacePrefix( string name, string prefix, string replacement )
+		{
+			string dest = ( replacement == null ) ? "" : replacement;
+			if( prefix == null || prefix.Length == 0 )
+			{
+				return Path.Combine( dest, name );
+			}
+			if( name.StartsWith( prefix ) )
+			{
+				return dest + name.Substring( prefix.Length );
+			}
+			return name;
+		}
 		/// <summary>
 		/// 判断路径是否位于指定目录之内
 		/// </summary>
