@@ -53,10 +53,10 @@ namespace SYMERIX.OpenInstaller.XmlConfiguration {
 				if(!xmltr.IsEmptyElement) {
 					DeserializeText(xmltr);
 					// Steps from the parent's start tag to its first child element, skipping text
-					// and whitespace; at end of input the loop stops without a child.
+					// and whitespace; at the parent's end tag or end of input the loop stops without a child.
 					while(!xmltr.EOF) {
 						xmltr.Read(); //Move to the next xml element
-						if(xmltr.NodeType == XmlNodeType.Element) {
+						if(xmltr.NodeType == XmlNodeType.Element || xmltr.NodeType == XmlNodeType.EndElement) {
 							break;
 						}
 					}
@@ -176,10 +176,13 @@ namespace SYMERIX.OpenInstaller {
 
 			_key.DeleteValue(fileName.ToString());
 			if(_key.GetValue(fileName.ToString()) == null) {
-				// Removes the order entry without renumbering the rest, so after deleting "1" of
-				// three, Count is 2 and Get(1) finds no value and throws ArgumentNullException,
-				// while "2" can no longer be reached.
-				_subkeyOrder.DeleteValue(index.ToString());
+				// Shifts the later order entries down by one and removes the last name, so the
+				// names stay dense from zero.
+				int count = Count;
+				for(int i = index + 1; i < count; i++) {
+					_subkeyOrder.SetValue((i - 1).ToString(), _subkeyOrder.GetValue(i.ToString()));
+				}
+				_subkeyOrder.DeleteValue((count - 1).ToString());
 			}
 		}
 
@@ -348,10 +351,12 @@ namespace SYMERIX.OpenInstaller.XmlConfiguration {
 						_directories.Add(xmlDir);
 					}
 					break;
+				default:
+					// Unknown tags are skipped whole by the base Skip; a recognised child's
+					// Deserialize already leaves the reader past it.
+					base.DeserializeChildren(xmltr);
+					break;
 			}
-			// Always runs after a recognised child was read, so the base Skip moves one more node;
-			// unknown tags are skipped whole by it.
-			base.DeserializeChildren(xmltr);
 		}
 
 		public string Name {
