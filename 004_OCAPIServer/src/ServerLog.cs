@@ -43,11 +43,17 @@ namespace OCAPIServer
             }
 
             m_WriterMutex.WaitOne();
-            // write to log file
-            m_StreamWriter = new StreamWriter(m_szServerLogPath, true); // Create log file if not exist
-            m_StreamWriter.WriteLine(szMessage);
-            m_StreamWriter.Close();
-            m_WriterMutex.ReleaseMutex();
+            try
+            {
+                // write to log file
+                m_StreamWriter = new StreamWriter(m_szServerLogPath, true); // Create log file if not exist
+                m_StreamWriter.WriteLine(szMessage);
+                m_StreamWriter.Close();
+            }
+            finally
+            {
+                m_WriterMutex.ReleaseMutex();
+            }
         }
     }
 }
