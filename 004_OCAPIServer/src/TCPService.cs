@@ -262,7 +262,7 @@ namespace OCAPIServer
             while (nReceivedBufferOffset < nContentLength)
             {
                 int nBytesReceived = m_WorkSocket.Receive(m_WorkBuffer, nReceivedBufferOffset, nContentLength - nReceivedBufferOffset, SocketFlags.None);
-                if (nBytesReceived == 0) break;
+                if (nBytesReceived == 0) throw new SocketException((int)SocketError.ConnectionReset);
                 nReceivedBufferOffset += nBytesReceived;
             }
         }
