@@ -66,8 +66,12 @@ namespace Calleno.MMICommon.BackupRestore
             //Copy package from USB to DiskC for updating                   
             m_SA_CopyProgressbar = new Frm_ProgressBox();
             m_nByteAcc = 0;
-            Disk.CopyFile(szPackagePath, @"\DiskC\" + szPackageName,
-                    CopyFileOptions.None, new CopyFileCallback(Callback), false, true);
+            if (!Disk.CopyFile(szPackagePath, @"\DiskC\" + szPackageName,
+                    CopyFileOptions.None, new CopyFileCallback(Callback), false, true))
+            {
+                strMsg = "Copy package to DiskC fail.";
+                return;
+            }
 
             //Modify CE_HW_Init according to Package name
             ModifyCEInit(@"\DiskC\" + szPackageName);
