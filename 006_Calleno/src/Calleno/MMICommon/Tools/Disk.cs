@@ -526,7 +526,10 @@ namespace Calleno.MMICommon.Tools
                 Calleno.MMICommon.Tools.Disk.File.CheckAndRemove(szTempFile);
                 Calleno.MMICommon.Tools.Disk.File.CheckAndMove(szDstFile, szTempFile);
                 Calleno.MMICommon.Tools.Disk.File.CheckAndMove(szNewFile, szDstFile);
-                Calleno.MMICommon.Tools.Disk.File.CheckAndRemove(szTempFile);
+                if (System.IO.File.Exists(szDstFile))
+                    Calleno.MMICommon.Tools.Disk.File.CheckAndRemove(szTempFile);
+                else
+                    Calleno.MMICommon.Tools.Disk.File.CheckAndMove(szTempFile, szDstFile);
             }
 
             /// <summary>
@@ -569,13 +572,14 @@ namespace Calleno.MMICommon.Tools
                         if (!SafeCopy(fiSrc.FullName, fiDst.FullName))
                             return false;
                     }
-                    else
-                        SystemCopy(fiSrc.FullName, fiDst.FullName, true);
+                    else if (!SystemCopy(fiSrc.FullName, fiDst.FullName, true))
+                        return false;
                 }
                 else
                 {
 					Calleno.MMICommon.Tools.Disk.Dir.CheckAndCreate(Path(szDstFile));
-                    SystemCopy(fiSrc.FullName, fiDst.FullName);
+                    if (!SystemCopy(fiSrc.FullName, fiDst.FullName))
+                        return false;
                 }
                 if (bRemoveSrc)
                     CheckAndRemove(fiSrc.FullName);
@@ -651,14 +655,8 @@ namespace Calleno.MMICommon.Tools
                 DateTime time = DateTime.Now;
                 SYSTEMTIME sys;
                 sys = new SYSTEMTIME();
-                FileTimeToSystemTime(ref filetime, ref sys);
-
-                time.AddYears(sys.wYear);
-                time.AddMonths(sys.wMonth);
-                time.AddDays(sys.wDay);
-                time.AddHours(sys.wHour);
-                time.AddMinutes(sys.wMinute);
-                time.AddSeconds(sys.wSecond);
+                if (FileTimeToSystemTime(ref filetime, ref sys) != 0)
+                    time = new DateTime(sys.wYear, sys.wMonth, sys.wDay, sys.wHour, sys.wMinute, sys.wSecond);
 
                 return time;
             }
@@ -674,6 +672,11 @@ namespace Calleno.MMICommon.Tools
                     System.IO.File.Copy(szSrcFile, szDesFile + ".bak", true);
                     Calleno.MMICommon.Tools.Disk.File.CheckAndMove(szDesFile, szDesFile + ".bak2");
                     Calleno.MMICommon.Tools.Disk.File.CheckAndMove(szDesFile + ".bak", szDesFile);
+                    if (System.IO.File.Exists(szDesFile + ".bak"))
+                    {
+                        Calleno.MMICommon.Tools.Disk.File.CheckAndMove(szDesFile + ".bak2", szDesFile);
+                        bReturn = false;
+                    }
                     Calleno.MMICommon.Tools.Disk.File.CheckAndRemove(szDesFile + ".bak2");
                 }
                 catch (Exception e)
