@@ -93,6 +93,7 @@ namespace Calleno.MMICommon.Tools
             {
                 case CPUType.AM35x:
                 case CPUType.AM335x:
+                case CPUType.AM3354:
                     eErr = Upgrade.ARMImage(szImageName);
                     break;
                 case CPUType.ATOM:
@@ -115,6 +116,9 @@ namespace Calleno.MMICommon.Tools
         public static bool Is3rdGenArmOS()
         {
             //AM335X NK 3.42.44 3rd Gen
+
+            if (Platform.CPU == CPUType.ATOM || Platform.CPU == CPUType.LX || Platform.CPU == CPUType.PCA6773)
+                return false;
 
             bool isAM335Old = (Platform.NKVer.Major <= 7 && Platform.NKVer.Minor <= 41) ? true : false;
             bool isAM350Old = (Platform.NKVer.Major <= 7 && Platform.NKVer.Minor <= 20) ? true : false;
