@@ -250,6 +250,8 @@ namespace Calleno.MMICommon.Tools
             if (Registry.LocalMachine.GetCNCKeyValue("MakerID").Length > 0)
                 m_szMakerID = Registry.LocalMachine.GetCNCKeyValue("MakerID");
 
+            SetupSysInfoList();
+
         }
         static private void UpdateMakerInfo()
         {
