@@ -180,7 +180,9 @@ namespace Calleno.MMICommon.Tools
 
                 //將entry名稱換成用Windows路徑的格式做尋找
                 string szDstFile = zipEntry.Name.Replace("/", "\\");
-                if (szDstFile.IndexOf(szSearchDir) >= 0)
+                int nPos = szDstFile.IndexOf(szSearchDir);
+                if (nPos >= 0 && zipEntry.IsFile
+                    && szDstFile.Substring(nPos + szSearchDir.Length).TrimStart('\\').IndexOf('\\') < 0)
                 {
                     entryList.Add(zipEntry);
                     nIndexOfEntryList.Add(nLoop);
