@@ -451,7 +451,7 @@ namespace Calleno.MMICommon
         /// </summary>
         public static void UartWriteLine(string strFormat, params object[] objs)
         {
-            NKDbgPrintfW(string.Format(strFormat+"\r\n" , objs));
+            NKDbgPrintfW(string.Format(strFormat+"\r\n" , objs).Replace("%", "%%"));
         }
     }
 }
