@@ -169,7 +169,7 @@ namespace Calleno.MMICommon
 
                         // Free space is taken on the folder that holds the zip file and compared
                         // with the entry's uncompressed size.
-                        if (Tools.Disk.GetFreeSpace(zipFileName.Substring(0, zipFileName.LastIndexOf("\\"))) < (ulong)theEntry.Size)
+                        if (theEntry.Size >= 0 && Tools.Disk.GetFreeSpace(zipFileName.Substring(0, zipFileName.LastIndexOf("\\"))) < (ulong)theEntry.Size)
                         {
                             s.Close();
                             this.Hide();
