@@ -27,6 +27,7 @@ namespace SystemAgent
         /// navigation leaves this drive through DriverBack.
         /// </summary>
         private Stack m_stackPath;
+        private Stack m_stackIndex = new Stack();
         private List<FileInfo> m_FileList = new List<FileInfo>();
         private List<String> m_SubDirList = new List<String>();
 
@@ -59,6 +60,7 @@ namespace SystemAgent
             m_FileList.Clear();
             m_SubDirList.Clear();
             m_stackPath = new Stack();
+            m_stackIndex = new Stack();
 
             m_szCurrentDir = strCurrentDir;
             m_stackPath.Push(strCurrentDir);
@@ -238,7 +240,7 @@ namespace SystemAgent
                     return;
                 }
                 // == focus cursor at last selected item
-                nCursorItemIndex = m_nLastSelectedItemIndex;
+                nCursorItemIndex = m_stackIndex.Count > 0 ? (int)m_stackIndex.Pop() : 0;
             }
             else
             {
@@ -255,6 +257,7 @@ namespace SystemAgent
                 }
                 // == remember last focused item index
                 m_nLastSelectedItemIndex = nItemIndex;
+                m_stackIndex.Push(nItemIndex);
                 // == first item
                 nCursorItemIndex = 0;
             }
