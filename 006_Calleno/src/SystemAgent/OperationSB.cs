@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using SystemAgent.Page;
 using Calleno.MMICommon.Install_Backup;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 
 namespace SystemAgent
 {
