@@ -117,6 +117,7 @@ namespace SystemAgent.Page
 
                 m_OpItemList[0].Enabled = false;
                 m_OpItemList[1].Enabled = false;
+                m_OpItemList[2].Checked = true;
 
                 // Focus goes to the third option because the first two may just have been
                 // disabled.
@@ -128,6 +129,7 @@ namespace SystemAgent.Page
             if (!Directory.Exists("\\DiskC\\OCRes"))
             {
                 m_OpItemList[0].Enabled = false;
+                m_OpItemList[2].Checked = true;
                 m_OpItemList[2].Focus();
                 return;
             }
