@@ -125,15 +125,15 @@ namespace SystemAgent
         }
 
         /// <summary>
-        /// The name must contain ".zip". Otherwise IndexOf returns -1 and Substring throws. For
+        /// The name is cut at ".zip" when it contains it; otherwise the whole name is kept. For
         /// example, "Mach.zip" becomes "Mach_SB", which ZipFiles then saves as
         /// "Mach_SB_&lt;crc&gt;.zip".
         /// </summary>
         private static void BackupToExternalDisk(List<string> Disk_Files, ref string strMsg)
         {
             List<string> storeDirList = new List<string>();
-            // Only an empty name is rejected here. A name without ".zip" still reaches the
-            // Substring call below.
+            // Only an empty name is rejected here. A name without ".zip" is used whole as the
+            // archive base name below.
             if (m_strFileName.Length == 0)
             {
                 strMsg = "Waring: The File Name is Empty.";
@@ -142,7 +142,11 @@ namespace SystemAgent
             string strTempFileName = m_strFileName;
             string strFilePath = m_strTargetDir + "\\";
 
-            strTempFileName = strTempFileName.Substring(0, strTempFileName.IndexOf(".zip"));
+            int nZipIndex = strTempFileName.IndexOf(".zip");
+            if (nZipIndex >= 0)
+            {
+                strTempFileName = strTempFileName.Substring(0, nZipIndex);
+            }
             if (strTempFileName.LastIndexOf("_SB") < 0)  // Add "_SB" when not in name
             {
                 strTempFileName += "_SB";
