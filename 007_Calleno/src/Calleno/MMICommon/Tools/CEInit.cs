@@ -106,9 +106,16 @@ namespace Calleno.MMICommon.Tools
                 MessageBox.Show("Error: PopupAlarm => CheckArgument, Can't find <Arguments> tag.");
                 return false;
             }
-            // Replaces the first child of <Arguments>, so any previous package name is
-            // overwritten.
-            nodeArguments.FirstChild.InnerText = szInstallFileName;
+            // Replaces the first child of <Arguments>, or sets its text when it is empty, so any
+            // previous package name is overwritten.
+            if (nodeArguments.FirstChild == null)
+            {
+                nodeArguments.InnerText = szInstallFileName;
+            }
+            else
+            {
+                nodeArguments.FirstChild.InnerText = szInstallFileName;
+            }
             return true;
         }
     }
