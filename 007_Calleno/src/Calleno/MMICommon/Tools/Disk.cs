@@ -650,9 +650,13 @@ namespace Calleno.MMICommon.Tools
                 string szOldFile = szDstFile + "tmp";
                 CheckAndRemove(szOldFile);
                 CheckAndMove(szDstFile, szOldFile);
-                // If this move fails silently, the old file stays under the tmp name and is then
-                // deleted by the next step.
+                // If this move fails silently, the old file is moved back from the tmp name.
                 CheckAndMove(szNewFile, szDstFile);
+                if (System.IO.File.Exists(szDstFile) == false)
+                {
+                    CheckAndMove(szOldFile, szDstFile);
+                    return;
+                }
                 CheckAndRemove(szOldFile);
             }
 
@@ -716,23 +720,27 @@ namespace Calleno.MMICommon.Tools
                     }
                     else
                     {
-                        // The result of the overwrite copy is ignored, so this branch reports
-                        // success even if the copy failed.
-                        Disk.File.SystemCopy(fiSrc.FullName, fiDst.FullName, true);
+                        // A failed overwrite copy stops here, so the source is kept.
+                        if (Disk.File.SystemCopy(fiSrc.FullName, fiDst.FullName, true) == false)
+                        {
+                            return false;
+                        }
                     }
                 }
                 else
                 {
                     //Create folder if not exist
                     Disk.Dir.CheckAndCreate(Path(szDstFile));
-                    // The result of this copy is ignored as well.
-                    SystemCopy(fiSrc.FullName, fiDst.FullName);
+                    // A failed copy stops here as well.
+                    if (SystemCopy(fiSrc.FullName, fiDst.FullName) == false)
+                    {
+                        return false;
+                    }
                 }
 
                 if (bRemoveSrc)
                 {
-                    // The source is removed only after the copy step, and that also happens when
-                    // the copy failed.
+                    // The source is removed only after the copy step has succeeded.
                     Disk.File.CheckAndRemove(fiSrc.FullName);
                 }
                 return true;
@@ -786,8 +794,8 @@ namespace Calleno.MMICommon.Tools
                     // A missing file reports the current time.
                     return DateTime.Now;
                 }
-                // This returns the last access time, not the last write time.
-                return sInfo.LastAccessTime;
+                // This returns the last write time.
+                return sInfo.LastWriteTime;
             }
 
             private static bool SafeCopy(string szSrcFile, string szDesFile)
@@ -802,6 +810,11 @@ namespace Calleno.MMICommon.Tools
                     // file.
                     CheckAndMove(szDesFile, szDesFile + ".bak2");
                     CheckAndMove(szDesFile + ".bak", szDesFile);
+                    if (System.IO.File.Exists(szDesFile + ".bak"))
+                    {
+                        CheckAndMove(szDesFile + ".bak2", szDesFile);
+                        bRe = false;
+                    }
                     CheckAndRemove(szDesFile + ".bak2");
                 }
                 catch (Exception ex)
