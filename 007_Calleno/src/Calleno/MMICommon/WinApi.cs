@@ -510,7 +510,7 @@ namespace Calleno.MMICommon
         {
             // "\r\n" is appended to the format itself, so a null strFormat prints an empty line.
             // Literal braces in strFormat must be doubled.
-            WinApi.NKDbgPrintfW(string.Format(strFormat + "\r\n", objs));
+            WinApi.NKDbgPrintfW(string.Format(strFormat + "\r\n", objs).Replace("%", "%%"));
         }
         #endregion
 
