@@ -167,12 +167,13 @@ namespace VolumeScan
                 WinApi.ScanVolumeEx(hPart, ref sParam);	// start scan
                 m_ScanResults = sParam.sr;                    // save scan result
 
-                // Mounting again happens only on success; if ScanVolumeEx throws, the partition
-                // stays dismounted.
+                // Mounting again happens here on success; if ScanVolumeEx throws, the catch
+                // remounts the partition.
                 WinApi.MountPartition(hPart);       // make sure we remount the volume
             }
             catch
             {
+                WinApi.MountPartition(hPart);       // make sure we remount the volume
                 return false;
             }
 
