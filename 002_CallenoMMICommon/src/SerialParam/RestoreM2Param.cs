@@ -131,7 +131,7 @@ namespace Calleno.MMICommon.SerialParam
         {
             // BinaryReader reads little-endian. The header and count come from the start, and
             // version and axis count from the end.
-            m_InputStream = new FileStream(m_szSourceFilePath, FileMode.OpenOrCreate);
+            m_InputStream = new FileStream(m_szSourceFilePath, FileMode.Open, FileAccess.Read);
             m_BinReader = new BinaryReader(m_InputStream);
             m_BinReader.Read(m_SerialBackupHeader, 0, 8);
 
