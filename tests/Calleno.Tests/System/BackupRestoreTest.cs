@@ -196,6 +196,22 @@ namespace Calleno.Tests.SystemJobs
             }
         }
 
+        [Test]
+        public void AutoBackup_OfDiskC_ReplacesItsOldArchive_AndKeepsTheOCResArchive()
+        {
+            Directory.CreateDirectory("/DiskA/AB");
+            foreach (string f in Directory.GetFiles("/DiskA/AB"))
+                File.Delete(f);
+            File.WriteAllText("/DiskA/AB/00000000_20200101_AB_12345678.zip", "");
+            File.WriteAllText("/DiskA/AB/00000000_20200101_AB_OCRes_12345678.zip", "");
+            AB.DiskC_CreateFlag();
+            StartAutoBackup();
+
+            Assert.IsFalse(File.Exists("/DiskA/AB/00000000_20200101_AB_12345678.zip"));
+            Assert.IsTrue(File.Exists("/DiskA/AB/00000000_20200101_AB_OCRes_12345678.zip"));
+            Assert.AreEqual(2, Directory.GetFiles("/DiskA/AB", "00000000_*_AB_*.zip").Length);
+        }
+
         /// <summary>The auto backup as CncMon starts it (FrmBackgnd.RunAutoBackup), waited for.</summary>
         private static void StartAutoBackup()
         {
