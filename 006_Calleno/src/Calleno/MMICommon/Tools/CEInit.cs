@@ -107,8 +107,11 @@ namespace Calleno.MMICommon.Tools
             }
 
             // The package name replaces the text of the first child of ARGUMENTS; other children
-            // stay unchanged.
-            ArgumentsNode.FirstChild.InnerText = szInstallFileName;
+            // stay unchanged. An empty ARGUMENTS has no child, so its text is set directly.
+            if (ArgumentsNode.FirstChild == null)
+                ArgumentsNode.InnerText = szInstallFileName;
+            else
+                ArgumentsNode.FirstChild.InnerText = szInstallFileName;
             return true;
         }
     }
