@@ -273,6 +273,25 @@ namespace Calleno.Tests.SystemAgent
         }
 
         [Test]
+        public void InstallSoftware_WithAnEmptyArgumentsInCEInit_WritesThePackageThere()
+        {
+            string szCEInit = File.ReadAllText("/DiskC/CEInit.xml");
+            File.WriteAllText("/DiskC/CEInit.xml", "<AUTORUN><COMMAND><EXE>\\DiskC\\Shared\\Dotnet\\OpenInstaller.exe</EXE><ARGUMENTS /></COMMAND></AUTORUN>");
+            try
+            {
+                string mill = SoftwarePackage("MILL_6.3.0");
+                string msg = "";
+
+                Assert.IsTrue(SA.InstallSoftware(@"\USBDisk", mill, false, ref msg), msg);
+                StringAssert.Contains(@"<ARGUMENTS>\DiskC\" + mill + "</ARGUMENTS>", File.ReadAllText("/DiskC/CEInit.xml"));
+            }
+            finally
+            {
+                File.WriteAllText("/DiskC/CEInit.xml", szCEInit);
+            }
+        }
+
+        [Test]
         public void ReInstall_InstallsTheBackedUpPackage_NotTheTempOne()
         {
             Directory.CreateDirectory(@"/DiskC/SoftwareBackup/temp");
