@@ -233,6 +233,24 @@ namespace Calleno.Tests.SystemAgent
         }
 
         [Test]
+        public void AutoBackupInfo_OfAnArchiveUnder200Bytes_GivesItsComment()
+        {
+            Directory.CreateDirectory("/DiskA/AB");
+            foreach (string f in Directory.GetFiles("/DiskA/AB"))
+                File.Delete(f);
+            using (ZipOutputStream z = new ZipOutputStream(File.Create("/DiskA/AB/M1_AB_OCRes_00000000.zip")))
+            {
+                z.PutNextEntry(new ZipEntry("a.txt"));
+                z.SetComment("20260101");
+            }
+            string path = "", comment = "";
+
+            SA.GetABFileInfo(ESelectRestore.RESTORE_FILE, ref path, ref comment);
+            Assert.AreEqual("20260101", comment);
+            File.Delete("/DiskA/AB/M1_AB_OCRes_00000000.zip");
+        }
+
+        [Test]
         public void AutoBackupRestore_TakesTheDiskCOrOCResArchive_AndQueuesIt()
         {
             Directory.CreateDirectory("/DiskA/AB");
