@@ -30,8 +30,10 @@ namespace SYMERIX.OpenInstaller.XmlConfiguration
                     _RegValues.Add(regvalue);
                 }
             }
-
-            base.DeserializeChildren(xmltr);
+            else
+            {
+                base.DeserializeChildren(xmltr);
+            }
         }
 
         public XmlObject[] GetContent(EXmlWindowsRegistryContent type)
