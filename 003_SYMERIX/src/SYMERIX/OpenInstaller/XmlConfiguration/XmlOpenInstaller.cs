@@ -47,9 +47,10 @@ namespace SYMERIX.OpenInstaller.XmlConfiguration
                 case XmlWindowsRegistry.TAG_WINDOWSREGISTRY:
                     _windowsRegistry.Deserialize(xmltr);
                     break;
+                default:
+                    base.DeserializeChildren(xmltr);
+                    break;
             }
-
-            base.DeserializeChildren(xmltr);
         }
     }
 }
