@@ -181,9 +181,10 @@ namespace Calleno.MMICommon.Install_Backup
         //備份到外部硬碟中
         private static void BackupToExternalDisk(string szFileName,string szFilePath,System.Collections.Generic.List<string> Disk_Files, ref string strMsg)
         {
-            // szFileName must contain ".zip", or Substring throws. "Mill.zip" becomes "Mill_SB",
+            // szFileName is cut at ".zip" when it holds it. "Mill.zip" becomes "Mill_SB",
             // and "Mill_SB.zip" stays "Mill_SB".
-            szFileName = szFileName.Substring(0, szFileName.IndexOf(".zip"));
+            if (szFileName.IndexOf(".zip") >= 0)
+                szFileName = szFileName.Substring(0, szFileName.IndexOf(".zip"));
             if (szFileName.LastIndexOf("_SB") < 0)
                 szFileName += "_SB";
             //PackageXML內容處理
