@@ -3,7 +3,7 @@ using System.IO;
 using Calleno.MMICommon.Install_Backup;
 using Calleno.MMICommon.Tools;
 using SystemAgent.Page;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 using Calleno.MMICommon;
 
 namespace SystemAgent
