@@ -1,5 +1,5 @@
 using SystemAgent.Page;
-using Calleno.MMICommon.Tools.Disk;
+using static Calleno.MMICommon.Tools.Disk;
 
 namespace SystemAgent
 {
