@@ -92,6 +92,27 @@ namespace Calleno.Tests.OpenInstaller
         }
 
         [Test]
+        public void RegistryDump_OfABinaryValue_InstallsBack()
+        {
+            string subkey = @"SOFTWARE\OITest" + Guid.NewGuid().ToString("N");
+            RegistryKey key = Registry.LocalMachine.CreateSubKey(subkey);
+            key.SetValue("B", new byte[] { 0x0A, 0xFF, 0x10 });
+            key.Close();
+            string dump = Registry.DumpPrdMMIResRegistry(new System.Xml.XmlDocument(), subkey).OuterXml;
+            Registry.LocalMachine.DeleteSubKey(subkey);
+            string package = MakePackage("<OpenInstaller>\n  <Install name=\"Test\" />\n  " + dump + "\n</OpenInstaller>\n");
+            SYMERIX.OpenInstaller.OpenInstaller installer = new SYMERIX.OpenInstaller.OpenInstaller();
+
+            Assert.IsTrue(installer.ProcessOption(new string[] { package, "/bin/true" }));
+            installer.StartInstall();
+
+            key = Registry.LocalMachine.OpenSubKey(subkey);
+            Assert.AreEqual(new byte[] { 0x0A, 0xFF, 0x10 }, key.GetValue("B"));
+            key.Close();
+            Registry.LocalMachine.DeleteSubKey(subkey);
+        }
+
+        [Test]
         public void CorruptPackage_IsRefused()
         {
             string package = MakePackage("<OpenInstaller><Install name=\"Test\" /></OpenInstaller>");
@@ -124,6 +145,12 @@ namespace Calleno.Tests.OpenInstaller
         {
             Assert.AreEqual(0xCBF43926L, FileCrc32.GetFileCrc32(Write("check.txt", "123456789")));
             Assert.AreEqual(0L, FileCrc32.GetFileCrc32(Path.Combine(_dir, "missing.txt")));
+        }
+
+        [Test]
+        public void DipolePdu_AnErrorCode_IsAnswered()
+        {
+            Assert.AreEqual("80", BitConverter.ToString(InstallerPDU.Parse(new byte[] { 0x80 }, 1).GetBytes()));
         }
 
         [Test, Timeout(30000)]
