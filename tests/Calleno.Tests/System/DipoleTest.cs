@@ -64,6 +64,25 @@ namespace Calleno.Tests.SystemJobs
         }
 
         [Test]
+        public void RemoteKernel_AfterUndo_AConnectWritesTheOriginalSettings()
+        {
+            const string SETTINGS = "/DiskC/OCRes/Common/DipoleSettings.xml";
+            MainWindow.Bar.Button["ConnSetting"].Visible = true;
+            MainWindow.Press("Parameter", "ConnSetting");
+            OCBrowser page = Op.Page();
+            Op.Edit(page, "Inp_ServerIP", "localhost");
+            MainWindow.Press("Undo");
+            Assert.AreEqual("127.0.0.1", page.ComponentProperty["Inp_ServerIP.Value"]);
+
+            MainWindow.Press("RemoteConnect");
+            string szWritten = File.ReadAllText(SETTINGS);
+            Op.WaitMessages(1);
+            MainWindow.Press("Undo");
+            StringAssert.Contains("<ServerIP>127.0.0.1</ServerIP>", szWritten);
+            MainWindow.Press("Exit");
+        }
+
+        [Test]
         public void KernelServer_SetAndStartedOnLoopback_ItsLogShown_NotBeforeThereIsOne()
         {
             File.Delete("/DiskC/ServLOG.txt");
