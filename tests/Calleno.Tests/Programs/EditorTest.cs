@@ -169,6 +169,31 @@ namespace Calleno.Tests.Programs
         }
 
         [Test]
+        public void CannedCycle_OnALineEndingInAnAddress_OpensWithTheLinesValues()
+        {
+            Operator.Open("O9106", "G81 X10 Y20 Z-5 R2 F\r\nM30\r\n");
+            MainWindow.Press("EditCycle");
+            OCBrowser page = MainWindow.Find<OCBrowser>(((Scr_TxtEditor)MainWindow.Active).ActivePanel);
+            Assert.AreEqual("G81", page.PageName);
+            Assert.AreEqual("10", page.ComponentProperty["Inp_Abs_X.Value"]);
+            Assert.AreEqual("", page.ComponentProperty["Inp_F.Value"]);
+            MainWindow.Press("Exit");
+        }
+
+        [Test]
+        public void CannedCycle_AFieldCleared_LeavesItsAddressOutOfTheBlock()
+        {
+            Operator.Open("O9107", "G81 X10 Y20 Z-5 R2 F100;\r\nM30\r\n");
+            MainWindow.Press("EditCycle");
+            OCBrowser page = MainWindow.Find<OCBrowser>(((Scr_TxtEditor)MainWindow.Active).ActivePanel);
+            page.SetFocusTo("Inp_F");
+            KeyIn(page, "");
+            MainWindow.Press("OK");
+            MainWindow.Press("Save");
+            CollectionAssert.AreEqual(new[] { "G81  X10 Y20 Z-5 R2;", "M30" }, File.ReadAllLines(NC + "O9107"));
+        }
+
+        [Test]
         public void Teach_PutsTheMachinePositionIntoTheProgram()
         {
             // a machine with X and Y only (the parameters that the MMI read at its start); what was set is put back
