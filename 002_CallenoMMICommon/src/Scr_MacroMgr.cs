@@ -654,10 +654,13 @@ namespace Calleno.MMICommon
                     {
                         //delete target file
                         OcApiTCP.TCPFileDelete(cncspath);
-                        // The new content is copied from "_Temp" to the real name, and the temp
-                        // file is then removed.
-                        OcApiTCP.TCPFileCopy(cncspath + "_Temp", cncspath);
-                        OcApiTCP.TCPFileDelete(cncspath + "_Temp");
+                        // The new content is moved from "_Temp" to the real name. If the move
+                        // fails, "_Temp" is kept so a complete copy of the new macro stays present.
+                        if (!OcApiTCP.TCPFileMove(cncspath + "_Temp", cncspath))
+                        {
+                            ShowMessageBox.Show(m_uploadStoppedParam.FailMessage);
+                            return;
+                        }
                     }
 
                     continue;
