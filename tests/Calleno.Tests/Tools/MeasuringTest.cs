@@ -84,6 +84,24 @@ namespace Calleno.Tests.Tools
         }
 
         [Test]
+        public void FeatureCoordinates_FromEulerAngles_OffsetTheOriginAlongTheirToolAxis()
+        {
+            FeatureCoordinates();
+            Cnc.TMillTool tool = new Cnc.TMillTool();
+            tool.RadiusGeometry = 2;
+            Cnc.ToolTable.Mill[5] = tool;
+            Cnc.State[16] = 5;
+            Cnc.RegistryVar[4750] = 2;
+            Cnc.RegistryVar[4751] = 10000;
+            Cnc.RegistryVar[4752] = 20000;
+            Cnc.RegistryVar[4753] = -5000;
+            Cnc.RegistryVar[4761] = 90000;
+            // I0 J90: the tool axis is -Y, so the origin moves +Y by the radius
+            MainWindow.Press("CompleteSetup");
+            Assert.AreEqual("G68.2 X10.000 Y22.000 Z-5.000 I0.000 J90.000 K0.000", LastBlock());
+        }
+
+        [Test]
         public void FeatureCoordinates_TakeNoPointOutsideG69OrWithoutToolTipControl_AndRefusePointsInALine()
         {
             OB_Extension page = FeatureCoordinates();
