@@ -101,6 +101,19 @@ namespace Calleno.Tests.Operation
         }
 
         [Test]
+        public void AnAlarm_ClearsTheHandWheelBitOfR606_AndKeepsItsOtherBits()
+        {
+            MainWindow.Start();
+            Cnc.PLC.RRegister[606] = 0x7;
+            Cnc.Simulate.PostAlarm(EAlarmClassID.Spindle, 6, 0, "");
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return MainWindow.Active is Scr_PopupAlarm; }, 1000));
+            Assert.AreEqual(0x6, Cnc.PLC.RRegister[606]);
+            MainWindow.Press("OK");
+            Cnc.PLC.RRegister[606] = 0;
+            Cnc.ResetCNC();
+        }
+
+        [Test]
         public void HandWheelPopup_ShowsEachAxisOffset_InAutoOrMdiWhileR606AsksForIt_TillExit()
         {
             Cnc.SystemVar[1, 1881] = 1.5;
