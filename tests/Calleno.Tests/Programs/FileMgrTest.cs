@@ -57,6 +57,20 @@ namespace Calleno.Tests.Programs
         }
 
         [Test]
+        public void ProgramManager_DeletingTheLastProgram_TakesItsRowAway()
+        {
+            File.WriteAllText(NC + "O9998", "G0 X1\r\n");
+            File.WriteAllText(NC + "O9999", "G0 X2\r\n");
+            ListView list = Operator.Files();
+            Operator.Select(list, "O9999");
+            MainWindow.Answers.Enqueue("Yes");
+            MainWindow.Press("Delete");
+            Assert.IsFalse(File.Exists(NC + "O9999"));
+            foreach (ListViewItem item in list.Items)
+                Assert.AreNotEqual("O9999", item.Text);
+        }
+
+        [Test]
         public void DeleteMenu_DeletesTheCheckedPrograms()
         {
             File.WriteAllText(NC + "O9011", "");
