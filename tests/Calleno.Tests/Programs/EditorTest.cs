@@ -194,6 +194,26 @@ namespace Calleno.Tests.Programs
         }
 
         [Test]
+        public void CycleMenu_BackFromASubmenu_ReturnsToTheTopLevel_AfterBackAtTheTop()
+        {
+            Operator.Open("O9108", "G0 X0 Y0\r\nM30\r\n");
+            Scr_TxtEditor editor = (Scr_TxtEditor)MainWindow.Active;
+            MainWindow.Press("InsertCycle");
+            OBListView menu = MainWindow.Find<OBListView>(editor.ActivePanel);
+            // back at the top level, then into the drilling menu and back up to the top
+            MainWindow.Key(menu, Keys.Back);
+            MainWindow.Key(menu, Keys.Enter);
+            MainWindow.Key(menu, Keys.Back);
+            // the drilling menu again, not its first cycle
+            MainWindow.Key(menu, Keys.Enter);
+            Assert.AreEqual("FenuSpace", MainWindow.Bar.ActiveFenu);
+            MainWindow.Key(menu, Keys.Down);
+            MainWindow.Key(menu, Keys.Enter);
+            MainWindow.Press("Save");
+            CollectionAssert.AreEqual(new[] { "G0 X0 Y0", "G80;", "M30" }, File.ReadAllLines(NC + "O9108"));
+        }
+
+        [Test]
         public void Teach_PutsTheMachinePositionIntoTheProgram()
         {
             // a machine with X and Y only (the parameters that the MMI read at its start); what was set is put back
