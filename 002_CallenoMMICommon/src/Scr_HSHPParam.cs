@@ -496,7 +496,7 @@ namespace Calleno.MMICommon
 
 			if(m_bIgnoreErrMsg == false)
 			{
-				ShowMessageBox.Show(e.ErrorMessageID, ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
+				ShowMessageBox.Show(ResMap.Lookup(e.ErrorMessageID), ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
 			}
 			
 			m_ocbHSHPParam.Focus();
