@@ -1474,7 +1474,7 @@ namespace Calleno.MMICommon
         private void OC_CustomTable_OnErrorMessage(object sender, Forms.OCCycleEdit.ErrorMessageEventArgs e)
         {
             e.bHandled = true;
-            ShowMessageBox.Show(e.ErrorMessageID, ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
+            ShowMessageBox.Show(ResMap.Lookup(e.ErrorMessageID), ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"));
         }
 
         private void OCB_CustomXml_OnHintChanged(object sender, Forms.OCBrowser.HintChangedEventArgs e)
@@ -1501,7 +1501,7 @@ namespace Calleno.MMICommon
         private void OCB_OnErrorMessage(object sender, Forms.OCBrowser.ErrorMessageEventArgs e)
         {
             e.bHandled = true;
-            ShowMessageBox.Show(e.ErrorMessageID, ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"), Frm_MMIMessageBox.InputButton.OK);
+            ShowMessageBox.Show(ResMap.Lookup(e.ErrorMessageID), ResMap.Lookup("OCBrowser::WarningMsgBoxTitle"), Frm_MMIMessageBox.InputButton.OK);
         }
 
         private void OC_CustomTable_OnRequestEdit(object sender, Forms.OCCycleEdit.RequestEditEventArgs e)
