@@ -34,6 +34,23 @@ namespace Calleno.Tests.Tools
             Assert.AreEqual("5", page.ComponentProperty["ToolNoTable.Inp_Col1[1].Value"]);
         }
 
+        [Test]
+        public void ToolNumbers_DuringACycle_AreRefused_AndTheLastValueIsNotWrittenAgain()
+        {
+            At.Start();
+            MainWindow.Press("Machine", "ToolNo");
+            OCBrowser page = At.Page<OCBrowser>();
+            string szSecond = page.ComponentProperty["ToolNoTable.Inp_Col1[2].Value"];
+
+            At.Enter(page, "ToolNoTable.Inp_Col1[1]", "15");
+            Cnc.State.CncStatus = Cnc.ECncStatus.CycleStart;
+            At.Enter(page, "ToolNoTable.Inp_Col1[2]", "4");
+
+            Assert.AreEqual("15", page.ComponentProperty["ToolNoTable.Inp_Col1[1].Value"]);
+            Assert.AreEqual(szSecond, page.ComponentProperty["ToolNoTable.Inp_Col1[2].Value"]);
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Tool4M::SetToolLengthInthibit") }, MainWindow.Messages.ToArray());
+        }
+
         /// <summary>The tool manager's key is off until parameter 3228 turns the manager on.</summary>
         [Test]
         public void ToolLife_IsKeptInTheRegisters_AndAToolNearItsEndOrPastItIsMarked()
