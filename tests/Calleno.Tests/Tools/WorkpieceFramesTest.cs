@@ -88,6 +88,25 @@ namespace Calleno.Tests.Tools
                 MainWindow.Messages.ToArray());
         }
 
+        [Test]
+        public void ClearTable_WhileAProgramRuns_IsRefused()
+        {
+            At.Start();
+            TWorkpieceFrame frame = new TWorkpieceFrame();
+            frame.Origin[2] = 1;
+            Cnc.WorkpieceFrame[1] = frame;
+            MainWindow.Press("Machine", "WorkPiece");
+            OB_Extension page = At.Page<OB_Extension>();
+
+            Cnc.State.CncStatus = Cnc.ECncStatus.CycleStart;
+            page.SetFocusTo("TableTop.Inp_Axis_1[3]");
+            MainWindow.Press("ClearTable");
+
+            Assert.AreEqual(1, Cnc.WorkpieceFrame[1].Origin[2]);
+            Assert.AreEqual(new string[] { ResMap.Lookup("MMI::Message::ClearCurrentWorkPieceTable"), ResMap.Lookup("MMI::Machine::SetInhibit") },
+                MainWindow.Messages.ToArray());
+        }
+
         /// <summary>The value popup's keys: a new value, a value added, a value added over a range of frames, and its exit.</summary>
         [Test]
         public void PopupInput_SetsAddsAndMassAdds_AndAFrameInUseDuringFeedHoldIsRefused()
