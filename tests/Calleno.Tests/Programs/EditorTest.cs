@@ -169,6 +169,51 @@ namespace Calleno.Tests.Programs
         }
 
         [Test]
+        public void CannedCycle_OnALineEndingInAnAddress_OpensWithTheLinesValues()
+        {
+            Operator.Open("O9106", "G81 X10 Y20 Z-5 R2 F\r\nM30\r\n");
+            MainWindow.Press("EditCycle");
+            OCBrowser page = MainWindow.Find<OCBrowser>(((Scr_TxtEditor)MainWindow.Active).ActivePanel);
+            Assert.AreEqual("G81", page.PageName);
+            Assert.AreEqual("10", page.ComponentProperty["Inp_Abs_X.Value"]);
+            Assert.AreEqual("", page.ComponentProperty["Inp_F.Value"]);
+            MainWindow.Press("Exit");
+        }
+
+        [Test]
+        public void CannedCycle_AFieldCleared_LeavesItsAddressOutOfTheBlock()
+        {
+            Operator.Open("O9107", "G81 X10 Y20 Z-5 R2 F100;\r\nM30\r\n");
+            MainWindow.Press("EditCycle");
+            OCBrowser page = MainWindow.Find<OCBrowser>(((Scr_TxtEditor)MainWindow.Active).ActivePanel);
+            page.SetFocusTo("Inp_F");
+            KeyIn(page, "");
+            MainWindow.Press("OK");
+            MainWindow.Press("Save");
+            CollectionAssert.AreEqual(new[] { "G81  X10 Y20 Z-5 R2;", "M30" }, File.ReadAllLines(NC + "O9107"));
+        }
+
+        [Test]
+        public void CycleMenu_BackFromASubmenu_ReturnsToTheTopLevel_AfterBackAtTheTop()
+        {
+            Operator.Open("O9108", "G0 X0 Y0\r\nM30\r\n");
+            Scr_TxtEditor editor = (Scr_TxtEditor)MainWindow.Active;
+            MainWindow.Press("InsertCycle");
+            OBListView menu = MainWindow.Find<OBListView>(editor.ActivePanel);
+            // back at the top level, then into the drilling menu and back up to the top
+            MainWindow.Key(menu, Keys.Back);
+            MainWindow.Key(menu, Keys.Enter);
+            MainWindow.Key(menu, Keys.Back);
+            // the drilling menu again, not its first cycle
+            MainWindow.Key(menu, Keys.Enter);
+            Assert.AreEqual("FenuSpace", MainWindow.Bar.ActiveFenu);
+            MainWindow.Key(menu, Keys.Down);
+            MainWindow.Key(menu, Keys.Enter);
+            MainWindow.Press("Save");
+            CollectionAssert.AreEqual(new[] { "G0 X0 Y0", "G80;", "M30" }, File.ReadAllLines(NC + "O9108"));
+        }
+
+        [Test]
         public void Teach_PutsTheMachinePositionIntoTheProgram()
         {
             // a machine with X and Y only (the parameters that the MMI read at its start); what was set is put back

@@ -233,6 +233,24 @@ namespace Calleno.Tests.SystemAgent
         }
 
         [Test]
+        public void AutoBackupInfo_OfAnArchiveUnder200Bytes_GivesItsComment()
+        {
+            Directory.CreateDirectory("/DiskA/AB");
+            foreach (string f in Directory.GetFiles("/DiskA/AB"))
+                File.Delete(f);
+            using (ZipOutputStream z = new ZipOutputStream(File.Create("/DiskA/AB/M1_AB_OCRes_00000000.zip")))
+            {
+                z.PutNextEntry(new ZipEntry("a.txt"));
+                z.SetComment("20260101");
+            }
+            string path = "", comment = "";
+
+            SA.GetABFileInfo(ESelectRestore.RESTORE_FILE, ref path, ref comment);
+            Assert.AreEqual("20260101", comment);
+            File.Delete("/DiskA/AB/M1_AB_OCRes_00000000.zip");
+        }
+
+        [Test]
         public void AutoBackupRestore_TakesTheDiskCOrOCResArchive_AndQueuesIt()
         {
             Directory.CreateDirectory("/DiskA/AB");
@@ -270,6 +288,25 @@ namespace Calleno.Tests.SystemAgent
             Assert.IsFalse(SA.InstallSoftware(@"\USBDisk", lathe, true, ref msg));
             Assert.AreEqual("Warning: Product of LATHE_6.2.0 is not correct.", msg);
             Assert.IsFalse(File.Exists("/DiskC/" + lathe));
+        }
+
+        [Test]
+        public void InstallSoftware_WithAnEmptyArgumentsInCEInit_WritesThePackageThere()
+        {
+            string szCEInit = File.ReadAllText("/DiskC/CEInit.xml");
+            File.WriteAllText("/DiskC/CEInit.xml", "<AUTORUN><COMMAND><EXE>\\DiskC\\Shared\\Dotnet\\OpenInstaller.exe</EXE><ARGUMENTS /></COMMAND></AUTORUN>");
+            try
+            {
+                string mill = SoftwarePackage("MILL_6.3.0");
+                string msg = "";
+
+                Assert.IsTrue(SA.InstallSoftware(@"\USBDisk", mill, false, ref msg), msg);
+                StringAssert.Contains(@"<ARGUMENTS>\DiskC\" + mill + "</ARGUMENTS>", File.ReadAllText("/DiskC/CEInit.xml"));
+            }
+            finally
+            {
+                File.WriteAllText("/DiskC/CEInit.xml", szCEInit);
+            }
         }
 
         [Test]
