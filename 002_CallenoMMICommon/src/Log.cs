@@ -262,17 +262,17 @@ namespace Calleno.MMICommon
             return szModeString;
         }
         /// <summary>
-        /// The second is the low byte of the ID; the minute and hour are the high and low bytes of
+        /// The second is the low byte of the ID; the hour and minute are the high and low bytes of
         /// Data.
         /// </summary>
         private static string GetTimeDisplay(Calleno.OpenCNC.Cnc.TOPLog LogDataBuffer)
         {
             string szModeString = "";
             int nSecond = LogDataBuffer.ID & 0xFF;
-            int nMinute = (LogDataBuffer.Data >> 8) & 0xFF;
-            int nHour = LogDataBuffer.Data & 0xFF;
+            int nHour = (LogDataBuffer.Data >> 8) & 0xFF;
+            int nMinute = LogDataBuffer.Data & 0xFF;
 
-            szModeString = nMinute.ToString("00") + ":" + nHour.ToString("00") + ":" + nSecond.ToString("00");
+            szModeString = nHour.ToString("00") + ":" + nMinute.ToString("00") + ":" + nSecond.ToString("00");
 
             return szModeString;
         }
