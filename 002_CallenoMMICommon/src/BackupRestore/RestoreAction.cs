@@ -89,7 +89,10 @@ namespace Calleno.MMICommon.BackupRestore
             // before the installer XML is written into it, and packing must come before installing
             // because packing replaces the path and name with the CRC-named zip.
             OpenInstallerXml OIXML = new OpenInstallerXml();
-            CheckMachineStatus();
+            if (!CheckMachineStatus())
+            {
+                return;
+            }
             UnCompressFile(m_isRestoreList);
             if (!m_isUnCompressOk)
             {
@@ -190,12 +193,14 @@ namespace Calleno.MMICommon.BackupRestore
         /// <summary>
         /// Check current machine status, if busy, show busy message.
         /// </summary>
-        private void CheckMachineStatus()
+        private bool CheckMachineStatus()
         {
             if (Machine.Status.isBusy == true)
             {
                 ShowMessageBox.Show(ResMap.Lookup("MMI::Setup::Install::CNCStateCheck"), ResMap.Lookup("MMI::Setup::Frm_PSetup"));                
+                return false;
             }
+            return true;
         }
       
         /// <summary>
