@@ -41,6 +41,7 @@ namespace Calleno.MMICommon.BackupRestore
             DesFilename = szDesDir + "\\Macro";
             SrcFileList = new List<string>();
 
+            Disk.Dir.CheckAndCreate(Paths.CncDir.Macro);
             DirectoryInfo Directory = new DirectoryInfo(SrcFilename);
             FileInfo[] FInfoArry = Directory.GetFiles("*");
             foreach (FileInfo info in FInfoArry)
@@ -48,7 +49,6 @@ namespace Calleno.MMICommon.BackupRestore
                 SrcFileList.Add(SrcFilename + "\\" + info.Name);
             }
 
-            Disk.Dir.CheckAndCreate(Paths.CncDir.Macro);
             DiskUI.m_FileCopyBox.ListCopyTo(SrcFileList, DesFilename, true, false);
             SrcFileList.Clear();
             #endregion
