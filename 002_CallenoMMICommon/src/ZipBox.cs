@@ -177,8 +177,8 @@ namespace Calleno.MMICommon
 						CreateFolderByName(strTargetDir + "\\" + tmpStr);
 						if (!zipEntry.IsDirectory)
 						{
-                            // A file that fails to write is skipped without a message, and
-                            // extraction goes on with the next entry.
+                            // A file that fails to write ends the extraction with the failure
+                            // message, as any other error does.
                             try
                             {
                                 using (FileStream streamWriter = new FileStream(strTargetDir + "\\" + tmpStr, FileMode.Create))
@@ -196,6 +196,8 @@ namespace Calleno.MMICommon
                             }
                             catch
 							{
+								this.Hide();
+								return ResMap.Lookup("MMI::UnZipFileFail");
 							}
 							j++;
 						}

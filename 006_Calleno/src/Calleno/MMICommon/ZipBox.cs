@@ -194,8 +194,8 @@ namespace Calleno.MMICommon
 
                         if (theEntry.IsDirectory == false)
                         {
-                            // Write errors for one file are ignored and extraction goes on, so
-                            // that file may be missing or partial.
+                            // A write error for one file ends the extraction with the failure
+                            // message, as any other error does.
                             try
                             {
                                 using (System.IO.FileStream sw = new System.IO.FileStream(strTargetDir + "\\" + szFileName, System.IO.FileMode.Create))
@@ -210,7 +210,11 @@ namespace Calleno.MMICommon
                                     sw.Close();
                                 }
                             }
-                            catch { }
+                            catch
+                            {
+                                this.Hide();
+                                return "Unzip file fail.";
+                            }
                             // Only file entries are counted here. Directory entries that pass the
                             // checks are not, so the bar can end below 100%.
                             CurrentEntry++;
