@@ -692,8 +692,8 @@ namespace Calleno.MMICommon
             }
 
             bool bChanged = EditCell(nPosX, nPosY);
-            // The dirty flag takes the result of this edit.
-            m_bLadderFileDirty = bChanged;
+            // A cancelled edit keeps the flag of the edits before it.
+            m_bLadderFileDirty = m_bLadderFileDirty || bChanged;
         }
 
         void FireStoreLadderFile(object sender, EventArgs e)
