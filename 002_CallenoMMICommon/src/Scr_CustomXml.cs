@@ -584,12 +584,12 @@ namespace Calleno.MMICommon
         public void CUSTOMATTR(Object sender, Calleno.OpenCNC.Forms.ActionEventArgs e)
         {
             string szAction = e.Action;
-            int iEqualIndex = szAction.Trim().LastIndexOf(".") + 1;
+            int iEqualIndex = szAction.Trim().LastIndexOf(".", szAction.Trim().IndexOf("=")) + 1;
             int iValueIndex = szAction.Trim().IndexOf("=") + 1;
 
             // "CUSTOMATTR_Comp.Prop=Value": the component is between the 11-character prefix and
-            // the last '.', the property runs to the first '=', and the value is the rest. For
-            // example, "CUSTOMATTR_Lab_A.Caption=Hi" sets Lab_A.Caption to "Hi".
+            // the last '.' before the first '=', the property runs to that '=', and the value is
+            // the rest. For example, "CUSTOMATTR_Lab_A.Caption=1.5" sets Lab_A.Caption to "1.5".
             string componentName = szAction.Trim().Substring(11, iEqualIndex - 1 - 11);
             string propertyName = szAction.Trim().Substring(iEqualIndex, iValueIndex - 1 - iEqualIndex);
             string propertyValue = szAction.Substring(iValueIndex);
