@@ -168,7 +168,8 @@ namespace Calleno.MMICommon
         On_Init();
         isLoaded = true;
       }
-      m_tmr300ms.Enabled = Machine.Param.isToolMgrEnable;
+      if (m_tmr300ms != null)
+        m_tmr300ms.Enabled = Machine.Param.isToolMgrEnable;
     }
 
     private void SetRValue(string szComponentName)
@@ -318,7 +319,7 @@ namespace Calleno.MMICommon
         else if (MatchTime.IsMatch(str))
         {
           string[] items = str.Split(':');
-          nSec = Convert.ToInt32(items[0]) + Convert.ToInt32(items[1]) * 60 + Convert.ToInt32(items[2]) * 3600;
+          nSec = Convert.ToInt32(items[0]) * 3600 + Convert.ToInt32(items[1]) * 60 + Convert.ToInt32(items[2]);
         }
         else if (Utility.isNumber(str))
         {
