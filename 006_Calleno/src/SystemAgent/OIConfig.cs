@@ -116,9 +116,9 @@ namespace SystemAgent
 
         private static void PackageDirNode(List<string> PackageDisplayDir, XmlElement Install_Node,XmlDocument TargetXML)
         {
-            // This is the same list object, not a copy, so the trimming below changes the caller's
-            // list and the destination ends up equal to the source.
-            List<string> PackageDir = PackageDisplayDir;
+            // A copy, so the trimming below changes the source only and the destination keeps its
+            // leading backslash.
+            List<string> PackageDir = new List<string>(PackageDisplayDir);
 
             for (int DirIndex = 0; DirIndex < PackageDisplayDir.Count; DirIndex++)
             {
