@@ -42,9 +42,9 @@ namespace OCAPIServer
             }
             ServerLog.LogMsg(string.Format("> {0} - {1} {2}SocketError, TCPError:{3}",
                 RemoteIPEndPoint.Address.ToString(), m_ServiceName, m_bStoped == true ? "" : "unexpected ", errRcv));
+            NcUnadvise(m_nHandle);
             CloseSocket();
             ServiceThreadStopEventTrigger();
-            NcUnadvise(m_nHandle);
         }
 
         private void PrepareAlarmPacket(int nEventID, int nParam)
