@@ -69,8 +69,8 @@ namespace Calleno.MMICommon
                 using (StreamWriter WriteFile = System.IO.File.AppendText(m_szCurrentPath))
                 {
                     WriteFile.WriteLine(DataWrite);
-                    System.IO.File.Copy(m_szCurrentPath, m_szBackUpPath, true);
                     WriteFile.Close();
+                    System.IO.File.Copy(m_szCurrentPath, m_szBackUpPath, true);
                 }
             }
             catch
