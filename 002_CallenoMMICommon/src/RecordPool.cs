@@ -52,13 +52,13 @@ namespace Calleno.MMICommon
         {
             for (int i = 0; i < tRecordList.Count; i++)
             {
-                // The first record of an unregistered type ends the whole call. Records before it
-                // stay added, and those after it are dropped.
+                // A record of an unregistered type is skipped; the records after it are still
+                // added.
                 if (!m_ChannelIdMap.ContainsKey(tRecordList[i].tType))
-                    return;
+                    continue;
                 uint nChannelId = m_ChannelIdMap[tRecordList[i].tType];
                 if (!m_NodeListMap.ContainsKey(nChannelId))
-                    return;
+                    continue;
                 m_NodeListMap[nChannelId].Add(tRecordList[i].tNode);
             }
         }
