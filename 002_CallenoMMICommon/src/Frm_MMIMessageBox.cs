@@ -484,10 +484,10 @@ namespace Calleno.MMICommon
                 if (nReciprocalTime < nWaitTime)
                 {
                     nReciprocalTime = nReciprocalTime + 1000;
-                    // The prompt must contain a space, or Substring gets a negative length and
-                    // throws.
+                    // A prompt without a space keeps its whole text before the count.
                     string szText = m_labPrompt.Text;
-                    m_labPrompt.Text = szText.Substring(0, szText.LastIndexOf(" ")) + " \n" + ((nWaitTime - nReciprocalTime) / 1000).ToString();
+                    int nSpace = szText.LastIndexOf(" ");
+                    m_labPrompt.Text = szText.Substring(0, nSpace < 0 ? szText.Length : nSpace) + " \n" + ((nWaitTime - nReciprocalTime) / 1000).ToString();
                 }
                 else
                 {
