@@ -162,11 +162,17 @@ namespace Calleno.MMICommon
 
         private void PreLoadSchema()
         {
-            // These keys stay disabled while tables load.
-            CustomApi.Fbr_FunctionKey.Button["DefaultParam"].Enabled = false;
-            CustomApi.Fbr_FunctionKey.Button["AutoTuning"].Enabled = false;
+            // These keys stay disabled while tables load. This runs on the preload thread, so once
+            // the screen has its window they are changed, with the panel, on the screen's thread.
+            EventHandler disableKeys = delegate
+            {
+                CustomApi.Fbr_FunctionKey.Button["DefaultParam"].Enabled = false;
+                CustomApi.Fbr_FunctionKey.Button["AutoTuning"].Enabled = false;
 
-            ActivePanel = null;
+                ActivePanel = null;
+            };
+            if (InvokeRequired) BeginInvoke(disableKeys);
+            else disableKeys(this, EventArgs.Empty);
 
             int nCount = 10;
             // Runs on the preload thread and polls every 1.5 s until the drive schema is ready.
