@@ -76,6 +76,21 @@ namespace Calleno.Tests.SystemJobs
             }
         }
 
+        [Test]
+        public void Backup_OfAControllerWithoutItsMacroFolder_Succeeds()
+        {
+            Directory.Delete("/DiskC/OpenCNC/Macro", true);
+            MainWindow.Press("SystemManager", "Backup");
+            Op.OnNextWindow(Op.Ok);
+            MainWindow.Press("OK");
+            Boxes()[0].Text = "M3";
+            MainWindow.Press("OK", "OK", "BackupSys");
+
+            Op.WaitMessages(1);
+            StringAssert.Contains("MMI::Setup::BackupSuccess", MainWindow.Messages[0]);
+            Assert.AreEqual(1, Directory.GetFiles("/USBDisk", "M3_MB_*.zip").Length);
+        }
+
         /// <summary>The file name and comment boxes of the item screen.</summary>
         private static TextBox[] Boxes()
         {
@@ -126,6 +141,23 @@ namespace Calleno.Tests.SystemJobs
                     File.Delete(f);
                 File.Copy(Path.Combine(TestContext.CurrentContext.TestDirectory, "../../001_Calleno/res/DiskC/CEInit.xml"), "/DiskC/CEInit.xml", true);
             }
+        }
+
+        [Test]
+        public void Restore_WhileTheMachineRuns_IsNotDone()
+        {
+            string szZip = Zip("/USBDisk/M1_MB_CRC.zip", "before#");
+            MainWindow.Press("SystemManager", "Restore");
+            Op.OnNextWindow(delegate(Form f) { Op.Open(f, Path.GetFileName(szZip)); });
+            MainWindow.Press("File");
+            Assert.IsTrue(MainWindow.PumpUntil(delegate { return MainWindow.Bar.ActiveFenu == "RestoreItem"; }, 3000), MainWindow.Bar.ActiveFenu);
+            MainWindow.Press("NextItem", "Select");
+            Cnc.State.CncStatus = Cnc.ECncStatus.CycleStart;
+            MainWindow.Press("RestoreFile");
+
+            Op.WaitMessages(1);
+            StringAssert.Contains("MMI::Setup::Install::CNCStateCheck", MainWindow.Messages[0]);
+            Assert.AreEqual(0, Directory.GetFiles("/DiskC", "package_*.zip").Length);
         }
 
         /// <summary>A backup zip as Scr_Backup writes it (the installer's configuration, the items' folders, a comment), named with its CRC.</summary>
