@@ -117,6 +117,27 @@ namespace Calleno.Tests.SystemJobs
             Assert.AreEqual("DiagnosticLadderMode", MainWindow.Bar.ActiveFenu);
         }
 
+        [Test, Order(4)]
+        public void EditMode_AsksBeforeLeaving_AfterAnEditFollowedByACancelledOne()
+        {
+            MainWindow.Press("Edit");
+            Top();
+            MainWindow.Key(m_Ladder, Keys.Down);
+            Op.OnNextWindow(Op.Typed("I008"));
+            MainWindow.Press("EditCell");
+            MainWindow.Key(m_Ladder, Keys.Down);
+            Op.OnNextWindow(delegate(Form f)
+            {
+                System.Threading.Thread.Sleep(550);
+                MainWindow.Key(MainWindow.Find<TextBox>(f), Keys.Escape);
+            });
+            MainWindow.Press("EditCell", "Exit");
+
+            Op.WaitMessages(1);
+            StringAssert.Contains("CncLadder::Hint::CheckExitEditMode", MainWindow.Messages[0]);
+            Assert.AreEqual("DiagnosticLadderMode", MainWindow.Bar.ActiveFenu);
+        }
+
         /// <summary>The ladder's first cell (the keys up and to the left).</summary>
         private void Top()
         {
