@@ -36,11 +36,11 @@ namespace Calleno.Tests.Programs
         {
             File.WriteAllText(PAGES + "JOBS9PAGE.XML",
                 "<Screen Name=\"Jobs9Page\">" +
-                "<Label><Name>Lab_Part</Name><Caption>none</Caption></Label>" +
+                "<Label><Name>Lab_Part</Name><Caption>none</Caption></Label><Label><Name>Lab_Size</Name><Left>300</Left><Top>0</Top><Width>80</Width><Height>26</Height><Caption>none</Caption></Label>" +
                 "<OCText><Name>Jobs9Text</Name><Left>0</Left><Top>30</Top><Width>300</Width><Height>200</Height><Mode>1</Mode><FileSource>L3990</FileSource></OCText>" +
                 "<OCSimu><Name>Jobs9Simu</Name><Left>300</Left><Top>30</Top><Width>300</Width><Height>200</Height><SimuMode>0</SimuMode><FileSource>L3990</FileSource></OCSimu>" +
                 "<FileList><Name>Jobs9List</Name><Left>0</Left><Top>240</Top><Width>600</Width><Height>150</Height><Directory>\\USBDisk\\Jobs9Parts</Directory><Filter>*.*</Filter>" +
-                "<SelectedStorage>L3991</SelectedStorage><SelectedActions>CUSTOMATTR_Lab_Part.Caption=picked</SelectedActions></FileList>" +
+                "<SelectedStorage>L3991</SelectedStorage><SelectedActions>CUSTOMATTR_Lab_Part.Caption=picked;CUSTOMATTR_Lab_Size.Caption=12.5</SelectedActions></FileList>" +
                 "</Screen>");
             File.WriteAllText(Operator.NC + "O9501", "G0 X0 Y0\r\nG1 X20 Y10\r\nM30\r\n");
             Directory.CreateDirectory("/USBDisk/Jobs9Parts");
@@ -60,6 +60,7 @@ namespace Calleno.Tests.Programs
             MainWindow.Key(files, Keys.Enter);
             Assert.AreEqual("A2", Cnc.RegistryVar.GetString(3991));
             Assert.AreEqual("picked", MainWindow.Find<OCBrowser>(screen).ComponentProperty["Lab_Part.Caption"]);
+            Assert.AreEqual("12.5", MainWindow.Find<OCBrowser>(screen).ComponentProperty["Lab_Size.Caption"]);
 
             // the program the register names is not there
             Cnc.RegistryVar.PutString(3990, "O9599");
