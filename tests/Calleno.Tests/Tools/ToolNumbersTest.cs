@@ -72,6 +72,7 @@ namespace Calleno.Tests.Tools
             At.Enter(page, "inp_status[1]", "1");
             At.Enter(page, "inp_maxLife[1]", "300");
             At.Enter(page, "inp_curLife[1]", "300");
+            At.Enter(page, "inp_announce[1]", "0:01:30");
             At.Enter(page, "inp_Turr[1]", "120");
             MainWindow.Key(page, Keys.PageUp);
             At.Enter(page, "inp_status[11]", "1");
@@ -81,6 +82,7 @@ namespace Calleno.Tests.Tools
 
             Assert.AreEqual(600, Cnc.PLC.RRegister[2114]);
             Assert.AreEqual(590, Cnc.RegistryVar[2113]);
+            Assert.AreEqual(90, Cnc.PLC.RRegister[2125]);
             Assert.AreEqual((int)ToolMgrStatus.AlmostOver, Cnc.PLC.RRegister[2116]);
             Assert.AreEqual((int)ToolMgrStatus.Over, Cnc.PLC.RRegister[2126]);
             Assert.AreEqual((int)ToolMgrStatus.Over, Cnc.PLC.RRegister[3066]);
@@ -89,6 +91,39 @@ namespace Calleno.Tests.Tools
             Assert.AreEqual(new string[] { ResMap.Lookup("OCBrowser::ErrInvalidRange") }, MainWindow.Messages.ToArray());
             Assert.AreEqual("96", page.ComponentProperty["lal_No[11].Caption"]);
             Assert.AreEqual(ResMap.Lookup("ToolManagement::Over"), page.ComponentProperty["inp_status[11].Value"]);
+        }
+    }
+}
+
+namespace Calleno.Tests.ToolManagementOn
+{
+    using Calleno.Tests.Tools;
+
+    /// <summary>A controller that powers on with its tool manager on (parameter 3228 is 1), in a process of its own (its namespace).</summary>
+    [TestFixture]
+    public class ToolManagementOnTest
+    {
+        [OneTimeSetUp]
+        public void PowerOn()
+        {
+            Cnc.Param[3228] = 1;
+        }
+
+        [OneTimeTearDown]
+        public void PowerOff()
+        {
+            MainWindow.Close();
+        }
+
+        [Test]
+        public void TurningTheManagerOff_BeforeItsScreenWasOpened_TakesItsKeyAway()
+        {
+            At.Start();
+            Assert.IsTrue(MainWindow.Bar.Button["OffsetNext.ToolManagement"].Enabled);
+            Cnc.Param[3228] = 0;
+            Cnc.Simulate.ParamChanged();
+            MainWindow.Pump(300);
+            Assert.IsFalse(MainWindow.Bar.Button["OffsetNext.ToolManagement"].Enabled);
         }
     }
 }
