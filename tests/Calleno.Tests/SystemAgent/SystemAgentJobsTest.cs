@@ -120,6 +120,9 @@ namespace Calleno.Tests.SystemAgent
                 "SystemInfoTxt/SystemInformation.txt", "OpenInstallerConfigurationFile.xml" }, Entries(c[0]));
             CollectionAssert.DoesNotContain(Entries(c[0]), "DiskC/OpenCNC/User/OPLog.0");
             CollectionAssert.AreEquivalent(new string[] { "DiskA/OpenCNC/User/Registry.Dat", "OpenInstallerConfigurationFile.xml" }, Entries(a[0]));
+            using (ZipFile z = new ZipFile(a[0]))
+                StringAssert.Contains("source=\"DiskA\" destination=\"\\DiskA\"",
+                    new StreamReader(z.GetInputStream(z.GetEntry("OpenInstallerConfigurationFile.xml"))).ReadToEnd());
             Assert.IsFalse(Directory.Exists("/OPLog"));
         }
 
